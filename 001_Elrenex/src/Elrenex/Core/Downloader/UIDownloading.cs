@@ -1,0 +1,37 @@
+using Elrenex.Core.Localization.LocalizeKeys;
+using Elrenex.Managers;
+using System.Buffers;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using VContainer;
+using static ElrenexConst;
+using Elrenex.Core.Log;
+
+namespace Elrenex.Core.Downloader
+{
+    public class UIDownloading : UIController
+    {
+        [SerializeField] Image _imgCircularProgress;
+        [SerializeField] TextMeshProUGUI _txtProcessPercent;
+
+        public async void OnDownloadCompleteItem(float percent)
+        {
+            if (_imgCircularProgress != null)
+            {
+                // Adds a tenth of the way between the current fill and the target onto the current
+                // fill. Example: fill 0.2, percent 1 gives 0.2 + 0.28 = 0.48.
+                _imgCircularProgress.fillAmount += UnityEngine.Mathf.Lerp(_imgCircularProgress.fillAmount, percent, 0.1f);
+                float percentage = _imgCircularProgress.fillAmount * 100;
+                // The ##.## format prints nothing before the percent sign when the value is 0, and
+                // drops trailing zeros.
+                _txtProcessPercent.SetText(string.Format("{0:##.##}%", percentage));
+            }
+        }
+        
+        public override void Setup()
+        {
+            LogHelper.Log("UIDownloading Setup");
+        }
+    }
+}

@@ -1,0 +1,100 @@
+using Fusion;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using Elrenex.Core.Log;
+using Elrenex.Features.Server.Sync.ChildComponent.Event;
+using Elrenex.Features.Server.Sync.Data;
+
+namespace Elrenex.Features.Server.Sync.ChildComponent
+{
+    using Newtonsoft.Json.Linq;
+    using UnityEngine;
+    using Fusion;
+    using Elrenex.Core.Log;
+
+    /// <summary>
+    /// Network side of a child component: holds synced IsOn and Id and registers the event
+    /// controller with the parent on spawn.
+    /// </summary>
+    public abstract class ChildComponentNetworkBase : NetworkBehaviour
+    {
+        [Networked]
+        public NetworkBool IsOn { get; set; } = false;
+        
+        [Networked]
+        protected NetworkString<_32> Id { get; set; } = "";
+
+        public abstract ChildComponentControllerBase ChildComponentController { get; set; }
+
+        public ParentObjectEventController ParentObjectEventController;
+
+        public NetworkBool Status
+        {
+            get => IsOn;
+            set => IsOn = value;
+        }
+
+        public JObject ComponentRawData { get; set; }
+
+        protected ParentSyncObjectController ParentSyncObjectController { get; set; }
+
+        private void Awake() {
+            AwakeOverride();
+        }
+
+        protected abstract void OnIsOnChanged();
+        protected virtual void OnStatusChanged() {
+            // The local controller is updated on every peer, but the OnIsOnChanged hook runs only
+            // on the state authority.
+            ChildComponentController.Status = IsOn;
+            if (!HasStateAuthority) return;
+            OnIsOnChanged();
+         }
+        
+        public abstract void OnComponentsLoaded();
+
+        protected virtual void AwakeOverride() { }
+        
+
+        public override void Spawned()
+        {
+            // Needs a ParentSyncObjectController above this object; without one the next line
+            // throws.
+            ParentSyncObjectController = GetComponentInParent<ParentSyncObjectController>();
+            ParentObjectEventController = ParentSyncObjectController.ParentObjectEventController;
+            if (!object.Equals(ParentObjectEventController, null))
+            {
+                if (ChildComponentController && ChildComponentController.EventController)
+                {
+                    LogHelper.LogWarning($"Id {Id} RegisterComponent {ChildComponentController.EventController.GetType().Name} ",ChildComponentController.EventController.gameObject);
+                    // Registered under the networked Id, so Id must be set before spawn for the
+                    // lookup to match.
+                    ParentObjectEventController.RegisterComponent(Id.ToString(), ChildComponentController.EventController);    
+                }
+                
+            }
+            else
+            {
+                LogHelper.LogError($"ParentObjectEventController is null", base.gameObject);
+            }
+            // Subclass spawn logic runs after the parent references are set.
+            SpawnedOverride();
+        }
+        protected virtual void SpawnedOverride() { }
+
+        [ContextMenu("Trigger Start Event")]
+        public virtual void HandleTriggerComponentStartAction()
+        {
+            // Repeated triggers do nothing; only a real change writes the networked value.
+            if (IsOn) return;
+            IsOn = true;
+        }
+        
+        [ContextMenu("Trigger Stop Event")]
+        public virtual void HandleTriggerComponentStopAction()
+        {
+            if (!IsOn) return;
+            IsOn = false;
+        }
+    }
+}

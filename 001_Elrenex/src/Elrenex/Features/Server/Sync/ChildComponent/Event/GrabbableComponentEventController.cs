@@ -1,0 +1,13 @@
+using Elrenex.Features.Server.Sync.ChildComponent;
+using UnityEngine;
+
+
+namespace Elrenex.Features.Server.Sync.ChildComponent.Event
+{
+    /// <summary>
+    /// Event controller for grabbable components, with base routing only.
+    /// </summary>
+    public class GrabbableComponentEventController : ChildComponentEventControllerBase
+    {
+    }
+}

@@ -1,0 +1,12 @@
+using Elrenex.Features.Server.Sync.ChildComponent;
+using UnityEngine;
+
+namespace Elrenex.Features.Server.Sync.ChildComponent.Event
+{
+    /// <summary>
+    /// Event controller for VFX components, relying on base routing only.
+    /// </summary>
+    public class VfxComponentEventController : ChildComponentEventControllerBase
+    {
+    }
+}

@@ -1,0 +1,115 @@
+using System;
+using System.IO;
+using Fusion;
+using Elrenex.Core.Ioc;
+using Global;
+using Teldalix.AMI.AppDev;
+using Elrenex.Core.GameState;
+using Elrenex.Features.Sync.Components;
+using Elrenex.Shared.Config;
+using VContainer;
+using Newtonsoft.Json;
+using Elrenex.Features.Server.Protocols;
+using Elrenex.Features.Server.Sync.ChildComponent.Event;
+using Elrenex.Features.Server.Sync.ChildComponent.Json;
+using Elrenex.Features.Server.Sync.ChildComponent.Metaverse;
+using Elrenex.Features.Server.Systems.Media;
+using Elrenex.Features.Server.VirtualMemoryPool;
+using Elrenex.Features.Sync.Event;
+using Elrenex.Features.Sync.ObjectSystems;
+using Elrenex.Shared;
+using Elrenex.Shared.Datas;
+using Elrenex.Shared.Media;
+using Elrenex.Shared.Utils;
+using SFB;
+using Elrenex.Shared.Datas.Media;
+
+
+using UnityEngine;
+using UnityEngine.Networking;
+using UnityEngine.Serialization;
+using UnityUtility;
+using Constant = Elrenex.Shared.Utils.Constant;
+
+#if UNITY_EDITOR
+using UnityEditor;
+
+#endif
+
+namespace Elrenex.Features.Server.Sync
+{
+    [Injectable(Scope.IN_GAME)]
+    public class RoomSettingsController : NetworkBehaviour
+    {
+        [Inject] private ProcessingManagerForDownload _processingManagerForDownload;
+        [Networked][Capacity(128)] public RoomSettingsData RoomSettings { get; set; }
+
+
+        private bool _isWaited;
+#if UNITY_EDITOR
+        [Header("[---Settings Scene Project---]")] [SerializeField]
+        private bool IsSkipCheckPasswordInBuildingMode = true;
+
+        [SerializeField] private bool _loadInArbitrarily = false;
+
+        [TextArea(3, 10)] [SerializeField] private string _cachedDataRoomForBranch = String.Empty;
+#endif
+
+
+
+
+        public System.Action<string> OnUnZipCompleted;
+
+        public override void Spawned()
+        {
+            base.Spawned();
+            if (!HasStateAuthority)
+            {
+                InitDownloadWorldTemplate();
+            }
+        }
+
+        public override void Despawned(NetworkRunner runner, bool hasState)
+        {
+            LogHelper.Log("[MusicsManager] Despawned" + RoomSettings.RoomID);
+            base.Despawned(runner, hasState);
+        }
+
+
+        private void InitDownloadWorldTemplate()
+        {
+            if (!string.IsNullOrEmpty(RoomSettings.PathFileProject.ToString()))
+            {
+                var initDownloadWorldTemplate = "DownloadWorldTemplate";
+                GameObject downloadWorldTemplateGO = new GameObject();
+                downloadWorldTemplateGO.name = initDownloadWorldTemplate;
+                downloadWorldTemplateGO.transform.SetParent(transform);
+
+                var localPath = string.Empty;
+                var extractPath = string.Empty;
+                var name = RoomSettings.RoomID.ToString();
+
+                localPath = Path.Combine(Application.persistentDataPath, "Downloads", $"{name}.zip");
+
+                extractPath = Path.Combine(Application.persistentDataPath, "Downloads", $"{name}");
+                GlobalHelper.DeleteFileOrDirectory(localPath);
+
+                GlobalHelper.DeleteFileOrDirectory(extractPath);
+                Constant.ASSET_PATH_CLIENT = extractPath;
+            }
+        }
+
+        private void UnZip(string localPath, string extractPath)
+        {
+            GlobalHelper.UnZip(localPath, extractPath);
+            OnUnZipCompleted?.Invoke(extractPath);
+        }
+#if UNITY_EDITOR
+        [MenuItem("GameTools/Delete cached data &d")]
+        private static void DeleteCachedData()
+        {
+            GlobalHelper.DeleteFileOrDirectory(Path.Combine(Application.persistentDataPath, "UnityUJCache"));
+        }
+#endif
+    }
+}

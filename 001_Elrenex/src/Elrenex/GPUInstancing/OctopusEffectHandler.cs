@@ -1,0 +1,17 @@
+namespace Elrenex.GPUInstancing
+{
+    public sealed class OctopusEffectHandler : MaterialEffectHandlerBase
+    {
+        /// <summary>
+        /// Two mode properties, with colour and intensity paired as default and mode-one; only mode
+        /// one has a speed.
+        /// </summary>
+        public OctopusEffectHandler() : base(
+            modes: new[] {"_Mode", "_ModeBlend"}, 
+            colors: new[] { "_DEFAULT_Color", "_MODE_1_Color" }, 
+            intensities: new[] { "_DEFAULT_Intensity", "_MODE_1_Intensity" }, 
+            scrollSpeeds: new[] { "_MODE_1_Speed" })
+        {
+        }
+    }
+}

@@ -1,0 +1,70 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Elrenex.GPUInstancing.Scripts
+{
+    /// <summary>
+    /// Draws every instance group each frame with Graphics.DrawMeshInstanced; placement data is
+    /// converted to matrices once in Start and reused unchanged.
+    /// </summary>
+    public class GPUInstancingExample : MonoBehaviour
+    {
+        public InstancingData instancingData;
+
+        private List<Matrix4x4[]> allBatches = new();
+        private List<Mesh> meshes = new();
+        private List<Material> materials = new();
+        private List<int> subMeshIndices = new();
+
+        /// <summary>
+        /// One matrix array per group; the four lists stay index-aligned, so entry i of each
+        /// belongs to the same group.
+        /// </summary>
+        void Start()
+        {
+            // Chuyển dữ liệu instancing thành Matrix4x4[][]
+            foreach (var group in instancingData.instanceGroups)
+            {
+                int count = group.instances.Count;
+                Matrix4x4[] matrices = new Matrix4x4[count];
+                for (int i = 0; i < count; i++)
+                {
+                    var inst = group.instances[i];
+                    matrices[i] = Matrix4x4.TRS(inst.position, inst.rotation, inst.scale);
+                }
+
+                allBatches.Add(matrices);
+                meshes.Add(group.mesh);
+                materials.Add(group.material);
+                subMeshIndices.Add(group.subMeshIndex);
+            }
+        }
+
+        void Update()
+        {
+            // A null material skips its batch after warning; a material without instancing gets it
+            // switched on and is drawn in the same frame.
+            for (int i = 0; i < allBatches.Count; i++)
+            {
+                if (materials[i] == null || !materials[i].enableInstancing)
+                {
+                    Debug.LogWarning($"❌ Material '{materials[i]?.name}' không bật GPU Instancing. Hãy bật nó trong Inspector.");
+
+                    if (materials[i] == null)
+                    {
+                        continue;
+                    }
+
+                    materials[i].enableInstancing = true;
+                }
+
+                Graphics.DrawMeshInstanced(
+                    mesh: meshes[i],
+                    submeshIndex: subMeshIndices[i],
+                    material: materials[i],
+                    matrices: allBatches[i]
+                );
+            }
+        }
+    }
+}

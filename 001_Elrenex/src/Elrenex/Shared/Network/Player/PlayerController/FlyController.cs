@@ -1,0 +1,19 @@
+using Fusion;
+using Fusion.Addons.FSM;
+using Elrenex.Core.Fusion.Player.PlayerId;
+using Elrenex.Core.Security;
+using UnityEngine;
+
+namespace Elrenex.Shared.Network.Player.PlayerController
+{
+    public class FlyController : PlayerBehaviour
+    {
+        /// <summary>
+        /// Only forwards the call to the base class.
+        /// </summary>
+        public override void SetGravity(Vector3 gravity)
+        {
+            base.SetGravity(gravity);
+        }
+    }
+}

@@ -1,0 +1,65 @@
+using System;
+using Gilzoide.UpdateManager;
+using UnityEngine;
+
+namespace Elrenex.Shared.UpdateManager
+{
+    public class LocalUpdateManager : AManagedBehaviour, IUpdatable
+    {
+        [SerializeField] private float _normalFrameInterval = 3f;
+        [SerializeField] private float _lowFrameInterval = 6f;
+
+        /// <summary>
+        /// Nothing shown here changes this count, so the modulo checks below compare the same value
+        /// every frame.
+        /// </summary>
+        private float _frameCount;
+        
+        public System.Action OnHighUpdate;
+        public System.Action OnNormalUpdate;
+        public System.Action OnLowUpdate;
+
+        public void ManagedUpdate()
+        {
+            this.HandleUpdate();
+        }
+
+        private void HandleUpdate()
+        {
+            // High runs before normal and low in each managed update, so subscribers can count on
+            // that order within a frame.
+            this.HandleHighUpdate();
+            this.HandleNormalUpdate();
+            this.HandleLowUpdate();
+        }
+
+        #region Private Functions
+
+        private void HandleHighUpdate()
+        {
+            OnHighUpdate?.Invoke();
+        }
+
+        private void HandleNormalUpdate()
+        {
+            // When the count is a multiple of the interval the remainder is 0, for example 6 % 3
+            // == 0, and only then does the callback fire.
+            if (this._frameCount % this._normalFrameInterval == 0)
+            {
+                OnNormalUpdate?.Invoke();
+
+            }
+        }
+
+        private void HandleLowUpdate()
+        {
+            if (this._frameCount % this._lowFrameInterval == 0)
+            {
+                OnLowUpdate?.Invoke();
+            }
+        }
+
+        #endregion
+
+    }
+}

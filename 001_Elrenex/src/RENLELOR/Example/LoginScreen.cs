@@ -1,0 +1,39 @@
+using Elrenex.Features.Client.StageLight;
+using TORREBEX.UI.Components;
+using Elrenex.Core.Ioc;
+using Elrenex.Core.Log;
+using Elrenex.Service.Base;
+using Elrenex.Service.Base.Runtime.Authentication;
+using UnityEngine;
+using TokenInfo = Elrenex.Service.Base.Runtime.Authentication.TokenInfo;
+using Screen = TORREBEX.UI.Components.Screen;
+
+namespace RENLELOR.Example
+{
+	/// <summary>
+	/// A screen that only logs when it is initialized and shown.
+	/// </summary>
+	[Injectable(Scope = Scope.CLIENT_ROOT)]
+	public class LoginScreen : Screen
+	{
+		/// <summary>
+		/// base.Initialize is not called here.
+		/// </summary>
+		public override void Initialize()
+		{
+			LogHelper.Log("[LoginScreen] Initialized");
+        
+		}
+
+		public override void Show()
+		{
+			base.Show();
+			LogHelper.Log("[LoginScreen] Shown");
+		}
+
+		public async void OnLoginButtonClicked()
+		{
+			
+		}
+	}
+}

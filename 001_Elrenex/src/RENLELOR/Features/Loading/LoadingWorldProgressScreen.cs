@@ -1,0 +1,16 @@
+using TORREBEX.UI.Components;
+using TORREBEX.UI.Features.Loading;
+
+namespace RENLELOR.Features.Loading
+{
+    public class LoadingWorldProgressScreen : Screen
+    {
+        /// <summary>
+        /// Only passes data on to the base screen.
+        /// </summary>
+        protected override void OnDataReceived(object data)
+        {
+            base.OnDataReceived(data);
+        }
+    }
+}

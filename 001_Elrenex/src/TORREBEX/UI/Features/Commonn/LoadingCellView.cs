@@ -1,0 +1,10 @@
+using EnhancedUI.EnhancedScroller;
+using TMPro;
+
+namespace TORREBEX.UI.Features.Commonn
+{
+    public class LoadingCellView : EnhancedScrollerCellView
+    {
+        
+    }
+}

@@ -1,0 +1,18 @@
+namespace Elrenex.Core.GameState
+{
+    /// <summary>
+    /// Members are listed in stage order, with each failure state next to the step it belongs to.
+    /// </summary>
+    public enum WorldObjectStatus
+    {
+        SETTING_UP,
+        DOWNLOADING,
+        DOWNLOAD_FAILED,
+        DOWNLOADED,
+        SPAWN_FAILED,
+        SPAWNED,
+        PROCESSING,
+        SETUP_DONE,
+        FINISHED
+    }
+}
