@@ -17,7 +17,7 @@ namespace Elrenex.Core.Ioc
             Instance = this;
         }
 
-        protected override void Configure(VContainer.IContainerBuilder builder)
+        protected override void Configure(global::VContainer.IContainerBuilder builder)
         {
             builder.Register<RoomLayoutData>(Lifetime.Singleton);
         }
