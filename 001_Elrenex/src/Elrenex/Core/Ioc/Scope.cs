@@ -14,7 +14,7 @@ namespace Elrenex.Core.Ioc
             Instance = this;
         }
 
-        protected override void Configure(VContainer.IContainerBuilder builder)
+        protected override void Configure(global::VContainer.IContainerBuilder builder)
         {
         }
     }
@@ -29,7 +29,7 @@ namespace Elrenex.Core.Ioc
             Instance = this;
         }
 
-        protected override void Configure(VContainer.IContainerBuilder builder)
+        protected override void Configure(global::VContainer.IContainerBuilder builder)
         {
         }
     }
