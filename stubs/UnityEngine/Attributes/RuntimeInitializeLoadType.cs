@@ -1,0 +1,5 @@
+// Stand-in for UnityEngine.RuntimeInitializeLoadType.
+namespace UnityEngine
+{
+    public enum RuntimeInitializeLoadType { AfterSceneLoad = 0, BeforeSceneLoad = 1, AfterAssembliesLoaded = 2, BeforeSplashScreen = 3, SubsystemRegistration = 4 }
+}

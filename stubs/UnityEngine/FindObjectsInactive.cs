@@ -1,0 +1,5 @@
+// Stand-in for UnityEngine.FindObjectsInactive.
+namespace UnityEngine
+{
+    public enum FindObjectsInactive { Exclude, Include }
+}

@@ -1,0 +1,5 @@
+// Stand-in for UnityEngine.FindObjectsSortMode.
+namespace UnityEngine
+{
+    public enum FindObjectsSortMode { None, InstanceID }
+}

@@ -1,0 +1,5 @@
+// Stand-in for UnityEngine.SceneManagement.LoadSceneMode.
+namespace UnityEngine.SceneManagement
+{
+    public enum LoadSceneMode { Single = 0, Additive = 1 }
+}

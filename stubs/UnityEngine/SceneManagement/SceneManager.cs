@@ -1,0 +1,151 @@
+// Stand-in for UnityEngine.SceneManagement.SceneManager: loads and unloads scenes by name or index. Scenes are not
+// written here, so a loaded scene is an empty one; loading finishes in the next frame, as in Unity.
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine.Events;
+
+namespace UnityEngine.SceneManagement
+{
+    public static class SceneManager
+    {
+        static readonly List<SceneInfo> s_Scenes = new List<SceneInfo>();
+        static int s_NextHandle = 1, s_Active;
+        static SceneInfo s_DontDestroy;
+
+        /// <summary>Name of the scene the program starts in (env ELRENEX_SCENE, else "Main").</summary>
+        static string FirstSceneName => System.Environment.GetEnvironmentVariable("ELRENEX_SCENE") is string s && s.Length > 0 ? s : "Main";
+
+        public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
+        public static event UnityAction<Scene> sceneUnloaded;
+        public static event UnityAction<Scene, Scene> activeSceneChanged;
+
+        internal static SceneInfo Find(int handle) => handle == s_DontDestroy?.handle ? s_DontDestroy : s_Scenes.FirstOrDefault(s => s.handle == handle);
+
+        internal static void EnsureFirstScene()
+        {
+            if (s_Scenes.Count > 0) return;
+            var first = New(FirstSceneName, 0);
+            first.loaded = true;
+            s_Active = first.handle;
+        }
+
+        internal static void Reset()
+        {
+            s_Scenes.Clear();
+            s_DontDestroy = null;
+            s_Active = 0;
+        }
+
+        static SceneInfo New(string name, int buildIndex)
+        {
+            var info = new SceneInfo { handle = s_NextHandle++, name = name, buildIndex = buildIndex, path = $"Assets/Scenes/{name}.unity" };
+            s_Scenes.Add(info);
+            return info;
+        }
+
+        internal static Scene DontDestroyOnLoadScene
+        {
+            get
+            {
+                s_DontDestroy ??= new SceneInfo { handle = s_NextHandle++, name = "DontDestroyOnLoad", buildIndex = -1, path = "", loaded = true };
+                return new Scene(s_DontDestroy.handle);
+            }
+        }
+
+        public static int sceneCount => s_Scenes.Count(s => s.loaded);
+        public static int loadedSceneCount => sceneCount;
+        public static int sceneCountInBuildSettings => s_Scenes.Count == 0 ? 1 : s_Scenes.Max(s => s.buildIndex) + 1;
+
+        public static Scene GetActiveScene() { EnsureFirstScene(); return new Scene(s_Active); }
+        public static bool SetActiveScene(Scene scene)
+        {
+            if (!scene.isLoaded) return false;
+            var old = GetActiveScene();
+            s_Active = scene.handle;
+            if (old != scene) activeSceneChanged?.Invoke(old, scene);
+            return true;
+        }
+        public static Scene GetSceneAt(int index) => new Scene(s_Scenes.Where(s => s.loaded).ElementAt(index).handle);
+        public static Scene GetSceneByName(string name) => new Scene(s_Scenes.FirstOrDefault(s => s.loaded && (s.name == name || s.path == name))?.handle ?? 0);
+        public static Scene GetSceneByPath(string scenePath) => GetSceneByName(scenePath);
+        public static Scene GetSceneByBuildIndex(int buildIndex) => new Scene(s_Scenes.FirstOrDefault(s => s.loaded && s.buildIndex == buildIndex)?.handle ?? 0);
+        public static Scene CreateScene(string sceneName)
+        {
+            var info = New(sceneName, -1);
+            info.loaded = true;
+            return new Scene(info.handle);
+        }
+        public static Scene CreateScene(string sceneName, CreateSceneParameters parameters) => CreateScene(sceneName);
+
+        public static void MoveGameObjectToScene(GameObject go, Scene scene)
+        {
+            if (go.transform.parent != null) { Debug.LogError("Gameobject is not a root in a scene"); return; }
+            go.MoveToScene(scene);
+        }
+
+        public static void LoadScene(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
+        public static void LoadScene(string sceneName, LoadSceneMode mode) => LoadSceneAsync(sceneName, mode);
+        public static Scene LoadScene(string sceneName, LoadSceneParameters parameters) => Load(sceneName, -1, parameters.loadSceneMode).Item2;
+        public static void LoadScene(int sceneBuildIndex) => LoadSceneAsync(sceneBuildIndex, LoadSceneMode.Single);
+        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode) => LoadSceneAsync(sceneBuildIndex, mode);
+        public static Scene LoadScene(int sceneBuildIndex, LoadSceneParameters parameters) => Load(null, sceneBuildIndex, parameters.loadSceneMode).Item2;
+        public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
+        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) => Load(sceneName, -1, mode).Item1;
+        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneParameters parameters) => Load(sceneName, -1, parameters.loadSceneMode).Item1;
+        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) => LoadSceneAsync(sceneBuildIndex, LoadSceneMode.Single);
+        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode) => Load(null, sceneBuildIndex, mode).Item1;
+        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneParameters parameters) => Load(null, sceneBuildIndex, parameters.loadSceneMode).Item1;
+
+        static (AsyncOperation, Scene) Load(string name, int index, LoadSceneMode mode)
+        {
+            EnsureFirstScene();
+            if (name == null) name = s_Scenes.FirstOrDefault(s => s.buildIndex == index)?.name ?? $"Scene{index}";
+            else index = s_Scenes.FirstOrDefault(s => s.name == name)?.buildIndex ?? (s_Scenes.Count(s => s.buildIndex >= 0) == 0 ? 0 : s_Scenes.Max(s => s.buildIndex) + 1);
+            var info = New(name, index);
+            AsyncOperation op = null;
+            op = new AsyncOperation(() =>
+            {
+                if (!op.allowSceneActivation) { op.progress = 0.9f; return false; }
+                Finish(info, mode);
+                return true;
+            });
+            return (op, new Scene(info.handle));
+        }
+
+        static void Finish(SceneInfo info, LoadSceneMode mode)
+        {
+            if (mode == LoadSceneMode.Single)
+                foreach (var s in s_Scenes.Where(s => s.loaded && s != info).ToList()) Unload(s);
+            info.loaded = true;
+            Time.s_LevelLoadTime = Time.s_Time;
+            if (mode == LoadSceneMode.Single) SetActiveScene(new Scene(info.handle));
+            sceneLoaded?.Invoke(new Scene(info.handle), mode);
+        }
+
+        static void Unload(SceneInfo info)
+        {
+            foreach (var go in new Scene(info.handle).GetRootGameObjects()) Lifecycle.DestroyNow(go);
+            info.loaded = false;
+            s_Scenes.Remove(info);
+            sceneUnloaded?.Invoke(new Scene(info.handle));
+        }
+
+        public static AsyncOperation UnloadSceneAsync(Scene scene) => UnloadSceneAsync(scene, UnloadSceneOptions.None);
+        public static AsyncOperation UnloadSceneAsync(Scene scene, UnloadSceneOptions options)
+        {
+            var info = scene.Info;
+            if (info == null || !info.loaded) return null;
+            return new AsyncOperation(() =>
+            {
+                bool wasActive = info.handle == s_Active;
+                Unload(info);
+                if (wasActive && s_Scenes.Any(s => s.loaded)) SetActiveScene(new Scene(s_Scenes.First(s => s.loaded).handle));
+                return true;
+            });
+        }
+        public static AsyncOperation UnloadSceneAsync(string sceneName) => UnloadSceneAsync(GetSceneByName(sceneName));
+        public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex) => UnloadSceneAsync(GetSceneByBuildIndex(sceneBuildIndex));
+        public static bool UnloadScene(Scene scene) { var info = scene.Info; if (info == null || !info.loaded) return false; Unload(info); return true; }
+        public static bool UnloadScene(string sceneName) => UnloadScene(GetSceneByName(sceneName));
+    }
+}

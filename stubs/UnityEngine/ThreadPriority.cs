@@ -1,0 +1,5 @@
+// Stand-in for UnityEngine.ThreadPriority.
+namespace UnityEngine
+{
+    public enum ThreadPriority { Low = 0, BelowNormal = 1, Normal = 2, High = 4 }
+}

@@ -1,0 +1,5 @@
+// Stand-in for UnityEngine.UserAuthorization.
+namespace UnityEngine
+{
+    public enum UserAuthorization { WebCam = 1, Microphone = 2 }
+}
