@@ -219,6 +219,15 @@ namespace UnityEngine
             s_LastTick = -1;
         }
 
+        /// <summary>For the host: activates objects built inactive as one scene load, so Awake and OnEnable follow
+        /// [DefaultExecutionOrder] across all of them.</summary>
+        public static void ActivateTogether(IEnumerable<GameObject> objects)
+        {
+            Boot();
+            using (Lifecycle.Batch())
+                foreach (var go in objects) go.SetActive(true);
+        }
+
         internal static void QueueDestroy(Object obj, float t)
         {
             s_DestroyQueue.Add((obj, Time.s_Time + Math.Max(0f, t)));

@@ -1,0 +1,24 @@
+using UnityEngine;
+
+namespace Elrenex.Host
+{
+    /// <summary>
+    /// The client's boot scene: the root scope with the network settings, the client root scope with the scene
+    /// components it registers, the intro and login scopes, the intro screen and the UI controller.
+    /// </summary>
+    public static class ClientScene
+    {
+        public static SceneBuilder Build(HostSettings settings)
+        {
+            var scene = new SceneBuilder();
+            var root = scene.Add("Elrenex.Core.Ioc.RootLifeTimeScope");
+            if (root != null) NetworkConfig.Apply(root, settings, isServer: false);
+            scene.Add("Elrenex.Shared.VContainer.ClientRootLifetimeScope");
+            scene.Add("Elrenex.Core.Ioc.IntroLifetimeScope");
+            scene.Add("Elrenex.Core.Ioc.LoginLifetimeScope");
+            scene.Add("TORREBEX.UI.Features.UIController");
+            scene.Add("Elrenex.Features.Client.Intro.IntroScreenManager");
+            return scene;
+        }
+    }
+}

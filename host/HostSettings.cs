@@ -1,0 +1,20 @@
+using System;
+
+namespace Elrenex.Host
+{
+    /// <summary>
+    /// Where the scene's network settings point: the backend on this machine, from --backend or ELRENEX_BACKEND.
+    /// </summary>
+    public sealed class HostSettings
+    {
+        public string Backend = "http://127.0.0.1:5080";
+
+        public static HostSettings From(string[] args)
+        {
+            var s = new HostSettings();
+            var url = Program.Option(args, "--backend") ?? Environment.GetEnvironmentVariable("ELRENEX_BACKEND");
+            if (!string.IsNullOrEmpty(url)) s.Backend = url.TrimEnd('/');
+            return s;
+        }
+    }
+}
