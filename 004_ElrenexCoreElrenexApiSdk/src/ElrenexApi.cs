@@ -19,7 +19,6 @@ using Elrenex.Api.Auth.Types;
 using Elrenex.Shared.Utils;
 using UnityEngine;
 using UnityEngine.Networking;
-using Elrenex.Core.Common.Utils;
 using Elrenex.Api.Creator;
 using System.Collections.Generic;
 namespace Elrenex.Core.ElrenexApiSdk
@@ -71,6 +70,9 @@ namespace Elrenex.Core.ElrenexApiSdk
                 case TokenStorageMode.SessionStorage:
                     TokenStorage = new TokenSessionStorage();
                     break;
+                case TokenStorageMode.PlayerPrefs:
+                    TokenStorage = new TokenPlayerPrefsStorage();
+                    break;
                 default:
                     throw new Exception("Invalid Token Storage");
             }
@@ -116,7 +118,8 @@ namespace Elrenex.Core.ElrenexApiSdk
             Audio = new AudioApiClient(new Uri(EnvExt.ResolveServiceApiEndpoint(config.Env, "resource-management")), interceptors);
             Creator = new CreatorApiClient(new Uri(EnvExt.ResolveApiEndpoint(config.Env, "tenant")), interceptors);
             Streaming = new StreamingApiClient(new Uri(EnvExt.ResolveApiEndpoint(config.Env, "streaming")), interceptors);
-            MasterServerRegion = new MasterServerRegionApiClient(new Uri("http://172.18.15.58:3001/graphql"), interceptors);
+            MasterServerRegion = new MasterServerRegionApiClient(new Uri(EnvExt.ResolveMasterServerGraphQLEndpoint(config.Env)), interceptors);
+            MasterServerJoinWorld = new MasterServerJoinWorldApiClient(new Uri(EnvExt.ResolveMasterServerGraphQLEndpoint(config.Env)), interceptors);
             MasterServerServiceClient = new MasterServerServiceClient(new Uri(EnvExt.ResolveMasterServerServiceApiEndpoint(config.Env)), interceptors);
             AvatarServiceClient = new AvatarServiceClient(new Uri(EnvExt.ResolveServiceApiEndpoint(config.Env, "bff-avatar")), interceptors);
             EventServiceClient = new EventServiceClient(new Uri(EnvExt.ResolveServiceApiEndpoint(config.Env, "bff-world-events")), interceptors);
@@ -163,6 +166,9 @@ namespace Elrenex.Core.ElrenexApiSdk
                 case TokenStorageMode.SessionStorage:
                     TokenStorage = new TokenSessionStorage();
                     break;
+                case TokenStorageMode.PlayerPrefs:
+                    TokenStorage = new TokenPlayerPrefsStorage();
+                    break;
                 default:
                     throw new Exception("Invalid Token Storage");
             }
@@ -210,7 +216,8 @@ namespace Elrenex.Core.ElrenexApiSdk
             Audio = new AudioApiClient(new Uri(EnvExt.ResolveServiceApiEndpoint(config.Env, "resource-management")), interceptors);
             Creator = new CreatorApiClient(new Uri(EnvExt.ResolveApiEndpoint(config.Env, "tenant")), interceptors);
             Streaming = new StreamingApiClient(new Uri(EnvExt.ResolveApiEndpoint(config.Env, "streaming")), interceptors);
-            MasterServerRegion = new MasterServerRegionApiClient(new Uri("http://172.18.15.58:3001/graphql"), interceptors);
+            MasterServerRegion = new MasterServerRegionApiClient(new Uri(EnvExt.ResolveMasterServerGraphQLEndpoint(config.Env)), interceptors);
+            MasterServerJoinWorld = new MasterServerJoinWorldApiClient(new Uri(EnvExt.ResolveMasterServerGraphQLEndpoint(config.Env)), interceptors);
             MasterServerServiceClient = new MasterServerServiceClient(new Uri(EnvExt.ResolveMasterServerServiceApiEndpoint(config.Env)), interceptors);
             AvatarServiceClient = new AvatarServiceClient(new Uri(EnvExt.ResolveServiceApiEndpoint(config.Env, "bff-avatar")), interceptors);
             EventServiceClient = new EventServiceClient(new Uri(EnvExt.ResolveServiceApiEndpoint(config.Env, "bff-world-events")), interceptors);
@@ -407,6 +414,7 @@ namespace Elrenex.Core.ElrenexApiSdk
                         {
                             Elrenex._App.Core.ElrenexServiceSdk.ServiceInfrastructure.Caching.CacheSessionBroadcaster.NotifySessionChanged(userId);
                         }
+                        HandleLoginResponse?.Invoke(new UserCredential { userId = userId, credential = new Credential { accessToken = idToken, idToken = idToken } });
                     }
                 }
                 catch (Exception ex)

@@ -23,6 +23,11 @@ namespace Elrenex.Core.ElrenexApiSdk
         /// <summary>
         /// (DEMO ONLY) Tokens are stored in a way that simulates the StageLight architecture.
         /// </summary>
-        DemoSimulatorStagelight
+        DemoSimulatorStagelight,
+
+        /// <summary>
+        /// Tokens are stored in PlayerPrefs. They persist across application restarts.
+        /// </summary>
+        PlayerPrefs
     }
 }

@@ -1,8 +1,6 @@
 using Elrenex._App.Core.ElrenexServiceSdk.ServiceInfrastructure.Caching;
-using Elrenex._App.Core.ElrenexServiceSdk.ServiceInfrastructure.Utils;
 using Elrenex._App.Shared.Datas.ProfileAPI;
 using Elrenex.Core.ElrenexApiSdk;
-using Elrenex.Core.ElrenexApiSdk.Core;
 using Elrenex.Shared.Datas;
 using Newtonsoft.Json;
 using UnityEngine;
@@ -49,10 +47,10 @@ namespace Elrenex.Service.Profile
                 UnityEngine.Application.persistentDataPath);
             _cacheManager = new DoubleLayerSwrCache(
                 l1Capacity: 150,
-                l1EntryTTL: TimeSpan.FromMinutes(5),
-                persistentCache: _l2Cache,
-                defaultAllowStaleServe: false,
-                sessionCancelTokenProvider: () => CacheSessionCancellationToken);
+                defaultFreshFor: TimeSpan.FromMinutes(5),
+                l2: _l2Cache,
+                exposeL1CountForTests: false,
+                getSessionToken: () => CacheSessionCancellationToken);
             // On quit, the disk layer is shut down; Dispose unhooks this handler and shuts it down
             // itself.
             UnityEngine.Application.quitting += OnAppQuitting;

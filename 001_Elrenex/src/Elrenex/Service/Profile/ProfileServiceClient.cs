@@ -148,8 +148,8 @@ namespace Elrenex.Service.Profile
             _l2Cache = new PersistentL2Cache("profile", Application.persistentDataPath);
             // Holds at most 100 entries with a 5-minute default TTL; the L2 layer keeps entries on
             // disk under the app's persistent data path.
-            _cacheManager = new DoubleLayerSwrCache(maxEntries: 100, ttl: TimeSpan.FromMinutes(5),
-                l2Store: _l2Cache, l2Drop: false, getCacheSessionToken: () => CacheSessionCancellationToken);
+            _cacheManager = new DoubleLayerSwrCache(l1Capacity: 100, defaultFreshFor: TimeSpan.FromMinutes(5),
+                l2: _l2Cache, exposeL1CountForTests: false, getSessionToken: () => CacheSessionCancellationToken);
             // Flushes the disk cache when the app quits, since Dispose may never run at that
             // point.
             Application.quitting += OnAppQuitting;

@@ -208,7 +208,7 @@ namespace TORREBEX.UI.Features.MainMenu.Datas
                         limit: 6,
                         cancellationToken: ct,
                         forceRefresh: forceRefresh,
-                        onCategoryRevalidated: (reval) =>
+                        onRevalidated: (reval) =>
                         {
                             if (onCategoryRevalidated != null && reval?.Data?.Data != null)
                             {
@@ -500,7 +500,7 @@ namespace TORREBEX.UI.Features.MainMenu.Datas
                     limit, 
                     offset, 
                     cancellationToken: cancellationToken,
-                    onCategoryRevalidated: (reval) => 
+                    onRevalidated: (reval) => 
                     {
                         if (onCategoryRevalidated != null && reval?.Data?.Items != null)
                         {
@@ -528,7 +528,7 @@ namespace TORREBEX.UI.Features.MainMenu.Datas
                     limit, 
                     offset, 
                     cancellationToken: cancellationToken,
-                    onCategoryRevalidated: (reval) => 
+                    onRevalidated: (reval) => 
                     {
                         if (onCategoryRevalidated != null && reval?.Data?.Items != null)
                         {
@@ -556,7 +556,7 @@ namespace TORREBEX.UI.Features.MainMenu.Datas
                     limit, 
                     offset, 
                     cancellationToken: cancellationToken,
-                    onCategoryRevalidated: (reval) => 
+                    onRevalidated: (reval) => 
                     {
                         if (onCategoryRevalidated != null && reval?.Data?.Items != null)
                         {
@@ -600,7 +600,7 @@ namespace TORREBEX.UI.Features.MainMenu.Datas
                     limit, 
                     offset, 
                     cancellationToken: cancellationToken,
-                    onCategoryRevalidated: (reval) => 
+                    onRevalidated: (reval) => 
                     {
                         if (onCategoryRevalidated != null && reval?.Data?.Items != null)
                         {
@@ -622,7 +622,7 @@ namespace TORREBEX.UI.Features.MainMenu.Datas
                     limit, 
                     offset, 
                     cancellationToken: cancellationToken,
-                    onCategoryRevalidated: (reval) => 
+                    onRevalidated: (reval) => 
                     {
                         if (onCategoryRevalidated != null && reval?.Data?.Items != null)
                         {
@@ -644,7 +644,7 @@ namespace TORREBEX.UI.Features.MainMenu.Datas
                     limit, 
                     offset, 
                     cancellationToken: cancellationToken,
-                    onCategoryRevalidated: (reval) => 
+                    onRevalidated: (reval) => 
                     {
                         if (onCategoryRevalidated != null && reval?.Data?.Items != null)
                         {
@@ -666,7 +666,7 @@ namespace TORREBEX.UI.Features.MainMenu.Datas
                     limit, 
                     offset, 
                     cancellationToken: cancellationToken,
-                    onCategoryRevalidated: (reval) => 
+                    onRevalidated: (reval) => 
                     {
                         if (onCategoryRevalidated != null && reval?.Data?.Items != null)
                         {
@@ -730,7 +730,7 @@ namespace TORREBEX.UI.Features.MainMenu.Datas
                             6, 
                             0, 
                             cancellationToken: cancellationToken,
-                            onCategoryRevalidated: (reval) => 
+                            onRevalidated: (reval) => 
                             {
                                 if (onCategoryRevalidated != null && reval?.Data?.Items != null)
                                 {
@@ -745,7 +745,7 @@ namespace TORREBEX.UI.Features.MainMenu.Datas
                             6, 
                             0, 
                             cancellationToken: cancellationToken,
-                            onCategoryRevalidated: (reval) => 
+                            onRevalidated: (reval) => 
                             {
                                 if (onCategoryRevalidated != null && reval?.Data?.Items != null)
                                 {
@@ -760,7 +760,7 @@ namespace TORREBEX.UI.Features.MainMenu.Datas
                             6, 
                             0, 
                             cancellationToken: cancellationToken,
-                            onCategoryRevalidated: (reval) => 
+                            onRevalidated: (reval) => 
                             {
                                 if (onCategoryRevalidated != null && reval?.Data?.Items != null)
                                 {
@@ -775,7 +775,7 @@ namespace TORREBEX.UI.Features.MainMenu.Datas
                             6, 
                             0, 
                             cancellationToken: cancellationToken,
-                            onCategoryRevalidated: (reval) => 
+                            onRevalidated: (reval) => 
                             {
                                 if (onCategoryRevalidated != null && reval?.Data?.Items != null)
                                 {
@@ -815,7 +815,7 @@ namespace TORREBEX.UI.Features.MainMenu.Datas
                             6, 
                             0, 
                             cancellationToken: cancellationToken,
-                            onCategoryRevalidated: (reval) => 
+                            onRevalidated: (reval) => 
                             {
                                 if (onCategoryRevalidated != null && reval?.Data?.Items != null)
                                 {
@@ -831,7 +831,7 @@ namespace TORREBEX.UI.Features.MainMenu.Datas
                             6, 
                             0, 
                             cancellationToken: cancellationToken,
-                            onCategoryRevalidated: (reval) => 
+                            onRevalidated: (reval) => 
                             {
                                 if (onCategoryRevalidated != null && reval?.Data?.Items != null)
                                 {
@@ -847,7 +847,7 @@ namespace TORREBEX.UI.Features.MainMenu.Datas
                             6, 
                             0, 
                             cancellationToken: cancellationToken,
-                            onCategoryRevalidated: (reval) => 
+                            onRevalidated: (reval) => 
                             {
                                 if (onCategoryRevalidated != null && reval?.Data?.Items != null)
                                 {
