@@ -749,6 +749,9 @@ namespace Elrenex.Core.GameState
                     if (long.TryParse(contentLength, out var headerSize))
                     {
                         job.TotalBytes = headerSize;
+                        // A file job downloads the whole file, so all of it is still to come; the
+                        // speed estimate is taken from these bytes.
+                        job.RemainingDownloadBytes = headerSize;
                     }
                 }
             }

@@ -11,7 +11,6 @@ using System.Security.Authentication;
 using System.Threading;
 using System.Threading.Tasks;
 using UnityEngine;
-using static UnityEngine.GraphicsBuffer;
 
 
 namespace Elrenex.Core.Download
@@ -131,6 +130,8 @@ namespace Elrenex.Core.Download
                 // which is 334 bytes.
                 long chunkSize = metadata.TotalSize / metadata.SegmentCount.Value;
                 _jobManager = new JobManager.JobManager(metadata.SegmentCount.Value);
+                // Subscribe JobManager progress to DownloadProgressChanged
+                _jobManager.Progress += DownloadProgressChanged;
 
                 for (int i = 0; i < metadata.SegmentCount; i++)
                 {
@@ -166,9 +167,6 @@ namespace Elrenex.Core.Download
                         SegmentDownloadProgressChanged?.Invoke(segmentIndex, percentage);
                     };
 
-                    // Subscribe JobManager progress to DownloadProgressChanged
-                    _jobManager.Progress += DownloadProgressChanged;
-
                     _jobManager.EnqueueJob(jobTask);
                 }
 
@@ -187,10 +185,12 @@ namespace Elrenex.Core.Download
             catch (OperationCanceledException)
             {
                 Error("Download was canceled.");
+                throw;
             }
             catch (Exception ex)
             {
                 Error($"An error occurred during download: {ex.Message}");
+                throw;
             }
         }
 
@@ -204,8 +204,8 @@ namespace Elrenex.Core.Download
                 requestMessage.Headers.Range = new RangeHeaderValue(start, end);
                 options.RequestConfiguration?.Invoke(requestMessage);
 
-                // The request already carries the Range header and the caller's configuration, and
-                // the same message object is sent again on each retry.
+                // The request already carries the Range header and the caller's configuration; each
+                // retry sends a copy of it.
                 using var response = await SendWithRetriesAsync(requestMessage, options.MaxTryAgainOnFailover);
 
                 // Each segment opens its own stream with FileShare.ReadWrite so parallel segments
@@ -344,7 +344,11 @@ namespace Elrenex.Core.Download
             {
                 try
                 {
-                    var response = await _client.SendAsync(request, completionOption);
+                    // HttpClient refuses to send one message twice, so every attempt sends a copy.
+                    using var attemptRequest = new HttpRequestMessage(request.Method, request.RequestUri);
+                    foreach (var header in request.Headers)
+                        attemptRequest.Headers.TryAddWithoutValidation(header.Key, header.Value);
+                    var response = await _client.SendAsync(attemptRequest, completionOption);
                     response.EnsureSuccessStatusCode();
                     return response;
                 }
@@ -412,7 +416,11 @@ namespace Elrenex.Core.Download
         public async Task<object> DownloadAsync(FileDownloadRequest request, IProgress<float> progress = null, CancellationToken cancellationToken = default)
         {
             Operation operation = MakeDownload(request.Url, request.SaveLocation);
-            await operation.StartAsync();
+            if (progress != null)
+                operation.DownloadProgressChanged += progress.Report;
+            await operation.StartAsync(cancellationToken);
+            // StartAsync only logs a failure or cancellation; awaiting the finished task rethrows it.
+            await operation.Task;
             return request.SaveLocation;
         }
         #endregion

@@ -83,7 +83,7 @@ namespace Elrenex.Core.Ioc
 
             // The job manager is created with a capacity of 10, and the download manager shares
             // this singleton.
-            builder.Register<IJobManager>(container => { return new JobManager(10); }, Lifetime.Singleton);
+            builder.Register<IJobManager>(container => { return new JobManager.JobManager(10); }, Lifetime.Singleton);
 
             builder.Register<MultiProjectAddressableLoader>(container => new MultiProjectAddressableLoader(),
                 Lifetime.Singleton);

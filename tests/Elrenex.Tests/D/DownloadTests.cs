@@ -1,0 +1,112 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Elrenex.Core.Download;
+using Elrenex.Core.Download.Caching;
+using Elrenex.Core.Download.Request;
+using Elrenex.Core.Download.RequestHandler;
+using Elrenex.Core.JobManager;
+using Xunit;
+
+namespace Elrenex.Tests.D
+{
+    [Collection("D")]
+    public sealed class DownloadTests : IDisposable
+    {
+        private readonly string _folder = Directory.CreateTempSubdirectory("elrenex-d-").FullName;
+
+        private static byte[] Content(int length) => Enumerable.Range(0, length).Select(i => (byte)(i * 7 + i / 256)).ToArray();
+
+        // J30: a segment that fails leaves the finished ones in .dlmeta; the next run fetches only the rest.
+        [Fact]
+        public async Task InterruptedSegmentedDownloadResumesFromDlmeta()
+        {
+            using var server = new LocalFileServer();
+            var content = Content(40_000);
+            var url = server.Add("big.bin", content);
+            var target = Path.Combine(_folder, "big.bin");
+            server.FailRange = start => start == 20_000;
+
+            var first = new HttpFileDownloadClient().MakeDownload(url, target, new Options { SegmentCount = 4, MaxTryAgainOnFailover = 1 });
+            await first.StartAsync();
+            Assert.True(first.Task.IsFaulted);
+            Assert.True(File.Exists(target + ".dlmeta"));
+
+            server.FailRange = _ => false;
+            server.Requests.Clear();
+            var progress = new ConcurrentBag<float>();
+            var second = new HttpFileDownloadClient().MakeDownload(url, target, new Options { SegmentCount = 4, MaxTryAgainOnFailover = 1 });
+            second.DownloadProgressChanged += progress.Add;
+            await second.StartAsync();
+
+            Assert.True(second.Task.IsCompletedSuccessfully);
+            Assert.Equal(new[] { "GET big.bin bytes=0-0", "GET big.bin bytes=20000-29999" }, server.Requests.OrderBy(r => r).ToArray());
+            Assert.Equal(content, File.ReadAllBytes(target));
+            Assert.False(File.Exists(target + ".dlmeta"));
+            Assert.NotEmpty(progress);
+        }
+
+        // J31: the queue runs file jobs through the registered handler factory, keeps duplicates out,
+        // and reports progress, completion and failure by job id.
+        [Fact]
+        public async Task DownloadManagerRunsQueuedJobsAndReportsEachOutcome()
+        {
+            using var server = new LocalFileServer();
+            var content = Content(5_000);
+            var url = server.Add("a.bin", content);
+            var manager = new DownloadManager(new JobManager(10));
+            manager.RegisterRequestHandlerFactory(() => new FileDownloadHandler(new HttpFileDownloadClient()));
+            var completed = new ConcurrentDictionary<int, bool>();
+            var failed = new ConcurrentBag<int>();
+            var progressed = new ConcurrentBag<int>();
+            manager.DownloadCompleted += (id, ok, _) => completed[id] = ok;
+            manager.DownloadFailed += (id, _, _) => failed.Add(id);
+            manager.DownloadProgressChanged += (id, _) => progressed.Add(id);
+
+            var good = manager.Enqueue(new FileDownloadRequest(url, Path.Combine(_folder, "a.bin")));
+            Assert.Equal(good, manager.Enqueue(new FileDownloadRequest(url, Path.Combine(_folder, "a.bin")), DuplicationEnqueuePolicy.RequestedFirst));
+            Assert.Throws<InvalidOperationException>(() => manager.Enqueue(new FileDownloadRequest(url, Path.Combine(_folder, "a.bin"))));
+            var missing = manager.Enqueue(new FileDownloadRequest(server.BaseUrl + "missing.bin", Path.Combine(_folder, "missing.bin")));
+
+            await manager.WaitAsync(good);
+            await Assert.ThrowsAnyAsync<Exception>(() => manager.WaitAsync(missing));
+            await manager.WaitForAllDownloadsToComplete();
+            await Task.Delay(100);
+
+            Assert.Equal(content, File.ReadAllBytes(Path.Combine(_folder, "a.bin")));
+            Assert.True(completed[good]);
+            Assert.False(completed[missing]);
+            Assert.Equal(new[] { missing }, failed.ToArray());
+            Assert.Contains(good, progressed);
+            Assert.False(manager.IsHandlerFactoryRegistered<AddressableDownloadRequest>());
+        }
+
+        // J36: a cached file is found under the URL's hash until it is older than the expiry.
+        [Fact]
+        public async Task CachedFileIsReusedUntilItExpires()
+        {
+            var url = "http://127.0.0.1/cover.png";
+            var source = Path.Combine(_folder, "cover.png");
+            File.WriteAllBytes(source, Content(100));
+            var cache = new CacheManager(Path.Combine(_folder, "cache"), TimeSpan.FromHours(1));
+            var key = cache.GenerateCacheKey(url);
+
+            Assert.Equal(Utils.GenerateSHA256Hash(url), key);
+            Assert.Null(await cache.GetCachedFilePathAsync(key));
+            await cache.SaveToCacheAsync(key, source);
+            var cached = await cache.GetCachedFilePathAsync(key);
+            Assert.Equal(File.ReadAllBytes(source), File.ReadAllBytes(cached));
+
+            File.SetLastWriteTimeUtc(cached, DateTime.UtcNow.AddHours(-2));
+            Assert.Null(await cache.GetCachedFilePathAsync(key));
+            Assert.False(File.Exists(cached));
+        }
+
+        public void Dispose()
+        {
+            try { Directory.Delete(_folder, true); } catch (IOException) { }
+        }
+    }
+}
