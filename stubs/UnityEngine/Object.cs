@@ -115,5 +115,8 @@ namespace UnityEngine
 
         static T[] Sorted<T>(T[] items, FindObjectsSortMode mode) where T : Object
             => mode == FindObjectsSortMode.InstanceID ? items.OrderBy(o => o.m_InstanceID).ToArray() : items;
+
+        public static AsyncInstantiateOperation<T> InstantiateAsync<T>(T original) where T : Object
+            => new AsyncInstantiateOperation<T>(new[] { Instantiate(original) });
     }
 }
