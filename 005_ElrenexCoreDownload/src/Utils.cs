@@ -13,7 +13,7 @@ namespace Elrenex.Core.Download
     public class Utils
     {
         /// <summary>
-        /// Writes to saveLocation plus the last URL path segment, but returns only saveLocation.
+        /// Writes to saveLocation plus the last URL path segment and returns that file's path.
         /// </summary>
         public static async UniTask<string> DownloadFileAsync(string url, string saveLocation, IProgress<float> progress, CancellationToken cancellationToken)
         {
@@ -21,7 +21,8 @@ namespace Elrenex.Core.Download
             
             // The false argument to DownloadHandlerFile is its append flag, so an existing file is
             // overwritten.
-            webRequest.downloadHandler = new DownloadHandlerFile(Path.Combine(saveLocation, GetFileNameFormUrl(url)),false);
+            var filePath = Path.Combine(saveLocation, GetFileNameFormUrl(url));
+            webRequest.downloadHandler = new DownloadHandlerFile(filePath, false);
             var operation = webRequest.SendWebRequest();
             
             // Polled once per frame; progress is UnityWebRequest progress from 0 to 1.
@@ -40,7 +41,7 @@ namespace Elrenex.Core.Download
 
             if (webRequest.result == UnityWebRequest.Result.Success)
             {
-                return saveLocation;
+                return filePath;
             } else {
                 throw new Exception("File download failed: " + webRequest.error);
             }

@@ -34,7 +34,7 @@ namespace Elrenex.Shared.Media
         [Networked] public NetworkString<_32> Status { get; set; }
 
         ChangeDetector _changes;
-        [Inject] private DownloadManager _downloadManager;
+        [Inject] private IDownloadManager _downloadManager;
          private NetPlayerSoundController _playerSoundController;
 
         public override void Spawned()

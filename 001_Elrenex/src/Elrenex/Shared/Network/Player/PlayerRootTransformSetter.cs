@@ -24,7 +24,7 @@ namespace Elrenex.Shared.Network.Player
         private InGamePresenter _inGamePresenter => InGameLifeTimeScope.Instance.InGamePresenter;
         private const float FallingVelocityThreshold = -300f;
         [SerializeField] private PlayerKCCOffset _playerKccOffset;
-        [Inject] private DownloadManager _downloadManager;
+        [Inject] private IDownloadManager _downloadManager;
 
         /// <summary>
         /// On the state authority the rigidbody is frozen until the input authority reports its
