@@ -14,7 +14,6 @@ using Elrenex.Common.Interface.Networks.Adapter;
 using Elrenex.Core.GameState;
 using Elrenex.Core.Ioc;
 using Elrenex.Core.Log;
-using Elrenex.Core.WorkerQueue;
 using Elrenex.Features.Client.Cores.Common;
 using Elrenex.Features.Client.Cores.Common.Downloads;
 using Elrenex.Features.Client.Handlers.PromoFrame;

@@ -4,7 +4,6 @@ using Lean.Localization;
 using Newtonsoft.Json;
 using Elrenex.Core.Ioc;
 using Elrenex.Core.Log;
-using Elrenex.Core.WorkerQueue;
 using Elrenex.Features.Client.Cores.Common;
 using Elrenex.Features.Client.Cores.Common.Downloads;
 using Elrenex.Features.Client.Managers;

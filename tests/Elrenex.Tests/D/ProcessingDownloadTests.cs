@@ -1,0 +1,141 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Elrenex.Core.Addressable;
+using Elrenex.Core.Download;
+using Elrenex.Core.Download.RequestHandler;
+using Elrenex.Core.ElrenexApiSdk;
+using Elrenex.Core.GameObjectManager;
+using Elrenex.Core.GameState;
+using Elrenex.Core.JobManager;
+using UnityEngine;
+using UnityEngine.ResourceManagement.ResourceProviders;
+using UnityEngine.SceneManagement;
+using VContainer;
+using Xunit;
+
+namespace Elrenex.Tests.D
+{
+    [Collection("D")]
+    public sealed class ProcessingDownloadTests : IDisposable
+    {
+        private readonly string _folder = Directory.CreateTempSubdirectory("elrenex-d-").FullName;
+        private readonly MultiProjectAddressableLoader _loader = new MultiProjectAddressableLoader();
+        private readonly ProcessingManagerForDownload _manager;
+
+        /// <summary>
+        /// The download side wired as RootLifeTimeScope registers it, injected into the component.
+        /// </summary>
+        public ProcessingDownloadTests()
+        {
+            var builder = new ContainerBuilder();
+            builder.Register<IJobManager>(_ => new JobManager(10), Lifetime.Singleton);
+            builder.Register<IDownloadManager>(container =>
+            {
+                var downloadManager = new DownloadManager(container.Resolve<IJobManager>());
+                downloadManager.RegisterRequestHandlerFactory(() => new FileDownloadHandler(new HttpFileDownloadClient()));
+                downloadManager.RegisterRequestHandlerFactory(() => new AddressableDownloadHandler(_loader));
+                return downloadManager;
+            }, Lifetime.Singleton);
+            builder.RegisterInstance(_loader);
+            builder.Register<ElrenexApi>(_ => null, Lifetime.Singleton);
+            builder.Register<GameObjectSpawner>(_ => new GameObjectSpawner(GameObjectSpawner.PoolMode.LOCAL), Lifetime.Singleton);
+            var owner = new GameObject("downloads");
+            owner.SetActive(false);
+            _manager = owner.AddComponent<ProcessingManagerForDownload>();
+            builder.Build().Inject(_manager);
+            owner.SetActive(true);
+
+            var catalog = Directory.CreateDirectory(Path.Combine(_folder, "catalog_world")).FullName;
+            File.WriteAllBytes(Path.Combine(catalog, "Tree.prefab"), new byte[3000]);
+            File.WriteAllBytes(Path.Combine(catalog, "Venue.unity"), new byte[5000]);
+            _loader.RegisterCatalogAlias(catalog, "world");
+        }
+
+        // J33: an addressable is downloaded and spawned, a scene is downloaded and opened, and a
+        // missing key is reported as a failed spawn.
+        [Fact]
+        public async Task AddressablesAreSpawnedAndScenesOpened()
+        {
+            var spawned = new ConcurrentDictionary<int, AddressableSpawnResult>();
+            _manager.OnAddressableSpawned += result => spawned[result.GameObjectID] = result;
+
+            var treeId = await _manager.DownloadAddressable<GameObject>("world", "Tree");
+            var missingId = await _manager.DownloadAddressable<GameObject>("world", "Missing");
+            var opened = new TaskCompletionSource<SceneInstance>();
+            await _manager.DownloadSceneAddressable("world", "Venue", LoadSceneMode.Additive,
+                (scene, _) => opened.SetResult(scene), () => opened.SetException(new Exception("scene failed")));
+
+            var venue = await opened.Task.WaitAsync(TimeSpan.FromSeconds(5));
+            Assert.Equal("Venue", venue.Scene.name);
+            Assert.True(venue.Scene.isLoaded);
+            await WaitUntil(() => spawned.ContainsKey(treeId) && spawned.ContainsKey(missingId));
+            Assert.True(spawned[treeId].IsSuccessMatch(treeId));
+            Assert.StartsWith("Tree", spawned[treeId].GoVisual.name);
+            Assert.False(spawned[missingId].IsSuccess);
+        }
+
+        // J34: the aggregate progress never goes back, counts each job's bytes, and ends with one
+        // "all done" report at 100 %.
+        [Fact]
+        public async Task AggregateProgressRisesToOneFinalReport()
+        {
+            var reports = new ConcurrentQueue<DownloadProgressInfo>();
+            Action<DownloadProgressInfo> onProgress = reports.Enqueue;
+            ProcessingManager.OnUpdateDownloadProgress += onProgress;
+            try
+            {
+                await _manager.DownloadAddressable<GameObject>("world", "Tree", (_, _) => { });
+                await _manager.DownloadAddressable<GameObject>("world", "Venue", (_, _) => { });
+                await WaitUntil(() => reports.Any(r => r.Percent01 == 1f && r.SpeedBytesPerSec == 0f && r.DebugTotalJobs == 2));
+                await Task.Delay(1500);
+
+                var all = reports.ToArray();
+                for (var i = 1; i < all.Length; i++)
+                    Assert.True(all[i].Percent01 >= all[i - 1].Percent01);
+                var final = all.Single(r => r.Percent01 == 1f && r.SpeedBytesPerSec == 0f && r.DebugTotalJobs == 2);
+                Assert.Equal(8000, final.TotalBytes);
+                Assert.Equal(8000, final.DownloadedBytes);
+            }
+            finally
+            {
+                ProcessingManager.OnUpdateDownloadProgress -= onProgress;
+            }
+        }
+
+        // J32: a file by URL lands in the save folder once; a missing file is reported, not returned.
+        [Fact]
+        public async Task FileByUrlIsDownloadedOnceAndAFailureIsReported()
+        {
+            using var server = new LocalFileServer();
+            var content = Enumerable.Range(0, 7000).Select(i => (byte)i).ToArray();
+            var url = server.Add("song.mp3", content);
+            var cacheFolder = Directory.CreateDirectory(Path.Combine(_folder, "cache")).FullName;
+
+            var path = await _manager.DownloadFile(url, cacheFolder);
+            Assert.Equal(Path.Combine(cacheFolder, "song.mp3"), path);
+            Assert.Equal(content, File.ReadAllBytes(path));
+            var requests = server.Requests.Count;
+            Assert.Equal(path, await _manager.DownloadFile(url, cacheFolder));
+            Assert.Equal(requests + 1, server.Requests.Count);
+
+            await Assert.ThrowsAnyAsync<Exception>(() => _manager.DownloadFile(server.BaseUrl + "gone.mp3", cacheFolder));
+        }
+
+        private static async Task WaitUntil(Func<bool> condition)
+        {
+            for (var i = 0; i < 100 && !condition(); i++)
+                await Task.Delay(100);
+            Assert.True(condition());
+        }
+
+        public void Dispose()
+        {
+            _loader.UnloadAllCatalogs();
+            try { Directory.Delete(_folder, true); } catch (IOException) { }
+        }
+    }
+}
