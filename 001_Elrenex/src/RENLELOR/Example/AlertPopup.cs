@@ -17,7 +17,7 @@ namespace RENLELOR.Example
 	/// <summary>
 	/// Alert popup whose icon, text and colour all come from the PopupConfig.
 	/// </summary>
-	[Injectable(Scope = Scope.CLIENT_ROOT)]
+	[Injectable(Scope.CLIENT_ROOT)]
 	[Binding]
 	public class AlertPopup : Popup, INotifyPropertyChanged
 	{

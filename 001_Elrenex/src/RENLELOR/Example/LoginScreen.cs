@@ -13,7 +13,7 @@ namespace RENLELOR.Example
 	/// <summary>
 	/// A screen that only logs when it is initialized and shown.
 	/// </summary>
-	[Injectable(Scope = Scope.CLIENT_ROOT)]
+	[Injectable(Scope.CLIENT_ROOT)]
 	public class LoginScreen : Screen
 	{
 		/// <summary>

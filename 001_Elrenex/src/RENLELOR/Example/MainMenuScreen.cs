@@ -7,7 +7,7 @@ using Screen = TORREBEX.UI.Components.Screen;
 
 namespace RENLELOR.Example
 {
-	[Injectable(Scope = Scope.CLIENT_ROOT)]
+	[Injectable(Scope.CLIENT_ROOT)]
 	public class MainMenuScreen : Screen
 	{
 		/// <summary>

@@ -14,7 +14,7 @@ namespace RENLELOR.Example
 	/// A window that fills its optional title label from the config and can open panels under
 	/// itself.
 	/// </summary>
-	[Injectable(Scope = Scope.CLIENT_ROOT)]
+	[Injectable(Scope.CLIENT_ROOT)]
 	public class RightWindow : Window
 	{
 		/// <summary>

@@ -70,8 +70,7 @@ namespace TORREBEX.UI
 
         public virtual void ApplyConfig(UIConfig config)
         {
-            // All four values are applied as given; a config left at defaults gives a zero scale
-            // and a default Quaternion, and IsVisible false deactivates the object.
+            // All four values are applied as given; IsVisible false deactivates the object.
             transform.localPosition = config.Position;
             transform.localRotation = config.Rotation;
             transform.localScale = config.Scale;

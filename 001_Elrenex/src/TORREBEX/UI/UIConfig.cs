@@ -10,15 +10,15 @@ namespace TORREBEX.UI
     {
         public string ID { get; set; }
         public Vector3 Position { get; set; }
-        public Quaternion Rotation { get; set; }
+        public Quaternion Rotation { get; set; } = Quaternion.identity;
         /// <summary>
-        /// Defaults to zero; a config built without WithScale makes the panel invisible once
-        /// applied.
+        /// Defaults to one, visible and enabled, so a config built without WithScale, WithVisibility
+        /// or WithEnabled leaves the element as it is drawn.
         /// </summary>
-        public Vector3 Scale { get; set; }
+        public Vector3 Scale { get; set; } = Vector3.one;
         public UIState InitialState { get; set; }
-        public bool IsVisible { get; set; }
-        public bool IsEnabled { get; set; }
+        public bool IsVisible { get; set; } = true;
+        public bool IsEnabled { get; set; } = true;
         public Color BackgroundColor { get; set; }
         public object Data { get; set; }
 

@@ -3,7 +3,7 @@ using System.Globalization;
 using System.Collections;
 using System.Collections.Generic;
 using Cysharp.Threading.Tasks;
-using Elrenex._App.Features.CLIENT.TORREBEX_KEYBOARD.Scripts.KeyboardScreen;
+using static Elrenex._App.Features.CLIENT.TORREBEX_KEYBOARD.Scripts.KeyboardScreen;
 using TORREBEX.UI.Components;
 using TORREBEX.UI.Management;
 using RENLELOR;

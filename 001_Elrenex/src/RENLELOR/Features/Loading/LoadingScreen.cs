@@ -57,7 +57,7 @@ namespace RENLELOR.Features.Loading
         {
             yield return new WaitForSeconds(15f);
             // Skips the hide call if the screen is already hidden or hiding.
-            if (CurrentState != UIState.Hidden && CurrentState != UIState.Hiding)
+            if (CurrentState != UIState.Inactive && CurrentState != UIState.Hiding)
             {
                 HideAsync();
             }

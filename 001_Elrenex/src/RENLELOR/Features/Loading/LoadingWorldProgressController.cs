@@ -139,7 +139,7 @@ namespace RENLELOR.Features.Loading
 
         private void SettingLocalization()
 		{
-			LocalizationManager.Instance.LoadLanguagePack(LocationSetting.Language == CultureCodes.ENGLISH ? CultureCodes.ENGLISH : CultureCodes.JAPAN);
+			LocalizationManager.Instance.LoadLanguagePack(LocationSetting.Language == CultureCodes.en_US ? CultureCodes.en_US : CultureCodes.vi_VN);
 		}
 
 		private async Task GetCurrentWorldData(string worldId)
@@ -522,7 +522,7 @@ namespace RENLELOR.Features.Loading
 
 		private void LockPlayerCursor(bool isLocked)
 		{
-			_reticleManager.SetControlMode((isLocked) ? ReticleManager.ControlMode.HideReticle : ReticleManager.ControlMode.ShowReticle);
+			_reticleManager.SetControlMode((isLocked) ? ReticleManager.ControlMode.MouseCursor : ReticleManager.ControlMode.Reticle);
 		}
 
 		/// <summary>

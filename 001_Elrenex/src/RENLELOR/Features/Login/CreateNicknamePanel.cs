@@ -241,12 +241,8 @@ namespace RENLELOR.Features.Login
                 .WithScale(new Vector3(0.0008f, 0.0008f, 0.0008f))
                 .Build();
             
-            var selectAvatarDefaultScreen = await _screenManager.Show<SelectAvatarDefaultScreen>(
-                animationIn:false,
-                screenConfig:config
-                
-                );
-            _screenManager.DisplayUIFacingCamera(selectAvatarDefaultScreen.gameObject, scaleFactor: 1);
+            var selectAvatarDefaultScreen = await _screenManager.Show<SelectAvatarDefaultScreen>(config: config);
+            _screenManager.DisplayUIFacingCamera(selectAvatarDefaultScreen.gameObject, 1);
         }
         #endregion
 

@@ -229,7 +229,7 @@ namespace RENLELOR.Features.Login
         {
             if (isShow)
             {
-                await _panelManager.Show<LoginLoadingPanel>(transform.parent, animationIn: false);
+                await _panelManager.Show<LoginLoadingPanel>(transform.parent);
             }
             else
             {
@@ -306,7 +306,7 @@ namespace RENLELOR.Features.Login
                 .WithData(message)
                 .Build();
             
-            var signInSuccessPanel = await _panelManager.Show<ForgotPassSuccessPanel>(transform.parent, animationIn: true, panelConfig: config);
+            var signInSuccessPanel = await _panelManager.Show<ForgotPassSuccessPanel>(transform.parent, config: config);
             signInSuccessPanel.GetComponent<CanvasGroup>().DOFade(1, 0.5f);
         }
         #endregion

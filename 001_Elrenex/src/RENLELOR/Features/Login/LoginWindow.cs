@@ -25,7 +25,7 @@ namespace RENLELOR.Features.Login
 
         private async void ShowLoginPanel()
         {
-            await _popupManager.Show<LoginPanel>(transform);
+            await _panelManager.Show<LoginPanel>(transform);
         }
     }
 }

@@ -489,7 +489,7 @@ namespace RENLELOR.Features.Login
         {
             var message = LocalizationManager.Instance.GetLocalizedText(KEY_LANG_SIGNUP_SUCCESS, emailSignUp);
             var config = new PanelConfig().GetBuilder().WithData(message).Build();
-            var newPanel = await _screenManager.Show<SignUpSuccessPanel>(transform.parent, false, panelConfig: config);
+            var newPanel = await _panelManager.Show<SignUpSuccessPanel>(transform.parent, false, config: config);
             // Assumes the new panel starts transparent and carries a CanvasGroup; this panel only
             // fades it in.
             newPanel.GetComponent<CanvasGroup>().DOFade(1, 0.5f);
@@ -655,7 +655,7 @@ namespace RENLELOR.Features.Login
 
         private async void ShowLoginPanel()
         {
-            var newPanel = await _screenManager.Show<LoginPanel>(transform.parent);
+            var newPanel = await _panelManager.Show<LoginPanel>(transform.parent);
             newPanel.GetComponent<CanvasGroup>().DOFade(1, 0.5f);
         }
         #endregion

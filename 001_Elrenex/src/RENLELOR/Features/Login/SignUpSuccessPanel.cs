@@ -61,7 +61,7 @@ namespace RENLELOR.Features.Login
         {
             // The login panel is shown under the same parent as this panel and then faded to full
             // opacity by the following line.
-            var loginPanel = await _popupManager.Show<LoginPanel>(transform.parent, false, false, null, true);
+            var loginPanel = await _panelManager.Show<LoginPanel>(transform.parent, false, false, null, true);
             loginPanel.GetComponent<CanvasGroup>().DOFade(1f, 0.5f);
             
         }

@@ -230,7 +230,7 @@ namespace RENLELOR.Features.Login
             PlayerPrefs.DeleteKey("password");
             _passInputField.text = _passLoginTest;
 
-            if (_locationSetting.Language == CultureCodes.ENGLISH)
+            if (_locationSetting.Language == CultureCodes.en_US)
             {
                 _enLangToggle.SetIsOnWithoutNotify(true);
             }else
@@ -244,12 +244,12 @@ namespace RENLELOR.Features.Login
         private void OnChangeVILanguage(bool isChange)
         {
             if (isChange)
-                LocalizationManager.Instance.LoadLanguagePack(CultureCodes.VIETNAMESE);
+                LocalizationManager.Instance.LoadLanguagePack(CultureCodes.vi_VN);
         }
         private void OnChangeENLanguage(bool isChange)
         {
             if (isChange)
-                LocalizationManager.Instance.LoadLanguagePack(CultureCodes.ENGLISH);
+                LocalizationManager.Instance.LoadLanguagePack(CultureCodes.en_US);
         }
 
         /// <summary>

@@ -459,7 +459,7 @@ namespace RENLELOR.Features.MainMenu
                 Message = $"Are you sure go to the " + _clientDataStorage.PlayerProfile.NickName + " 's Home"
             };
 
-            _activeConfirmPopup = await _popupManager.Show<ConfirmPopup>(_windowManager.GetWindow<CenterWindow>().transform, configData: popupConfig);
+            _activeConfirmPopup = await _popupManager.Show<ConfirmPopup>(_windowManager.GetWindow<CenterWindow>().transform, config: popupConfig);
             // The handler removes itself from the popup before acting, so one popup answer is
             // handled only once.
             _currentConfirmHandler = (isConfirm) => {

@@ -66,6 +66,8 @@ namespace RENLELOR.Features.MainMenu
 
 		private PlayerRef _previousControlAuthority = PlayerRef.None;
 
+		private TORREBEX.UI.Management.PanelManager PanelManager => _panelManager;
+
 		private Dictionary<Toggle, Toggle> _togglePairs = new Dictionary<Toggle, Toggle>();
 
 		private Dictionary<Toggle, Action> _toggleActions;
@@ -614,7 +616,7 @@ namespace RENLELOR.Features.MainMenu
 			};
 			if (isOn)
 			{
-				componentInParent.SelectGlobalTab(targetTab, triggerAction: false);
+				componentInParent.SelectGlobalTab(targetTab);
 				return;
 			}
 			// A toggle turning off is only forwarded when its group ends up with nothing on.
@@ -622,7 +624,7 @@ namespace RENLELOR.Features.MainMenu
 			ToggleGroup group = changedToggle.group;
 			if (group != null && !group.AnyTogglesOn())
 			{
-				componentInParent.SelectGlobalTab(targetTab, triggerAction: false);
+				componentInParent.SelectGlobalTab(targetTab);
 			}
 		}
 
@@ -708,6 +710,7 @@ namespace RENLELOR.Features.MainMenu
 
 		private async void HideWorldDetailPanel()
 		{
+			await _windowManager.Hide<WorldDetailWindow>();
 		}
 
 		private async void OnchangeHomeScreen(bool isAction)
@@ -844,7 +847,7 @@ namespace RENLELOR.Features.MainMenu
 
 		public async void ResetAllToHomeScreen()
 		{
-			GetComponentInParent<MainMenuScreen>()?.SelectGlobalTab(MainMenuScreen.MainMenuGlobalTab.Home, triggerAction: false);
+			GetComponentInParent<MainMenuScreen>()?.SelectGlobalTab(MainMenuScreen.MainMenuGlobalTab.Home);
 		}
 	}
 }

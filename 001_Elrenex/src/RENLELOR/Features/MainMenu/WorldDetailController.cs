@@ -283,9 +283,9 @@ namespace RENLELOR.Features.MainMenu
             var screenConfig = new ScreenConfig()
                 .GetBuilder()
                 .WithData("Welcome to the Loading!")
-                .WithScale(scaleScreenWorldVector3: new Vector3(0.0008f, 0.0008f, 0.0008f))
+                .WithScale(new Vector3(0.0008f, 0.0008f, 0.0008f))
                 .Build();
-            await _screenManager.Show<LoadingScreen>(isStacking: false, config: screenConfig);
+            await _screenManager.Show<LoadingScreen>(config: screenConfig);
         }
 
         /// <summary>
@@ -522,21 +522,11 @@ namespace RENLELOR.Features.MainMenu
 
             if (IsHostWorld())
             {
-                await _panelManager.Show<MusicPlayerPanel>(
-                parentContainer: centerWindow.transform,
-                isHidePrevious: false,
-                isStacking: false,
-                bgColor: null,
-                isPreventInteract: true);
+                await _panelManager.Show<MusicPlayerPanel>(centerWindow.transform);
             }
             else
             {
-                await _panelManager.Show<WorldPlayListPanel>(
-                    parentContainer: centerWindow.transform,
-                    isHidePrevious: false,
-                    isStacking: false,
-                    bgColor: null,
-                    isPreventInteract: true);
+                await _panelManager.Show<WorldPlayListPanel.WorldPlayListPanel>(centerWindow.transform);
             }
         }
     }

@@ -58,6 +58,7 @@ namespace RENLELOR.Features.Notification
         private float _zOffset = 1f;
         private float _xOffset = -0.05f;
         private float _smoothTime = 0.15f;
+        private Vector3 _positionVelocity;
         /// <summary>
         /// Degrees of yaw drift tolerated before the badge turns again once it has stopped moving.
         /// </summary>

@@ -24,6 +24,7 @@ using Elrenex.Shared.Utils;
 using SAVR;
 using RENLELOR.Features.Loading;
 using RENLELOR.Features.Popups;
+using AlertType = RENLELOR.Features.Screens.AlertType;
 using System.Threading.Tasks;
 using ZBase.UnityScreenNavigator.Foundation;   
 using UnityEngine;

@@ -337,7 +337,7 @@ namespace TORREBEX.UI.Management
             targetObject.transform.rotation = Quaternion.Euler(0f, rootTransform.eulerAngles.y, 0f);
             targetObject.transform.Rotate(rotate, Space.Self);
         }
-        public void DisplayUIFacingCamera(GameObject targetObject, float distance)
+        public void DisplayUIFacingCamera(GameObject targetObject, float distance = 1f)
         {
             if (targetObject == null)
             {
@@ -364,7 +364,7 @@ namespace TORREBEX.UI.Management
             targetObject.transform.rotation = Quaternion.Euler(0f, activeCameraTransform.eulerAngles.y, 0f);
         }
 
-        public void DisplayUIFacingLoadingCamera(GameObject targetObject, float distance)
+        public void DisplayUIFacingLoadingCamera(GameObject targetObject, float distance = 1f)
         {
             if (targetObject == null)
             {

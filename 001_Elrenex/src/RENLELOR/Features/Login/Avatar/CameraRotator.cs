@@ -21,6 +21,8 @@ namespace RENLELOR.Features.Login.Avatar
         private float autoRotationSpeed = 10f; 
 
         private Quaternion initialCameraRotation;
+        private Vector3 initialCameraPosition;
+        private Vector3 rotationCenter;
 
         private float resetDelay = 5f;             
         private float resetTransitionDuration = 0.5f; 

@@ -699,13 +699,7 @@ namespace RENLELOR.Features.MainMenu.Avatars
         /// </summary>
         private async void ShowAvatarDetailWindow(AvatarVersionsResponse avatarData)
         {
-            var hideConfig = new WindowConfig().GetBuilder()
-                .WithPosition(TORREBEX.UI.Features.Common.WindowConstConfig.RightWindowTransLeft)
-                .WithRotation(TORREBEX.UI.Features.Common.WindowConstConfig.RightWindowRotation)
-                .WithParent(_screenManager.GetScreen<MainMenuScreen>().transform)
-                .Build();
-
-            await _windowManager.Hide<WorldDetailWindow>(true, hideConfig);
+            await _windowManager.Hide<WorldDetailWindow>();
 
             //Show detail window
             var config = new WindowConfig().GetBuilder()

@@ -20,6 +20,8 @@ namespace RENLELOR.Features.MainMenu.Avatars
         private Camera _previewCamera;
         private Vector2 _lastMousePosition;
         private Quaternion _initialCameraRotation;
+        private Vector3 _initialCameraPosition;
+        private Vector3 _rotationCenter;
         private bool _isDragging;
         private Coroutine _autoRotationCoroutine;
         private Coroutine _resetTimerCoroutine;

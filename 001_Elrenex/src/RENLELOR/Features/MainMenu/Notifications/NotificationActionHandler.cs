@@ -11,6 +11,7 @@ using Elrenex.Service.Worlds;
 using Elrenex.Shared.DataStorage;
 using Elrenex.Shared.Datas;
 using Elrenex.Shared.WebSocket.Notifications;
+using WorldData = Elrenex.Shared.Datas.WorldData;
 using RENLELOR.Features.Loading;
 using RENLELOR.Features.MainMenu.Notification;
 using UnityEngine;

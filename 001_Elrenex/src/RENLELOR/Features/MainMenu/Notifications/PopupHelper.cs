@@ -1,5 +1,6 @@
 using System;
 using System.Threading.Tasks;
+using TORREBEX.UI;
 using TORREBEX.UI.Components;
 using TORREBEX.UI.Management;
 using Elrenex.Core.Ioc;

@@ -399,14 +399,15 @@ namespace RENLELOR.Features.MainMenu.Panels
                 return;
             }
             
-            var windowConfig = new WindowConfig(PrefabPath.TRANSFORM_SHOP_WINDOW);
+            var windowConfig = new WindowConfig();
             var builder = windowConfig.GetBuilder();
                     
             builder.WithPosition(new Vector3(978,0,-118));
             builder.WithRotation(Quaternion.Euler(0,30f,0f));
             // Looks the screen up again instead of using mainMenuScreen.
             builder.WithParent(_screenManager.GetScreen<MainMenuScreen>().transform);
-            builder.Build();
+            var window = await _windowManager.Show<WorldDetailWindow>(false, builder.Build());
+            window?.GetComponent<WorldDetailController>()?.SetData(worldData);
         }
         
         #endregion Helper Methods

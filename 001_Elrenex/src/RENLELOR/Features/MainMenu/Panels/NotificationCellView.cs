@@ -49,7 +49,7 @@ namespace RENLELOR.Features.MainMenu.Panels
         
         void OnDeleteClicked()
         {
-            _ = _notificationActionHandler.DeleteNotificationAsync(viewModel.NotificationData);
+            _notificationActionHandler.DeleteNotificationAsync(viewModel.NotificationData);
         }
 
         void OnMarkedAsReadClicked()

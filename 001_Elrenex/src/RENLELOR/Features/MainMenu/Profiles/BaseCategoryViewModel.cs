@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using UnityWeld.Binding;
 using UnityEngine;
 using TORREBEX.UI.ToolkitBindingPackage.Components;

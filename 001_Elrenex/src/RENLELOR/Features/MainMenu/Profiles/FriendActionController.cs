@@ -475,7 +475,7 @@ namespace RENLELOR.Features.MainMenu.Profiles
         {
             // The data string is passed as-is and not localized. The 0.0008 scale is applied on
             // all three axes.
-            var loadingConfigScreen = new ScreenConfig.Builder()
+            var loadingConfigScreen = new ScreenConfigBuilder()
                 .WithData("Welcome to the Loading!")
                 .WithScale(new Vector3(0.0008f, 0.0008f, 0.0008f))
                 .Build();

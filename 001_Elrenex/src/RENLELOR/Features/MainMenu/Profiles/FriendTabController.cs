@@ -10,7 +10,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityWeld.Binding;
 using VContainer;
-using static RENLELOR.Features.MainMenu.Profiles.FriendSelectionHistory;
+using static RENLELOR.Features.MainMenu.FriendSelectionHistory;
 
 namespace RENLELOR.Features.MainMenu.Profiles
 {

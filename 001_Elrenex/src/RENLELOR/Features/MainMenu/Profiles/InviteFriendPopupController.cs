@@ -576,7 +576,7 @@ namespace RENLELOR.Features.MainMenu.Profiles
             {
                 _activeConfirmPopup = await _popupManager.Show<ProfileConfirmPopup>(
                     _windowManager.GetWindow<CenterWindow>().transform,
-                    parameter: config
+                    config: config
                 );
 
                 // With no popup there is nothing to attach to, so the confirm action never runs.

@@ -1601,7 +1601,7 @@ namespace RENLELOR.Features.MainMenu.Profiles
                     .Build();
 
                 var windowWorldDetail =
-                    await _windowManager.Show<WorldDetailWindow>(parent: config.Parent, config: config);
+                    await _windowManager.Show<WorldDetailWindow>(parent: mainMenuScreen, config: config);
 
                 cts.ThrowIfCancellationRequested();
 
@@ -1747,7 +1747,7 @@ namespace RENLELOR.Features.MainMenu.Profiles
                 .Build();
 
             var windowAvatarDetail =
-                await _windowManager.Show<AvatarDetailWindow>(parent: config.Parent, config: config);
+                await _windowManager.Show<AvatarDetailWindow>(parent: _screenManager.GetScreen<MainMenuScreen>(), config: config);
 
             var avatarDetailController = windowAvatarDetail.GetComponent<AvatarDetailController>();
             _activeAvatarDetailController = avatarDetailController;

@@ -357,7 +357,7 @@ namespace RENLELOR.Features.MainMenu.Profiles
 
             // Show resolves once the popup exists; the action itself runs later inside the confirm
             // handler.
-            var confirmPopupResult = await popupManager.Show<ProfileConfirmPopup>(windowManager.GetWindow<CenterWindow>().transform, configData: popupconfig);
+            var confirmPopupResult = await popupManager.Show<ProfileConfirmPopup>(windowManager.GetWindow<CenterWindow>().transform, config: popupconfig);
             var confirmPopup = confirmPopupResult;
             // Declared first and assigned next, so the lambda can refer to itself when
             // unsubscribing.
@@ -409,7 +409,7 @@ namespace RENLELOR.Features.MainMenu.Profiles
                 Message = "Are you sure you want to accept/reject friend request?",
                 Icon = SpritePopupResponse
             };
-            var confirmPopupResult = await popupManager.Show<ProfileConfirmPopup>(windowManager.GetWindow<CenterWindow>().transform, configData: popupconfig);
+            var confirmPopupResult = await popupManager.Show<ProfileConfirmPopup>(windowManager.GetWindow<CenterWindow>().transform, config: popupconfig);
             var confirmPopup = confirmPopupResult;
             Action<bool> confirmHandler = null;
             confirmHandler = async (isConfirm) =>
@@ -454,7 +454,7 @@ namespace RENLELOR.Features.MainMenu.Profiles
                 Message = "Are you sure you want to block/unblock this user?",
                 Icon = SpritePopupBlock
             };
-            var confirmPopupResult = await popupManager.Show<ProfileConfirmPopup>(windowManager.GetWindow<CenterWindow>().transform, configData: popupconfig);
+            var confirmPopupResult = await popupManager.Show<ProfileConfirmPopup>(windowManager.GetWindow<CenterWindow>().transform, config: popupconfig);
             var confirmPopup = confirmPopupResult;
             Action<bool> confirmHandler = null;
             confirmHandler = async (isConfirm) =>
@@ -497,7 +497,7 @@ namespace RENLELOR.Features.MainMenu.Profiles
                 Message = "Are you sure you want to block/unblock this user?",
                 Icon = SpritePopupBlock
             };
-            var confirmPopupResult = await popupManager.Show<ProfileConfirmPopup>(windowManager.GetWindow<CenterWindow>().transform, configData: popupconfig);
+            var confirmPopupResult = await popupManager.Show<ProfileConfirmPopup>(windowManager.GetWindow<CenterWindow>().transform, config: popupconfig);
             var confirmPopup = confirmPopupResult;
             Action<bool> confirmHandler = null;
             confirmHandler = async (isConfirm) =>
@@ -546,7 +546,7 @@ namespace RENLELOR.Features.MainMenu.Profiles
                 Icon = SpritePopupUnFriend
             };
 
-            var confirmPopupResult = await popupManager.Show<ProfileConfirmPopup>(windowManager.GetWindow<CenterWindow>().transform, configData: popupconfig);
+            var confirmPopupResult = await popupManager.Show<ProfileConfirmPopup>(windowManager.GetWindow<CenterWindow>().transform, config: popupconfig);
             var confirmPopup = confirmPopupResult;
             Action<bool> confirmHandler = null;
             confirmHandler = async (isConfirm) =>
@@ -675,8 +675,8 @@ namespace RENLELOR.Features.MainMenu.Profiles
                 // forceInstantiate creates a new toast each time, and blockBackground false keeps
                 // the screen usable while it shows for 5 seconds.
                 await popupManager.ShowWithDuration<AlertPopup>(popupParent.transform,
-                forceInstantiate: true,
-                configData: new PopupConfig
+                forceNew: true,
+                config: new PopupConfig
             {
                 Message = $"You are no longer friends",
                 Duration = 5f,
@@ -694,8 +694,8 @@ namespace RENLELOR.Features.MainMenu.Profiles
             try
             {
                 await popupManager.ShowWithDuration<AlertPopup>(popupParent.transform,
-                forceInstantiate: true,
-                configData: new PopupConfig
+                forceNew: true,
+                config: new PopupConfig
                 {
                     Message = $"Friend request rejected",
                     Duration = 5f,
@@ -713,8 +713,8 @@ namespace RENLELOR.Features.MainMenu.Profiles
             try
             {
                 await popupManager.ShowWithDuration<AlertPopup>(popupParent.transform,
-            forceInstantiate: true,
-            configData: new PopupConfig
+            forceNew: true,
+            config: new PopupConfig
             {
                 Message = $"Friend request accepted",
                 Duration = 5f,
@@ -732,8 +732,8 @@ namespace RENLELOR.Features.MainMenu.Profiles
             try
             {
                 await popupManager.ShowWithDuration<AlertPopup>(popupParent.transform,
-                forceInstantiate: true,
-                configData: new PopupConfig
+                forceNew: true,
+                config: new PopupConfig
                 {
                     Message = $"User has been blocked/unblocked",
                     Duration = 5f,

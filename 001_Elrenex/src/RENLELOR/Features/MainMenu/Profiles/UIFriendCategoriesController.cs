@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityWeld.Binding;
 using VContainer;
 using TORREBEX.UI.Management;
-using static RENLELOR.Features.MainMenu.Profiles.FriendSelectionHistory;
+using static RENLELOR.Features.MainMenu.FriendSelectionHistory;
 
 namespace RENLELOR.Features.MainMenu.Profiles
 {

@@ -230,7 +230,7 @@ namespace RENLELOR.Features.MainMenu.Profiles
             // caller.
             try
             {
-                await _popupManager.ShowWithDuration<AlertPopup>(popupParent.transform, data: new PopupConfig()
+                await _popupManager.ShowWithDuration<AlertPopup>(popupParent.transform, config: new PopupConfig()
                 {
                     Message = "You are no longer friends",
                     Duration = 5f,
@@ -251,7 +251,7 @@ namespace RENLELOR.Features.MainMenu.Profiles
         {
             try
             {
-                await _popupManager.ShowWithDuration<AlertPopup>(popupParent.transform, data: new PopupConfig()
+                await _popupManager.ShowWithDuration<AlertPopup>(popupParent.transform, config: new PopupConfig()
                 {
                     Message = "Friend request rejected",
                     Duration = 5f,
@@ -272,7 +272,7 @@ namespace RENLELOR.Features.MainMenu.Profiles
         {
             try
             {
-                await _popupManager.ShowWithDuration<AlertPopup>(popupParent.transform, data: new PopupConfig()
+                await _popupManager.ShowWithDuration<AlertPopup>(popupParent.transform, config: new PopupConfig()
                 {
                     Message = "Friend request accepted",
                     Duration = 5f,
@@ -293,7 +293,7 @@ namespace RENLELOR.Features.MainMenu.Profiles
         {
             try
             {
-                await _popupManager.ShowWithDuration<AlertPopup>(popupParent.transform, data: new PopupConfig()
+                await _popupManager.ShowWithDuration<AlertPopup>(popupParent.transform, config: new PopupConfig()
                 {
                     Message = "User has been blocked/unblocked",
                     Duration = 5f,

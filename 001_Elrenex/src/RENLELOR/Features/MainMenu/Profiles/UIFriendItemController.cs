@@ -201,7 +201,7 @@ namespace RENLELOR.Features.MainMenu.Profiles
             {
                 Message = "Are you sure go to the world " + worldData.Metadata.Name,
             };
-            var confirmPopup = await _popupManager.Show<ConfirmPopup>(_windowManager.GetWindow<CenterWindow>().transform, data: popupConfig);
+            var confirmPopup = await _popupManager.Show<ConfirmPopup>(_windowManager.GetWindow<CenterWindow>().transform, config: popupConfig);
             
             // Create a strongly-typed handler
             System.Action<bool> confirmHandler = null;
@@ -266,7 +266,7 @@ namespace RENLELOR.Features.MainMenu.Profiles
                 .WithScale(new Vector3(0.0008f, 0.0008f, 0.0008f))
                 .Build();
 
-            await _screenManager.Show<LoadingScreen>(data: config);
+            await _screenManager.Show<LoadingScreen>(config: config);
         }
         #endregion
     }

@@ -1,6 +1,6 @@
 using Elrenex.Core.Ioc;
 using TORREBEX.UI.Features.DataFake;
-using TORREBEX.UI.Features.DataFake.TypesFake;
+using static TORREBEX.UI.Features.DataFake.TypesFake;
 using UnityEngine;
 using UnityWeld.Binding;
 

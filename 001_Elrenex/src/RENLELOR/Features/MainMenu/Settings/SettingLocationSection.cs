@@ -62,10 +62,10 @@ namespace RENLELOR.Features.MainMenu.Settings {
                 // UpdateUIFromSettings casts Language straight to an index, so CultureCodes order
                 // has to match this list.
                 _languageDropdown.onValueChanged.AddListener((value) => {
-                    CultureCodes culture = CultureCodes.EN;
+                    CultureCodes culture = CultureCodes.en_US;
                     switch (value) {
-                        case 0: culture = CultureCodes.EN; break;
-                        case 1: culture = CultureCodes.VI; break;
+                        case 0: culture = CultureCodes.en_US; break;
+                        case 1: culture = CultureCodes.vi_VN; break;
                     }
 
                     _locationSettings.Language = culture;

@@ -32,7 +32,7 @@ namespace RENLELOR.Features.MainMenu.Socials
 	/// View model for one friend row, bound through UnityWeld; it turns a FriendGridData into
 	/// display properties, a main action button and a drop-down list of actions.
 	/// </summary>
-	[Injectable(Scope = Scope.CLIENT_ROOT)]
+	[Injectable(Scope.CLIENT_ROOT)]
 	[Binding]
 	public class FriendItemViewModel : MonoBehaviour, INotifyPropertyChanged
 	{

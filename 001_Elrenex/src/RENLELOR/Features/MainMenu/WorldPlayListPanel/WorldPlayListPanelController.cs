@@ -219,7 +219,7 @@ namespace RENLELOR.Features.MainMenu.WorldPlayListPanel
 					return;
 				}
 
-				var config = new WindowConfig.Builder()
+				var config = new WindowConfigBuilder()
 					.WithPosition(WindowConstConfig.RightWindowTrans)
 					.WithRotation(WindowConstConfig.RightWindowRotation)
 					.WithParent(mainMenuScreen.transform)

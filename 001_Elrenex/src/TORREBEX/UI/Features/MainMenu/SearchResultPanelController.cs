@@ -481,7 +481,7 @@ namespace TORREBEX.UI.Features.MainMenu
             await _windowManager.Hide<WorldDetailWindow>();
             WindowConfig config;
             var mainMenuScreen = _screenManager.GetScreen<MainMenuScreen>();
-            config = new WindowConfig.Builder()
+            config = new WindowConfigBuilder()
                 .WithPosition(WindowConstConfig.RightWindowTrans)
                 .WithRotation(WindowConstConfig.RightWindowRotation)
                 .WithParent(mainMenuScreen.transform)
@@ -563,7 +563,7 @@ namespace TORREBEX.UI.Features.MainMenu
                 return;
             }
 
-            config = new WindowConfig.Builder()
+            config = new WindowConfigBuilder()
                 .WithPosition(WindowConstConfig.RightWindowTrans)
                 .WithRotation(WindowConstConfig.RightWindowRotation)
                 .WithParent(mainMenuScreen.transform)

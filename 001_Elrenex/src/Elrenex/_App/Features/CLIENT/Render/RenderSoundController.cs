@@ -13,7 +13,7 @@ namespace Elrenex._App.Features.CLIENT.Render
     {
         [Inject] private readonly SoundsManager _soundsManager;
 
-        public void PlaySoundUI(UISoundType uiSoundType, AudioMixerType audioMixerType)
+        public void PlaySoundUI(UISoundType uiSoundType, AudioMixerType audioMixerType = AudioMixerType.SFX_UI)
         {
             _soundsManager.PlayOneShot(uiSoundType, audioMixerType);
         }
