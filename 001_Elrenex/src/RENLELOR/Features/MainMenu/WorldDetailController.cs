@@ -187,8 +187,14 @@ namespace RENLELOR.Features.MainMenu
         /// Removes every subscription made in OnEnable, so re-enabling the panel does not add
         /// duplicate handlers. Any fetch still in flight is cancelled here.
         /// </summary>
+        private System.Action<WorldDetailController> _onClosed;
+
         private void OnDisable()
         {
+            // The caller's close callback runs once, when this detail window goes away.
+            var onClosed = _onClosed;
+            _onClosed = null;
+            onClosed?.Invoke(this);
             _networkThumbLoader.OnImageLoading -= OnNetWorkThumbLoading;
             _networkThumbLoader.OnImageLoaded -= OnNetWorkThumbLoaded;
             _interactionServiceClient.OnWorldStatsUpdated -= OnListenerWorldStatsUpdated;
@@ -293,9 +299,10 @@ namespace RENLELOR.Features.MainMenu
         /// the previous fetch, so a slow reply for an earlier world can never overwrite the world
         /// shown now.
         /// </summary>
-        public async void SetData(WorldData worldData)
+        public async void SetData(WorldData worldData, System.Action<WorldDetailController> onClosed = null)
         {
             if (worldData == null) return;
+            _onClosed = onClosed;
 
             _worldData = worldData;
             _worldDetailViewModel.Init(worldData);

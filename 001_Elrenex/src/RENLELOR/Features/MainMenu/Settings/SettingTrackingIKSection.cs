@@ -246,7 +246,7 @@ namespace RENLELOR.Features.MainMenu.Settings
                         _activeConfirmPopup.OnActionComplete -= _currentCompleteHandler;
                         _activeConfirmPopup = null;
                     }
-                    await _popupManager.Hide<ProfileConfirmPopup>();
+                    await _popupManager.Hide<MeasureHeightSettingPopup>();
                     _currentCompleteHandler = null;
                 };
                 _currentConfirmHandler = async (isConfirm) =>
@@ -256,7 +256,7 @@ namespace RENLELOR.Features.MainMenu.Settings
                         _activeConfirmPopup.OnActionCancel -= _currentConfirmHandler;
                         _activeConfirmPopup = null;
                     }
-                    await _popupManager.Hide<ProfileConfirmPopup>();
+                    await _popupManager.Hide<MeasureHeightSettingPopup>();
                     _currentConfirmHandler = null;
 
                     // A cancel passes false and ends here; the confirm action runs only on true.
