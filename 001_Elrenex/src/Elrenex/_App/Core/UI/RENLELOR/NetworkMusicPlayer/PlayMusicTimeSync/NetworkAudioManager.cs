@@ -18,8 +18,8 @@ namespace Elrenex._App.Core.UI.RENLELOR.NetworkMusicPlayer.PlayMusicTimeSync
     public class NetworkAudioManager : NetworkBehaviour
     {
         [Networked]
-        public NetworkString<_32> CurrentSongId { get; private set; }
-        [Networked] public NetworkBool IsPlaying { get; private set; }
+        private NetworkString<_32> CurrentSongId { get; set; }
+        [Networked] private NetworkBool IsPlaying { get; set; }
         [Networked] private TickTimer PlaybackTimer { get; set; }
         [Networked, OnChangedRender(nameof(OnLoopChanged))]  private NetworkBool LoopPlaylist { get; set; }
         [Networked]  private float RemainingTimeOnPause { get; set; }
