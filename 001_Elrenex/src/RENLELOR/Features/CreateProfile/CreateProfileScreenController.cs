@@ -8,7 +8,6 @@ using TORREBEX.UI.Components;
 using TORREBEX.UI.Management;
 using RENLELOR;
 using RENLELOR.Features.Loading;
-using RENLELOR.Features.MainMenu.Gallery;
 using RENLELOR.Features.MainMenu.Profiles;
 using RENLELOR.Features.Popups;
 using Elrenex._App.Shared.Datas.ProfileAPI;
@@ -29,7 +28,6 @@ using VContainer.Unity;
 using Logger = Elrenex.Core.GameState.Logger;
 using RENLELOR.Features.Screens;
 using TMPro;
-using RENLELOR.Features.NetworkSettings;
 using UnityEngine.InputSystem;
 
 namespace RENLELOR.Features.CreateProfile

@@ -1,5 +1,4 @@
 using TORREBEX.UI.Components;
-using TORREBEX.UI.Features.Loading;
 
 namespace RENLELOR.Features.Loading
 {

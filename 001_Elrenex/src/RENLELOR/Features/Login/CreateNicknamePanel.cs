@@ -16,8 +16,6 @@ using Elrenex.Core.Log;
 using Elrenex.Core.Networking.GraphQL;
 using ELRENEXStrings;
 using Elrenex._App.Features.CLIENT.TORREBEX_KEYBOARD.Scripts;
-using TORREBEX._App.Features.CLIENT.TORREBEX_CLIENT_ROOT.Scripts.UI;
-using RENLELOR.Features.Home;
 
 namespace RENLELOR.Features.Login
 {

@@ -5,7 +5,6 @@ using TORREBEX.UI.Components;
 using Elrenex.Core.Ioc;
 using Elrenex.Core.Localization.Runtime;
 using Elrenex.Core.Log;
-using TORREBEX._App.Features.CLIENT.TORREBEX_CLIENT_ROOT.Scripts.UI;
 using RENLELOR.Features.Loading;
 using UnityEngine;
 using UnityEngine.UI;

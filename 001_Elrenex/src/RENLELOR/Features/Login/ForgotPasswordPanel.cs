@@ -20,8 +20,6 @@ using ELRENEXStrings;
 using Elrenex.Api.Id;
 using Elrenex.Shared.Datas;
 using Elrenex._App.Features.CLIENT.TORREBEX_KEYBOARD.Scripts;
-using TORREBEX._App.Features.CLIENT.TORREBEX_CLIENT_ROOT.Scripts.UI;
-using RENLELOR.Features.Home;
 
 namespace RENLELOR.Features.Login
 {

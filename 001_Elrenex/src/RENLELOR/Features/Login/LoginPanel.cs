@@ -19,11 +19,8 @@ using TMPro;
 using UnityWeld.Binding;
 using Elrenex.Core.Settings;
 using UnityEngine.Serialization;
-using _App.Features.CLIENT.TORREBEX_GAME_MODES.Social_Spaces._Scripts.GameModes.Social_Spaces;
 using ELRENEXStrings;
 using Elrenex.Core.Localization.Runtime;
-using TORREBEX._App.Features.CLIENT.TORREBEX_CLIENT_ROOT.Scripts.UI;
-using RENLELOR.Features.Home;
 
 namespace RENLELOR.Features.Login
 {

@@ -8,14 +8,11 @@ using Elrenex.Api.Id.Request;
 using Elrenex.Api.Id.Response;
 using UnityEngine;
 using UnityEngine.UI;
-using RENLELOR.Common;
-using RENLELOR.Features.LoadingProgress;
 using RENLELOR.Features.Notification;
 using TMPro;
 using UniTask = Cysharp.Threading.Tasks.UniTask;
 using UnityWeld.Binding;
 using Elrenex.Api.User.Models;
-using RENLELOR.Common.Messages;
 
 namespace RENLELOR.Features.Login
 {

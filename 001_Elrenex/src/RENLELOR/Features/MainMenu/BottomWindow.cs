@@ -1,10 +1,5 @@
 using System;
 using System.Collections;
-using SAVR._App.Core.LocalNotification.Scripts;
-using SAVR._App.Core.UI.CLIENT.COMPONENT.Popups.Models;
-using SAVR._App.Core.UI.CLIENT.COMPONENT.Popups.Scripts;
-using SAVR._App.Features.CLIENT.TORREBEX_KEYBOARD.Scripts;
-using SAVR._App.Features.Client.World_Builder.Scripts;
 using Elrenex._App.Core.Shared.USER_HOME.Scripts;
 using Elrenex._App.Features.CLIENT.TORREBEX_KEYBOARD.Scripts;
 using Elrenex.Core.Ioc;
@@ -23,10 +18,8 @@ using UnityEngine;
 using UnityEngine.UI;
 using VContainer;
 using CLIENT.RENLELOR_Navigation.MainMenu;
-using SAVR._App.Core.LocalNotification.Scripts.Models;
 using UnityWeld.Binding;
 using UnityEngine.Events;
-using SAVR._App.Stores;
 
 namespace RENLELOR.Features.MainMenu
 {

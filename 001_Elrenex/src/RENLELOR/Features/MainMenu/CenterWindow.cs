@@ -1,7 +1,6 @@
 using Elrenex.Core.Ioc;
 using TORREBEX.UI.Components;
 using TORREBEX.UI.Features.MainMenu;
-using SAVR._App.Core.UI.CLIENT.COMPONENT.Popups.Scripts;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

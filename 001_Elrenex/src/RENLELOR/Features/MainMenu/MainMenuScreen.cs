@@ -7,7 +7,6 @@ using Elrenex.Shared.Datas;
 using TORREBEX.UI;
 using TORREBEX.UI.Components;
 using TORREBEX.UI.Features.Common;
-using RENLELOR.Components;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using Object = System.Object;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Newtonsoft.Json;
-using RENLELOR.Networking;
 using Elrenex.Api.User.Types;
 using TORREBEX.UI.Components;
 using UnityEngine; using UnityWeld.Binding;

@@ -21,7 +21,6 @@ using Elrenex.Features.Client.Runner;
 using Elrenex.Features.Server.Sync;
 using Elrenex.Shared.Network.Player;
 using Elrenex.Shared.Utils;
-using SAVR;
 using RENLELOR.Features.Loading;
 using RENLELOR.Features.Popups;
 using AlertType = RENLELOR.Features.Screens.AlertType;

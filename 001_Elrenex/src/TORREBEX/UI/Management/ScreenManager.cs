@@ -3,16 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using TORREBEX.UI.Components;
-using TORREBEX_Core.Features.Client.HardwareComponentReference;
 using RENLELOR.Features.Notification;
 using Elrenex.Core.Log;
 using UnityEngine;
 using TMPro;
 using Elrenex._App.Features.CLIENT.TORREBEX_KEYBOARD.Scripts;
-using Elrenex._App.Features.CLIENT.ClientManager.Configs;
 using Elrenex._App.Core.UI;
-using UniCore.Core.Foundation;
-using Elrenex._App.UI.RENLELOR.Features.Template;
 using Screen = TORREBEX.UI.Components.Screen;
 
 namespace TORREBEX.UI.Management

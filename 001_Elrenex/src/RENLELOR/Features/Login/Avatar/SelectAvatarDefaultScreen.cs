@@ -4,7 +4,6 @@ using LottiePlugin.UI;
 using Newtonsoft.Json;
 using TORREBEX.UI.Components;
 using Elrenex._App.Features.CLIENT.TORREBEX_KEYBOARD.Scripts;
-using RENLELOR.Common;
 using Elrenex.Core.Foundation;
 using Elrenex.Core.Ioc;
 using Elrenex.Core.Log;

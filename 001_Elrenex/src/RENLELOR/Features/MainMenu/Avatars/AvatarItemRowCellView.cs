@@ -1,9 +1,6 @@
 #region
 
 using System;
-using Elrenex._App.Features.CLIENT.Features.Popups;
-using Elrenex._App.Features.CLIENT.Scripts;
-using Elrenex._App.Features.CLIENT.Scripts.ElrenexRse.UI.Components.TopBars;
 using Elrenex.Core.Ioc;
 using Elrenex.Feature.Client.AvatarSelection;
 using Elrenex.Core;
@@ -16,9 +13,6 @@ using Elrenex.Shared.Datas;
 using Elrenex.Shared.Datas.PageDatas;
 using TORREBEX.UI.Features.MainMenu.Datas;
 using TORREBEX.UI.Management;
-using TORREBEX.UI.Management.DataSources;
-using TORREBEX.UI.Management.Pages;
-using TORREBEX.UI.Management.Windows;
 using RENLELOR.Features;
 using RENLELOR.Features.Popups;
 using Elrenex.Service.Avatar.Types;

@@ -3,7 +3,6 @@ using EnhancedUI.EnhancedScroller;
 using TORREBEX.UI;
 using TORREBEX.UI.Features.Commonn;
 using TORREBEX.UI.Features.MainMenu.Datas;
-using TORREBEX.UI.Features.MainMenu.Panels;
 using TORREBEX.UI.Management;
 using Elrenex.Core.Ioc;
 using Elrenex.Service.Avatar.Types;

@@ -1,7 +1,6 @@
 using CLIENT.RENLELOR_Navigation.MainMenu;
 using EnhancedUI.EnhancedScroller;
 using Elrenex.Api.User;
-using TORREBEX.UI.Attributes;
 using TORREBEX.UI.Components;
 using UnityEngine;
 using UnityEngine.UI;

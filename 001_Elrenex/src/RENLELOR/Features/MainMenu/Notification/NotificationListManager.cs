@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using EnhancedUI.EnhancedScroller;
-using EnhancedScrollerDemos.Pagination;
+using TORREBEX.UI.Features.Commonn;
 using LottiePlugin.UI;
 using Elrenex._App.Shared.Datas.Notification;
 using Elrenex.Core.Ioc;

@@ -6,7 +6,6 @@ using Elrenex.Core.ElrenexApiSdk;
 using Elrenex.Features.Client.Contents;
 using Elrenex.Service.Interaction;
 using Elrenex.Shared.DataStorage;
-using RENLELOR.Features.MainMenu.CreateWorld;
 using UnityEngine;
 using UnityEngine.UI;
 using VContainer;

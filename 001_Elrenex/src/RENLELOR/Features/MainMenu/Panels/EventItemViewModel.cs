@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Elrenex._App.Shared.Datas.AvatarData;
-using TORREBEX.UI.Features.MainMenu.Datas.Profile;
 using RENLELOR.Features.MainMenu;
 using UnityWeld.Binding;
 using UnityEngine;
@@ -13,7 +12,6 @@ using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using TORREBEX.UI.Management;
 using Elrenex.Shared.Datas;
-using TORREBEX.UI.Features.Profile;
 using Elrenex.Shared.DataStorage;
 using Elrenex.Core.Ioc;
 using Elrenex.Features.Client.Contents;

@@ -1,4 +1,3 @@
-using RENLELOR.Features.MainMenu.Information.Domain;
 using RENLELOR.Features.MainMenu.Notifications;
 using EnhancedUI.EnhancedScroller;
 using Elrenex.Features.Client.Notifications;

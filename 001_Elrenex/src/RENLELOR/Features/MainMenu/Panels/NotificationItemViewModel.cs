@@ -4,7 +4,6 @@ using Elrenex._App.Shared.Datas.Notification;
 using System;
 using TORREBEX.UI.Management;
 using RENLELOR.Features.MainMenu.Profiles;
-using RENLELOR.Features.MainMenu.Screens;
 using RENLELOR.Features.MainMenu.Socials;
 using UnityEngine;
 using UnityEngine.UI;

@@ -5,7 +5,6 @@ using Elrenex._App.Features.CLIENT.Render;
 using Elrenex.Core.Localization;
 using Elrenex.Core.Settings.Sound;
 using Elrenex.Service.Avatar.UI.PanelShop;
-using TORREBEX.Tool;
 using TORREBEX.UI.Features.MainMenu.Datas;
 using Elrenex.Core.Ioc;
 using Elrenex.Shared.Datas;

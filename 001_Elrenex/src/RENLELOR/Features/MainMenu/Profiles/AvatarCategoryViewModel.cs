@@ -1,7 +1,6 @@
 using Elrenex.Service.Avatar.Types;
 using System;
 using System.Collections.Generic;
-using TORREBEX.UI.ToolkitBindingPackage.Components;
 using UnityWeld.Binding;
 using UnityEngine;
 

@@ -1,5 +1,4 @@
 using System.ComponentModel;
-using TORREBEX.UI.ToolkitBindingPackage.Components;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;

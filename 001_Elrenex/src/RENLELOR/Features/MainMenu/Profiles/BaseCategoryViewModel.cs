@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using UnityWeld.Binding;
 using UnityEngine;
-using TORREBEX.UI.ToolkitBindingPackage.Components;
 
 namespace RENLELOR.Features.MainMenu.Profiles
 {

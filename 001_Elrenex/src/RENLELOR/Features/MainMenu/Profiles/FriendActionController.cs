@@ -14,7 +14,6 @@ using Elrenex.Service.Profile;
 using Elrenex.Service.Worlds;
 using Elrenex.Shared.DataStorage;
 using Elrenex.Shared.Datas;
-using TORREBEX.Models;
 using TORREBEX.UI;
 using TORREBEX.UI.Components;
 using TORREBEX.UI.Features.Common;

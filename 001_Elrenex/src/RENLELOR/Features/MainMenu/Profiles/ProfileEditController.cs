@@ -10,7 +10,6 @@ using Elrenex.Core.ElrenexApiSdk;
 using UnityEngine;
 using UnityEngine.UI;
 using Newtonsoft.Json;
-using Elrenex._App.Features.CLIENT._Main_Menu.Scripts.Profiles;
 using Elrenex._App.Features.CLIENT.TORREBEX_KEYBOARD.Scripts;
 using Elrenex._App.Shared.Datas.ProfileAPI;
 using Elrenex._App.Consts;

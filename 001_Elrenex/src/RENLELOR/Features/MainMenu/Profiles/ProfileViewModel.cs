@@ -10,8 +10,6 @@ using Elrenex.Service.Profile;
 using Elrenex.Service.User;
 using Elrenex.Shared.Datas.UserAPI;
 using Elrenex_App.Shared.Datas.ProfileAPIExtensions;
-using TORREBEX.UI.ToolkitBindingPackage.Components;
-using TORREBEX.UI.ToolkitBindingPackage.Managers;
 using Elrenex._App.Shared.Datas.ProfileAPI;
 using TORREBEX.UI.Features.Common;
 using TORREBEX.UI.Features.MainMenu;
@@ -20,7 +18,6 @@ using Elrenex.Core.Settings;
 using TORREBEX.UI.Components;
 using RENLELOR.Example;
 using System.Net.Http.Headers;
-using RENLELOR.Avatar;
 
 using UnityEngine;
 using UnityWeld.Binding;

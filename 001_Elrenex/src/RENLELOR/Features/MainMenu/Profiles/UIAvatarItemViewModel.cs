@@ -2,7 +2,6 @@ using Elrenex.Service.Avatar.Types;
 using System;
 using UnityWeld.Binding;
 using UnityEngine;
-using TORREBEX.UI.ToolkitBindingPackage.Components;
 
 namespace RENLELOR.Features.MainMenu.Profiles
 {

@@ -12,7 +12,6 @@ using TMPro;
 using System;
 using Cysharp.Threading.Tasks;
 using UnityEngine.InputSystem;
-using TORREBEX.UI.Authen;
 
 
 namespace RENLELOR.Features.MainMenu.Settings

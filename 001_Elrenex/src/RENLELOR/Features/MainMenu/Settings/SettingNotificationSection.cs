@@ -1,7 +1,6 @@
 using System;
 
 
-using TORREBEX.UI.Attributes;
 
 using Elrenex.Core.Ioc;
 using Elrenex.Core.Log;

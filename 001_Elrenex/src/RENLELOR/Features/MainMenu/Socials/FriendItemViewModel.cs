@@ -10,7 +10,6 @@ using Elrenex.Core.FSM;
 using Elrenex.Core.Ioc;
 using Elrenex.Core.Settings;
 using Elrenex.Core.Settings.Sound;
-using RENLELOR.Features.MainMenu.ViewModel;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityWeld.Binding;

@@ -3,7 +3,6 @@ using EnhancedUI.EnhancedScroller;
 using Elrenex._App.Core.UI.RENLELOR.NetworkMusicPlayer.PlayMusicTimeSync;
 using Elrenex._App.Core._Shared.PlayMusicTimeSync;
 using Elrenex._App.Core._Shared.WORLD_PLAYLIST.Scripts;
-using TORREBEX.UI.ScrollerCore.Item;
 using TMPro;
 using Unity.Mathematics;
 using UnityEngine;

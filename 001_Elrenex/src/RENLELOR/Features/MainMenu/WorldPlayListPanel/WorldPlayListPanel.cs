@@ -1,5 +1,4 @@
 using Elrenex.Api.User;
-using TORREBEX.UI.Attributes;
 using TORREBEX.UI.Components;
 using UnityEngine;
 using UnityWeld.Binding;

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 
 using TORREBEX.UI.Components;
-using TORREBEX.UI.Features.Carousels;
 
 namespace Elrenex._App.Features.CLIENT.RENLELOR_Navigation_4.Scripts.UI.Example
 {
