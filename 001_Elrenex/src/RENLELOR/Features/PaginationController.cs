@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Elrenex.Core.Log;
-using SEPlayerController;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -3,7 +3,6 @@ using System;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using Elrenex.Api.User.Types;
-using SEPlayerController;
 using UnityWeld.Binding;
 
 namespace CLIENT.RENLELOR_Navigation.MainMenu {

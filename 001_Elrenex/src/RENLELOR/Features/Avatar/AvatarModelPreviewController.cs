@@ -1,7 +1,6 @@
 using ReadyPlayerMe.Core;
 using UnityEngine;
 using DG.Tweening;
-using Elrenex.Core.FeatureFlags.Services;
 using Elrenex.Features.Client.StageLight;
 using System;
 

@@ -14,7 +14,6 @@ using Elrenex.Core.GraphQL;
 using Elrenex.Core.Localization.Runtime;
 using Elrenex.Core.Log;
 using Elrenex.Core.Networking.GraphQL;
-using ELRENEXStrings;
 using Elrenex._App.Features.CLIENT.TORREBEX_KEYBOARD.Scripts;
 
 namespace RENLELOR.Features.Login

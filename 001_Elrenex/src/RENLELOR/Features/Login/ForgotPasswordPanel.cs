@@ -16,7 +16,6 @@ using Elrenex.Core.GraphQL;
 using Elrenex.Core.Localization.Runtime;
 using Elrenex.Core.Log;
 using Elrenex.Core.Networking.GraphQL;
-using ELRENEXStrings;
 using Elrenex.Api.Id;
 using Elrenex.Shared.Datas;
 using Elrenex._App.Features.CLIENT.TORREBEX_KEYBOARD.Scripts;

@@ -19,7 +19,6 @@ using TMPro;
 using UnityWeld.Binding;
 using Elrenex.Core.Settings;
 using UnityEngine.Serialization;
-using ELRENEXStrings;
 using Elrenex.Core.Localization.Runtime;
 
 namespace RENLELOR.Features.Login

@@ -4,7 +4,6 @@ using System.Runtime.CompilerServices;
 using DG.Tweening;
 using Elrenex.Core.Ioc;
 using TORREBEX.UI.Components;
-using SEPlayerController;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityWeld.Binding;

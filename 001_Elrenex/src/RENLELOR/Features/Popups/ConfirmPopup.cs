@@ -1,7 +1,6 @@
 using System;
 using Elrenex.Core.Ioc;
 using TORREBEX.UI.Components;
-using SEPlayerController;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using Elrenex.Core.Ioc;
 using TORREBEX.UI.Components;
-using SEPlayerController;
 using UnityWeld.Binding;
 
 namespace RENLELOR.Features.Popups

@@ -7,7 +7,6 @@ using Elrenex.Core;
 using Elrenex.Core.Foundation;
 using Elrenex.Core.ElrenexApiSdk;
 using Elrenex.Core.Datas;
-using Elrenex.Core.Utility;
 using Elrenex.Shared.DataStorage;
 using Elrenex.Shared.Datas;
 using Elrenex.Shared.Datas.PageDatas;

@@ -12,7 +12,6 @@ using TORREBEX.UI.Features.Commonn;
 using TORREBEX.UI.Features.MainMenu.Datas;
 using TORREBEX.UI.Management;
 using Elrenex.Core.Ioc;
-using Elrenex.Core.Unity;
 using Elrenex.Service.Interaction;
 using Elrenex.Service.Worlds;
 using Elrenex.Shared.DataStorage;

@@ -28,7 +28,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityWeld.Binding;
 using VContainer;
-using TaskExtension = RENLELOR.Common.TaskExtension;
 
 namespace RENLELOR.Features.MainMenu.Profiles
 {

@@ -1,10 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.Linq;
-using DTT.Utils.Extensions;
 using TMPro;
 using UIUtil;
-using Elrenex.Core.Face;
 using Elrenex.Core.Ioc;
 using Elrenex.Core.ElrenexApiSdk;
 using UnityEngine;

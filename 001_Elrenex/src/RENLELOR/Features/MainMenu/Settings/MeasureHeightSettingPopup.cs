@@ -1,4 +1,3 @@
-using Gilzoide.UpdateManagers;
 using UnityEngine;
 using UnityEngine.UI;
 using System.Collections;

@@ -6,7 +6,6 @@ using Fusion;
 using Gilzoide.UpdateManager;
 using Elrenex._App.Features.CLIENT.Render;
 using Elrenex._App.Shared.Datas.ProfileAPI;
-using Elrenex.Core.FSM;
 using Elrenex.Core.Ioc;
 using Elrenex.Core.Settings;
 using Elrenex.Core.Settings.Sound;

@@ -20,7 +20,6 @@ using Elrenex.Services.WorldComment.Requests;
 using Elrenex.Service.Worlds;
 using Elrenex._App.Core._Shared.Services.Config;
 using TORREBEX.UI.Features.Common;
-using CuteUI;
 using Elrenex._App.Core._Shared._Core.Services.UserContext;
 using Unity.Mathematics;
 using UnityEngine; using UnityWeld.Binding;

@@ -10,7 +10,6 @@ using Elrenex._App.Shared.Datas.AvatarAPI;
 using Elrenex._App.Shared.Datas.ProfileAPI;
 using Elrenex.Core.Ioc;
 using Elrenex.Core.ElrenexApiSdk;
-using Elrenex.Core.Parser;
 using Elrenex.Service.Avatar.Types;
 using Elrenex.Service.Interaction;
 using Elrenex.Service.Profile;
