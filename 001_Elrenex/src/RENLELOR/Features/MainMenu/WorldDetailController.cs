@@ -187,8 +187,14 @@ namespace RENLELOR.Features.MainMenu
         /// Removes every subscription made in OnEnable, so re-enabling the panel does not add
         /// duplicate handlers. Any fetch still in flight is cancelled here.
         /// </summary>
+        private System.Action<WorldDetailController> _onClosed;
+
         private void OnDisable()
         {
+            // The caller's close callback runs once, when this detail window goes away.
+            var onClosed = _onClosed;
+            _onClosed = null;
+            onClosed?.Invoke(this);
             _networkThumbLoader.OnImageLoading -= OnNetWorkThumbLoading;
             _networkThumbLoader.OnImageLoaded -= OnNetWorkThumbLoaded;
             _interactionServiceClient.OnWorldStatsUpdated -= OnListenerWorldStatsUpdated;
@@ -283,9 +289,9 @@ namespace RENLELOR.Features.MainMenu
             var screenConfig = new ScreenConfig()
                 .GetBuilder()
                 .WithData("Welcome to the Loading!")
-                .WithScale(scaleScreenWorldVector3: new Vector3(0.0008f, 0.0008f, 0.0008f))
+                .WithScale(new Vector3(0.0008f, 0.0008f, 0.0008f))
                 .Build();
-            await _screenManager.Show<LoadingScreen>(isStacking: false, config: screenConfig);
+            await _screenManager.Show<LoadingScreen>(config: screenConfig);
         }
 
         /// <summary>
@@ -293,9 +299,10 @@ namespace RENLELOR.Features.MainMenu
         /// the previous fetch, so a slow reply for an earlier world can never overwrite the world
         /// shown now.
         /// </summary>
-        public async void SetData(WorldData worldData)
+        public async void SetData(WorldData worldData, System.Action<WorldDetailController> onClosed = null)
         {
             if (worldData == null) return;
+            _onClosed = onClosed;
 
             _worldData = worldData;
             _worldDetailViewModel.Init(worldData);
@@ -522,21 +529,11 @@ namespace RENLELOR.Features.MainMenu
 
             if (IsHostWorld())
             {
-                await _panelManager.Show<MusicPlayerPanel>(
-                parentContainer: centerWindow.transform,
-                isHidePrevious: false,
-                isStacking: false,
-                bgColor: null,
-                isPreventInteract: true);
+                await _panelManager.Show<MusicPlayerPanel>(centerWindow.transform);
             }
             else
             {
-                await _panelManager.Show<WorldPlayListPanel>(
-                    parentContainer: centerWindow.transform,
-                    isHidePrevious: false,
-                    isStacking: false,
-                    bgColor: null,
-                    isPreventInteract: true);
+                await _panelManager.Show<WorldPlayListPanel.WorldPlayListPanel>(centerWindow.transform);
             }
         }
     }

@@ -1,24 +1,17 @@
 #region
 
 using System;
-using Elrenex._App.Features.CLIENT.Features.Popups;
-using Elrenex._App.Features.CLIENT.Scripts;
-using Elrenex._App.Features.CLIENT.Scripts.ElrenexRse.UI.Components.TopBars;
 using Elrenex.Core.Ioc;
 using Elrenex.Feature.Client.AvatarSelection;
 using Elrenex.Core;
 using Elrenex.Core.Foundation;
 using Elrenex.Core.ElrenexApiSdk;
 using Elrenex.Core.Datas;
-using Elrenex.Core.Utility;
 using Elrenex.Shared.DataStorage;
 using Elrenex.Shared.Datas;
 using Elrenex.Shared.Datas.PageDatas;
 using TORREBEX.UI.Features.MainMenu.Datas;
 using TORREBEX.UI.Management;
-using TORREBEX.UI.Management.DataSources;
-using TORREBEX.UI.Management.Pages;
-using TORREBEX.UI.Management.Windows;
 using RENLELOR.Features;
 using RENLELOR.Features.Popups;
 using Elrenex.Service.Avatar.Types;

@@ -3,7 +3,6 @@ using EnhancedUI.EnhancedScroller;
 using TORREBEX.UI;
 using TORREBEX.UI.Features.Commonn;
 using TORREBEX.UI.Features.MainMenu.Datas;
-using TORREBEX.UI.Features.MainMenu.Panels;
 using TORREBEX.UI.Management;
 using Elrenex.Core.Ioc;
 using Elrenex.Service.Avatar.Types;
@@ -699,13 +698,7 @@ namespace RENLELOR.Features.MainMenu.Avatars
         /// </summary>
         private async void ShowAvatarDetailWindow(AvatarVersionsResponse avatarData)
         {
-            var hideConfig = new WindowConfig().GetBuilder()
-                .WithPosition(TORREBEX.UI.Features.Common.WindowConstConfig.RightWindowTransLeft)
-                .WithRotation(TORREBEX.UI.Features.Common.WindowConstConfig.RightWindowRotation)
-                .WithParent(_screenManager.GetScreen<MainMenuScreen>().transform)
-                .Build();
-
-            await _windowManager.Hide<WorldDetailWindow>(true, hideConfig);
+            await _windowManager.Hide<WorldDetailWindow>();
 
             //Show detail window
             var config = new WindowConfig().GetBuilder()

@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using UnityWeld.Binding;
 using UnityEngine;
-using TORREBEX.UI.ToolkitBindingPackage.Components;
 
 namespace RENLELOR.Features.MainMenu.Profiles
 {

@@ -1,4 +1,3 @@
-using Gilzoide.UpdateManagers;
 using UnityEngine;
 using UnityEngine.UI;
 using System.Collections;
@@ -12,7 +11,6 @@ using TMPro;
 using System;
 using Cysharp.Threading.Tasks;
 using UnityEngine.InputSystem;
-using TORREBEX.UI.Authen;
 
 
 namespace RENLELOR.Features.MainMenu.Settings

@@ -6,11 +6,9 @@ using Fusion;
 using Gilzoide.UpdateManager;
 using Elrenex._App.Features.CLIENT.Render;
 using Elrenex._App.Shared.Datas.ProfileAPI;
-using Elrenex.Core.FSM;
 using Elrenex.Core.Ioc;
 using Elrenex.Core.Settings;
 using Elrenex.Core.Settings.Sound;
-using RENLELOR.Features.MainMenu.ViewModel;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityWeld.Binding;
@@ -32,7 +30,7 @@ namespace RENLELOR.Features.MainMenu.Socials
 	/// View model for one friend row, bound through UnityWeld; it turns a FriendGridData into
 	/// display properties, a main action button and a drop-down list of actions.
 	/// </summary>
-	[Injectable(Scope = Scope.CLIENT_ROOT)]
+	[Injectable(Scope.CLIENT_ROOT)]
 	[Binding]
 	public class FriendItemViewModel : MonoBehaviour, INotifyPropertyChanged
 	{
