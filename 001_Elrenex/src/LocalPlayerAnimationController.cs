@@ -83,6 +83,9 @@ public class LocalPlayerAnimationController : CharacterAnimationController
     private float _smoothTurn;
     private float _yVelocity;
     private float _smoothYVelocity;
+    private Vector3 _lastForward;
+    private Vector3 _animMoveDir;
+    private Vector3 _animMoveDirVelocity;
     #endregion
 
     protected override void Awake()

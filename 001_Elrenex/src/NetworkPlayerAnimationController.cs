@@ -14,6 +14,10 @@ public partial class NetworkPlayerAnimationController : NetworkBehaviour
     [SerializeField] private AnimatorOverrideController _playerEmojiAnimOverride;
     [SerializeField] private RuntimeAnimatorController _playerAnimatorController;
 
+    private Vector3 _lastForward;
+    private Vector3 _animMoveDir;
+    private Vector3 _animMoveDirVelocity;
+
     [Header("Avatar Masks – Platform")]
     [Tooltip("Desktop: full body driven by animation.")]
     [SerializeField] private AvatarMask _vrFullBodyMask;

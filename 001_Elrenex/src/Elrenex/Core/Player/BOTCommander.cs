@@ -7,6 +7,7 @@ using Elrenex.Core.Download;
 using Elrenex.Core.Download.Caching;
 using Elrenex.Core.Download.Request;
 using Elrenex.Core.Fusion.Player.Loader;
+using Elrenex.Core.Ioc;
 using Elrenex.Core.JobManager;
 using Elrenex.Core.Log;
 using Elrenex.Shared.Utils;
@@ -21,6 +22,7 @@ namespace Elrenex.Core.Player
     /// Bot whose movement is set by RPCs from its input authority; the state authority stores the
     /// target and speed in networked properties, which FixedUpdateNetwork reads every tick.
     /// </summary>
+    [Injectable(Scope.ROOT)]
     public class BOTCommander : NetworkBehaviour
     {
         [Inject] IDownloadManager downloadManager;
@@ -122,11 +124,12 @@ namespace Elrenex.Core.Player
                 return;
             }
 
-            var localFileHandlerId = downloadManager.Enqueue(new FileDownloadRequest(soundURL, Application.persistentDataPath), DuplicationEnqueuePolicy.RequestedFirst);
+            var savePath = System.IO.Path.Combine(Application.persistentDataPath, System.IO.Path.GetFileName(new System.Uri(soundURL).LocalPath));
+            var localFileHandlerId = downloadManager.Enqueue(new FileDownloadRequest(soundURL, savePath), DuplicationEnqueuePolicy.RequestedFirst);
             // The clip is loaded only after the download has finished.
             await downloadManager.WaitAsync(localFileHandlerId);
 
-            await AudioUtils.LoadAudioClip(Application.persistentDataPath,
+            await AudioUtils.LoadAudioClip(savePath,
                 clip =>
                 {
                     // Switching the source to a clip makes the voice stream send the clip instead

@@ -205,7 +205,7 @@ namespace Elrenex.Shared.Config
 
         private void JoinWorld(string region, string worldId)
         {
-            _clientRunner.JoinCustomWorld(region, worldId, onSuccess: () =>
+            _clientRunner.JoinCustomWorld(region, worldId, onJoinFailed: () =>
             {
                 _goScrollViewListWorld.SetActive(true);
             });

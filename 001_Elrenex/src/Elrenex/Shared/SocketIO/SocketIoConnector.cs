@@ -11,6 +11,7 @@ using Elrenex.Core.ElrenexApiSdk;
 using Elrenex.Core.SocketIO.Data;
 using Elrenex.Shared.Config.Network;
 using Elrenex.Shared.DataStorage;
+using Elrenex.Shared.Utils;
 using UnityEngine;
 using VContainer;
 
@@ -73,6 +74,9 @@ namespace Elrenex.Shared.SocketIO
                     request.AddHeader("Authorization", "Bearer " + userCredential.credential.accessToken);
                     return;
                 };
+
+                // The socket lives beside the notification WebSocket of the current environment.
+                _manager = new SocketManager(new Uri(EnvExt.ResolveWebSocketEndpoint(_elrenexApi.CurrentConfig.Env)), options);
 
                 // Register handler for successful connection event
                 _manager.Socket.On<ConnectResponse>(SocketIOEventTypes.Connect, async (resp) =>

@@ -10,8 +10,7 @@ namespace Elrenex.Shared.UpdateManager
         [SerializeField] private float _lowFrameInterval = 6f;
 
         /// <summary>
-        /// Nothing shown here changes this count, so the modulo checks below compare the same value
-        /// every frame.
+        /// Managed updates so far; advanced once per update after the tiers have run.
         /// </summary>
         private float _frameCount;
         
@@ -31,6 +30,7 @@ namespace Elrenex.Shared.UpdateManager
             this.HandleHighUpdate();
             this.HandleNormalUpdate();
             this.HandleLowUpdate();
+            this._frameCount++;
         }
 
         #region Private Functions

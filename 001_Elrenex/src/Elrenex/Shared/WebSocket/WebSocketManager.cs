@@ -292,8 +292,8 @@ namespace Elrenex.Shared.WebSocket
             }
 
 
-            // The header value is the bare access token with no "Bearer " prefix.
-            var connectResult = await ConnectWithHandlersAsync("Authorization", tokenInfo.AccessToken);
+            // Same header as at login: the access token with the "Bearer " prefix.
+            var connectResult = await ConnectWithHandlersAsync("Authorization", "Bearer " + tokenInfo.AccessToken);
             if (connectResult == false)
             {
                 // Stop when connection count reach 10

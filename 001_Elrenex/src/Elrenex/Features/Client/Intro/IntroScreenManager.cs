@@ -244,7 +244,7 @@ namespace Elrenex.Features.Client.Intro
                 .Build();
 
             // Alerts are scaled to 0.0008 for world space and placed facing the camera.
-            var screen = await _screenManager.Show<AlertDialogScreen>(screenConfig: configAlert, ignoreStack: false);
+            var screen = await _screenManager.Show<AlertDialogScreen>(false, configAlert);
             _screenManager.DisplayUIFacingCamera(screen.gameObject, 1);
             return screen;
         }

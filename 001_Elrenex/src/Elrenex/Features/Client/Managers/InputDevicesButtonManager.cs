@@ -288,7 +288,7 @@ namespace Elrenex.Features.Client.Managers
                 var mainMenuInstance = await _screenManager.Show<MainMenuScreen>(false, screenConfig);
                 _mainMenuScreenShowed = mainMenuInstance;
                 // The menu is placed 0.83 units in front of the camera, scaled to 0.0006 per axis.
-                _screenManager.DisplayUIFacingCamera(_mainMenuScreenShowed.GameObject, 0.83f);
+                _screenManager.DisplayUIFacingCamera(_mainMenuScreenShowed.gameObject, 0.83f);
                 _screenManager.OnChangeMainMenuHandler();
                 _reticleManager.SetControlMode(ReticleManager.ControlMode.MouseCursor, true);
                 HardwareComponentReferences.Instance.lockCameraPlayer = true;
@@ -331,14 +331,5 @@ namespace Elrenex.Features.Client.Managers
             _gobChangeRoomPanel = Instantiate(_ChangeRoomPanelPrefab, transform);
 
         }
-    }
-
-    public enum InputPlatform
-    {
-        Auto,           // Tự detect (mặc định)
-        Editor,         // Unity Editor
-        Android,        // Thiết bị Android
-        StandalonePC,   // PC chạy Standalone build
-        VR              // Thiết bị VR
     }
 }

@@ -56,9 +56,9 @@ namespace Elrenex.Features.Client.Managers
 
 
             string savePath = await GlobalHelper.GetSavePath(resource.key, resource.version);
-            _processingManagerForComponent.UpdateStatus(resource.key, "load_" + resource.key, WorldObjectStatus.INITIAL);
+            _processingManagerForComponent.UpdateStatus(resource.key, "load_" + resource.key, WorldObjectStatus.SETTING_UP);
             var audioClip = await _processingManagerForDownload.DownloadAudioClipsByResourceKey(resource.key, savePath);
-            _processingManagerForComponent.UpdateStatus(resource.key,"load_"+ resource.key, WorldObjectStatus.COMPLETED);
+            _processingManagerForComponent.UpdateStatus(resource.key,"load_"+ resource.key, WorldObjectStatus.SETUP_DONE);
 
             LogHelper.LogWarning($"[DownloadSoundBg] AudioClip loaded: {audioClip.name} {audioClip.length} seconds");
             _soundSettings.AddLoadedAudioClip(resource.key, audioClip);

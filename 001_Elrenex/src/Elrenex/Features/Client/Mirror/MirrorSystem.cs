@@ -19,6 +19,9 @@ namespace Elrenex.Features.Client.Mirror
         private Texture backgroundTexture = null;
 
         [SerializeField]
+        private Vector3 mirrorPosition = new Vector3(0f, 1.5f, -2f);
+
+        [SerializeField]
         private Quaternion mirrorRotation = Quaternion.identity;
 
         private MirrorDisplay _mirrorDisplay;

@@ -18,8 +18,8 @@ namespace Elrenex.Features.Client.Notifications
 	    [SerializeField]
 	    private NotificationListData _listNotification = new NotificationListData();
         /// <summary>
-        /// Looked up by GetInvitationById and counted by GetPendingInvitationsCount, but nothing
-        /// shown fills it, so both return null and zero.
+        /// Friend notifications by invitation id, latest status first; read by GetInvitationById and
+        /// GetPendingInvitationsCount.
         /// </summary>
         private Dictionary<string, FriendInviteInfo> _friendInvitations = new Dictionary<string, FriendInviteInfo>();
 	    
@@ -150,6 +150,8 @@ namespace Elrenex.Features.Client.Notifications
 				// All four friend actions raise the same event; the receiver has to tell them
 				// apart from the notification's data.
 				var friendInviteInfo = new FriendInviteInfo(friendData);
+				if (!string.IsNullOrEmpty(friendInviteInfo.invitationId))
+					_friendInvitations[friendInviteInfo.invitationId] = friendInviteInfo;
 				OnFriendInvitationsUpdated?.Invoke(friendInviteInfo);
 			}
 			catch (Exception e)
@@ -167,7 +169,7 @@ namespace Elrenex.Features.Client.Notifications
         public int GetPendingInvitationsCount()
         {
 	        return _friendInvitations.Values.Count(invite => 
-		        invite.actionStatus == FriendInviteStatus.Pending.ToString());
+		        invite.actionStatus == EventInfo.NOTIFICATION_ACTION_PENDING);
         }
         
         public async Task<int> GetUnreadNotificationCount()

@@ -218,17 +218,16 @@ namespace Elrenex.Features.Client.Runner
         }
         
         /// <summary>
-        /// Waits up to 30 one-second ticks for OnConnected to set _isConnected.
+        /// Waits one-second ticks for OnConnected to set _isConnected: after 5 s it asks the master
+        /// server for the join info directly, after 10 s it gives up with the timeout dialog.
         /// </summary>
         private IEnumerator StartCountDown()
         {
             gameObject.SetActive(true);
             OnRequestingJoinWorld?.Invoke();
             _isConnected   = false;
-            _shutDownTimer = 30;
+            _shutDownTimer = 40;
             var waitFor1Seconds = new WaitForSeconds(1f);
-            // The timer drops from 30 before it is checked, so it never equals 30 or 35 inside the
-            // loop; those branches never run here.
             while (!_isConnected && _shutDownTimer > 0)
             {
                 _shutDownTimer--;
@@ -271,7 +270,7 @@ namespace Elrenex.Features.Client.Runner
                 CustomTitle   = title,
                 OnClickOkButton = StopAllCoroutines
             };
-            var alertConfig = new ScreenConfig.Builder()
+            var alertConfig = new ScreenConfig().GetBuilder()
                 .WithData(alertDialogScreenConfig)
                 .WithScale(Vector3.one * 0.0008f)
                 .Build();
@@ -442,7 +441,7 @@ namespace Elrenex.Features.Client.Runner
             }
 
             // Starts the client with the whole session string, not only the world id.
-            _clientRunner.StartClient(joinWorldResult.vrWorldSession);
+            _clientRunner.StartClient(joinWorldResult.vrWorldSession, true);
 
             return true;
         }

@@ -202,13 +202,13 @@ namespace Elrenex.Features.Client.SceneTransition
         }
 
         /// <summary>
-        /// When the connectivity checker escalates to shutdown or app exit, the view is brought
-        /// back to clear.
+        /// When the connectivity checker escalates to leaving the world (redirect to sign-in or
+        /// back to the user home), the view is brought back to clear.
         /// </summary>
         private void OnFailedToConnectFusion(NetworkConnectivityChecker.EscalationState state)
         {
-            if (state == NetworkConnectivityChecker.EscalationState.EscalatedShuttingDown ||
-                state == NetworkConnectivityChecker.EscalationState.EscalatedExitingApp)
+            if (state == NetworkConnectivityChecker.EscalationState.FinalRedirect_80s ||
+                state == NetworkConnectivityChecker.EscalationState.FailedToReconnectBackToUserHome)
             {
                 StartFade(true);
             }

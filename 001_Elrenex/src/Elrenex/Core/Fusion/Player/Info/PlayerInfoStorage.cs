@@ -1,8 +1,10 @@
 using Fusion;
 using Elrenex.Core.Ioc;
 using Elrenex.Core.Log;
+using Elrenex.Shared.DataStorage;
 using TMPro;
 using UnityEngine;
+using VContainer;
 
 namespace Elrenex.Core.Fusion.Player.Info
 {
@@ -17,8 +19,20 @@ namespace Elrenex.Core.Fusion.Player.Info
 
         [SerializeField] private TextMeshPro _textName;
 
+        [Inject] private ClientDataStorage _clientDataStorage;
+
         public override void Spawned()
         {
+            // The owner sends its own profile, so every peer shows its name.
+            if (HasInputAuthority && _clientDataStorage.PlayerProfile != null)
+            {
+                RpcSetupPlayerInfo(new NetPlayerProfileSyncData
+                {
+                    name = _clientDataStorage.PlayerProfile.NickName,
+                    avatar_model = _clientDataStorage.CurrentAvatar?.versions?[0].prefabUrl ?? string.Empty,
+                    online = true
+                });
+            }
             RenderNamePlayer();
         }
 
