@@ -1,0 +1,5 @@
+// Stand-in for UnityEngine.AvatarIKGoal.
+namespace UnityEngine
+{
+    public enum AvatarIKGoal { LeftFoot, RightFoot, LeftHand, RightHand }
+}

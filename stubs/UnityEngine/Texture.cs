@@ -1,0 +1,9 @@
+// Stand-in for UnityEngine.Texture: the size of an image.
+namespace UnityEngine
+{
+    public class Texture : Object
+    {
+        public virtual int width { get; set; }
+        public virtual int height { get; set; }
+    }
+}
