@@ -1,0 +1,10 @@
+namespace Elrenex.Features.Server.Sync.Data
+{
+    /// <summary>Where a "StreamObject" component's texture comes from.</summary>
+    public enum SourceType
+    {
+        CAMERA,
+        VIDEO,
+        STREAM
+    }
+}

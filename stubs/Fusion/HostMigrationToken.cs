@@ -1,0 +1,8 @@
+// Stand-in for Fusion's HostMigrationToken.
+namespace Fusion
+{
+    public class HostMigrationToken
+    {
+        public GameMode GameMode;
+    }
+}

@@ -1,0 +1,14 @@
+// Stand-in for Fusion's NetworkBehaviourBuffer: the [Networked] values of a behaviour at one moment.
+using System.Collections.Generic;
+
+namespace Fusion
+{
+    public struct NetworkBehaviourBuffer
+    {
+        private readonly Dictionary<string, object> _values;
+
+        internal NetworkBehaviourBuffer(Dictionary<string, object> values) => _values = values;
+
+        public bool Valid => _values != null;
+    }
+}

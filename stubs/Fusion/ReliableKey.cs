@@ -1,0 +1,7 @@
+// Stand-in for Fusion's ReliableKey.
+namespace Fusion
+{
+    public struct ReliableKey
+    {
+    }
+}

@@ -1,0 +1,9 @@
+// Stand-in for Fusion's RpcHostMode.
+namespace Fusion
+{
+    public enum RpcHostMode
+    {
+        SourceIsServer,
+        SourceIsHostPlayer
+    }
+}

@@ -1,0 +1,7 @@
+// Stand-in for Fusion's SimulationMessagePtr.
+namespace Fusion
+{
+    public struct SimulationMessagePtr
+    {
+    }
+}
