@@ -2,14 +2,16 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Elrenex._App.Features.IN_GAME_DATA.Scripts.Environments.EnvironmentCategories.EnvironmentDatas;
-using Elrenex._App.Shared.IN_GAME_DATA.Scripts.Environments.EnvironmentDatas;
+using Elrenex._App.Core.Settings.PostProcessing;
 using Elrenex.Core.Ioc;
 using Elrenex.Core.Log;
 using Elrenex.Core.Settings.Factor;
+using Elrenex.Core.Settings.Light;
 using Elrenex.Core.Settings.Sound;
+using Elrenex.Features.Client.Managers;
 using Elrenex.Shared.Datas;
 using UnityEngine;
+using VContainer;
 
 namespace Elrenex._App.Shared.IN_GAME_DATA.Scripts.Environments.EnvironmentCategories
 {
@@ -19,6 +21,7 @@ namespace Elrenex._App.Shared.IN_GAME_DATA.Scripts.Environments.EnvironmentCateg
         private WeatherSettings _weatherSettingsData;
         private GameObject _soundWeatherObj;
         private readonly List<EffectCategory> _effectCategories = new List<EffectCategory>();
+        [Inject] private SoundsManager _soundsManager;
 
         public override async Task Setup(TypeEnvironment type, object data = null)
         {
@@ -133,13 +136,13 @@ namespace Elrenex._App.Shared.IN_GAME_DATA.Scripts.Environments.EnvironmentCateg
         {
             return fieldName switch
             {
-                nameof(NewLightSettings.DirectionalLightIntensity) => _weatherSettingsData.LightSettings
+                nameof(LightSettings.DirectionalLightIntensity) => _weatherSettingsData.LightSettings
                     .DirectionalLightIntensity,
-                nameof(NewLightSettings.AmbientIntensity) => _weatherSettingsData.LightSettings.AmbientIntensity,
+                nameof(LightSettings.AmbientIntensity) => _weatherSettingsData.LightSettings.AmbientIntensity,
                     
-                nameof(NewBloomSettings.BloomIntensity) => _weatherSettingsData.PostProcessingSettings.BloomSettings.BloomIntensity,
-                nameof(NewBloomSettings.BloomThreshold) => _weatherSettingsData.PostProcessingSettings.BloomSettings.BloomThreshold,
-                nameof(NewBloomSettings.BloomRadius) => _weatherSettingsData.PostProcessingSettings.BloomSettings.BloomRadius,
+                nameof(PostProcessingSettings.BloomIntensity) => _weatherSettingsData.PostProcessingSettings.BloomSettings.BloomIntensity,
+                nameof(PostProcessingSettings.BloomThreshold) => _weatherSettingsData.PostProcessingSettings.BloomSettings.BloomThreshold,
+                nameof(PostProcessingSettings.BloomRadius) => _weatherSettingsData.PostProcessingSettings.BloomSettings.BloomRadius,
                 _ => 0f
             };
         }
@@ -153,8 +156,8 @@ namespace Elrenex._App.Shared.IN_GAME_DATA.Scripts.Environments.EnvironmentCateg
         {
             return fieldName switch
             {
-                nameof(NewLightSettings.AmbientColor) => _weatherSettingsData.LightSettings.AmbientColor,
-                nameof(NewLightSettings.DirectionalLightColor) => _weatherSettingsData.LightSettings.DirectionalLightColor,
+                nameof(LightSettings.AmbientColor) => _weatherSettingsData.LightSettings.AmbientColor,
+                nameof(LightSettings.DirectionalLightColor) => _weatherSettingsData.LightSettings.DirectionalLightColor,
                 _ => ""
             };
         }

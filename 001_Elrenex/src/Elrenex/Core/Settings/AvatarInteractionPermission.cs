@@ -1,0 +1,9 @@
+namespace Elrenex.Core.Settings
+{
+    public enum AvatarInteractionPermission
+    {
+        Nobody,
+        Friends,
+        Everyone
+    }
+}

@@ -1,0 +1,7 @@
+namespace Elrenex.Core.Settings
+{
+    public enum MouseMode
+    {
+        Default
+    }
+}
