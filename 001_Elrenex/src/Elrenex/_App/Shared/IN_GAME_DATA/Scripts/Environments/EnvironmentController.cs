@@ -25,7 +25,6 @@ using Elrenex.Features.Client.Managers;
 using Elrenex.Features.Client.Networks;
 using Elrenex.Features.Client.StageLight;
 using Elrenex.Shared.Datas;
-using Energy = Elrenex.Shared.Datas.Energy;
 using SkyboxCategory = Elrenex._App.Shared.IN_GAME_DATA.Scripts.Environments.EnvironmentCategories.SkyboxCategory;
 using Elrenex.Core.Log;
 using Elrenex._App.Core.UI.RENLELOR.NetworkMusicPlayer.PlayMusicTimeSync;
