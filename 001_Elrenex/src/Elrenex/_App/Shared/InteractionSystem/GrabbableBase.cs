@@ -28,7 +28,7 @@ namespace Elrenex._App.Shared.InteractionSystem
 		/// Networked so every peer knows which hand holds this hotspot. Null means it is not
 		/// grabbed.
 		/// </summary>
-		[HideInInspector][Networked][UnityEngine.SerializeField] HandTool CurrentHandTool { get; set; }
+		[HideInInspector][Networked][UnityEngine.SerializeField] protected HandTool CurrentHandTool { get; set; }
 		[SerializeField] private AnimationClip HandPoseClip;
 
 		/// <summary>

@@ -27,7 +27,7 @@ namespace Elrenex._App.Shared.InteractionSystem
         Quaternion _handInputRotation { get; set; }
         Quaternion _inputRotationInterpolator;
         [SerializeField()]
-        private GrabAnimationType _grabAnimationType;
+        private XRHandAnimationType _grabAnimationType;
 
         // soft snap
         float _softsnapLerp;

@@ -5,7 +5,8 @@ using Fusion.Addons.KCC;
 using Elrenex.Shared.Network.Player;
 using Elrenex.Shared.Network.Player.Input;
 using Elrenex.Features.Client.XR.Input;
-using Elrenex._App.Features.CLIENT.SETUP_XR_RIG.Scripts.Devices.XRObjectIdentifier;
+using XRInput = Fusion.XR.Shared.Rig.XRInput;
+using static Elrenex._App.Features.CLIENT.SETUP_XR_RIG.Scripts.Devices.XRObjectIdentifier;
 using Elrenex.Core.Log;
 
 namespace Elrenex._App.Shared.InteractionSystem

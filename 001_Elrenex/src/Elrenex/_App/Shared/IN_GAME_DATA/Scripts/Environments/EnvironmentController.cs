@@ -6,6 +6,7 @@ using Cysharp.Threading.Tasks;
 using Gilzoide.UpdateManager;
 using Elrenex._App.Core.Foundation.Datas;
 using Elrenex._App.Core._Shared.STAGE_LIGHT_SYSTEM.StagelightEntitySystemRefactor;
+using StagelightEntitySystemRefactor;
 using Elrenex._App.Core._Shared.STAGE_LIGHT_SYSTEM.StagelightEntitySystemRefactor.Runtime.Timeline;
 using Elrenex._App.Core.Config.Loader;
 using Elrenex._App.Core.Config;
