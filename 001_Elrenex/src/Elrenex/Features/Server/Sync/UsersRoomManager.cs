@@ -25,7 +25,7 @@ namespace Elrenex.Features.Server.Sync
         [Inject] private JsonRpcClient _jsonRpcClient;
         [Inject] private ElrenexApi _elrenexApi;
         [Inject] private VrWorldApiHelper _vrWorldApiHelper;
-        [Networked, OnChangedRender(nameof(OnControlAuthorityChanged))] private PlayerRef ControlAuthority { get; set; }
+        [Networked, OnChangedRender(nameof(OnControlAuthorityChanged))] public PlayerRef ControlAuthority { get; private set; }
         public event Action<PlayerRef> OnChangeControlAuthority;
         public void OnControlAuthorityChanged() => OnChangeControlAuthority?.Invoke(ControlAuthority);
         private const float NOTIFY_INTERVAL = 10f;

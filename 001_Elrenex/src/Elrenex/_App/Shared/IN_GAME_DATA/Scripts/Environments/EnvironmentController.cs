@@ -394,7 +394,8 @@ namespace  Elrenex._App.Shared.IN_GAME_DATA.Scripts.Environments
         private void SetupTerrain()
         {
             var terrain = GameObject.Find("Terrain");
-            terrain.AddComponent<TerrainClipmapConverter>();
+            // Enabling builds the patch meshes from the heightmap.
+            _ = terrain.AddComponent<TerrainClipmapConverter>().EnableAsync();
             terrain.AddComponent<TeleportationArea>().interactionLayers = LayerMask.NameToLayer("Teleport");
         }
 
@@ -681,7 +682,7 @@ namespace  Elrenex._App.Shared.IN_GAME_DATA.Scripts.Environments
                 && _environment.EnvironmentData.BgSoundSettings.Resource != null)
             {
                 await _soundsManager.DownloadSoundBg(_environment.EnvironmentData.BgSoundSettings.Resource);
-                _soundsManager.OnPlaySound(audioMixerType, _environment.EnvironmentData.BgSoundSettings);
+                _soundsManager.OnPlaySound(audioMixerType, _environment.EnvironmentData.BgSoundSettings, 0);
             }
         }
 

@@ -17,9 +17,9 @@ namespace Elrenex._App.Core.UI.RENLELOR.NetworkMusicPlayer.PlayMusicTimeSync
     [Injectable(Scope.ROOT)]
     public class NetworkAudioManager : NetworkBehaviour
     {
-        [Networked]
-        private NetworkString<_32> CurrentSongId { get; set; }
-        [Networked] private NetworkBool IsPlaying { get; set; }
+        [Networked, OnChangedRender(nameof(SyncPlaybackToNetworkState))]
+        public NetworkString<_32> CurrentSongId { get; private set; }
+        [Networked, OnChangedRender(nameof(SyncPlaybackToNetworkState))] public NetworkBool IsPlaying { get; private set; }
         [Networked] private TickTimer PlaybackTimer { get; set; }
         [Networked, OnChangedRender(nameof(OnLoopChanged))]  private NetworkBool LoopPlaylist { get; set; }
         [Networked]  private float RemainingTimeOnPause { get; set; }
@@ -27,8 +27,8 @@ namespace Elrenex._App.Core.UI.RENLELOR.NetworkMusicPlayer.PlayMusicTimeSync
         // Thêm các trạng thái bảo toàn
         [Networked, OnChangedRender(nameof(OnRepeatModeValChanged))] private int RepeatModeVal { get; set; }
         [Networked, OnChangedRender(nameof(OnIsShuffleChanged))] private NetworkBool IsShuffle { get; set; }
-        [Networked, OnChangedRender(nameof(OnNetSeekChanged))] private float NetSeekPercent { get; set; }
-        [Networked] private int PlaybackVersion { get; set; }
+        [Networked, OnChangedRender(nameof(OnNetSeekChanged))] public float NetSeekPercent { get; private set; }
+        [Networked, OnChangedRender(nameof(SyncPlaybackToNetworkState))] public int PlaybackVersion { get; private set; }
 
         [Inject] private ProcessingManagerForDownload _processingManagerForDownload;
         [Inject] private ProcessingManagerForComponent _processingManagerForComponent;
@@ -525,7 +525,7 @@ namespace Elrenex._App.Core.UI.RENLELOR.NetworkMusicPlayer.PlayMusicTimeSync
                         var (isLive, elapsedSeconds, _) = GetCurrentTimeAndLength();
                         if (isLive)
                         {
-                            var localTime = musicPlayer.GetPlaybackProgress().CurrentTimeSeconds;
+                            var localTime = musicPlayer.GetPlaybackProgress().elapsedTime;
                             if (Mathf.Abs(localTime - elapsedSeconds) > 0.5f)
                             {
                                 Debug.Log($"[NetworkAudioManager] Sync Playback: seek from {localTime} to {elapsedSeconds}");
