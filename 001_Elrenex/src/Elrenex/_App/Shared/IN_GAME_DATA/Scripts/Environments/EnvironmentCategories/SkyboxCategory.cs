@@ -51,13 +51,13 @@ namespace Elrenex._App.Shared.IN_GAME_DATA.Scripts.Environments.EnvironmentCateg
                 _processingManagerForComponent.UpdateStatus(
                     goId,
                     key,
-                    WorldObjectStatus.Init_PrefabLoadAsync
+                    WorldObjectStatus.PROCESSING
                 );
                 _globalSettings.UpdateSkyboxSetting(material);
                 _processingManagerForComponent.UpdateStatus(
                     goId,
                     key,
-                    WorldObjectStatus.Done_Success
+                    WorldObjectStatus.SETUP_DONE
                 );
             });
             // Enable category
