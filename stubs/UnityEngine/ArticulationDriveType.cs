@@ -1,0 +1,5 @@
+// Stand-in for UnityEngine.ArticulationDriveType.
+namespace UnityEngine
+{
+    public enum ArticulationDriveType { Force, Acceleration, Target, Velocity }
+}

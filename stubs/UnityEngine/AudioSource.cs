@@ -1,0 +1,47 @@
+// Stand-in for UnityEngine.AudioSource: plays a clip silently; the play state and position are tracked,
+// and the position advances with Time.deltaTime while playing.
+namespace UnityEngine
+{
+    public class AudioSource : Behaviour
+    {
+        float m_Time;
+        bool m_Playing;
+        float m_StartedAt;
+
+        public AudioClip clip { get; set; }
+        public bool loop { get; set; }
+        public float volume { get; set; } = 1f;
+        public float pitch { get; set; } = 1f;
+        public bool mute { get; set; }
+        public bool playOnAwake { get; set; } = true;
+        public float spatialBlend { get; set; }
+        public float minDistance { get; set; } = 1f;
+        public float maxDistance { get; set; } = 500f;
+        public int priority { get; set; } = 128;
+        public Audio.AudioMixerGroup outputAudioMixerGroup { get; set; }
+        public AudioClip lastOneShot { get; private set; }
+
+        public bool isPlaying => m_Playing && clip != null && (loop || CurrentTime() < clip.length || clip.length <= 0f);
+
+        public float time
+        {
+            get => CurrentTime();
+            set { m_Time = value; m_StartedAt = Time.time; }
+        }
+
+        float CurrentTime()
+        {
+            var t = m_Playing ? m_Time + (Time.time - m_StartedAt) * pitch : m_Time;
+            if (clip != null && clip.length > 0f) t = loop ? t % clip.length : Mathf.Min(t, clip.length);
+            return t;
+        }
+
+        public void Play() { m_Time = 0f; m_StartedAt = Time.time; m_Playing = true; }
+        public void Play(ulong delay) => Play();
+        public void Pause() { m_Time = CurrentTime(); m_Playing = false; }
+        public void UnPause() { if (!m_Playing) { m_StartedAt = Time.time; m_Playing = true; } }
+        public void Stop() { m_Playing = false; m_Time = 0f; }
+        public void PlayOneShot(AudioClip clip) => lastOneShot = clip;
+        public void PlayOneShot(AudioClip clip, float volumeScale) => lastOneShot = clip;
+    }
+}

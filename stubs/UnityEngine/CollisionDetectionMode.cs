@@ -1,0 +1,5 @@
+// Stand-in for UnityEngine.CollisionDetectionMode.
+namespace UnityEngine
+{
+    public enum CollisionDetectionMode { Discrete, Continuous, ContinuousDynamic, ContinuousSpeculative }
+}

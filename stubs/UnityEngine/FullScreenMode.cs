@@ -1,0 +1,5 @@
+// Stand-in for UnityEngine.FullScreenMode.
+namespace UnityEngine
+{
+    public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, MaximizedWindow, Windowed }
+}

@@ -1,0 +1,47 @@
+// Stand-in for UnityEngine.Material: a shader plus named colour, float, vector and texture values.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class Material : Object
+    {
+        internal readonly Dictionary<string, object> m_Values = new Dictionary<string, object>();
+
+        public Material(Shader shader) { this.shader = shader; name = shader != null ? shader.name : ""; }
+        public Material(Material source)
+        {
+            shader = source.shader;
+            name = source.name;
+            foreach (var kv in source.m_Values) m_Values[kv.Key] = kv.Value;
+        }
+
+        public Shader shader { get; set; }
+        public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
+        public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
+        public int renderQueue { get; set; }
+        public bool enableInstancing { get; set; }
+
+        public bool HasProperty(string name) => m_Values.ContainsKey(name);
+        public bool HasProperty(int nameID) => m_Values.ContainsKey(NameOf(nameID));
+
+        public Color GetColor(string name) => m_Values.TryGetValue(name, out var v) && v is Color c ? c : default;
+        public Color GetColor(int nameID) => GetColor(NameOf(nameID));
+        public void SetColor(string name, Color value) => m_Values[name] = value;
+        public void SetColor(int nameID, Color value) => SetColor(NameOf(nameID), value);
+        public float GetFloat(string name) => m_Values.TryGetValue(name, out var v) && v is float f ? f : 0f;
+        public float GetFloat(int nameID) => GetFloat(NameOf(nameID));
+        public void SetFloat(string name, float value) => m_Values[name] = value;
+        public void SetFloat(int nameID, float value) => SetFloat(NameOf(nameID), value);
+        public Vector4 GetVector(string name) => m_Values.TryGetValue(name, out var v) && v is Vector4 f ? f : default;
+        public void SetVector(string name, Vector4 value) => m_Values[name] = value;
+        public void SetVector(int nameID, Vector4 value) => SetVector(NameOf(nameID), value);
+        public Texture GetTexture(string name) => m_Values.TryGetValue(name, out var v) ? v as Texture : null;
+        public void SetTexture(string name, Texture value) => m_Values[name] = value;
+        public void SetTexture(int nameID, Texture value) => SetTexture(NameOf(nameID), value);
+        public void EnableKeyword(string keyword) => m_Values["keyword:" + keyword] = true;
+        public void DisableKeyword(string keyword) => m_Values.Remove("keyword:" + keyword);
+        public bool IsKeywordEnabled(string keyword) => m_Values.ContainsKey("keyword:" + keyword);
+
+        static string NameOf(int nameID) => "#" + nameID;
+    }
+}

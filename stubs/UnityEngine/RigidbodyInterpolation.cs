@@ -1,0 +1,5 @@
+// Stand-in for UnityEngine.RigidbodyInterpolation.
+namespace UnityEngine
+{
+    public enum RigidbodyInterpolation { None, Interpolate, Extrapolate }
+}
