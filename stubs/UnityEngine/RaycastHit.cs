@@ -1,4 +1,5 @@
 // Stand-in for UnityEngine.RaycastHit: where a ray met a collider.
+// Stand-in for UnityEngine.RaycastHit: where a cast hit a collider.
 namespace UnityEngine
 {
     public struct RaycastHit
@@ -8,5 +9,6 @@ namespace UnityEngine
         public float distance { get; set; }
         public Collider collider { get; set; }
         public Transform transform => collider != null ? collider.transform : null;
+        public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
     }
 }

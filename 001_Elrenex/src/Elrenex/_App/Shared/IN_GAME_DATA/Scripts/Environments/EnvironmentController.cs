@@ -6,6 +6,7 @@ using Cysharp.Threading.Tasks;
 using Gilzoide.UpdateManager;
 using Elrenex._App.Core.Foundation.Datas;
 using Elrenex._App.Core._Shared.STAGE_LIGHT_SYSTEM.StagelightEntitySystemRefactor;
+using StagelightEntitySystemRefactor;
 using Elrenex._App.Core._Shared.STAGE_LIGHT_SYSTEM.StagelightEntitySystemRefactor.Runtime.Timeline;
 using Elrenex._App.Core.Config.Loader;
 using Elrenex._App.Core.Config;
@@ -25,7 +26,6 @@ using Elrenex.Features.Client.Managers;
 using Elrenex.Features.Client.Networks;
 using Elrenex.Features.Client.StageLight;
 using Elrenex.Shared.Datas;
-using Energy = Elrenex.Shared.Datas.Energy;
 using SkyboxCategory = Elrenex._App.Shared.IN_GAME_DATA.Scripts.Environments.EnvironmentCategories.SkyboxCategory;
 using Elrenex.Core.Log;
 using Elrenex._App.Core.UI.RENLELOR.NetworkMusicPlayer.PlayMusicTimeSync;
@@ -394,7 +394,8 @@ namespace  Elrenex._App.Shared.IN_GAME_DATA.Scripts.Environments
         private void SetupTerrain()
         {
             var terrain = GameObject.Find("Terrain");
-            terrain.AddComponent<TerrainClipmapConverter>();
+            // Enabling builds the patch meshes from the heightmap.
+            _ = terrain.AddComponent<TerrainClipmapConverter>().EnableAsync();
             terrain.AddComponent<TeleportationArea>().interactionLayers = LayerMask.NameToLayer("Teleport");
         }
 
@@ -681,7 +682,7 @@ namespace  Elrenex._App.Shared.IN_GAME_DATA.Scripts.Environments
                 && _environment.EnvironmentData.BgSoundSettings.Resource != null)
             {
                 await _soundsManager.DownloadSoundBg(_environment.EnvironmentData.BgSoundSettings.Resource);
-                _soundsManager.OnPlaySound(audioMixerType, _environment.EnvironmentData.BgSoundSettings);
+                _soundsManager.OnPlaySound(audioMixerType, _environment.EnvironmentData.BgSoundSettings, 0);
             }
         }
 
