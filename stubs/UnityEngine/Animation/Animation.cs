@@ -1,0 +1,24 @@
+// Stand-in for UnityEngine.Animation (legacy): the clip and play state as values.
+using System.Collections;
+
+namespace UnityEngine
+{
+    public sealed class Animation : Behaviour, IEnumerable
+    {
+        bool m_Playing;
+        public AnimationClip clip { get; set; }
+        public bool playAutomatically { get; set; } = true;
+        public WrapMode wrapMode { get; set; }
+        public bool isPlaying => m_Playing;
+        public bool Play() { m_Playing = clip != null; return m_Playing; }
+        public bool Play(string animation) { m_Playing = true; return true; }
+        public void Stop() => m_Playing = false;
+        public void Stop(string name) => m_Playing = false;
+        public void CrossFade(string animation) => Play(animation);
+        public void CrossFade(string animation, float fadeLength) => Play(animation);
+        public bool IsPlaying(string name) => m_Playing;
+        public void AddClip(AnimationClip clip, string newName) { }
+        public void Sample() { }
+        public IEnumerator GetEnumerator() { yield break; }
+    }
+}

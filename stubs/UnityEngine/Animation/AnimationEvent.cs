@@ -1,0 +1,13 @@
+// Stand-in for UnityEngine.AnimationEvent: values only.
+namespace UnityEngine
+{
+    public sealed class AnimationEvent
+    {
+        public string functionName { get; set; }
+        public float time { get; set; }
+        public float floatParameter { get; set; }
+        public int intParameter { get; set; }
+        public string stringParameter { get; set; }
+        public Object objectReferenceParameter { get; set; }
+    }
+}

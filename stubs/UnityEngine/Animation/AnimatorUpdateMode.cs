@@ -1,0 +1,5 @@
+// Stand-in for UnityEngine.AnimatorUpdateMode.
+namespace UnityEngine
+{
+    public enum AnimatorUpdateMode { Normal = 0, AnimatePhysics = 1, UnscaledTime = 2, Fixed = 1 }
+}

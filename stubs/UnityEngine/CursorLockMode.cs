@@ -1,0 +1,5 @@
+// Stand-in for UnityEngine.CursorLockMode.
+namespace UnityEngine
+{
+    public enum CursorLockMode { None = 0, Locked = 1, Confined = 2 }
+}

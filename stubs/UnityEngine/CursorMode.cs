@@ -1,0 +1,5 @@
+// Stand-in for UnityEngine.CursorMode.
+namespace UnityEngine
+{
+    public enum CursorMode { Auto = 0, ForceSoftware = 1 }
+}

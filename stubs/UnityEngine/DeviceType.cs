@@ -1,0 +1,5 @@
+// Stand-in for UnityEngine.DeviceType.
+namespace UnityEngine
+{
+    public enum DeviceType { Unknown = 0, Handheld = 1, Console = 2, Desktop = 3 }
+}

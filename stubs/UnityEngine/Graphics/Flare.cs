@@ -1,0 +1,5 @@
+// Stand-in for UnityEngine.Flare: a plain asset.
+namespace UnityEngine
+{
+    public sealed class Flare : Object { }
+}

@@ -1,0 +1,5 @@
+// Stand-in for UnityEngine.ParticleSystemSimulationSpace.
+namespace UnityEngine
+{
+    public enum ParticleSystemSimulationSpace { Local = 0, World = 1, Custom = 2 }
+}

@@ -1,0 +1,73 @@
+// Stand-in for UnityEngine.Resources: loads from a folder of the run (env ELRENEX_RESOURCES, else <data>/Resources):
+// text and binary files as TextAsset, .png/.jpg as Texture2D (or Sprite); null where nothing is there.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public static class Resources
+    {
+        static string Root
+        {
+            get
+            {
+                var env = Environment.GetEnvironmentVariable("ELRENEX_RESOURCES");
+                return string.IsNullOrEmpty(env) ? Path.Combine(Application.Root, "Resources") : Path.GetFullPath(env);
+            }
+        }
+
+        static IEnumerable<string> Files(string path, bool folder)
+        {
+            var root = Root;
+            if (!Directory.Exists(root)) return Enumerable.Empty<string>();
+            var full = Path.Combine(root, path ?? "");
+            if (folder) return Directory.Exists(full) ? Directory.GetFiles(full).OrderBy(f => f) : Enumerable.Empty<string>();
+            var dir = Path.GetDirectoryName(full);
+            var name = Path.GetFileName(full);
+            if (!Directory.Exists(dir)) return Enumerable.Empty<string>();
+            return Directory.GetFiles(dir).Where(f => Path.GetFileNameWithoutExtension(f) == name || Path.GetFileName(f) == name).OrderBy(f => f);
+        }
+
+        static Object LoadFile(string file, Type type)
+        {
+            var ext = Path.GetExtension(file).ToLowerInvariant();
+            Object o = null;
+            if ((ext == ".png" || ext == ".jpg" || ext == ".jpeg") && (type.IsAssignableFrom(typeof(Texture2D)) || type == typeof(Sprite)))
+            {
+                var tex = new Texture2D(2, 2);
+                if (!tex.LoadImage(File.ReadAllBytes(file))) return null;
+                o = type == typeof(Sprite) ? Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0.5f, 0.5f)) : (Object)tex;
+            }
+            else if (type.IsAssignableFrom(typeof(TextAsset)))
+                o = new TextAsset(File.ReadAllBytes(file));
+            if (o != null) o.name = Path.GetFileNameWithoutExtension(file);
+            return o;
+        }
+
+        public static Object Load(string path) => Load(path, typeof(Object));
+        public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
+        public static Object Load(string path, Type systemTypeInstance)
+            => Files(path, false).Select(f => LoadFile(f, systemTypeInstance)).FirstOrDefault(o => o != null);
+
+        public static Object[] LoadAll(string path) => LoadAll(path, typeof(Object));
+        public static T[] LoadAll<T>(string path) where T : Object => LoadAll(path, typeof(T)).Cast<T>().ToArray();
+        public static Object[] LoadAll(string path, Type systemTypeInstance)
+            => Files(path, true).Select(f => LoadFile(f, systemTypeInstance)).Where(o => o != null).ToArray();
+
+        public static ResourceRequest LoadAsync(string path) => LoadAsync(path, typeof(Object));
+        public static ResourceRequest LoadAsync<T>(string path) where T : Object => LoadAsync(path, typeof(T));
+        public static ResourceRequest LoadAsync(string path, Type type)
+        {
+            ResourceRequest req = null;
+            req = new ResourceRequest(() => { req.m_Asset = Load(path, type); return true; });
+            return req;
+        }
+
+        public static AsyncOperation UnloadUnusedAssets() => new AsyncOperation(() => true);
+        public static void UnloadAsset(Object assetToUnload) { }
+        public static T[] FindObjectsOfTypeAll<T>() where T : Object => Object.FindObjectsOfType<T>(true);
+        public static Object[] FindObjectsOfTypeAll(Type type) => Object.FindObjectsOfType(type, true);
+    }
+}
