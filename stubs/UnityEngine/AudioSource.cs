@@ -43,5 +43,23 @@ namespace UnityEngine
         public void Stop() { m_Playing = false; m_Time = 0f; }
         public void PlayOneShot(AudioClip clip) => lastOneShot = clip;
         public void PlayOneShot(AudioClip clip, float volumeScale) => lastOneShot = clip;
-    }
+    
+
+        public int timeSamples { get => clip == null ? 0 : (int)(time * clip.frequency); set { if (clip != null) time = (float)value / clip.frequency; } }
+        public bool spatialize { get; set; }
+        public float panStereo { get; set; }
+        public float dopplerLevel { get; set; } = 1f;
+        public float spread { get; set; }
+        public float reverbZoneMix { get; set; } = 1f;
+        public bool bypassEffects { get; set; }
+        public bool ignoreListenerPause { get; set; }
+        public AudioRolloffMode rolloffMode { get; set; }
+        public void PlayDelayed(float delay) => Play();
+        public void PlayScheduled(double time) => Play();
+        public static void PlayClipAtPoint(AudioClip clip, Vector3 position) { }
+        public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume) { }
+        public void GetOutputData(float[] samples, int channel) { System.Array.Clear(samples, 0, samples.Length); }
+        public void GetSpectrumData(float[] samples, int channel, FFTWindow window) { System.Array.Clear(samples, 0, samples.Length); }
+        public void SetCustomCurve(AudioSourceCurveType type, AnimationCurve curve) { }
+}
 }

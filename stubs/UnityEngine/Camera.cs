@@ -60,5 +60,39 @@ namespace UnityEngine
             var world = ViewportToWorldPoint(new Vector3(position.x, position.y, 1f));
             return new Ray(transform.position, world - transform.position);
         }
-    }
+    
+
+        public static Camera current => main;
+        public static Camera[] allCameras => System.Array.FindAll(FindObjectsOfType<Camera>(), c => c.enabled);
+        public static int allCamerasCount => allCameras.Length;
+        public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
+        public Rect rect { get; set; } = new Rect(0, 0, 1, 1);
+        public int targetDisplay { get; set; }
+        public bool allowHDR { get; set; } = true;
+        public bool allowMSAA { get; set; } = true;
+        public bool useOcclusionCulling { get; set; } = true;
+        public DepthTextureMode depthTextureMode { get; set; }
+        public StereoTargetEyeMask stereoTargetEye { get; set; } = StereoTargetEyeMask.Both;
+        public bool stereoEnabled => false;
+        public float[] layerCullDistances { get; set; } = new float[32];
+        public int eventMask { get; set; } = -1;
+        public Matrix4x4 worldToCameraMatrix => Matrix4x4.Scale(new Vector3(1, 1, -1)) * transform.worldToLocalMatrix;
+        public Matrix4x4 cameraToWorldMatrix => worldToCameraMatrix.inverse;
+        public Matrix4x4 projectionMatrix
+        {
+            get => orthographic ? Matrix4x4.Ortho(-orthographicSize * aspect, orthographicSize * aspect, -orthographicSize, orthographicSize, nearClipPlane, farClipPlane)
+                                : Matrix4x4.Perspective(fieldOfView, aspect, nearClipPlane, farClipPlane);
+            set { }
+        }
+        public Vector3 ScreenToViewportPoint(Vector3 position) => new Vector3(position.x / pixelWidth, position.y / pixelHeight, position.z);
+        public Vector3 ViewportToScreenPoint(Vector3 position) => new Vector3(position.x * pixelWidth, position.y * pixelHeight, position.z);
+        public Vector3 ScreenToWorldPoint(Vector3 position) => ViewportToWorldPoint(ScreenToViewportPoint(position));
+        public void ResetProjectionMatrix() { }
+        public void ResetAspect() { }
+        public void CopyFrom(Camera other)
+        {
+            fieldOfView = other.fieldOfView; nearClipPlane = other.nearClipPlane; farClipPlane = other.farClipPlane; orthographic = other.orthographic;
+            orthographicSize = other.orthographicSize; cullingMask = other.cullingMask; backgroundColor = other.backgroundColor; clearFlags = other.clearFlags; depth = other.depth;
+        }
+}
 }

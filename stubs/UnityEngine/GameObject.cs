@@ -163,5 +163,18 @@ namespace UnityEngine
             => Lifecycle.SendMessage(SelfAndDescendants(false), methodName, parameter);
         public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
             => Lifecycle.SendMessage(SelfAndAncestors(), methodName, value);
-    }
+    
+
+        public static GameObject CreatePrimitive(PrimitiveType type)
+        {
+            var go = new GameObject(type.ToString());
+            go.AddComponent<MeshFilter>();
+            go.AddComponent<MeshRenderer>();
+            if (type == PrimitiveType.Sphere) go.AddComponent<SphereCollider>();
+            else if (type == PrimitiveType.Capsule) go.AddComponent<CapsuleCollider>();
+            else if (type == PrimitiveType.Cube) go.AddComponent<BoxCollider>();
+            else go.AddComponent<MeshCollider>();
+            return go;
+        }
+}
 }

@@ -43,5 +43,37 @@ namespace UnityEngine
         public bool IsKeywordEnabled(string keyword) => m_Values.ContainsKey("keyword:" + keyword);
 
         static string NameOf(int nameID) => "#" + nameID;
-    }
+    
+
+        public bool HasColor(string name) => m_Values.ContainsKey(name);
+        public bool HasFloat(string name) => m_Values.ContainsKey(name);
+        public bool HasTexture(string name) => m_Values.ContainsKey(name);
+        public void SetInt(string name, int value) => m_Values[name] = value;
+        public void SetInt(int nameID, int value) => SetInt(NameOf(nameID), value);
+        public int GetInt(string name) => m_Values.TryGetValue(name, out var v) && v is int i ? i : 0;
+        public int GetInt(int nameID) => GetInt(NameOf(nameID));
+        public void SetInteger(string name, int value) => SetInt(name, value);
+        public void SetInteger(int nameID, int value) => SetInt(nameID, value);
+        public int GetInteger(string name) => GetInt(name);
+        public Texture GetTexture(int nameID) => GetTexture(NameOf(nameID));
+        public Vector4 GetVector(int nameID) => GetVector(NameOf(nameID));
+        public void SetMatrix(string name, Matrix4x4 value) => m_Values[name] = value;
+        public void SetMatrix(int nameID, Matrix4x4 value) => SetMatrix(NameOf(nameID), value);
+        public void SetTextureOffset(string name, Vector2 value) => m_Values[name + "_ST_offset"] = value;
+        public Vector2 GetTextureOffset(string name) => m_Values.TryGetValue(name + "_ST_offset", out var v) && v is Vector2 o ? o : Vector2.zero;
+        public void SetTextureScale(string name, Vector2 value) => m_Values[name + "_ST_scale"] = value;
+        public Vector2 GetTextureScale(string name) => m_Values.TryGetValue(name + "_ST_scale", out var v) && v is Vector2 o ? o : Vector2.one;
+        public Vector2 mainTextureOffset { get => GetTextureOffset("_MainTex"); set => SetTextureOffset("_MainTex", value); }
+        public Vector2 mainTextureScale { get => GetTextureScale("_MainTex"); set => SetTextureScale("_MainTex", value); }
+        public void SetFloatArray(string name, float[] values) => m_Values[name] = values;
+        public void SetFloatArray(int nameID, float[] values) => SetFloatArray(NameOf(nameID), values);
+        public void SetVectorArray(string name, Vector4[] values) => m_Values[name] = values;
+        public void SetVectorArray(int nameID, Vector4[] values) => SetVectorArray(NameOf(nameID), values);
+        public void SetBuffer(string name, ComputeBuffer value) => m_Values[name] = value;
+        public void SetBuffer(int nameID, ComputeBuffer value) => SetBuffer(NameOf(nameID), value);
+        public void CopyPropertiesFromMaterial(Material mat) { foreach (var kv in mat.m_Values) m_Values[kv.Key] = kv.Value; }
+        public void SetOverrideTag(string tag, string val) { }
+        public void SetPass(int pass) { }
+        public int passCount => 1;
+}
 }

@@ -33,5 +33,16 @@ namespace UnityEngine
             if (m_Block != null) foreach (var kv in m_Block.m_Values) dest.m_Values[kv.Key] = kv.Value;
         }
         public void GetPropertyBlock(MaterialPropertyBlock dest, int materialIndex) => GetPropertyBlock(dest);
-    }
+    
+
+        public int sortingLayerID { get; set; }
+        public string sortingLayerName { get; set; } = "Default";
+        public uint renderingLayerMask { get; set; } = 1;
+        public bool allowOcclusionWhenDynamic { get; set; } = true;
+        public bool forceRenderingOff { get; set; }
+        public Transform probeAnchor { get; set; }
+        public Bounds localBounds { get; set; }
+        public void GetSharedMaterials(System.Collections.Generic.List<Material> m) { m.Clear(); m.AddRange(sharedMaterials); }
+        public void GetMaterials(System.Collections.Generic.List<Material> m) { m.Clear(); m.AddRange(materials); }
+}
 }

@@ -1,0 +1,5 @@
+// Stand-in for UnityEngine.ScaleMode.
+namespace UnityEngine
+{
+    public enum ScaleMode { StretchToFill = 0, ScaleAndCrop = 1, ScaleToFit = 2 }
+}
