@@ -8,6 +8,8 @@ using UnityEngine;
 
 namespace VContainer.Unity
 {
+    // Scopes build their containers before the scripts that are injected from them wake (Injector runs at -5000).
+    [DefaultExecutionOrder(-5000)]
     public class LifetimeScope : MonoBehaviour, IDisposable
     {
         static readonly List<LifetimeScope> s_Waiting = new List<LifetimeScope>();

@@ -1,0 +1,56 @@
+using Elrenex.Core.VContainer;
+using Elrenex.Core.VContainer.Demo;
+using UnityEngine;
+using VContainer;
+using Xunit;
+
+namespace Elrenex.Tests.S
+{
+    /// <summary>J05: the 003 Injector fills the marked sibling components from the scope that LifetimeScopeManager
+    /// knows by name; unmarked components are left alone.</summary>
+    public class NamedScopeInjectionTests
+    {
+        public class Greeter { }
+
+        public class GreeterScope : NamedLifetimeScope
+        {
+            protected override void Configure(IContainerBuilder builder) => builder.Register<Greeter>(Lifetime.Singleton);
+        }
+
+        [Injectable(typeof(GreeterScope))]
+        public class Marked : MonoBehaviour
+        {
+            [Inject] public Greeter Greeter;
+        }
+
+        public class Unmarked : MonoBehaviour
+        {
+            [Inject] public Greeter Greeter;
+        }
+
+        [Fact]
+        public void Injects_marked_siblings_from_the_named_scope()
+        {
+            EngineLoop.Reset();
+            var scopes = new GameObject("Scopes");
+            scopes.SetActive(false);
+            var scope = scopes.AddComponent<GreeterScope>();
+            scopes.AddComponent<LifetimeScopeManager>();
+            scopes.SetActive(true);
+            Assert.Same(scope, LifetimeScopeManager.Instance.GetLifetimeScopeByName<GreeterScope>(typeof(GreeterScope).FullName));
+
+            var user = new GameObject("User");
+            user.SetActive(false);
+            var marked = user.AddComponent<Marked>();
+            var unmarked = user.AddComponent<Unmarked>();
+            var injector = user.AddComponent<Injector>();
+            var after = 0;
+            injector.AfterInject += () => after++;
+            user.SetActive(true);
+
+            Assert.Same(scope.Container.Resolve<Greeter>(), marked.Greeter);
+            Assert.Null(unmarked.Greeter);
+            Assert.Equal(1, after);
+        }
+    }
+}
