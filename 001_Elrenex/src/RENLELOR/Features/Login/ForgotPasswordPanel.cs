@@ -16,12 +16,9 @@ using Elrenex.Core.GraphQL;
 using Elrenex.Core.Localization.Runtime;
 using Elrenex.Core.Log;
 using Elrenex.Core.Networking.GraphQL;
-using ELRENEXStrings;
 using Elrenex.Api.Id;
 using Elrenex.Shared.Datas;
 using Elrenex._App.Features.CLIENT.TORREBEX_KEYBOARD.Scripts;
-using TORREBEX._App.Features.CLIENT.TORREBEX_CLIENT_ROOT.Scripts.UI;
-using RENLELOR.Features.Home;
 
 namespace RENLELOR.Features.Login
 {
@@ -229,7 +226,7 @@ namespace RENLELOR.Features.Login
         {
             if (isShow)
             {
-                await _panelManager.Show<LoginLoadingPanel>(transform.parent, animationIn: false);
+                await _panelManager.Show<LoginLoadingPanel>(transform.parent);
             }
             else
             {
@@ -306,7 +303,7 @@ namespace RENLELOR.Features.Login
                 .WithData(message)
                 .Build();
             
-            var signInSuccessPanel = await _panelManager.Show<ForgotPassSuccessPanel>(transform.parent, animationIn: true, panelConfig: config);
+            var signInSuccessPanel = await _panelManager.Show<ForgotPassSuccessPanel>(transform.parent, config: config);
             signInSuccessPanel.GetComponent<CanvasGroup>().DOFade(1, 0.5f);
         }
         #endregion

@@ -1,10 +1,5 @@
 using System;
 using System.Collections;
-using SAVR._App.Core.LocalNotification.Scripts;
-using SAVR._App.Core.UI.CLIENT.COMPONENT.Popups.Models;
-using SAVR._App.Core.UI.CLIENT.COMPONENT.Popups.Scripts;
-using SAVR._App.Features.CLIENT.TORREBEX_KEYBOARD.Scripts;
-using SAVR._App.Features.Client.World_Builder.Scripts;
 using Elrenex._App.Core.Shared.USER_HOME.Scripts;
 using Elrenex._App.Features.CLIENT.TORREBEX_KEYBOARD.Scripts;
 using Elrenex.Core.Ioc;
@@ -23,10 +18,8 @@ using UnityEngine;
 using UnityEngine.UI;
 using VContainer;
 using CLIENT.RENLELOR_Navigation.MainMenu;
-using SAVR._App.Core.LocalNotification.Scripts.Models;
 using UnityWeld.Binding;
 using UnityEngine.Events;
-using SAVR._App.Stores;
 
 namespace RENLELOR.Features.MainMenu
 {
@@ -459,7 +452,7 @@ namespace RENLELOR.Features.MainMenu
                 Message = $"Are you sure go to the " + _clientDataStorage.PlayerProfile.NickName + " 's Home"
             };
 
-            _activeConfirmPopup = await _popupManager.Show<ConfirmPopup>(_windowManager.GetWindow<CenterWindow>().transform, configData: popupConfig);
+            _activeConfirmPopup = await _popupManager.Show<ConfirmPopup>(_windowManager.GetWindow<CenterWindow>().transform, config: popupConfig);
             // The handler removes itself from the popup before acting, so one popup answer is
             // handled only once.
             _currentConfirmHandler = (isConfirm) => {
