@@ -16,12 +16,9 @@ namespace Elrenex.Core.GameState
         FINISHED,
 
         // Other names callers use for the same stages.
-        SettingUp = SETTING_UP, INITIAL = SETTING_UP,
-        Downloading = DOWNLOADING,
-        Failure = DOWNLOAD_FAILED,
         ComponentCreated = SPAWNED,
-        Spawning = PROCESSING, INIT = PROCESSING, Init_PrefabLoadAsync = PROCESSING,
-        SetupDone = SETUP_DONE, Done_Success = SETUP_DONE, LOADED = SETUP_DONE, Active = SETUP_DONE, PROCESSED = SETUP_DONE,
-        Completed = FINISHED, COMPLETED = FINISHED
+        Spawning = PROCESSING, INIT = PROCESSING,
+        LOADED = SETUP_DONE, Active = SETUP_DONE, PROCESSED = SETUP_DONE,
+        Completed = FINISHED
     }
 }
