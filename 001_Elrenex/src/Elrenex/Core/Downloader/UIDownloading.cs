@@ -1,11 +1,7 @@
-using Elrenex.Core.Localization.LocalizeKeys;
 using Elrenex.Managers;
-using System.Buffers;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using VContainer;
-using static ElrenexConst;
 using Elrenex.Core.Log;
 
 namespace Elrenex.Core.Downloader
