@@ -10,5 +10,6 @@ namespace Elrenex.Shared.Datas
     {
         public string key;
         public string version;
+        public string type;
     }
 }
