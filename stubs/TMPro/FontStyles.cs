@@ -1,0 +1,6 @@
+// Stand-in for TextMesh Pro's FontStyles flags.
+namespace TMPro
+{
+    [System.Flags]
+    public enum FontStyles { Normal = 0, Bold = 1, Italic = 2, Underline = 4, LowerCase = 8, UpperCase = 16, SmallCaps = 32, Strikethrough = 64 }
+}

@@ -1,0 +1,19 @@
+// Stand-in for Unity's PointerEventData: the pointer id, positions and raycast of one pointer event.
+namespace UnityEngine.EventSystems
+{
+    public class PointerEventData : BaseEventData
+    {
+        public enum InputButton { Left = 0, Right = 1, Middle = 2 }
+
+        public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
+
+        public int pointerId { get; set; }
+        public Vector2 position { get; set; }
+        public Vector2 delta { get; set; }
+        public Vector2 pressPosition { get; set; }
+        public InputButton button { get; set; }
+        public GameObject pointerEnter { get; set; }
+        public GameObject pointerPress { get; set; }
+        public RaycastResult pointerCurrentRaycast { get; set; }
+    }
+}

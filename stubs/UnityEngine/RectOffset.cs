@@ -1,0 +1,15 @@
+// Stand-in for Unity's RectOffset: left, right, top and bottom padding of a layout.
+namespace UnityEngine
+{
+    public class RectOffset
+    {
+        public int left, right, top, bottom;
+        public RectOffset() { }
+        public RectOffset(int left, int right, int top, int bottom)
+        {
+            this.left = left; this.right = right; this.top = top; this.bottom = bottom;
+        }
+        public int horizontal => left + right;
+        public int vertical => top + bottom;
+    }
+}
