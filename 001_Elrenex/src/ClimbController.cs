@@ -22,6 +22,7 @@ public partial class ClimbController : MonoBehaviour
 
     private bool _isClimbing;
     private float _climbEntryYaw;
+    private Vector3 _surfaceNormal;
     private Collider _lastClimbable;
     private int _noOverlapFrames;
     private int _reEntryCooldown;

@@ -655,6 +655,7 @@ public partial class HandJoystickLocomotionHandle : MonoBehaviour
         public bool isPinching;
         public bool hasSnapped;
         public Transform startPos; // For displacement/rotation reference
+        public Vector3 lastPinchPos;
 
         public HandInputState(Transform parent)
         {

@@ -89,6 +89,7 @@ public partial class LocalCameraController : MonoBehaviour
     // How much of the head height to use as the vertical pivot offset.
     [Tooltip("Fraction of head height used as vertical pivot offset from player root.")]
     [SerializeField] private float tpPivotHeightRatio  = 0.75f;
+    [SerializeField] private Vector3 tpPivotOffset;
     [Tooltip("Speed at which the camera pivot follows the character (smoothPosition follow speed). " +
              "Higher = tighter/less lag. Only used when smoothFollow = true. " +
              "Mirrors CameraController.followSpeed.")]
@@ -115,6 +116,7 @@ public partial class LocalCameraController : MonoBehaviour
     // _smoothPivot       : exponentially-smoothed pivot position.
     // _tpCurrentDistance : follow-speed lerped distance toward tpDistance.
     // _tpBlockedDistance : SmoothDamp-filtered "how close can the camera be" distance.
+    private Vector3 _smoothPivot;
     private float   _tpCurrentDistance;
     private float   _tpBlockedDistance;
     private float   _tpBlockedDistanceV;

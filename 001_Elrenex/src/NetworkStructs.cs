@@ -3,6 +3,9 @@ using UnityEngine;
 
 public partial struct PoseHand
 {
+    public Vector3 Position;
+    public Quaternion Rotation;
+
     public PoseHand(Vector3 position, Quaternion rotation)
     {
         Position = position;
@@ -12,6 +15,9 @@ public partial struct PoseHand
 
 public partial struct GrabInfo : INetworkStruct
 {
+    public NetworkBehaviourId GrabberId;
+    public NetworkBehaviourId GrabbleId;
+
     /// <summary>
     /// True only when neither id is set. One id alone still counts as a grab.
     /// </summary>

@@ -5,6 +5,11 @@ using LogHelper = Elrenex.Core.Log.LogHelper;
 [Serializable]
 public partial struct PIDState
 {
+    public PIDSettings pidSettings;
+    public Vector3 errorIntegration;
+    public Vector3 lastError;
+    public bool derivateInitialized;
+
     public Vector3 UpdateCommand(Vector3 error, float dt, bool ignoreIntegration = false)
     {
         Vector3 proportional = pidSettings.proportionalGain * error;

@@ -23,6 +23,7 @@ public partial class TeleportController : MonoBehaviour
     
     private Camera _playerCamera;
     private bool _canTeleport = false;
+    private Vector3 _targetPosition;
     private GameObject _blinkGameObject;
 
     private void Start()

@@ -7,6 +7,7 @@ public partial class TransformationJointToTransformReference {
     public XRHandJointID m_XRHandJointID;
     public Transform jointTransform;
     public Transform transformRoot;
+    public Vector3 offset;
 
     /// <summary>
     /// With no root set, the bone keeps whatever rotation it already had.

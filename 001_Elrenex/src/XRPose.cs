@@ -5,6 +5,15 @@ using UnityEngine.XR;
 
 public partial struct XRPose
 {
+    private static readonly List<XRInputSubsystem> _inputSubsystems;
+
+    public Vector3 HeadPosition;
+    public Quaternion HeadRotation;
+    public Vector3 LeftHandPosition;
+    public Quaternion LeftHandRotation;
+    public Vector3 RightHandPosition;
+    public Quaternion RightHandRotation;
+
     /// <summary>
     /// The list is made once and refilled on each call, so reading a pose does not allocate a new
     /// list.

@@ -1,4 +1,3 @@
-// Stand-in for UnityEngine.Collider: a component with world bounds; the physics stand-in queries these.
 // Stand-in for UnityEngine.Collider: a shape on a GameObject; bounds and closest point use its box.
 namespace UnityEngine
 {
@@ -6,9 +5,6 @@ namespace UnityEngine
     {
         public bool enabled { get; set; } = true;
         public bool isTrigger { get; set; }
-        public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
-
-        public Vector3 ClosestPoint(Vector3 position) => bounds.ClosestPoint(position);
         public bool providesContacts { get; set; }
         public float contactOffset { get; set; } = 0.01f;
         public PhysicsMaterial sharedMaterial { get; set; }

@@ -6,11 +6,6 @@ namespace UnityEngine
         public Vector3 position;
         public Quaternion rotation;
 
-        public Pose(Vector3 position, Quaternion rotation)
-        {
-            this.position = position;
-            this.rotation = rotation;
-        }
         public Pose(Vector3 position, Quaternion rotation) { this.position = position; this.rotation = rotation; }
 
         public static Pose identity => new Pose(Vector3.zero, Quaternion.identity);

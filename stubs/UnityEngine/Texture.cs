@@ -1,4 +1,3 @@
-// Stand-in for UnityEngine.Texture: the size of an image.
 // Stand-in for UnityEngine.Texture: the base of textures, with a size.
 namespace UnityEngine
 {

@@ -7,6 +7,14 @@ namespace Fusion.Addons.HandsSync
     [Serializable]
     public partial struct HandBoneInfo
     {
+        public BoneAxisCompressionMode axisCompressionMode;
+        public float XminRange;
+        public float XmaxRange;
+        public float YminRange;
+        public float YmaxRange;
+        public float ZminRange;
+        public float ZmaxRange;
+
         /// <summary>
         /// Bytes a bone uses under its axis mode: single-axis and low-precision pair modes take 1,
         /// full pairs take 2, XYZ takes 3 and Quaternion takes 16. Any other mode gives 0.
