@@ -4,7 +4,6 @@ using Elrenex.QuickOutline.Scripts;
 using Elrenex.Shared.Network.Player;
 using System.Collections;
 using UnityEngine;
-using UnityEngine.UIElements;
 
 /// <summary>
 /// Simple desktop grab system that attaches the object to the player's right hand,

@@ -1,5 +1,4 @@
 using Fusion;
-using Elrenex.Shared.Network.Managers;
 using Elrenex.Shared.Network.Player;
 using UnityEngine;
 using UnityEngine.InputSystem;

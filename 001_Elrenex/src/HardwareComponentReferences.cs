@@ -1,17 +1,12 @@
 using System;
 using Fusion;
 using Fusion.Addons.HandsSync;
-using MalbersAnimations.Controller;
 using RootMotion.FinalIK;
 using Elrenex.Features.Client.Runner;
-using Elrenex.Features.Network.Player;
-using Elrenex.Shared.Datas.Models;
 using Elrenex.Shared.Network.Player;
 using Elrenex.Shared.Player.Input.VR;
-using Elrenex.Shared.Player.Input.VR.OldScripts;
 using Elrenex.Core.Log;
 using UnityEngine;
-using UnityEngine.Animations;
 using UnityEngine.Events;
 using UnityEngine.InputSystem.XR;
 using UnityEngine.XR;

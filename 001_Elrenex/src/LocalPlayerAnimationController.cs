@@ -1,6 +1,5 @@
 using System.Collections;
 using Fusion;
-using RootMotion.Demos;
 using RootMotion.FinalIK;
 using Elrenex.Core.Log;
 using Elrenex.Shared.Network.Player;

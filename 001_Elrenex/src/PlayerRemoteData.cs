@@ -1,5 +1,3 @@
-using AdvancedPeopleSystem;
-using Fusion.Addons.FPS;
 using Elrenex.Shared.VContainer;
 using UnityEngine;
 

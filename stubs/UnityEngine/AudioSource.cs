@@ -43,5 +43,7 @@ namespace UnityEngine
         public void Stop() { m_Playing = false; m_Time = 0f; }
         public void PlayOneShot(AudioClip clip) => lastOneShot = clip;
         public void PlayOneShot(AudioClip clip, float volumeScale) => lastOneShot = clip;
+        // Nothing is heard here, so the spectrum is silent.
+        public void GetSpectrumData(float[] samples, int channel, FFTWindow window) => System.Array.Clear(samples, 0, samples.Length);
     }
 }

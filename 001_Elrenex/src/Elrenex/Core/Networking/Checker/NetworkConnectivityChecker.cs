@@ -67,8 +67,8 @@ namespace Elrenex.Core.Networking.Checker
         /// -1 means "not disconnected". UpdatePhaseAndEscalation does nothing while it is negative.
         /// </summary>
         private float _disconnectStart = -1f;
-        private Coroutine _probeLoop;
-        private Coroutine _retryTickLoop;
+        private UnityEngine.Coroutine _probeLoop;
+        private UnityEngine.Coroutine _retryTickLoop;
 
         private enum ReconnectPhase
         {

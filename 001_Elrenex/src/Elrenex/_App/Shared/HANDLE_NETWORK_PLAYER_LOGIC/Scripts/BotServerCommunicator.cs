@@ -5,8 +5,6 @@ using Newtonsoft.Json;
 using WebSocketSharp;
 using Elrenex.Core.Common.Utils;
 using System.Diagnostics;
-using Elrenex.Core.Body;
-using Elrenex.Core.Avatar;
 using Elrenex.Features.Server.Cmd;
 using Elrenex.Shared.Utils;
 using Elrenex.Core.Log;
@@ -144,7 +142,7 @@ namespace Elrenex._App.Shared.HANDLE_NETWORK_PLAYER_LOGIC.Scripts
             }
         }
 
-        void OnError(object sender, ErrorEventArgs e)
+        void OnError(object sender, WebSocketSharp.ErrorEventArgs e)
         {
             LogHelper.LogError($"OnError {e}");
         }
