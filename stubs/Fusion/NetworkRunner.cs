@@ -156,6 +156,7 @@ namespace Fusion
             _alwaysInterested.Remove(player);
             SessionInfo.PlayerCount = _players.Count;
             Raise(c => c.OnPlayerLeft(this, player));
+            ForEachBehaviour<IPlayerLeft>(b => b.PlayerLeft(player));
         }
 
         public Task<StartGameResult> JoinSessionLobby(SessionLobby sessionLobby, string lobbyID = null)
@@ -404,6 +405,7 @@ namespace Fusion
             if (!IsRunning) return;
             _tick++;
             SimulationTime += DeltaTime;
+            if (_host == null) ForEachBehaviour<IBeforeUpdate>(b => b.BeforeUpdate());
 
             if (LocalPlayer != PlayerRef.None)
             {
@@ -414,33 +416,29 @@ namespace Fusion
 
             if (_host != null) return;
 
-            foreach (var obj in _objects.ToArray())
+            ForEachBehaviour<IBeforeAllTicks>(b => b.BeforeAllTicks(false, 1));
+            ForEachBehaviour<IBeforeTick>(b => b.BeforeTick());
+            ForEachBehaviour<NetworkBehaviour>(b => b.FixedUpdateNetwork());
+            ForEachBehaviour<IAfterAllTicks>(b => b.AfterAllTicks(false, 1));
+            ForEachBehaviour<NetworkBehaviour>(b =>
             {
-                if (obj == null || obj.Runner != this) continue;
-                foreach (var behaviour in obj.Behaviours)
-                {
-                    if (behaviour == null || !behaviour.isActiveAndEnabled) continue;
-                    try
-                    {
-                        behaviour.FixedUpdateNetwork();
-                    }
-                    catch (Exception e)
-                    {
-                        Debug.LogException(e);
-                    }
-                }
-            }
+                if (_rendered.TryGetValue(b, out var last)) NetworkedState.CallChangedRender(b, last);
+                b.Render();
+            });
+        }
 
+        /// <summary>Calls each active behaviour of the session's objects that is a T; an exception is logged, not thrown.</summary>
+        private void ForEachBehaviour<T>(Action<T> call) where T : class
+        {
             foreach (var obj in _objects.ToArray())
             {
                 if (obj == null || obj.Runner != this) continue;
                 foreach (var behaviour in obj.Behaviours)
                 {
-                    if (behaviour == null || !behaviour.isActiveAndEnabled) continue;
+                    if (behaviour == null || !behaviour.isActiveAndEnabled || !(behaviour is T target)) continue;
                     try
                     {
-                        if (_rendered.TryGetValue(behaviour, out var last)) NetworkedState.CallChangedRender(behaviour, last);
-                        behaviour.Render();
+                        call(target);
                     }
                     catch (Exception e)
                     {

@@ -1,0 +1,16 @@
+// Stand-in for Fusion Physics addon's NetworkRigidbody3D: the networked rigidbody of an object (plain).
+using UnityEngine;
+
+namespace Fusion.Addons.Physics
+{
+    public class NetworkRigidbody3D : NetworkBehaviour
+    {
+        public Rigidbody Rigidbody => GetComponent<Rigidbody>();
+
+        public void Teleport(Vector3? position = null, Quaternion? rotation = null)
+        {
+            if (position.HasValue) transform.position = position.Value;
+            if (rotation.HasValue) transform.rotation = rotation.Value;
+        }
+    }
+}
