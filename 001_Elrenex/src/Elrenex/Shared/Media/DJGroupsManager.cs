@@ -1,14 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
 using Elrenex.Core.Log;
-using Elrenex.Features.Client.CLIENT.DJ;
 using Elrenex.Features.Client.DJ;
-using Elrenex.Features.Server.DJ;
 using Elrenex.Features.Server.Sync.ChildComponent;
-using Elrenex.Features.Server.DJ.Left;
-using Elrenex.Features.Server.DJ.Right;
 using Elrenex.Features.Server.Sync;
-using Elrenex.Service.Group.DTO;
 using UnityEngine;
 
 namespace Elrenex.Shared.Media

@@ -5,10 +5,8 @@ using System.Linq;
 using System.Threading.Tasks;
 using Elrenex.Core.Log;
 using Elrenex.Core.ElrenexApiSdk;
-using Elrenex.Features.Client.MiniGame;
 using Elrenex.Features.Server.Sync;
 using Elrenex.Features.Server.Sync.ChildComponent;
-using Elrenex.Shared.EventManager;
 using Elrenex.Shared.Utils;
 using UnityEngine;
 

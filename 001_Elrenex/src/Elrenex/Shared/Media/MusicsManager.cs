@@ -4,8 +4,6 @@ using Elrenex.Core.Download;
 using Elrenex.Core.Ioc;
 using Elrenex.Features.Server.Sync;
 using Elrenex.Features.Server.Sync.ChildComponent;
-using Elrenex.Shared.Audio;
-using Elrenex.Shared.DataChannel;
 using Elrenex.Shared.Datas;
 using Elrenex.Shared.Network.Player.Sound;
 using Elrenex.Shared.VContainer;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using Fusion;
-using Elrenex.Api.Streaming.Types;
 using Elrenex.Core.Fusion.Sync.Data;
 using Elrenex.Core.Ioc;
 using Elrenex.Core.Log;

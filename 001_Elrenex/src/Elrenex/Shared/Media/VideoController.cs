@@ -1,17 +1,7 @@
-using Elrenex.Api.Streaming;
 using Elrenex.Core.Ioc;
-using Elrenex.Core.Networking.GraphQL.Unix.Datas;
-using Elrenex.Core.Networking.GraphQL.Unix.Engine;
-using Elrenex.Core.Utilities;
-using Elrenex.Features.Client.Input.VR;
-using Elrenex.Features.Client.Player;
 using Elrenex.Features.Client.StageLight;
 using Elrenex.Features.Server.Fusion.Spawner;
-using Elrenex.Shared.Common;
 using Elrenex.Shared.Datas;
-using Elrenex.Shared.EventBus;
-using Elrenex.Shared.EventBus.Datas;
-using Elrenex.Shared.EventBus.Event;
 using VContainer;
 using UnityEngine;
 using UnityEngine.Device;
@@ -20,7 +10,6 @@ using UnityEngine.Networking;
 namespace Elrenex.Shared.Media
 {
     using Fusion;
-    using GameState;
 
     /// <summary>
     /// This is resolved in the in-game scope, so the media registry must exist there before Fusion

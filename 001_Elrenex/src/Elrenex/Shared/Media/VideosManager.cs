@@ -1,23 +1,14 @@
 using System.Collections.Generic;
 using Elrenex.Core.Ioc;
-using Elrenex.Core.Networking.GraphQL.Unix.Datas;
-using Elrenex.Core.Networking.GraphQL.Unix.Engine;
-using Elrenex.Core.Utilities;
-using Elrenex.Features.Client.Player;
 using Elrenex.Features.Client.StageLight;
 using Elrenex.Features.Server.Fusion.Spawner;
-using Elrenex.Shared.Common;
 using Elrenex.Shared.Datas;
-using Elrenex.Shared.EventBus;
-using Elrenex.Shared.EventBus.Datas;
-using Elrenex.Shared.EventBus.Event;
 using VContainer;
 using UnityEngine;
 
 namespace Elrenex.Shared.Media
 {
     using Fusion;
-    using GameState;
 
     [Injectable(Scope.IN_GAME)]
     public class VideosManager : NetworkBehaviour

@@ -10,7 +10,6 @@ using Elrenex.Core.Download;
 using Elrenex.Core.Ioc;
 using VContainer;
 using Elrenex.Core.ElrenexApiSdk;
-using Elrenex.Core.ServerSystems.Networking;
 using UnityEngine;
 using Object = UnityEngine.Object;
 

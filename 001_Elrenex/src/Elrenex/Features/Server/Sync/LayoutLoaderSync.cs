@@ -1,6 +1,5 @@
 using Fusion;
 using Elrenex.Core.Log;
-using Elrenex.Service.Avatar.Utils;
 using Elrenex.Shared.Utils;
 
 namespace Elrenex.Features.Server.Sync

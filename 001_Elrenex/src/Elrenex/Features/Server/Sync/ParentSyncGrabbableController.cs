@@ -1,6 +1,5 @@
 using Fusion;
 using Fusion.Addons.Physics;
-using Elrenex.Features.Client.Component.StageLightSystem;
 using UnityEngine;
 
 namespace Elrenex.Features.Server.Sync

@@ -2,7 +2,6 @@ using Fusion;
 using Fusion.Addons.Physics;
 using Elrenex.Core.GameState;
 using Elrenex.Core.Ioc;
-using Elrenex.Features.Client.Component.StageLightSystem;
 using UnityEngine;
 using VContainer;
 using VContainer.Unity;

@@ -2,37 +2,24 @@ using System;
 using System.IO;
 using Fusion;
 using Elrenex.Core.Ioc;
-using Global;
-using Teldalix.AMI.AppDev;
 using Elrenex.Core.GameState;
-using Elrenex.Features.Sync.Components;
 using Elrenex.Shared.Config;
 using VContainer;
 using Newtonsoft.Json;
-using Elrenex.Features.Server.Protocols;
 using Elrenex.Features.Server.Sync.ChildComponent.Event;
-using Elrenex.Features.Server.Sync.ChildComponent.Json;
-using Elrenex.Features.Server.Sync.ChildComponent.Metaverse;
-using Elrenex.Features.Server.Systems.Media;
-using Elrenex.Features.Server.VirtualMemoryPool;
 using Elrenex.Features.Sync.Event;
-using Elrenex.Features.Sync.ObjectSystems;
 using Elrenex.Shared;
 using Elrenex.Shared.Datas;
 using Elrenex.Shared.Media;
 using Elrenex.Shared.Utils;
-using SFB;
-using Elrenex.Shared.Datas.Media;
 
 
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.Serialization;
-using UnityUtility;
 using Constant = Elrenex.Shared.Utils.Constant;
 
 #if UNITY_EDITOR
-using UnityEditor;
 
 #endif
 

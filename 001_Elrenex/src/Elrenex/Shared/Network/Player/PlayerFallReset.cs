@@ -1,7 +1,6 @@
 using Fusion;
 using Fusion.Addons.KCC;
 using UnityEngine;
-using Elrenex._App.Shared.IN_GAME_DATA.Scripts.Behaviours;
 using Elrenex.Features.Client.SceneTransition;
 
 namespace Elrenex.Shared.Network.Player

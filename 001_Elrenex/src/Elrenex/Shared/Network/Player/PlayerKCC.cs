@@ -2,7 +2,6 @@ using Fusion;
 using Fusion.Addons.KCC;
 using RootMotion.FinalIK;
 using Elrenex.Core.SceneLoader;
-using Elrenex.Features.Client.VRInteraction.HandInteraction;
 using Elrenex.Features.Client.XR.Input;
 using Elrenex.Shared.Network.Player.HandInteraction;
 using Elrenex.Shared.Network.Player.Ik;

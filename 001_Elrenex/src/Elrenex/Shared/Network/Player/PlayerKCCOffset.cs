@@ -1,9 +1,7 @@
 using Fusion;
 using Fusion.Addons.KCC;
-using Elrenex.Core.InteractionSystem.Scripts;
 using Elrenex.Core.SceneLoader;
 using Elrenex.Features.Client.XR.Input;
-using Elrenex.Shared.InteractionSystem.Scripts;
 using UnityEngine;
 
 namespace Elrenex.Shared.Network.Player

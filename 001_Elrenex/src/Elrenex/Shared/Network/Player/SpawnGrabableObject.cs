@@ -2,7 +2,6 @@ using Fusion;
 using Fusion.Addons.HandsSync;
 using Elrenex._App.Shared.InteractionSystem;
 using Elrenex.Api;
-using Elrenex.Api.WorldUserInteraction;
 using Elrenex.Core.Ioc;
 using Elrenex.Core.Networking;
 using Elrenex.Service.Event;

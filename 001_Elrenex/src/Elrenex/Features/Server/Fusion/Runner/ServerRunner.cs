@@ -9,7 +9,6 @@ using Fusion.Addons.Physics;
 using Fusion.Photon.Realtime;
 using Fusion.Sockets;
 using Newtonsoft.Json;
-using Elrenex.App.Core.Misc;
 using Elrenex._App.Core._Shared.WORLD_PLAYLIST.Scripts;
 using Elrenex.Core.Fusion.SceneLoader;
 using Elrenex.Core.Localization;
@@ -20,7 +19,6 @@ using Elrenex.Core.Settings;
 using Elrenex.Features.Server.Configs;
 using Elrenex.Features.Server.Fusion.Spawner;
 using Elrenex.Shared.Config.Network;
-using Elrenex.Shared.Config.World.Playlist;
 using Elrenex.Shared.Datas;
 using Elrenex.Shared.Utils;
 using Elrenex.Shared.VContainer;
@@ -30,11 +28,8 @@ using UnityEngine.SceneManagement;
 using Object = UnityEngine.Object;
 using Elrenex.Features.Server.Sync;
 using Elrenex.Service.Worlds;
-using Elrenex.Shared.Stats;
-using Elrenex.Shared.Voice.Player_Control_Voice;
 using VContainer;
 using ReadyPlayerMe.Cache;
-using Elrenex.Shared.Config.User;
 
 namespace Elrenex.Features.Server.Fusion.Runner
 {

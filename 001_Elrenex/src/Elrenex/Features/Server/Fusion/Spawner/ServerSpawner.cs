@@ -18,7 +18,6 @@ using Elrenex.Features.Server.Sync.ChildComponent.Event;
 using Elrenex.Shared.Datas;
 using Elrenex.Shared.Media;
 using Elrenex.Shared.Utils;
-using Unity.VisualScripting;
 using UnityEngine;
 using VContainer;
 using VContainer.Unity;

@@ -3,7 +3,6 @@ using Fusion;
 using Newtonsoft.Json.Linq;
 using Elrenex.Core.Download;
 using Elrenex.Core.Log;
-using Elrenex.Features.Server.ServerCustomization;
 using Elrenex.Features.Server.Sync.Data;
 using UnityEngine;
 using VContainer;

@@ -2,7 +2,6 @@ using Newtonsoft.Json.Linq;
 using Elrenex.Core.Download;
 using Elrenex.Core.Log;
 using Elrenex.Core.Networking.GraphQL;
-using Elrenex.Features.Server.ServerCustomization;
 using Elrenex.Features.Server.Sync.Data;
 using Elrenex.Shared.Utils;
 using Fusion;

@@ -1,7 +1,6 @@
 using Elrenex.Core.Download;
 using Elrenex.Core.Log;
 using Elrenex.Core.Networking.GraphQL;
-using Elrenex.Features.Server.ServerCustomization;
 using Elrenex.Features.Server.Sync.Data;
 using UnityEngine;
 using UnityEngine.Rendering;

@@ -1,14 +1,10 @@
 using Newtonsoft.Json;
 using Elrenex.Core.Log;
 using Elrenex.Features.Server.Sync.Data;
-using Elrenex.Integrations;
 using System;
 using Elrenex.Features.Client.Managers;
 using Elrenex.Common.Data.Network;
 using Elrenex.Shared.VContainer;
-using Elrenex.Shared.ECS.Player.Scripts.Tag;
-using Elrenex.Core.Mono;
-using Elrenex.Features.Common.Realtime.Interfaces.Managers;
 using Fusion;
 using Unity.Mathematics;
 using UnityEngine.Serialization;

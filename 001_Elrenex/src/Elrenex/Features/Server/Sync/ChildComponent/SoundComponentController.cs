@@ -13,7 +13,6 @@ using Elrenex.Core.Settings.Sound;
 using Elrenex.Features.Client.Managers;
 using Elrenex.Features.Server.Sync.Data;
 using Elrenex.Shared.Utils;
-using Unity.VisualScripting;
 using UnityEngine;
 using VContainer;
 using Object = UnityEngine.Object;

@@ -14,7 +14,6 @@ using Elrenex.Shared.Manager;
 using Elrenex.Shared.Media;
 using Elrenex.Shared.Utils;
 using Elrenex.Shared.VContainer;
-using Sirenix.OdinInspector;
 using UnityEngine;
 
 namespace Elrenex.Features.Server.Sync.ChildComponent

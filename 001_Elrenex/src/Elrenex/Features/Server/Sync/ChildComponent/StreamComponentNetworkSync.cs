@@ -3,8 +3,6 @@ using Elrenex.Common.Data.Network;
 using Elrenex.Core.Ioc;
 using Elrenex.Core.Log;
 using Elrenex.Features.Client.Managers;
-using Elrenex.Features.Common.Realtime.Interfaces.Managers;
-using Elrenex.Features.Common.Realtime.Managers;
 using Elrenex.Features.Server.Sync;
 using Elrenex.Features.Server.Sync.ChildComponent;
 using Elrenex.Features.Server.Sync.Data;
@@ -12,7 +10,6 @@ using UnityEngine.Serialization;
 using UnityEngine;
 using Elrenex.Shared.VContainer;
 using Fusion;
-using Elrenex.Shared.ECS.Player.Scripts.Tag;
 using DG.Tweening;
 using Cysharp.Threading.Tasks;
 

@@ -1,7 +1,5 @@
 using Fusion;
 using Fusion.Addons.FSM;
-using Elrenex.Core.Fusion.Player.PlayerId;
-using Elrenex.Core.Security;
 using UnityEngine;
 
 namespace Elrenex.Shared.Network.Player.PlayerController
