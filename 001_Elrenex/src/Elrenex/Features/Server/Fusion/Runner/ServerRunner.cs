@@ -22,7 +22,6 @@ using Elrenex.Shared.Config.Network;
 using Elrenex.Shared.Datas;
 using Elrenex.Shared.Utils;
 using Elrenex.Shared.VContainer;
-using Unity.WebRTC;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Object = UnityEngine.Object;

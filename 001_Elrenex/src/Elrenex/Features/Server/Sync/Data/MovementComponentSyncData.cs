@@ -9,7 +9,7 @@ namespace Elrenex.Features.Server.Sync.Data
         public bool isOn;
         public int movementType;
         public NetworkArray<Vector3> path;
-        public double smoothPath;
+        public int smoothPath;
         public float speed;
         public float timeWait;
         public bool isLoopForever;
