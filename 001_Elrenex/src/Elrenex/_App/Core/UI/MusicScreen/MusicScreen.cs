@@ -6,7 +6,6 @@ using System.Linq;
 using Newtonsoft.Json;
 using Elrenex._App.Core._Shared.WORLD_PLAYLIST.Scripts;
 using Elrenex._App.Shared.IN_GAME_DATA.Scripts.Environments;
-using Elrenex._App.Shared.IN_GAME_DATA.Scripts.StageLights;
 using TORREBEX.UI.Components;
 using TMPro;
 using Cysharp.Threading.Tasks;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
-using Elrenex._App.Core.Shared.AUDIO.Scripts;
 using Elrenex._App.Core.Shared.USER_HOME.Scripts;
 using Elrenex.Core.API;
 using Elrenex.Core.ElrenexApiSdk;
