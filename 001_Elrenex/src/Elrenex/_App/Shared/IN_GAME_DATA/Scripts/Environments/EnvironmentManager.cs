@@ -741,7 +741,7 @@ namespace Elrenex._App.Shared.IN_GAME_DATA.Scripts.Environments
 
             LogHelper.LogWarning($"[EnvironmentManager] Switch requested. generation=[{switchGeneration}] environment=[{environmentId}] scene=[{sceneKeyName}]");
 
-            _processingManagerForComponent.UpdateStatus(sceneKeyName, environmentId, WorldObjectStatus.DOWNLOADING);
+            _processingManagerForComponent.UpdateStatus(sceneKeyName, environmentId, WorldObjectStatus.Downloading);
             SceneTransitionFlowLogger.Log("EnvironmentSwitch", "SceneDownloadRequest", $"generation={switchGeneration} environment={environmentId} sceneKey={sceneKeyName}", this);
             // Both callbacks capture switchGeneration, so a result that arrives late can be
             // recognised as stale.
@@ -836,7 +836,7 @@ namespace Elrenex._App.Shared.IN_GAME_DATA.Scripts.Environments
                     DumpLightingState(scene.Scene, "AfterSetActiveScene", sceneKeyName);
                 }
 
-                _processingManagerForComponent.UpdateStatus(sceneKeyName, environmentId, WorldObjectStatus.SETTING_UP);
+                _processingManagerForComponent.UpdateStatus(sceneKeyName, environmentId, WorldObjectStatus.SettingUp);
                 SceneTransitionFlowLogger.Log("EnvironmentSwitch", "ComponentStatusSettingUp", $"generation={switchGeneration} environment={environmentId} sceneKey={sceneKeyName}", this);
                 LogHelper.LogWarning("Loaded scene completed : " + scene.Scene.name);
                 // The scene is recorded as current only after the old one was cleared. That order
@@ -932,7 +932,7 @@ namespace Elrenex._App.Shared.IN_GAME_DATA.Scripts.Environments
                 SceneTransitionFlowLogger.Log("LoadingScene", "UnloadLoadingSceneFromEnvironmentManagerDone", $"generation={switchGeneration} environment={environmentId}", this);
                 if (_enableLightingDebugLog)
                     DumpLightingState(scene.Scene, "AfterUnloadLoadingScene", sceneKeyName);
-                _processingManagerForComponent.UpdateStatus(sceneKeyName, environmentId, WorldObjectStatus.SETUP_DONE);
+                _processingManagerForComponent.UpdateStatus(sceneKeyName, environmentId, WorldObjectStatus.SetupDone);
                 SceneTransitionFlowLogger.Log("EnvironmentSwitch", "ComponentStatusSetupDone", $"generation={switchGeneration} environment={environmentId} sceneKey={sceneKeyName}", this);
                 // OnUserHomeLoadDone fires only when no sync manager was assigned through the
                 // Inspector or SetSyncManager.
@@ -972,7 +972,7 @@ namespace Elrenex._App.Shared.IN_GAME_DATA.Scripts.Environments
             // ready flag follows whether that environment still has a controller, and FailSwitch
             // lets the same id be requested again.
             _currentEnvironmentInitializeCompleted = _currentEnvironment?.EnvironmentController != null;
-            _processingManagerForComponent.UpdateStatus(sceneKeyName, environmentId, WorldObjectStatus.DOWNLOAD_FAILED);
+            _processingManagerForComponent.UpdateStatus(sceneKeyName, environmentId, WorldObjectStatus.Failure);
             SceneTransitionFlowLogger.Log("EnvironmentSwitch", "SceneDownloadFailed", $"generation={switchGeneration} environment={environmentId} sceneKey={sceneKeyName} current={_sceneLifecycle.CurrentEnvironmentId ?? "<none>"}", this);
             LogHelper.LogError($"[EnvironmentManager] Switch failed. Retry is allowed. environment=[{environmentId}] scene=[{sceneKeyName}] generation=[{switchGeneration}] current=[{_sceneLifecycle.CurrentEnvironmentId ?? "<none>"}]");
         }

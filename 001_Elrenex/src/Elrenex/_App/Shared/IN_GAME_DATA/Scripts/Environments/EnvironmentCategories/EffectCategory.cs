@@ -49,10 +49,10 @@ namespace Elrenex._App.Shared.IN_GAME_DATA.Scripts.Environments.EnvironmentCateg
                         {
                             // The status goes to Init before the visual is set up and to Done
                             // after, so observers see the load as in progress while it runs.
-                            _processingManagerForComponent.UpdateStatus(goId.ToString(), key, WorldObjectStatus.PROCESSING);
+                            _processingManagerForComponent.UpdateStatus(goId.ToString(), key, WorldObjectStatus.Init_PrefabLoadAsync);
                             SetupVisual(result.GoVisual);
                             LoadDataParticleSystem();
-                            _processingManagerForComponent.UpdateStatus(goId.ToString(), key, WorldObjectStatus.SETUP_DONE);
+                            _processingManagerForComponent.UpdateStatus(goId.ToString(), key, WorldObjectStatus.Done_Success);
                         }
                     }
                     else

@@ -51,13 +51,13 @@ namespace Elrenex._App.Shared.IN_GAME_DATA.Scripts.Environments.EnvironmentCateg
                 _processingManagerForComponent.UpdateStatus(
                     goId,
                     key,
-                    WorldObjectStatus.PROCESSING
+                    WorldObjectStatus.Init_PrefabLoadAsync
                 );
                 _globalSettings.UpdateSkyboxSetting(material);
                 _processingManagerForComponent.UpdateStatus(
                     goId,
                     key,
-                    WorldObjectStatus.SETUP_DONE
+                    WorldObjectStatus.Done_Success
                 );
             });
             // Enable category
