@@ -3,12 +3,11 @@ using System.Globalization;
 using System.Collections;
 using System.Collections.Generic;
 using Cysharp.Threading.Tasks;
-using Elrenex._App.Features.CLIENT.TORREBEX_KEYBOARD.Scripts.KeyboardScreen;
+using static Elrenex._App.Features.CLIENT.TORREBEX_KEYBOARD.Scripts.KeyboardScreen;
 using TORREBEX.UI.Components;
 using TORREBEX.UI.Management;
 using RENLELOR;
 using RENLELOR.Features.Loading;
-using RENLELOR.Features.MainMenu.Gallery;
 using RENLELOR.Features.MainMenu.Profiles;
 using RENLELOR.Features.Popups;
 using Elrenex._App.Shared.Datas.ProfileAPI;
@@ -29,7 +28,6 @@ using VContainer.Unity;
 using Logger = Elrenex.Core.GameState.Logger;
 using RENLELOR.Features.Screens;
 using TMPro;
-using RENLELOR.Features.NetworkSettings;
 using UnityEngine.InputSystem;
 
 namespace RENLELOR.Features.CreateProfile

@@ -14,7 +14,6 @@ using Elrenex.Service.Profile;
 using Elrenex.Service.Worlds;
 using Elrenex.Shared.DataStorage;
 using Elrenex.Shared.Datas;
-using TORREBEX.Models;
 using TORREBEX.UI;
 using TORREBEX.UI.Components;
 using TORREBEX.UI.Features.Common;
@@ -475,7 +474,7 @@ namespace RENLELOR.Features.MainMenu.Profiles
         {
             // The data string is passed as-is and not localized. The 0.0008 scale is applied on
             // all three axes.
-            var loadingConfigScreen = new ScreenConfig.Builder()
+            var loadingConfigScreen = new ScreenConfigBuilder()
                 .WithData("Welcome to the Loading!")
                 .WithScale(new Vector3(0.0008f, 0.0008f, 0.0008f))
                 .Build();

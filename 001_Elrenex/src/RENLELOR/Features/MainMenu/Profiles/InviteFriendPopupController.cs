@@ -21,20 +21,13 @@ using Elrenex.Shared.DataStorage;
 using Elrenex.Shared.Datas;
 using TORREBEX.UI.Management;
 using TORREBEX.UI.Components;
-using TORREBEX.UI.Configs.ProfileConfigs;
 using TORREBEX.UI.Features.Common;
-using RENLELOR.Common;
-using RENLELOR.Configs.ProfileConfigs;
-using RENLELOR.Features.Common;
-using RENLELOR.Features.MainMenu.Maps;
 using RENLELOR.Features.Popups;
-using RENLELOR.Features.SharedComponent;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityWeld.Binding;
 using VContainer;
-using TaskExtension = RENLELOR.Common.TaskExtension;
 
 namespace RENLELOR.Features.MainMenu.Profiles
 {
@@ -576,7 +569,7 @@ namespace RENLELOR.Features.MainMenu.Profiles
             {
                 _activeConfirmPopup = await _popupManager.Show<ProfileConfirmPopup>(
                     _windowManager.GetWindow<CenterWindow>().transform,
-                    parameter: config
+                    config: config
                 );
 
                 // With no popup there is nothing to attach to, so the confirm action never runs.

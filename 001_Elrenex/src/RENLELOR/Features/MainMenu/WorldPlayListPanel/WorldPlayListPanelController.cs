@@ -4,13 +4,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Elrenex._App.Core._Shared.UI.RENLELOR.Features.UI_Cid.UI_Cid_ScriptableObject;
 using Elrenex._App.Core._Shared.WorldCategoryData.Scripts;
-using Elrenex._App.Core.UI.RENLELOR.MenuUi.World.WorldCategoryConfigUI;
 using Elrenex._App.Core.UI.RENLELOR.NetworkMusicPlayer.PlayMusicTimeSync;
-using Elrenex._App.Core.UI.RENLELOR.WorldCategoryNavigation.UI.EnhancedScrollCategories;
-using Elrenex._App.Core.UI.RENLELOR.WorldCategoryNavigation.World;
-using Elrenex._App.Core._Shared.UI.RENLELOR.WorldCategoryNavigation;
 using Elrenex._App.Core._Shared.WORLD_PLAYLIST.Scripts;
 using Elrenex.Core.Ioc;
 using Elrenex.Shared.DataStorage;
@@ -18,17 +13,13 @@ using RENLELOR.Features.MainMenu;
 using EnhancedUI.EnhancedScroller;
 using Elrenex.Shared.Datas;
 using TORREBEX.UI;
-using TORREBEX.UI.Animations;
 using TORREBEX.UI.Management;
-using TORREBEX.UI.WindowManagement;
-using TORREBEX.UI.WindowManagement.ScopeImplementations;
 using RENLELOR.Features.MainMenu.Avatars;
 using TMPro;
 using Elrenex.Services.WorldComment.Requests;
 using Elrenex.Service.Worlds;
 using Elrenex._App.Core._Shared.Services.Config;
 using TORREBEX.UI.Features.Common;
-using CuteUI;
 using Elrenex._App.Core._Shared._Core.Services.UserContext;
 using Unity.Mathematics;
 using UnityEngine; using UnityWeld.Binding;
@@ -219,7 +210,7 @@ namespace RENLELOR.Features.MainMenu.WorldPlayListPanel
 					return;
 				}
 
-				var config = new WindowConfig.Builder()
+				var config = new WindowConfigBuilder()
 					.WithPosition(WindowConstConfig.RightWindowTrans)
 					.WithRotation(WindowConstConfig.RightWindowRotation)
 					.WithParent(mainMenuScreen.transform)
