@@ -5,6 +5,6 @@ namespace UnityEngine
     {
         public Vector3 center { get; set; }
         public Vector3 size { get; set; } = Vector3.one;
-        internal override Bounds LocalBounds => new Bounds(center, size);
+        public override Bounds bounds => WorldBounds(new Bounds(center, size));
     }
 }

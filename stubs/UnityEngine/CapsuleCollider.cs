@@ -8,13 +8,13 @@ namespace UnityEngine
         public float height { get; set; } = 2f;
         public int direction { get; set; } = 1;
 
-        internal override Bounds LocalBounds
+        public override Bounds bounds
         {
             get
             {
                 var size = Vector3.one * (radius * 2f);
                 size[direction] = Mathf.Max(height, radius * 2f);
-                return new Bounds(center, size);
+                return WorldBounds(new Bounds(center, size));
             }
         }
     }

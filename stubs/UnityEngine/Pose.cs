@@ -11,7 +11,6 @@ namespace UnityEngine
             this.position = position;
             this.rotation = rotation;
         }
-        public Pose(Vector3 position, Quaternion rotation) { this.position = position; this.rotation = rotation; }
 
         public static Pose identity => new Pose(Vector3.zero, Quaternion.identity);
         public Vector3 forward => rotation * Vector3.forward;

@@ -5,6 +5,6 @@ namespace UnityEngine
     {
         public Vector3 center { get; set; }
         public float radius { get; set; } = 0.5f;
-        internal override Bounds LocalBounds => new Bounds(center, Vector3.one * (radius * 2f));
+        public override Bounds bounds => WorldBounds(new Bounds(center, Vector3.one * (radius * 2f)));
     }
 }

@@ -4,6 +4,6 @@ namespace UnityEngine
     public class TerrainCollider : Collider
     {
         public TerrainData terrainData { get; set; }
-        internal override Bounds LocalBounds => terrainData != null ? new Bounds(terrainData.size * 0.5f, terrainData.size) : base.LocalBounds;
+        public override Bounds bounds => terrainData != null ? WorldBounds(new Bounds(terrainData.size * 0.5f, terrainData.size)) : base.bounds;
     }
 }

@@ -2,17 +2,16 @@ using System;
 
 namespace Elrenex.Shared.Datas
 {
-    /// <summary>
-    /// A song as the room's music player shows it: ids, names, genre and its resource.
-    /// </summary>
+    /// <summary>One song of a world playlist as the music player plays it.</summary>
     [Serializable]
     public class TracksData
     {
         public string songId;
         public string songName;
         public string artistName;
-        public string fileName;
         public string genreName;
+        /// <summary>The song's resource key.</summary>
+        public string fileName;
         public ResourceData resource;
     }
 }
