@@ -1,4 +1,4 @@
-using Elrenex.Core.Localization;
+using Elrenex.Core.Localization.Runtime;
 using Newtonsoft.Json;
 using UnityEngine;
 
@@ -9,7 +9,7 @@ namespace Elrenex.Core.Settings
     /// </summary>
     public class LocationSettings : SettingsBase<LocationSettings>
     {
-        [SerializeField, JsonProperty] private CultureCodes _language = CultureCodes.EN;
+        [SerializeField, JsonProperty] private CultureCodes _language = CultureCodes.en_US;
         [SerializeField, JsonProperty] private CountryType _country;
         [SerializeField, JsonProperty] private TimezoneType _timezone;
 
