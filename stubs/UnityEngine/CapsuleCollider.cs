@@ -8,13 +8,13 @@ namespace UnityEngine
         public float height { get; set; } = 2f;
         public int direction { get; set; } = 1;
 
-        public override Bounds bounds
+        internal override Bounds LocalBounds
         {
             get
             {
                 var size = Vector3.one * (radius * 2f);
                 size[direction] = Mathf.Max(height, radius * 2f);
-                return WorldBounds(new Bounds(center, size));
+                return new Bounds(center, size);
             }
         }
     }
