@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using UnityEngine;
 using VolumetricLightBeamEntity;
 using StagelightEntitySystemRefactor;
+using BuilderGroupLightAuthoring = StagelightEntitySystemRefactor.BuilderGroupLightAuthoring;
+using BuilderGroupLightSpawnItem = StagelightEntitySystemRefactor.BuilderGroupLightSpawnItem;
 
 namespace BuilderGroupLightRuntime
 {

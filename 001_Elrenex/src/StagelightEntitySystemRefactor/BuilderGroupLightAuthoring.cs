@@ -7,6 +7,7 @@ using Unity.Mathematics;
 using Unity.Transforms;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using VolumetricLightBeamEntity;
 using StagelightEntitySystemRefactor;
 using Debug = UnityEngine.Debug;
 

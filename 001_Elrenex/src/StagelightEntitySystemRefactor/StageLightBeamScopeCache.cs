@@ -1,5 +1,4 @@
 using System;
-using StageLightEntitySystemCanonical;
 using Unity.Collections;
 using Unity.Entities;
 using Unity.Mathematics;

@@ -424,7 +424,7 @@ namespace StagelightEntitySystemRefactor
                     // it reached. A light-targeted cue applies it only to the matching light.
                     bool shouldEvaluateLightColor = !StageLightEffectMath.HasSpecificLightTarget(in cue) || lightMatched;
                     float normalizedTime = StageLightEffectMath.ResolveNormalizedTime(in activeCue, elapsedSec);
-                    if (lightMatched && cue.targetShape != StageLightTargetShape.All)
+                    if (lightMatched && cue.targetShape != StageLightBeamShape.Unknown)
                     {
                         geometryScale = StageLightEffectMath.GetShapeIntensityMultiplier(cue.targetShape);
                     }
@@ -859,7 +859,7 @@ namespace StagelightEntitySystemRefactor
                         byte intensityApplied = 0;
                         // The shape multiplier starts the product that is folded into the carried
                         // scale below.
-                        if (cue.targetShape != StageLightTargetShape.All)
+                        if (cue.targetShape != StageLightBeamShape.Unknown)
                         {
                             colorIntensityScale *= StageLightEffectMath.GetShapeIntensityMultiplier(cue.targetShape);
                         }
@@ -983,7 +983,7 @@ namespace StagelightEntitySystemRefactor
 
                         // The scale compounds only when this cue contributes intensity or a shape.
                         // Otherwise the carried-over scale is left untouched.
-                        if (intensityApplied != 0 || cue.targetShape != StageLightTargetShape.All)
+                        if (intensityApplied != 0 || cue.targetShape != StageLightBeamShape.Unknown)
                         {
                             intensityScale *= colorIntensityScale;
                         }

@@ -428,7 +428,7 @@ namespace StagelightEntitySystemRefactor
             var dirtyFlags = VolumetricLightBeamEntity.BeamDirtyFlags.None;
             // Beams with a motion shape keep their LocalToWorld owned elsewhere. Only the GPU
             // params and resolved state are updated for them.
-            bool shapeSpecificSweepNeeded = resolved.shape != BeamMotionShape.None;
+            bool shapeSpecificSweepNeeded = resolved.shape != StageLightBeamShape.Unknown;
 
             if (!shapeSpecificSweepNeeded && !StageLightEffectMath.NearlyEqual(in ltw.Value, in updatedLtw))
             {
@@ -584,7 +584,7 @@ namespace StagelightEntitySystemRefactor
 
                         var updatedLtw = float4x4.TRS(position, rotation, scale);
                         var dirtyFlags = VolumetricLightBeamEntity.BeamDirtyFlags.None;
-                        bool skipWriteBack = resolved.shape != BeamMotionShape.None;
+                        bool skipWriteBack = resolved.shape != StageLightBeamShape.Unknown;
                         bool ltwChanged = false;
 
                         if (!skipWriteBack && !StageLightEffectMath.NearlyEqual(in ltw.Value, in updatedLtw))

@@ -1,8 +1,6 @@
 using System.Runtime.CompilerServices;
 using Newtonsoft.Json;
 using Elrenex.Features.Client.StageLight;
-using Elrenex.Service.Event;
-using Elrenex.Shared.Datas;
 using Unity.Burst;
 using Unity.Burst.Intrinsics;
 using Unity.Collections;

@@ -1,4 +1,3 @@
-using Fusion;
 using Unity.Burst;
 using Unity.Entities;
 using Unity.Mathematics;

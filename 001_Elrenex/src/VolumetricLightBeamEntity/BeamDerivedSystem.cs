@@ -17,13 +17,9 @@ namespace VolumetricLightBeamEntity
             foreach (var (cone, attenuation, runtime, dirty) in SystemAPI
                                                                   .Query<RefRO<BeamCone>, RefRO<BeamAttenuationData>, RefRW<BeamRuntimeState>, RefRW<BeamDirtyState>>())
             {
-                // The half-angle is used because the stored angle spans the full cone; 60 degrees
-                // gives cos(30°) ≈ 0.866.
-                runtime.ValueRW.spotCosOuter = math.cos(math.radians(0.5f * cone.ValueRO.spotAngleDeg));
-                // The inner angle is not clamped by the validate system, so this cosine uses
-                // whatever value is stored.
-                runtime.ValueRW.spotCosInner = math.cos(math.radians(0.5f * cone.ValueRO.spotAngleInner));
-                runtime.ValueRW.attenuationFunctionRadiusBlend = math.saturate(attenuation.ValueRO.attenuationRadiusBlend);
+                // Fills the cone geometry (end radius, angle, apex, slope) and the attenuation lerp
+                // from the cone and attenuation data.
+                StagelightEntitySystemRefactor.StageLightEffectMath.ApplyDerivedRuntime(in cone.ValueRO, in attenuation.ValueRO, ref runtime.ValueRW);
                 // Only the cone and attenuation bits are cleared; other dirty flags stay set for
                 // whatever consumes them.
                 dirty.ValueRW.flags &= ~DerivedInputMask;

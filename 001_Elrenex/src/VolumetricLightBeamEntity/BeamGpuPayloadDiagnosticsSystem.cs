@@ -6,7 +6,6 @@ using Unity.Transforms;
 using UnityEngine;
 using UnityEngine.Rendering;
 using UnityEngine.Rendering.Universal;
-using Unity.Entities.LowLevel.Unsafe;
 
 namespace VolumetricLightBeamEntity {
     [UpdateInGroup(typeof(PresentationSystemGroup))]

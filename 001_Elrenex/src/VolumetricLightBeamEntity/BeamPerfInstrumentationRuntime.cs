@@ -257,13 +257,13 @@ namespace VolumetricLightBeamEntity
             bool hasIndirect = s_Snapshot.drawSubmissionsIndirect > 0;
 
             // The render path is derived from the accumulated counts, so a later report can only
-            // widen it, for example from instanced to Both, and never narrow it within a frame.
+            // widen it, for example from instanced to Mixed, and never narrow it within a frame.
             s_Snapshot.renderPath = hasIndirect && hasInstanced
-                ? BeamRenderPathKind.Both
+                ? BeamRenderPathKind.Mixed
                 : hasIndirect
-                    ? BeamRenderPathKind.DrawMeshInstancedIndirect
+                    ? BeamRenderPathKind.Indirect
                     : hasInstanced
-                        ? BeamRenderPathKind.DrawMeshInstanced
+                        ? BeamRenderPathKind.Instanced
                         : BeamRenderPathKind.None;
 
             PushCounters();
@@ -420,6 +420,61 @@ namespace VolumetricLightBeamEntity
         /// Builds a single line for the whole snapshot so one frame's figures stay together in the
         /// log.
         /// </summary>
+        private static int s_LastSummaryFrame = -1;
+
+        /// <summary>
+        /// Writes the current snapshot to the profiler counters and, when summary logging is on,
+        /// prints the summary once on every frame that is a multiple of the summary interval.
+        /// </summary>
+        private static void PushCounters()
+        {
+            s_TotalBeamsCounter.Value = s_Snapshot.totalBeamCount;
+            s_ActiveBeamsCounter.Value = s_Snapshot.activeBeamCount;
+            s_VisibleBeamsCounter.Value = s_Snapshot.visibleBeamCount;
+            s_DirtyBeamsCounter.Value = s_Snapshot.dirtyBeamCount;
+            s_DirtyRatioCounter.Value = s_Snapshot.dirtyRatioPercent;
+            s_DirtyAnyCounter.Value = s_Snapshot.dirtyAnyCount;
+            s_DirtyTransformCounter.Value = s_Snapshot.dirtyTransformCount;
+            s_DirtyPhotometryCounter.Value = s_Snapshot.dirtyPhotometryCount;
+            s_DirtyConeCounter.Value = s_Snapshot.dirtyConeShapeCount;
+            s_DirtyAttenuationNoiseCounter.Value = s_Snapshot.dirtyAttenuationNoiseCount;
+            s_DirtyGpuPayloadCounter.Value = s_Snapshot.dirtyGpuPayloadCount;
+            s_DirtyProducerTransformResolverCounter.Value = s_Snapshot.dirtyProducerTransformResolver;
+            s_DirtyProducerColorIntensityResolverCounter.Value = s_Snapshot.dirtyProducerColorIntensityResolver;
+            s_DirtyProducerShapeResolverCounter.Value = s_Snapshot.dirtyProducerShapeResolver;
+            s_DirtyProducerCueActivationCounter.Value = s_Snapshot.dirtyProducerCueActivation;
+            s_UploadDirtySlotsCounter.Value = s_Snapshot.uploadDirtySlots;
+            s_UploadRangesCounter.Value = s_Snapshot.uploadRangeCount;
+            s_UploadBytesCounter.Value = s_Snapshot.uploadBytes;
+            s_FullUploadCounter.Value = s_Snapshot.fullUploadCount;
+            s_PartialUploadCounter.Value = s_Snapshot.partialUploadCount;
+            s_BufferRecreateCounter.Value = s_Snapshot.bufferRecreateCount;
+            s_FullUploadReasonCounter.Value = (int)s_Snapshot.reasonFullUpload;
+            s_DrawSubmissionsCounter.Value = s_Snapshot.drawSubmissions;
+            s_RenderPathCounter.Value = (int)s_Snapshot.renderPath;
+            s_DrawInstancedCounter.Value = s_Snapshot.drawSubmissionsInstanced;
+            s_DrawIndirectCounter.Value = s_Snapshot.drawSubmissionsIndirect;
+            s_LegacyDrawGroupsCounter.Value = s_Snapshot.legacyDrawGroups;
+            s_IndirectDispatchCounter.Value = s_Snapshot.indirectDispatchCount;
+            s_CulledEstimateCounter.Value = s_Snapshot.culledBeamEstimate;
+            s_IndirectFallbackReasonCounter.Value = (int)s_Snapshot.indirectFallbackReason;
+            s_RenderMaterialCountCounter.Value = s_Snapshot.renderMaterialCount;
+            s_RenderMeshCountCounter.Value = s_Snapshot.renderMeshCount;
+            s_EcsBeamEntityCountCounter.Value = s_Snapshot.ecsBeamEntityCount;
+            s_EnabledBeamMeshRendererCounter.Value = s_Snapshot.enabledBeamMeshRendererCount;
+            s_DuplicateVisualBeamCounter.Value = s_Snapshot.duplicateVisualBeamCount;
+            s_StageCueRequestsCounter.Value = s_Snapshot.stageCueRequests;
+            s_StageDispatchRequestsCounter.Value = s_Snapshot.stageDispatchRequests;
+            s_StageDispatchControllersCounter.Value = s_Snapshot.stageDispatchControllers;
+            s_StageTouchedBeamsCounter.Value = s_Snapshot.stageTouchedBeams;
+
+            if (s_LogSummary && s_Snapshot.frame != s_LastSummaryFrame && s_Snapshot.frame % s_LogSummaryEveryNFrames == 0)
+            {
+                s_LastSummaryFrame = s_Snapshot.frame;
+                PrintSummary(s_Snapshot.frame);
+            }
+        }
+
         private static void PrintSummary(int frame)
         {
             string line =

@@ -23,7 +23,7 @@ namespace VolumetricLightBeamEntity
         {
             // While rendering is disabled no job is scheduled, so records keep whatever they held
             // at the last enabled frame.
-            if (BeamAccumulationDebugRuntime.renderMode == BeamAccumulationRenderMode.Disabled)
+            if (BeamAccumulationDebugRuntime.renderMode == BeamExperimentalRenderMode.LegacyOnly)
                 return;
 
             var prepareJob = new BeamRenderInstanceDataJob

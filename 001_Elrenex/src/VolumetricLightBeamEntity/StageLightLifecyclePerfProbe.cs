@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using UnityEngine;
-using UnityEngine.Profiling;
 using UnityEngine.XR;
 using Debug = UnityEngine.Debug;
 

@@ -17,6 +17,65 @@ namespace VolumetricLightBeamEntity
     [Serializable]
     public partial struct BeamAuthoringData
     {
+        public BeamDimensions dimensions;
+        public BeamMeshType meshType;
+        public BeamShaderAccuracy shaderAccuracy;
+        public BeamBlendingMode blendingMode;
+        public BeamColorMode colorMode;
+        public Color flatColor;
+        public BeamGradient4Keys gradient4;
+        public bool colorFromAttachedLight;
+        public bool intensityFromAttachedLight;
+        public bool intensityAdvanced;
+        public float intensityInside;
+        public float intensityOutside;
+        public float intensityMultiplier;
+        public bool spotAngleFromAttachedLight;
+        public float spotAngleDeg;
+        public float coneRadiusStart;
+        public float fallOffStart;
+        public float fallOffEnd;
+        public float cameraClippingDistance;
+        public Vector2 tiltFactor;
+        public Vector3 skewingLocalForwardDirection;
+        public bool geomCap;
+        public int geomSides;
+        public int geomSegments;
+        public BeamAttenuation attenuation;
+        public float attenuationBlend;
+        public float fresnelPow;
+        public float glareFrontal;
+        public float glareBehind;
+        public float depthBlendDistance;
+        public BeamNoiseMode noiseMode;
+        public float noiseIntensity;
+        public bool noiseScaleUseGlobal;
+        public float noiseScaleLocal;
+        public bool noiseVelocityUseGlobal;
+        public Vector3 noiseVelocityLocal;
+        public bool enableCookie;
+        public float cookieTiling;
+        public float cookieStrength;
+        public float shadowFactor;
+        public bool enableFrustumCulling;
+        public float fadeOutBegin;
+        public float fadeOutEnd;
+        public bool enableAdditionalClippingPlane;
+        public Vector4 additionalClippingPlaneWs;
+        public bool enableRaycastOcclusion;
+        public int occlusionLayerMask;
+        public bool occlusionConsiderTriggers;
+        public BeamOcclusionPlaneAlignment occlusionPlaneAlignment;
+        public float occlusionPlaneOffset;
+        public float occlusionFadeDistanceToSurface;
+        public int occlusionUpdateEveryNFrames;
+        public int nearUpdateInterval;
+        public int midUpdateInterval;
+        public int farUpdateInterval;
+        public float nearDistance;
+        public float midDistance;
+        public float farDistance;
+
         /// <summary>
         /// Starting values for a new beam. occlusionLayerMask ~0 sets every bit. LOD distances 12,
         /// 30 and 80 pair with update intervals 1, 2 and 4. Gradient keys and flat color start

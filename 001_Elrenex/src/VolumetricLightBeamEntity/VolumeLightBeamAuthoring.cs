@@ -15,6 +15,8 @@ namespace VolumetricLightBeamEntity
         public int layer;
         public bool syncTransformToEntity = true;
 
+        [Header("Beam")] public BeamAuthoringData data = BeamAuthoringData.Default();
+
         [Header("Runtime Live Tuning")] public bool liveApplyInPlayMode = true;
         public bool liveApplyInPlayerBuild = false;
 
@@ -30,6 +32,7 @@ namespace VolumetricLightBeamEntity
         private int m_LastAppliedLayer;
         private bool m_LastAppliedGenerateMeshFromConfig;
         private bool m_LastAppliedUseSharedGeneratedMesh;
+        private BeamAuthoringData m_LastAppliedData;
 
         private void OnValidate()
         {

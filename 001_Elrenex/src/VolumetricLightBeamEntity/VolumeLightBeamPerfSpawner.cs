@@ -93,7 +93,7 @@ namespace VolumetricLightBeamEntity
                 return;
             }
 
-            List<SpawnPoint> points = BuildSpawnPoints();
+            List<BuilderGroupLightSpawnItem> points = BuildSpawnPoints();
             if (points.Count == 0)
             {
                 Debug.LogWarning("[VLBE] No spawn points available.");
@@ -109,7 +109,7 @@ namespace VolumetricLightBeamEntity
 
             for (int i = 0; i < points.Count; i++)
             {
-                SpawnPoint point = points[i];
+                BuilderGroupLightSpawnItem point = points[i];
                 GameObject go = new GameObject(string.Format("Beam_{0:0000}", point.beamId));
                 go.transform.SetParent(transform, false);
                 go.transform.localPosition = point.localPosition;
@@ -234,11 +234,11 @@ namespace VolumetricLightBeamEntity
             }
         }
 
-        private List<SpawnPoint> BuildSpawnPoints()
+        private List<BuilderGroupLightSpawnItem> BuildSpawnPoints()
         {
             if (spawnFromHierarchyJson && hierarchyJson != null)
             {
-                List<SpawnPoint> points;
+                List<BuilderGroupLightSpawnItem> points;
                 // An empty result counts as failure, so a JSON file with no matching beams falls
                 // back to the grid.
                 if (TryBuildSpawnPointsFromHierarchy(hierarchyJson.text, out points) && points.Count > 0)
@@ -252,9 +252,9 @@ namespace VolumetricLightBeamEntity
             return BuildGridSpawnPoints();
         }
 
-        private List<SpawnPoint> BuildGridSpawnPoints()
+        private List<BuilderGroupLightSpawnItem> BuildGridSpawnPoints()
         {
-            List<SpawnPoint> points = new List<SpawnPoint>(math.max(1, beamCount));
+            List<BuilderGroupLightSpawnItem> points = new List<BuilderGroupLightSpawnItem>(math.max(1, beamCount));
             int cols = math.max(1, columns);
             // Rows round up, so a partial last row still counts toward centring. For example, 300
             // beams in 20 columns give 15 rows, and 301 give 16.
@@ -269,7 +269,7 @@ namespace VolumetricLightBeamEntity
             {
                 int col = i % cols;
                 int row = i / cols;
-                points.Add(new SpawnPoint
+                points.Add(new BuilderGroupLightSpawnItem
                 {
                     beamId = i,
                     groupId = -1,
@@ -286,9 +286,9 @@ namespace VolumetricLightBeamEntity
             return points;
         }
 
-        private bool TryBuildSpawnPointsFromHierarchy(string json, out List<SpawnPoint> points)
+        private bool TryBuildSpawnPointsFromHierarchy(string json, out List<BuilderGroupLightSpawnItem> points)
         {
-            points = new List<SpawnPoint>(256);
+            points = new List<BuilderGroupLightSpawnItem>(256);
             if (string.IsNullOrWhiteSpace(json))
             {
                 return false;
@@ -353,7 +353,7 @@ namespace VolumetricLightBeamEntity
                         continue;
                     }
 
-                    points.Add(new SpawnPoint
+                    points.Add(new BuilderGroupLightSpawnItem
                     {
                         beamId = idCounter,
                         groupId = groupId,
@@ -646,7 +646,7 @@ namespace VolumetricLightBeamEntity
             return new Quaternion(q.x * inv, q.y * inv, q.z * inv, q.w * inv);
         }
 
-        private void AttachBeamBinding(EntityManager em, Entity entity, in SpawnPoint point)
+        private void AttachBeamBinding(EntityManager em, Entity entity, in BuilderGroupLightSpawnItem point)
         {
             BeamGroupBinding binding = new BeamGroupBinding
             {

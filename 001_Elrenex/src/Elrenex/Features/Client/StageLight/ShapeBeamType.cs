@@ -1,0 +1,9 @@
+namespace Elrenex.Features.Client.StageLight
+{
+    public enum ShapeBeamType : int
+    {
+        Normal,
+        LazeRay,
+        LazeScanner
+    }
+}

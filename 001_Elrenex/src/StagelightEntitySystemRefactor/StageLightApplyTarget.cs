@@ -1,0 +1,9 @@
+namespace StagelightEntitySystemRefactor
+{
+    public enum StageLightApplyTarget : byte
+    {
+        None,
+        Light,
+        Beam
+    }
+}

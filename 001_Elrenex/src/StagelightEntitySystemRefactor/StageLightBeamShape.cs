@@ -1,0 +1,10 @@
+namespace StagelightEntitySystemRefactor
+{
+    public enum StageLightBeamShape : byte
+    {
+        Unknown,
+        Normal,
+        LaserRay,
+        LaserScanner
+    }
+}

@@ -1,0 +1,12 @@
+using Unity.Collections;
+using Unity.Entities;
+using Unity.Mathematics;
+using VolumetricLightBeamEntity;
+
+namespace StagelightEntitySystemRefactor
+{
+    public struct StageLightCatalogTag : IComponentData
+    {
+
+    }
+}

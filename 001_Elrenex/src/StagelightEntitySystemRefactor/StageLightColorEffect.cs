@@ -1,0 +1,12 @@
+namespace StagelightEntitySystemRefactor
+{
+    public enum StageLightColorEffect : byte
+    {
+        None,
+        StaticColor,
+        Lerp,
+        RandomPerLight,
+        RandomPerBeam,
+        PingPongColor
+    }
+}

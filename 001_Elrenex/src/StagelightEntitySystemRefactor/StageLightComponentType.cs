@@ -1,0 +1,9 @@
+namespace StagelightEntitySystemRefactor
+{
+    public enum StageLightComponentType : byte
+    {
+        None,
+        Beam,
+        Shader
+    }
+}

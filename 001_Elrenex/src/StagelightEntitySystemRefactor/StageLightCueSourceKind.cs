@@ -1,0 +1,10 @@
+namespace StagelightEntitySystemRefactor
+{
+    public enum StageLightCueSourceKind : byte
+    {
+        Unknown,
+        TimelineJson,
+        ManualTest,
+        EffectTestSequence
+    }
+}

@@ -1,0 +1,10 @@
+namespace StagelightEntitySystemRefactor
+{
+    public enum StageLightEffectOwner : byte
+    {
+        None,
+        Layer,
+        Group,
+        Light
+    }
+}

@@ -1,0 +1,12 @@
+namespace StagelightEntitySystemRefactor
+{
+    public enum StageLightIntensityEffect : byte
+    {
+        None,
+        Lerp,
+        SpectrumBased,
+        PingPongIntensity,
+        Alternating,
+        WaveIntensity
+    }
+}

@@ -1,0 +1,10 @@
+namespace StagelightEntitySystemRefactor
+{
+    public enum StageLightLayerType : byte
+    {
+        None,
+        Structure,
+        Kinetic,
+        Background
+    }
+}

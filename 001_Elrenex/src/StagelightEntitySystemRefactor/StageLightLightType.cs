@@ -1,0 +1,8 @@
+namespace StagelightEntitySystemRefactor
+{
+    public enum StageLightLightType : byte
+    {
+        SingleBeam,
+        MultiBeam
+    }
+}

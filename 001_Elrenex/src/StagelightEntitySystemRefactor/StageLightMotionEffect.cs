@@ -1,0 +1,11 @@
+namespace StagelightEntitySystemRefactor
+{
+    public enum StageLightMotionEffect : byte
+    {
+        None,
+        Wave,
+        Rotate,
+        CircleRotate,
+        PingPong
+    }
+}

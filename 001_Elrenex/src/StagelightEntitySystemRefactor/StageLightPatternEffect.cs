@@ -1,0 +1,9 @@
+namespace StagelightEntitySystemRefactor
+{
+    public enum StageLightPatternEffect : byte
+    {
+        None,
+        Cone,
+        Fan
+    }
+}

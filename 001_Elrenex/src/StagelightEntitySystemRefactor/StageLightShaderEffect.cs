@@ -1,0 +1,9 @@
+namespace StagelightEntitySystemRefactor
+{
+    public enum StageLightShaderEffect : byte
+    {
+        None,
+        Off,
+        RandomMode
+    }
+}

@@ -1,0 +1,9 @@
+namespace VolumetricLightBeamEntity
+{
+    public enum BeamAttenuation : byte
+    {
+        Linear,
+        Quadratic,
+        Blend
+    }
+}

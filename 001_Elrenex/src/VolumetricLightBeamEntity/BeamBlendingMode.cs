@@ -1,0 +1,9 @@
+namespace VolumetricLightBeamEntity
+{
+    public enum BeamBlendingMode : byte
+    {
+        Additive,
+        SoftAdditive,
+        TraditionalTransparency
+    }
+}

@@ -1,0 +1,8 @@
+namespace VolumetricLightBeamEntity
+{
+    public enum BeamColorMode : byte
+    {
+        Flat,
+        Gradient
+    }
+}

@@ -1,0 +1,8 @@
+namespace VolumetricLightBeamEntity
+{
+    public enum BeamDimensions : byte
+    {
+        Dim3D,
+        Dim2D
+    }
+}

@@ -1,0 +1,9 @@
+namespace VolumetricLightBeamEntity
+{
+    public enum BeamExperimentalRenderMode : byte
+    {
+        LegacyOnly,
+        PreviewOverlay,
+        AccumulationOnly
+    }
+}

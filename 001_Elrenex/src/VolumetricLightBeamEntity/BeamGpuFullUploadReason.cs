@@ -1,0 +1,10 @@
+namespace VolumetricLightBeamEntity
+{
+    public enum BeamGpuFullUploadReason : byte
+    {
+        None,
+        BufferRecreated,
+        DirtyRatioExceeded,
+        FragmentedPartialRanges
+    }
+}
