@@ -14,10 +14,7 @@ using Elrenex.Core.GraphQL;
 using Elrenex.Core.Localization.Runtime;
 using Elrenex.Core.Log;
 using Elrenex.Core.Networking.GraphQL;
-using ELRENEXStrings;
 using Elrenex._App.Features.CLIENT.TORREBEX_KEYBOARD.Scripts;
-using TORREBEX._App.Features.CLIENT.TORREBEX_CLIENT_ROOT.Scripts.UI;
-using RENLELOR.Features.Home;
 
 namespace RENLELOR.Features.Login
 {
@@ -241,12 +238,8 @@ namespace RENLELOR.Features.Login
                 .WithScale(new Vector3(0.0008f, 0.0008f, 0.0008f))
                 .Build();
             
-            var selectAvatarDefaultScreen = await _screenManager.Show<SelectAvatarDefaultScreen>(
-                animationIn:false,
-                screenConfig:config
-                
-                );
-            _screenManager.DisplayUIFacingCamera(selectAvatarDefaultScreen.gameObject, scaleFactor: 1);
+            var selectAvatarDefaultScreen = await _screenManager.Show<SelectAvatarDefaultScreen>(config: config);
+            _screenManager.DisplayUIFacingCamera(selectAvatarDefaultScreen.gameObject, 1);
         }
         #endregion
 

@@ -3,16 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using TORREBEX.UI.Components;
-using TORREBEX_Core.Features.Client.HardwareComponentReference;
 using RENLELOR.Features.Notification;
 using Elrenex.Core.Log;
 using UnityEngine;
 using TMPro;
 using Elrenex._App.Features.CLIENT.TORREBEX_KEYBOARD.Scripts;
-using Elrenex._App.Features.CLIENT.ClientManager.Configs;
 using Elrenex._App.Core.UI;
-using UniCore.Core.Foundation;
-using Elrenex._App.UI.RENLELOR.Features.Template;
 using Screen = TORREBEX.UI.Components.Screen;
 
 namespace TORREBEX.UI.Management
@@ -337,7 +333,7 @@ namespace TORREBEX.UI.Management
             targetObject.transform.rotation = Quaternion.Euler(0f, rootTransform.eulerAngles.y, 0f);
             targetObject.transform.Rotate(rotate, Space.Self);
         }
-        public void DisplayUIFacingCamera(GameObject targetObject, float distance)
+        public void DisplayUIFacingCamera(GameObject targetObject, float distance = 1f)
         {
             if (targetObject == null)
             {
@@ -364,7 +360,7 @@ namespace TORREBEX.UI.Management
             targetObject.transform.rotation = Quaternion.Euler(0f, activeCameraTransform.eulerAngles.y, 0f);
         }
 
-        public void DisplayUIFacingLoadingCamera(GameObject targetObject, float distance)
+        public void DisplayUIFacingLoadingCamera(GameObject targetObject, float distance = 1f)
         {
             if (targetObject == null)
             {

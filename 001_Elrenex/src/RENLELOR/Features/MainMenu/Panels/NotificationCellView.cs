@@ -1,4 +1,3 @@
-using RENLELOR.Features.MainMenu.Information.Domain;
 using RENLELOR.Features.MainMenu.Notifications;
 using EnhancedUI.EnhancedScroller;
 using Elrenex.Features.Client.Notifications;
@@ -49,7 +48,7 @@ namespace RENLELOR.Features.MainMenu.Panels
         
         void OnDeleteClicked()
         {
-            _ = _notificationActionHandler.DeleteNotificationAsync(viewModel.NotificationData);
+            _notificationActionHandler.DeleteNotificationAsync(viewModel.NotificationData);
         }
 
         void OnMarkedAsReadClicked()

@@ -1,16 +1,13 @@
 using System;
 using System.Diagnostics;
 using System.Linq;
-using DTT.Utils.Extensions;
 using TMPro;
 using UIUtil;
-using Elrenex.Core.Face;
 using Elrenex.Core.Ioc;
 using Elrenex.Core.ElrenexApiSdk;
 using UnityEngine;
 using UnityEngine.UI;
 using Newtonsoft.Json;
-using Elrenex._App.Features.CLIENT._Main_Menu.Scripts.Profiles;
 using Elrenex._App.Features.CLIENT.TORREBEX_KEYBOARD.Scripts;
 using Elrenex._App.Shared.Datas.ProfileAPI;
 using Elrenex._App.Consts;

@@ -10,7 +10,6 @@ using Elrenex._App.Shared.Datas.AvatarAPI;
 using Elrenex._App.Shared.Datas.ProfileAPI;
 using Elrenex.Core.Ioc;
 using Elrenex.Core.ElrenexApiSdk;
-using Elrenex.Core.Parser;
 using Elrenex.Service.Avatar.Types;
 using Elrenex.Service.Interaction;
 using Elrenex.Service.Profile;
@@ -208,7 +207,7 @@ namespace TORREBEX.UI.Features.MainMenu.Datas
                         limit: 6,
                         cancellationToken: ct,
                         forceRefresh: forceRefresh,
-                        onCategoryRevalidated: (reval) =>
+                        onRevalidated: (reval) =>
                         {
                             if (onCategoryRevalidated != null && reval?.Data?.Data != null)
                             {
@@ -500,7 +499,7 @@ namespace TORREBEX.UI.Features.MainMenu.Datas
                     limit, 
                     offset, 
                     cancellationToken: cancellationToken,
-                    onCategoryRevalidated: (reval) => 
+                    onRevalidated: (reval) => 
                     {
                         if (onCategoryRevalidated != null && reval?.Data?.Items != null)
                         {
@@ -528,7 +527,7 @@ namespace TORREBEX.UI.Features.MainMenu.Datas
                     limit, 
                     offset, 
                     cancellationToken: cancellationToken,
-                    onCategoryRevalidated: (reval) => 
+                    onRevalidated: (reval) => 
                     {
                         if (onCategoryRevalidated != null && reval?.Data?.Items != null)
                         {
@@ -556,7 +555,7 @@ namespace TORREBEX.UI.Features.MainMenu.Datas
                     limit, 
                     offset, 
                     cancellationToken: cancellationToken,
-                    onCategoryRevalidated: (reval) => 
+                    onRevalidated: (reval) => 
                     {
                         if (onCategoryRevalidated != null && reval?.Data?.Items != null)
                         {
@@ -600,7 +599,7 @@ namespace TORREBEX.UI.Features.MainMenu.Datas
                     limit, 
                     offset, 
                     cancellationToken: cancellationToken,
-                    onCategoryRevalidated: (reval) => 
+                    onRevalidated: (reval) => 
                     {
                         if (onCategoryRevalidated != null && reval?.Data?.Items != null)
                         {
@@ -622,7 +621,7 @@ namespace TORREBEX.UI.Features.MainMenu.Datas
                     limit, 
                     offset, 
                     cancellationToken: cancellationToken,
-                    onCategoryRevalidated: (reval) => 
+                    onRevalidated: (reval) => 
                     {
                         if (onCategoryRevalidated != null && reval?.Data?.Items != null)
                         {
@@ -644,7 +643,7 @@ namespace TORREBEX.UI.Features.MainMenu.Datas
                     limit, 
                     offset, 
                     cancellationToken: cancellationToken,
-                    onCategoryRevalidated: (reval) => 
+                    onRevalidated: (reval) => 
                     {
                         if (onCategoryRevalidated != null && reval?.Data?.Items != null)
                         {
@@ -666,7 +665,7 @@ namespace TORREBEX.UI.Features.MainMenu.Datas
                     limit, 
                     offset, 
                     cancellationToken: cancellationToken,
-                    onCategoryRevalidated: (reval) => 
+                    onRevalidated: (reval) => 
                     {
                         if (onCategoryRevalidated != null && reval?.Data?.Items != null)
                         {
@@ -730,7 +729,7 @@ namespace TORREBEX.UI.Features.MainMenu.Datas
                             6, 
                             0, 
                             cancellationToken: cancellationToken,
-                            onCategoryRevalidated: (reval) => 
+                            onRevalidated: (reval) => 
                             {
                                 if (onCategoryRevalidated != null && reval?.Data?.Items != null)
                                 {
@@ -745,7 +744,7 @@ namespace TORREBEX.UI.Features.MainMenu.Datas
                             6, 
                             0, 
                             cancellationToken: cancellationToken,
-                            onCategoryRevalidated: (reval) => 
+                            onRevalidated: (reval) => 
                             {
                                 if (onCategoryRevalidated != null && reval?.Data?.Items != null)
                                 {
@@ -760,7 +759,7 @@ namespace TORREBEX.UI.Features.MainMenu.Datas
                             6, 
                             0, 
                             cancellationToken: cancellationToken,
-                            onCategoryRevalidated: (reval) => 
+                            onRevalidated: (reval) => 
                             {
                                 if (onCategoryRevalidated != null && reval?.Data?.Items != null)
                                 {
@@ -775,7 +774,7 @@ namespace TORREBEX.UI.Features.MainMenu.Datas
                             6, 
                             0, 
                             cancellationToken: cancellationToken,
-                            onCategoryRevalidated: (reval) => 
+                            onRevalidated: (reval) => 
                             {
                                 if (onCategoryRevalidated != null && reval?.Data?.Items != null)
                                 {
@@ -815,7 +814,7 @@ namespace TORREBEX.UI.Features.MainMenu.Datas
                             6, 
                             0, 
                             cancellationToken: cancellationToken,
-                            onCategoryRevalidated: (reval) => 
+                            onRevalidated: (reval) => 
                             {
                                 if (onCategoryRevalidated != null && reval?.Data?.Items != null)
                                 {
@@ -831,7 +830,7 @@ namespace TORREBEX.UI.Features.MainMenu.Datas
                             6, 
                             0, 
                             cancellationToken: cancellationToken,
-                            onCategoryRevalidated: (reval) => 
+                            onRevalidated: (reval) => 
                             {
                                 if (onCategoryRevalidated != null && reval?.Data?.Items != null)
                                 {
@@ -847,7 +846,7 @@ namespace TORREBEX.UI.Features.MainMenu.Datas
                             6, 
                             0, 
                             cancellationToken: cancellationToken,
-                            onCategoryRevalidated: (reval) => 
+                            onRevalidated: (reval) => 
                             {
                                 if (onCategoryRevalidated != null && reval?.Data?.Items != null)
                                 {
