@@ -73,8 +73,8 @@ public sealed class StageLightTimelineAuthoringRuntime : MonoBehaviour
           m_CueScratch,
                    m_ShaderCueScratch,
              sourceHash,
+            startPlayback: true,
             pushNow: true,
-            restart: true,
             startTimeSec);
         return true;
     }
@@ -117,8 +117,8 @@ public sealed class StageLightTimelineAuthoringRuntime : MonoBehaviour
             null,
             LastTimelineSourceId,
             preparedTimeline,
+            startPlayback: true,
             pushNow: true,
-            restart: true,
             startTimeSec);
 
         Debug.LogWarning($"{DiagPrefix} TimelineRuntime.StartPrepared end " +

@@ -44,7 +44,7 @@ namespace Unity.Collections
                 if ((uint)index >= (uint)m_Length) throw new IndexOutOfRangeException($"Index {index} is out of range of '{m_Length}' Length.");
                 return m_Array[m_Offset + index];
             }
-            set
+            readonly set
             {
                 if ((uint)index >= (uint)m_Length) throw new IndexOutOfRangeException($"Index {index} is out of range of '{m_Length}' Length.");
                 m_Array[m_Offset + index] = value;

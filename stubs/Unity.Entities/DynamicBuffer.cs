@@ -30,7 +30,7 @@ namespace Unity.Entities
         public T this[int index]
         {
             get { Check(index); return m_Data.items[index]; }
-            set { Check(index); m_Data.items[index] = value; }
+            readonly set { Check(index); m_Data.items[index] = value; }
         }
 
         private void Check(int index)

@@ -94,7 +94,7 @@ namespace BuilderGroupLightRuntime
             // The builder accepts only a TextAsset, so the JSON string is wrapped in a fresh
             // asset, and any earlier one is destroyed first.
             ReplaceRuntimeLayoutAsset(layoutJson, LastLayoutSourceId);
-            if (!resolvedBuilder.SetLayoutJson(m_RuntimeLayoutAsset, rebuildImmediately: true))
+            if (!resolvedBuilder.SetLayoutJson(m_RuntimeLayoutAsset, rebuildNow: true))
             {
                 Debug.LogWarning("[VLBE/BuilderGroupLightRuntime] Builder rejected runtime layout. source=" + LastLayoutSourceId);
                 return false;

@@ -540,7 +540,7 @@ namespace StagelightEntitySystemRefactor
                 for (int componentIndex = 0; componentIndex < layer.components.Count; componentIndex++)
                 {
                     StageLightComponentData comp = layer.components[componentIndex];
-                    if (comp == null || comp.type != StageLightComponentType.Shader) continue;
+                    if (comp == null || comp.type != (int)StageLightComponentType.Shader) continue;
 
                     shaderComponentCount++;
                     string materialName = FirstNonEmpty(comp.key, comp.materialName);

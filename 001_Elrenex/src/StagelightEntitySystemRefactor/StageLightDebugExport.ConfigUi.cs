@@ -473,13 +473,11 @@ namespace StagelightEntitySystemRefactor
             }
 
             string environmentId = GetSelectedLightBeamEnvironmentId();
-            // force is passed so the profiles are pushed even when the ECS side would consider
-            // them current.
             bool applied = StageLightShapeProfileConfigUtility.TryPushProfiles(
                 world.EntityManager,
                 m_LightBeamRuntimeSettings,
                 environmentId,
-                force: true);
+                warnIfMissing: true);
 
             bool savedAsset = false;
             if (applied && saveLightBeamConfigChangesToAsset)

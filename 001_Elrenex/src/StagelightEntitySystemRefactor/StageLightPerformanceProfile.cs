@@ -14,7 +14,7 @@ namespace StagelightEntitySystemRefactor
         public int targetFrameRate;
         public int vSyncCount;
         public int androidVrFallbackTargetFrameRate;
-        public int androidVrFoveatedRenderingLevel;
+        public float androidVrFoveatedRenderingLevel;
         public byte autoMatchAndroidVrRefreshRate;
         public byte applyAndroidVrFoveatedRendering;
         public byte preferIndirectRendering;

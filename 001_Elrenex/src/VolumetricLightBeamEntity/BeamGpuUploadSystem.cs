@@ -153,10 +153,10 @@ namespace VolumetricLightBeamEntity
                 BeamPerfInstrumentationRuntime.ReportBeamStateCounts(
                     m_LastActiveCount,
                     m_LastVisibleCount,
-                    dirtyCount: 0,
-                    dirtyTransformCount: 0,
-                    dirtyColorIntensityCount: 0,
-                    dirtyCone: 0,
+                    dirtyAny: 0,
+                    dirtyTransform: 0,
+                    dirtyPhotometry: 0,
+                    dirtyConeShape: 0,
                     dirtyAttenuationNoise: 0,
                     dirtyGpuPayload: 0);
                 BeamPerfInstrumentationRuntime.ReportGpuUpload(
@@ -164,9 +164,9 @@ namespace VolumetricLightBeamEntity
                     0,
                     0L,
                     fullUploadCount: 0,
-                    partialUploadRanges: 0,
-                    bufferRecreatedFlag: 0,
-                    fullUploadReason: BeamGpuFullUploadReason.None);
+                    partialUploadCount: 0,
+                    bufferRecreateCount: 0,
+                    reasonFullUpload: BeamGpuFullUploadReason.None);
                 return;
             }
 
@@ -177,10 +177,10 @@ namespace VolumetricLightBeamEntity
                 BeamGpuUploadRuntime.Set(m_Buffers, 0, 0, 0);
                 BeamPerfInstrumentationRuntime.ReportBeamStateCounts(
                     0, 0,
-                    dirtyCount: 0,
-                    dirtyTransformCount: 0,
-                    dirtyColorIntensityCount: 0,
-                    dirtyCone: 0,
+                    dirtyAny: 0,
+                    dirtyTransform: 0,
+                    dirtyPhotometry: 0,
+                    dirtyConeShape: 0,
                     dirtyAttenuationNoise: 0,
                     dirtyGpuPayload: 0);
                 BeamPerfInstrumentationRuntime.ReportGpuUpload(0, 0, 0L);
@@ -303,20 +303,20 @@ namespace VolumetricLightBeamEntity
                 BeamPerfInstrumentationRuntime.ReportBeamStateCounts(
                     m_LastActiveCount,
                     m_LastVisibleCount,
-                    dirtyCount: 0,
-                    dirtyTransformCount: 0,
-                    dirtyColorIntensityCount: 0,
-                    dirtyCone: 0,
+                    dirtyAny: 0,
+                    dirtyTransform: 0,
+                    dirtyPhotometry: 0,
+                    dirtyConeShape: 0,
                     dirtyAttenuationNoise: 0,
                     dirtyGpuPayload: 0);
                 BeamPerfInstrumentationRuntime.ReportGpuUpload(
-                    candidateDirtyCount: 0,
-                    uploadBatchCount: 0,
-                    totalUploadedBytes: 0L,
+                    dirtySlots: 0,
+                    rangeCount: 0,
+                    uploadBytes: 0L,
                     fullUploadCount: 0,
-                    partialUploadRanges: 0,
-                    bufferRecreatedFlag: idleBuffersRecreated ? 1 : 0,
-                    fullUploadReason: BeamGpuFullUploadReason.None);
+                    partialUploadCount: 0,
+                    bufferRecreateCount: idleBuffersRecreated ? 1 : 0,
+                    reasonFullUpload: BeamGpuFullUploadReason.None);
                 return;
             }
 
@@ -544,9 +544,9 @@ namespace VolumetricLightBeamEntity
                         uploadBatchCount,
                         totalUploadedBytes,
                         fullUploadCount: 1,
-                        partialUploadRanges: 0,
-                        bufferRecreatedFlag: buffersRecreatedFlag,
-                        fullUploadReason: fullUploadReason);
+                        partialUploadCount: 0,
+                        bufferRecreateCount: buffersRecreatedFlag,
+                        reasonFullUpload: fullUploadReason);
                     return;
                 }
 
@@ -591,9 +591,9 @@ namespace VolumetricLightBeamEntity
                     uploadBatchCount,
                     totalUploadedBytes,
                     fullUploadCount: 0,
-                    partialUploadRanges: uploadBatchCount,
-                    bufferRecreatedFlag: buffersRecreatedFlag,
-                    fullUploadReason: BeamGpuFullUploadReason.None);
+                    partialUploadCount: uploadBatchCount,
+                    bufferRecreateCount: buffersRecreatedFlag,
+                    reasonFullUpload: BeamGpuFullUploadReason.None);
             }
             else
             {
@@ -607,13 +607,13 @@ namespace VolumetricLightBeamEntity
                     attenuationNoiseCount,
                     gpuPayloadCount);
                 BeamPerfInstrumentationRuntime.ReportGpuUpload(
-                    candidateDirtyCount: 0,
-                    uploadBatchCount: 0,
-                    totalUploadedBytes: 0L,
+                    dirtySlots: 0,
+                    rangeCount: 0,
+                    uploadBytes: 0L,
                     fullUploadCount: 0,
-                    partialUploadRanges: 0,
-                    bufferRecreatedFlag: buffersRecreatedFlag,
-                    fullUploadReason: BeamGpuFullUploadReason.None);
+                    partialUploadCount: 0,
+                    bufferRecreateCount: buffersRecreatedFlag,
+                    reasonFullUpload: BeamGpuFullUploadReason.None);
             }
 
             // Reached by the partial upload and by the no-dirty path. The full upload path sets

@@ -44,7 +44,7 @@ namespace VolumetricLightBeamEntity
             {
                 // Only volumetric beams whose cone changed are resynced; other mesh types keep
                 // their mesh.
-                if ((beamDirty.ValueRO.flags & BeamDirtyFlags.Cone) != 0 && beamStaticVariant.ValueRO.meshType == BeamVariantMeshType.Volumetric)
+                if ((beamDirty.ValueRO.flags & BeamDirtyFlags.Cone) != 0 && beamStaticVariant.ValueRO.meshType == BeamMeshType.Shared)
                 {
                     var renderRef = EntityManager.GetComponentObject<BeamRenderReference>(entity);
                     if (renderRef != null)

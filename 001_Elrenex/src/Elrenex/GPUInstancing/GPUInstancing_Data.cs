@@ -122,5 +122,6 @@ namespace Elrenex.GPUInstancing
         public float sphereRadius = 0.1f;
         public float coneAngle = 25f;
         public float coneRadius = 0.05f;
+        public Vector3 boxSize = Vector3.one;
     }
 }

@@ -50,9 +50,12 @@ namespace Elrenex.GPUInstancing
         public float sphereRadius = 0.1f;
         public float coneAngle = 25f;
         public float coneRadius = 0.05f;
+        public Vector3 boxSize = Vector3.one;
 
         [Header("Bounds")]
         public bool autoBounds = true;
+        public Vector3 boundsCenter = Vector3.zero;
+        public Vector3 boundsSize = Vector3.one * 20f;
 
         [Header("Debug")]
         public bool showGizmos = false;

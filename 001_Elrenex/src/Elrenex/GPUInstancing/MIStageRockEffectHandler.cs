@@ -9,11 +9,11 @@ namespace Elrenex.GPUInstancing
         /// 3.
         /// </summary>
         public MIStageRockEffectHandler() : base(
-            modes: new[] {"_Mode"}, 
-            colors: new[] { "_lighColor" }, 
-            intensities: new[] { "_GlowCutoff" }, 
-            scrollSpeeds: new[] { "_SpeedGradien" },
-            valueSetter: value => -value)
+            modeProperties: new[] {"_Mode"}, 
+            colorProperties: new[] { "_lighColor" }, 
+            intensityProperties: new[] { "_GlowCutoff" }, 
+            speedProperties: new[] { "_SpeedGradien" },
+            speedTransform: value => -value)
         {
         }
     }

@@ -8,18 +8,18 @@ namespace Elrenex.GPUInstancing
     public sealed class AncientHeadEffectHandler : MaterialEffectHandlerBase
     {
         public AncientHeadEffectHandler() : base(
-            zeionMaterialNames: new[] { 
+            modeProperties: new[] { 
                 "_Mode"
             },
-            baseColorNames: new[] {
+            colorProperties: new[] {
                 "_Emissive_ColorBlend_A",
                 "_Emissive_ColorBlend_B"
             },
-            opacityNames: new[]
+            intensityProperties: new[]
             {
                 "_Emissive_Intensity_3"
             },
-            animationVectorNames: new[] {
+            speedProperties: new[] {
                 "_ColorLerpSpeed",
                 "_NoiseScrollSpeed",
             }
@@ -30,20 +30,20 @@ namespace Elrenex.GPUInstancing
     public sealed class MIBeginCelling02EffectHandler : MaterialEffectHandlerBase
     {
         public MIBeginCelling02EffectHandler() : base(
-            zeionMaterialNames: new[] {
+            modeProperties: new[] {
                 "_Mode"
             },
-            baseColorNames: new[] {
+            colorProperties: new[] {
                 "_lighColor"
             },
-            opacityNames: new[]
+            intensityProperties: new[]
             {
                 "_GlowCutoff"
             },
-            animationVectorNames: new[] {
+            speedProperties: new[] {
                 "_SpeedGradien"
             },
-            animationSpeedConverterDegreePerSec: value => -value   // negate
+            speedTransform: value => -value   // negate
         )
         { }
     }
@@ -51,21 +51,21 @@ namespace Elrenex.GPUInstancing
     public sealed class MIBeginCelling03EffectHandler : MaterialEffectHandlerBase
     {
         public MIBeginCelling03EffectHandler() : base(
-            zeionMaterialNames: new[] {
+            modeProperties: new[] {
                 "_Mode"
             },
-            baseColorNames: new[] {
+            colorProperties: new[] {
                 "_lighColor"
             },
-            opacityNames: new[]
+            intensityProperties: new[]
             {
                 "_GlowCutoff"
             },
-            animationVectorNames: new[] {
+            speedProperties: new[] {
                 "_SpeedGradien"
             }
             ,
-            animationSpeedConverterDegreePerSec: value => -value   // negate
+            speedTransform: value => -value   // negate
         )
         { }
     }

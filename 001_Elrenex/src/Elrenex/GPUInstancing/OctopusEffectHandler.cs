@@ -7,10 +7,10 @@ namespace Elrenex.GPUInstancing
         /// one has a speed.
         /// </summary>
         public OctopusEffectHandler() : base(
-            modes: new[] {"_Mode", "_ModeBlend"}, 
-            colors: new[] { "_DEFAULT_Color", "_MODE_1_Color" }, 
-            intensities: new[] { "_DEFAULT_Intensity", "_MODE_1_Intensity" }, 
-            scrollSpeeds: new[] { "_MODE_1_Speed" })
+            modeProperties: new[] {"_Mode", "_ModeBlend"}, 
+            colorProperties: new[] { "_DEFAULT_Color", "_MODE_1_Color" }, 
+            intensityProperties: new[] { "_DEFAULT_Intensity", "_MODE_1_Intensity" }, 
+            speedProperties: new[] { "_MODE_1_Speed" })
         {
         }
     }

@@ -8,10 +8,10 @@ namespace Elrenex.GPUInstancing
         /// "_A" and "_B" are the two colours; glow and colour shift both take the speed value.
         /// </summary>
         public STONEThroneLightMTLHandler() : base(
-            modes: new[] {"_Mode"}, 
-            colors: new[] { "_A", "_B" }, 
-            intensities: new[] { "_GlowIntensity" }, 
-            scrollSpeeds: new[] { "_GlowSpeed", "_ColorShiftSpeed" })
+            modeProperties: new[] {"_Mode"}, 
+            colorProperties: new[] { "_A", "_B" }, 
+            intensityProperties: new[] { "_GlowIntensity" }, 
+            speedProperties: new[] { "_GlowSpeed", "_ColorShiftSpeed" })
         {
         }
     }

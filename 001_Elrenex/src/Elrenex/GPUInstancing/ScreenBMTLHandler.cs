@@ -9,10 +9,10 @@ namespace Elrenex.GPUInstancing
         /// the speed value.
         /// </summary>
         public ScreenBMTLHandler() : base(
-            modes: new[] {"_Mode"}, 
-            colors: new[] { "_Emissive_ColorBlend_A", "_Emissive_ColorBlend_B" }, 
-            intensities: new[] { "_Emissive_Intensity_3" }, 
-            scrollSpeeds: new[] { "_NoiseScrollSpeed", "_ColorLerpSpeed" })
+            modeProperties: new[] {"_Mode"}, 
+            colorProperties: new[] { "_Emissive_ColorBlend_A", "_Emissive_ColorBlend_B" }, 
+            intensityProperties: new[] { "_Emissive_Intensity_3" }, 
+            speedProperties: new[] { "_NoiseScrollSpeed", "_ColorLerpSpeed" })
         {
         }
     }

@@ -8,10 +8,10 @@ namespace Elrenex.GPUInstancing
         /// One property per role with no valueSetter, so speeds are written unchanged.
         /// </summary>
         public StageLightMTLHandler() : base(
-            modes: new[] {"_Mode"}, 
-            colors: new[] { "_EmissionColor" }, 
-            intensities: new[] { "_EmissionIntensity" }, 
-            scrollSpeeds: new[] { "_Speed" })
+            modeProperties: new[] {"_Mode"}, 
+            colorProperties: new[] { "_EmissionColor" }, 
+            intensityProperties: new[] { "_EmissionIntensity" }, 
+            speedProperties: new[] { "_Speed" })
         {
         }
     }

@@ -9,10 +9,10 @@ namespace Elrenex.GPUInstancing
         /// valueSetter.
         /// </summary>
         public XburnStageFloorEffectHandler() : base(
-            modes: new[] {"_Mode"}, 
-            colors: new[] { "_EmissionColor" }, 
-            intensities: new[] { "_EmissionIntensity" }, 
-            scrollSpeeds: new[] { "_Speed" })
+            modeProperties: new[] {"_Mode"}, 
+            colorProperties: new[] { "_EmissionColor" }, 
+            intensityProperties: new[] { "_EmissionIntensity" }, 
+            speedProperties: new[] { "_Speed" })
         {
         }
     }

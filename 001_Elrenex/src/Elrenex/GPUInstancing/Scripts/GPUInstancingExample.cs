@@ -30,7 +30,7 @@ namespace Elrenex.GPUInstancing.Scripts
                 for (int i = 0; i < count; i++)
                 {
                     var inst = group.instances[i];
-                    matrices[i] = Matrix4x4.TRS(inst.position, inst.rotation, inst.scale);
+                    matrices[i] = inst.localToWorldMatrix;
                 }
 
                 allBatches.Add(matrices);
