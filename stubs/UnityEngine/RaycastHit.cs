@@ -1,5 +1,4 @@
 // Stand-in for UnityEngine.RaycastHit: where a ray met a collider.
-// Stand-in for UnityEngine.RaycastHit: where a cast hit a collider.
 namespace UnityEngine
 {
     public struct RaycastHit

@@ -1,5 +1,4 @@
 // Stand-in for UnityEngine.Texture: the size of an image.
-// Stand-in for UnityEngine.Texture: the base of textures, with a size.
 namespace UnityEngine
 {
     public class Texture : Object
