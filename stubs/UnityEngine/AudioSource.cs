@@ -62,4 +62,7 @@ namespace UnityEngine
         public void GetSpectrumData(float[] samples, int channel, FFTWindow window) { System.Array.Clear(samples, 0, samples.Length); }
         public void SetCustomCurve(AudioSourceCurveType type, AnimationCurve curve) { }
 }
+        // Nothing is heard here, so the spectrum is silent.
+        public void GetSpectrumData(float[] samples, int channel, FFTWindow window) => System.Array.Clear(samples, 0, samples.Length);
+    }
 }

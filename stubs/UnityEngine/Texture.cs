@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Texture: the base of textures, with a size.
+// Stand-in for UnityEngine.Texture: the size of an image.
 namespace UnityEngine
 {
     public class Texture : Object
