@@ -43,7 +43,6 @@ namespace UnityEngine
         public void Stop() { m_Playing = false; m_Time = 0f; }
         public void PlayOneShot(AudioClip clip) => lastOneShot = clip;
         public void PlayOneShot(AudioClip clip, float volumeScale) => lastOneShot = clip;
-    
 
         public int timeSamples { get => clip == null ? 0 : (int)(time * clip.frequency); set { if (clip != null) time = (float)value / clip.frequency; } }
         public bool spatialize { get; set; }
@@ -59,9 +58,7 @@ namespace UnityEngine
         public static void PlayClipAtPoint(AudioClip clip, Vector3 position) { }
         public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume) { }
         public void GetOutputData(float[] samples, int channel) { System.Array.Clear(samples, 0, samples.Length); }
-        public void GetSpectrumData(float[] samples, int channel, FFTWindow window) { System.Array.Clear(samples, 0, samples.Length); }
         public void SetCustomCurve(AudioSourceCurveType type, AnimationCurve curve) { }
-}
         // Nothing is heard here, so the spectrum is silent.
         public void GetSpectrumData(float[] samples, int channel, FFTWindow window) => System.Array.Clear(samples, 0, samples.Length);
     }
