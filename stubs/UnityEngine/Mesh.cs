@@ -70,5 +70,16 @@ namespace UnityEngine
         public void MarkDynamic() { }
         public void UploadMeshData(bool markNoLongerReadable) { }
         public void Optimize() { }
+
+        public uint GetIndexStart(int submesh)
+        {
+            uint start = 0;
+            for (int i = 0; i < submesh; i++) start += (uint)GetTriangles(i).Length;
+            return start;
+        }
+        public uint GetIndexCount(int submesh) => (uint)GetTriangles(submesh).Length;
+        public uint GetBaseVertex(int submesh) => 0;
+        public int GetBlendShapeIndex(string blendShapeName) => -1;
+        public string GetBlendShapeName(int shapeIndex) => "";
 }
 }

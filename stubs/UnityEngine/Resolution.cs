@@ -5,7 +5,8 @@ namespace UnityEngine
     {
         public int width { get; set; }
         public int height { get; set; }
-        public int refreshRate { get; set; }
-        public override string ToString() => $"{width} x {height} @ {refreshRate}Hz";
+        public RefreshRate refreshRateRatio { get; set; }
+        public int refreshRate { get => (int)System.Math.Round(refreshRateRatio.value); set => refreshRateRatio = new RefreshRate { numerator = (uint)value, denominator = 1 }; }
+        public override string ToString() => $"{width} x {height} @ {refreshRateRatio.value}Hz";
     }
 }

@@ -145,6 +145,8 @@ namespace UnityEngine.SceneManagement
         }
         public static AsyncOperation UnloadSceneAsync(string sceneName) => UnloadSceneAsync(GetSceneByName(sceneName));
         public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex) => UnloadSceneAsync(GetSceneByBuildIndex(sceneBuildIndex));
+        public static AsyncOperation UnloadSceneAsync(string sceneName, UnloadSceneOptions options) => UnloadSceneAsync(GetSceneByName(sceneName), options);
+        public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex, UnloadSceneOptions options) => UnloadSceneAsync(GetSceneByBuildIndex(sceneBuildIndex), options);
         public static bool UnloadScene(Scene scene) { var info = scene.Info; if (info == null || !info.loaded) return false; Unload(info); return true; }
         public static bool UnloadScene(string sceneName) => UnloadScene(GetSceneByName(sceneName));
     }
