@@ -114,6 +114,14 @@ namespace UnityEngine
             };
         }
 
+        /// <summary>Objects made inside the returned scope get Awake/OnEnable when it is disposed, ordered by
+        /// [DefaultExecutionOrder] as Unity orders the objects of a scene being loaded.</summary>
+        public static IDisposable Batch()
+        {
+            Boot();
+            return Lifecycle.Batch();
+        }
+
         /// <summary>One frame with the real time passed since the last frame (at most Time.maximumDeltaTime).</summary>
         public static void Tick()
         {

@@ -22,9 +22,22 @@ namespace UnityEngine
                 foreach (var t in chain)
                     foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                         if (!f.IsInitOnly && !f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField), true) || f.IsDefined(typeof(SerializeReference), true))
-                            && !typeof(Delegate).IsAssignableFrom(f.FieldType))
+                            && (f.IsDefined(typeof(SerializeReference), true) || UnitySerializable(f.FieldType, 0)))
                             members.Add(f);
                 return members;
+            }
+
+            /// <summary>What Unity's serializer writes: primitives, strings, enums, engine objects, [Serializable]
+            /// classes and structs, and arrays or List&lt;T&gt; of those (not dictionaries, not other classes).</summary>
+            static bool UnitySerializable(Type t, int depth)
+            {
+                if (depth > 1) return false;
+                if (t.IsPrimitive || t.IsEnum || t == typeof(string) || t == typeof(decimal) || typeof(Object).IsAssignableFrom(t)) return true;
+                if (t.IsArray) return t.GetArrayRank() == 1 && UnitySerializable(t.GetElementType(), depth + 1);
+                if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return UnitySerializable(t.GetGenericArguments()[0], depth + 1);
+                if ((t.IsGenericType && t.GetGenericTypeDefinition() == typeof(Nullable<>)) || (t.Namespace ?? "").StartsWith("System")) return false;
+                if (typeof(Delegate).IsAssignableFrom(t) || t.IsAbstract || t.IsInterface) return false;
+                return t.IsDefined(typeof(SerializableAttribute), false);
             }
 
             protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization)
