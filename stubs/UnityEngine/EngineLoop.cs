@@ -34,8 +34,6 @@ namespace UnityEngine
         {
             if (s_Booted) return;
             s_Booted = true;
-            if (SynchronizationContext.Current == null && !Thread.CurrentThread.IsThreadPoolThread)
-                SynchronizationContext.SetSynchronizationContext(UnitySynchronizationContext.Instance);
             UnitySynchronizationContext.Instance.m_MainThread = Thread.CurrentThread.ManagedThreadId;
             SceneManagement.SceneManager.EnsureFirstScene();
             var methods = RuntimeInitializeMethods();
@@ -51,7 +49,21 @@ namespace UnityEngine
             catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
         }
 
+        static List<(MethodInfo, RuntimeInitializeLoadType)> s_InitMethods;
+        static int s_InitAssemblyCount;
+
         static List<(MethodInfo, RuntimeInitializeLoadType)> RuntimeInitializeMethods()
+        {
+            int count = AppDomain.CurrentDomain.GetAssemblies().Length;
+            if (s_InitMethods == null || count != s_InitAssemblyCount)
+            {
+                s_InitMethods = ScanRuntimeInitializeMethods();
+                s_InitAssemblyCount = AppDomain.CurrentDomain.GetAssemblies().Length;
+            }
+            return s_InitMethods;
+        }
+
+        static List<(MethodInfo, RuntimeInitializeLoadType)> ScanRuntimeInitializeMethods()
         {
             var stubs = typeof(EngineLoop).Assembly;
             var seen = new Dictionary<string, Assembly>();
@@ -181,6 +193,10 @@ namespace UnityEngine
         public static int Run(float seconds = 0f)
         {
             Boot();
+            // As in Unity, `await` on the main thread continues on the main thread (the frame loop).
+            if (SynchronizationContext.Current == null)
+                SynchronizationContext.SetSynchronizationContext(UnitySynchronizationContext.Instance);
+            UnitySynchronizationContext.Instance.m_MainThread = Thread.CurrentThread.ManagedThreadId;
             var clock = Stopwatch.StartNew();
             while (!Application.s_QuitRequested && (seconds <= 0f || clock.Elapsed.TotalSeconds < seconds))
             {
