@@ -1,5 +1,5 @@
-// Stand-in for UnityEngine.Debug: writes the log to the console and raises Application.logMessageReceived;
-// drawing calls do nothing.
+// Stand-in for UnityEngine.Debug: logs go through Debug.unityLogger (its handler can be replaced, as in Unity) to the
+// console and Application.logMessageReceived; drawing calls do nothing.
 using System;
 
 namespace UnityEngine
@@ -22,33 +22,32 @@ namespace UnityEngine
             Application.RaiseLog(message, stackTrace ?? "", type);
         }
 
-        static string Text(object message) => message == null ? "Null" : message.ToString();
+        static ILogger L => unityLogger;
 
-        public static void Log(object message) => Write(LogType.Log, Text(message), null);
-        public static void Log(object message, Object context) => Write(LogType.Log, Text(message), null);
-        public static void LogFormat(string format, params object[] args) => Write(LogType.Log, string.Format(format, args), null);
-        public static void LogFormat(Object context, string format, params object[] args) => Write(LogType.Log, string.Format(format, args), null);
-        public static void LogFormat(LogType logType, LogOption logOptions, Object context, string format, params object[] args) => Write(logType, string.Format(format, args), null);
-        public static void LogWarning(object message) => Write(LogType.Warning, Text(message), null);
-        public static void LogWarning(object message, Object context) => Write(LogType.Warning, Text(message), null);
-        public static void LogWarningFormat(string format, params object[] args) => Write(LogType.Warning, string.Format(format, args), null);
-        public static void LogWarningFormat(Object context, string format, params object[] args) => Write(LogType.Warning, string.Format(format, args), null);
-        public static void LogError(object message) => Write(LogType.Error, Text(message), null);
-        public static void LogError(object message, Object context) => Write(LogType.Error, Text(message), null);
-        public static void LogErrorFormat(string format, params object[] args) => Write(LogType.Error, string.Format(format, args), null);
-        public static void LogErrorFormat(Object context, string format, params object[] args) => Write(LogType.Error, string.Format(format, args), null);
-        public static void LogException(Exception exception) => LogException(exception, null);
-        public static void LogException(Exception exception, Object context)
-            => Write(LogType.Exception, exception == null ? "Null" : $"{exception.GetType().FullName}: {exception.Message}", exception?.ToString());
-        public static void LogAssertion(object message) => Write(LogType.Assert, Text(message), null);
-        public static void LogAssertion(object message, Object context) => Write(LogType.Assert, Text(message), null);
-        public static void LogAssertionFormat(string format, params object[] args) => Write(LogType.Assert, string.Format(format, args), null);
+        public static void Log(object message) => L.Log(LogType.Log, message);
+        public static void Log(object message, Object context) => L.Log(LogType.Log, message, context);
+        public static void LogFormat(string format, params object[] args) => L.LogFormat(LogType.Log, format, args);
+        public static void LogFormat(Object context, string format, params object[] args) => L.LogFormat(LogType.Log, context, format, args);
+        public static void LogFormat(LogType logType, LogOption logOptions, Object context, string format, params object[] args) => L.LogFormat(logType, context, format, args);
+        public static void LogWarning(object message) => L.Log(LogType.Warning, message);
+        public static void LogWarning(object message, Object context) => L.Log(LogType.Warning, message, context);
+        public static void LogWarningFormat(string format, params object[] args) => L.LogFormat(LogType.Warning, format, args);
+        public static void LogWarningFormat(Object context, string format, params object[] args) => L.LogFormat(LogType.Warning, context, format, args);
+        public static void LogError(object message) => L.Log(LogType.Error, message);
+        public static void LogError(object message, Object context) => L.Log(LogType.Error, message, context);
+        public static void LogErrorFormat(string format, params object[] args) => L.LogFormat(LogType.Error, format, args);
+        public static void LogErrorFormat(Object context, string format, params object[] args) => L.LogFormat(LogType.Error, context, format, args);
+        public static void LogException(Exception exception) => L.LogException(exception, null);
+        public static void LogException(Exception exception, Object context) => L.LogException(exception, context);
+        public static void LogAssertion(object message) => L.Log(LogType.Assert, message);
+        public static void LogAssertion(object message, Object context) => L.Log(LogType.Assert, message, context);
+        public static void LogAssertionFormat(string format, params object[] args) => L.LogFormat(LogType.Assert, format, args);
 
-        public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed", null); }
-        public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, Text(message), null); }
-        public static void Assert(bool condition, string message) { if (!condition) Write(LogType.Assert, message, null); }
-        public static void Assert(bool condition, object message, Object context) { if (!condition) Write(LogType.Assert, Text(message), null); }
-        public static void AssertFormat(bool condition, string format, params object[] args) { if (!condition) Write(LogType.Assert, string.Format(format, args), null); }
+        public static void Assert(bool condition) { if (!condition) L.Log(LogType.Assert, "Assertion failed"); }
+        public static void Assert(bool condition, object message) { if (!condition) L.Log(LogType.Assert, message); }
+        public static void Assert(bool condition, string message) { if (!condition) L.Log(LogType.Assert, message); }
+        public static void Assert(bool condition, object message, Object context) { if (!condition) L.Log(LogType.Assert, message, context); }
+        public static void AssertFormat(bool condition, string format, params object[] args) { if (!condition) L.LogFormat(LogType.Assert, format, args); }
 
         public static void DrawLine(Vector3 start, Vector3 end) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
