@@ -57,8 +57,8 @@ namespace Elrenex.Backend
                     return Ok(new JsonObject { ["invite_id"] = invite.Id });
                 }
             });
-            _app.MapPost(f + "/invite/accept", async (HttpContext ctx) => await AnswerInviteAsync(ctx, "accepted"));
-            _app.MapPost(f + "/invite/reject", async (HttpContext ctx) => await AnswerInviteAsync(ctx, "rejected"));
+            _app.MapPost(f + "/invite/accept", async (HttpContext ctx) => { return await AnswerInviteAsync(ctx, "accepted"); });
+            _app.MapPost(f + "/invite/reject", async (HttpContext ctx) => { return await AnswerInviteAsync(ctx, "rejected"); });
             _app.MapGet(f + "/invite/history", (HttpContext ctx) =>
             {
                 var me = UserOf(ctx);

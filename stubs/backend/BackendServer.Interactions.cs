@@ -57,8 +57,8 @@ namespace Elrenex.Backend
         private void MapInteractions()
         {
             const string i = ProfileApi + "/interaction";
-            _app.MapPost(i + "/likes", async (HttpContext ctx) => await LikeAsync(ctx, true));
-            _app.MapDelete(i + "/likes", async (HttpContext ctx) => await LikeAsync(ctx, false));
+            _app.MapPost(i + "/likes", async (HttpContext ctx) => { return await LikeAsync(ctx, true); });
+            _app.MapDelete(i + "/likes", async (HttpContext ctx) => { return await LikeAsync(ctx, false); });
             _app.MapGet(i + "/likes/status", (HttpContext ctx) =>
             {
                 var me = UserOf(ctx);
@@ -171,8 +171,8 @@ namespace Elrenex.Backend
             _app.MapGet(i + "/world/recent", (HttpContext ctx) => WorldFeed(ctx, u =>
                 Enumerable.Reverse(Store.JoinedWorlds.GetValueOrDefault(u ?? "") ?? new List<string>()).Distinct().Select(Store.FindWorld).Where(w => w != null)));
 
-            _app.MapPost(i + "/world/invite-join", async (HttpContext ctx) => await InviteToWorldAsync(ctx, "world.invite.join"));
-            _app.MapPost(i + "/world/invite-experience", async (HttpContext ctx) => await InviteToWorldAsync(ctx, "world.invite.sent"));
+            _app.MapPost(i + "/world/invite-join", async (HttpContext ctx) => { return await InviteToWorldAsync(ctx, "world.invite.join"); });
+            _app.MapPost(i + "/world/invite-experience", async (HttpContext ctx) => { return await InviteToWorldAsync(ctx, "world.invite.sent"); });
             _app.MapPut(i + "/world/invitations/{id}/accept", (HttpContext ctx, string id) => AnswerWorldInvite(ctx, id, "accepted"));
             _app.MapDelete(i + "/world/invitations/{id}/reject", (HttpContext ctx, string id) => AnswerWorldInvite(ctx, id, "rejected"));
         }

@@ -74,8 +74,8 @@ namespace Elrenex.Backend
                 lock (Store.Lock) Store.RpcCalls.Add((JsonObject)body.DeepClone());
                 return Json(new JsonObject { ["jsonrpc"] = "2.0", ["result"] = new JsonObject { ["success"] = true }, ["id"] = body["id"]?.DeepClone() });
             }
-            _app.MapPost("/rpc", async (HttpContext ctx) => Rpc(await BodyAsync(ctx)));
-            _app.MapPost("/", async (HttpContext ctx) => Rpc(await BodyAsync(ctx)));
+            _app.MapPost("/rpc", async (HttpContext ctx) => { return Rpc(await BodyAsync(ctx)); });
+            _app.MapPost("/", async (HttpContext ctx) => { return Rpc(await BodyAsync(ctx)); });
             _app.MapGet("/rpc/calls", () => { lock (Store.Lock) return Json(new JsonArray(Store.RpcCalls.Select(c => c.DeepClone()).ToArray())); });
 
             _app.MapGet("/version.json", () => Store.Version == null ? Results.NotFound() : Json(Store.Version.DeepClone()));

@@ -83,14 +83,20 @@ namespace Elrenex.Tests.A
 
         public T Resolve<T>() => Container.Resolve<T>();
 
-        /// <summary>Signs up an account through the identity client and signs in with it (a new device each time).</summary>
-        public async Task<string> SignUpAndSignInAsync(string email, string password = "password123")
+        /// <summary>Signs in with an existing account (on a new device) and returns its user id.</summary>
+        public async Task<string> SignInAsync(string email, string password = "password123")
         {
-            await Api.IdPublicApiClient.CreateUser(new CreateUser { email = email, firstName = "Test", lastName = "User", gender = "OTHER", password = password });
             Constant.SetDeviceId(Guid.NewGuid().ToString());
             var (token, error) = await Api.FetchTokenRequestAsync(email, password);
             if (token == null) throw new InvalidOperationException(error);
             return new System.IdentityModel.Tokens.Jwt.JwtSecurityTokenHandler().ReadJwtToken(token).Subject;
+        }
+
+        /// <summary>Signs up an account through the identity client and signs in with it (a new device each time).</summary>
+        public async Task<string> SignUpAndSignInAsync(string email, string password = "password123")
+        {
+            await Api.IdPublicApiClient.CreateUser(new CreateUser { email = email, firstName = "Test", lastName = "User", gender = "OTHER", password = password });
+            return await SignInAsync(email, password);
         }
 
         /// <summary>Signs up and in from another device (plain HTTP, not this client) and returns its token.</summary>
