@@ -86,7 +86,7 @@ namespace Elrenex.Backend
                     {
                         var resource = Store.Resources.FirstOrDefault(r => r["id"]?.ToString() == id);
                         if (resource == null) throw new GraphQLError("NOT_FOUND", $"Resource {id} not found.");
-                        return ResourceUrl(resource);
+                        return (string)ResourceUrl(resource)["url"];
                     }
                 }
             });

@@ -47,6 +47,8 @@ namespace Elrenex.Tests.A
         private readonly string _folder = Directory.CreateTempSubdirectory("elrenex-a-").FullName;
 
         public BackendServer Backend { get; }
+        /// <summary>The folder the backend serves /files from (and its data file).</summary>
+        public string Folder => _folder;
         public ElrenexApi Api { get; }
         public IObjectResolver Container { get; }
 
