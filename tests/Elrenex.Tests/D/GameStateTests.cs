@@ -21,13 +21,13 @@ namespace Elrenex.Tests.D
             try
             {
                 manager.UpdateStatus("1", "tree", WorldObjectStatus.ComponentCreated);
-                manager.UpdateStatus("venue", "env", WorldObjectStatus.Downloading);
+                manager.UpdateStatus("venue", "env", WorldObjectStatus.DOWNLOADING);
                 manager.UpdateStatus("1", "tree", WorldObjectStatus.Completed);
                 await Task.Delay(1500);
                 Assert.Equal(0, announced);
                 Assert.False(ProcessingManagerForComponent.SetupCompletionTask.IsCompleted);
 
-                manager.UpdateStatus("venue", "env", WorldObjectStatus.Failure);
+                manager.UpdateStatus("venue", "env", WorldObjectStatus.DOWNLOAD_FAILED);
                 await ProcessingManagerForComponent.SetupCompletionTask.WaitAsync(TimeSpan.FromSeconds(5));
                 manager.UpdateJobStatus("1", "tree", WorldObjectStatus.LOADED);
                 await Task.Delay(1500);

@@ -52,6 +52,8 @@ namespace Elrenex.Tests.D
             var catalog = Directory.CreateDirectory(Path.Combine(_folder, "catalog_world")).FullName;
             File.WriteAllBytes(Path.Combine(catalog, "Tree.prefab"), new byte[3000]);
             File.WriteAllBytes(Path.Combine(catalog, "Venue.unity"), new byte[5000]);
+            File.WriteAllBytes(Path.Combine(catalog, "Lamp.prefab"), new byte[4096]);
+            File.WriteAllBytes(Path.Combine(catalog, "Stage.prefab"), new byte[6144]);
             _loader.RegisterCatalogAlias(catalog, "world");
         }
 
@@ -79,17 +81,21 @@ namespace Elrenex.Tests.D
         }
 
         // J34: the aggregate progress never goes back, counts each job's bytes, and ends with one
-        // "all done" report at 100 %.
+        // "all done" report at 100 %. The event is static, so only reports of these sizes are ours.
         [Fact]
         public async Task AggregateProgressRisesToOneFinalReport()
         {
             var reports = new ConcurrentQueue<DownloadProgressInfo>();
-            Action<DownloadProgressInfo> onProgress = reports.Enqueue;
+            Action<DownloadProgressInfo> onProgress = info =>
+            {
+                if (info.TotalBytes is 4096 or 10240)
+                    reports.Enqueue(info);
+            };
             ProcessingManager.OnUpdateDownloadProgress += onProgress;
             try
             {
-                await _manager.DownloadAddressable<GameObject>("world", "Tree", (_, _) => { });
-                await _manager.DownloadAddressable<GameObject>("world", "Venue", (_, _) => { });
+                await _manager.DownloadAddressable<GameObject>("world", "Lamp", (_, _) => { });
+                await _manager.DownloadAddressable<GameObject>("world", "Stage", (_, _) => { });
                 await WaitUntil(() => reports.Any(r => r.Percent01 == 1f && r.SpeedBytesPerSec == 0f && r.DebugTotalJobs == 2));
                 await Task.Delay(1500);
 
@@ -97,8 +103,8 @@ namespace Elrenex.Tests.D
                 for (var i = 1; i < all.Length; i++)
                     Assert.True(all[i].Percent01 >= all[i - 1].Percent01);
                 var final = all.Single(r => r.Percent01 == 1f && r.SpeedBytesPerSec == 0f && r.DebugTotalJobs == 2);
-                Assert.Equal(8000, final.TotalBytes);
-                Assert.Equal(8000, final.DownloadedBytes);
+                Assert.Equal(10240, final.TotalBytes);
+                Assert.Equal(10240, final.DownloadedBytes);
             }
             finally
             {
