@@ -83,25 +83,31 @@ namespace Elrenex.Tests.D
             Assert.False(manager.IsHandlerFactoryRegistered<AddressableDownloadRequest>());
         }
 
-        // J36: a cached file is found under the URL's hash until it is older than the expiry.
+        // J36: a request carrying the URL cache is served from it (under the URL's hash) until the
+        // cached copy is older than the expiry, then fetched again.
         [Fact]
         public async Task CachedFileIsReusedUntilItExpires()
         {
-            var url = "http://127.0.0.1/cover.png";
-            var source = Path.Combine(_folder, "cover.png");
-            File.WriteAllBytes(source, Content(100));
+            using var server = new LocalFileServer();
+            var content = Content(3_000);
+            var url = server.Add("cover.png", content);
             var cache = new CacheManager(Path.Combine(_folder, "cache"), TimeSpan.FromHours(1));
-            var key = cache.GenerateCacheKey(url);
+            var manager = new DownloadManager(new JobManager(10));
+            manager.RegisterRequestHandlerFactory(() => new FileDownloadHandler(new HttpFileDownloadClient()));
+            async Task Fetch(string name) => await manager.WaitAsync(manager.Enqueue(new FileDownloadRequest(url, Path.Combine(_folder, name), cache)));
 
-            Assert.Equal(Utils.GenerateSHA256Hash(url), key);
-            Assert.Null(await cache.GetCachedFilePathAsync(key));
-            await cache.SaveToCacheAsync(key, source);
-            var cached = await cache.GetCachedFilePathAsync(key);
-            Assert.Equal(File.ReadAllBytes(source), File.ReadAllBytes(cached));
+            await Fetch("first.png");
+            var fetched = server.Requests.Count;
+            await Fetch("second.png");
+            Assert.Equal(fetched, server.Requests.Count);
+            Assert.Equal(content, File.ReadAllBytes(Path.Combine(_folder, "second.png")));
+            var cached = await cache.GetCachedFilePathAsync(Utils.GenerateSHA256Hash(url));
+            Assert.Equal(content, File.ReadAllBytes(cached));
 
             File.SetLastWriteTimeUtc(cached, DateTime.UtcNow.AddHours(-2));
-            Assert.Null(await cache.GetCachedFilePathAsync(key));
-            Assert.False(File.Exists(cached));
+            await Fetch("third.png");
+            Assert.True(server.Requests.Count > fetched);
+            Assert.Equal(content, File.ReadAllBytes(Path.Combine(_folder, "third.png")));
         }
 
         public void Dispose()
