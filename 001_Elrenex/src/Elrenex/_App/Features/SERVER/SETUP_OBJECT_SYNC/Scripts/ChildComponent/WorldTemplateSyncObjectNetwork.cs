@@ -36,7 +36,7 @@ namespace Elrenex._App.Features.SERVER.SETUP_OBJECT_SYNC.Scripts.ChildComponent
         [SerializeField] private string directoryPath;
         private GameObject _terrain;
 
-        [Inject] private JobManager _jobManager;
+        [Inject] private IJobManager _jobManager;
         private bool isGeneratedTerain;
         public override ChildComponentControllerBase ChildComponentController { get; set; }
 
