@@ -27,12 +27,12 @@ namespace Elrenex.Core.GameState
         protected float downloadPercent;
 
         /// <summary>
-        /// Changes a job that is already tracked; an unknown id is ignored.
+        /// Tracks the job under this id if it is new (a download can end before it is registered),
+        /// then sets its status.
         /// </summary>
         public void UpdateJobStatus(string jobId, WorldObjectStatus status)
         {
-            if (jobsById.TryGetValue(jobId, out var job))
-                SetStatus(job, status);
+            SetStatus(jobsById.GetOrAdd(jobId, id => new ProcessingJob { JobID = id, Status = status }), status);
         }
 
         /// <summary>

@@ -130,6 +130,8 @@ namespace Elrenex.Core.Download
                 // which is 334 bytes.
                 long chunkSize = metadata.TotalSize / metadata.SegmentCount.Value;
                 _jobManager = new JobManager.JobManager(metadata.SegmentCount.Value);
+                // Pause and Stop cancel this token; the segment jobs stop with it.
+                using var stopSegmentsOnCancel = cancellationToken.Register(_jobManager.StopAll);
                 // Subscribe JobManager progress to DownloadProgressChanged
                 _jobManager.Progress += DownloadProgressChanged;
 

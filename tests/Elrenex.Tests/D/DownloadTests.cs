@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Elrenex.Core.Download;
 using Elrenex.Core.Download.Caching;
@@ -46,6 +47,34 @@ namespace Elrenex.Tests.D
             Assert.Equal(content, File.ReadAllBytes(target));
             Assert.False(File.Exists(target + ".dlmeta"));
             Assert.NotEmpty(progress);
+        }
+
+        // J30: Pause stops the running segments and keeps the finished ones; Resume fetches the rest.
+        [Fact]
+        public async Task PausedDownloadResumesWithTheMissingSegment()
+        {
+            using var server = new LocalFileServer();
+            var content = Content(40_000);
+            var url = server.Add("paused.bin", content);
+            var target = Path.Combine(_folder, "paused.bin");
+            var slowOnce = 1;
+            server.DelayRangeMilliseconds = start => start == 20_000 && Interlocked.Exchange(ref slowOnce, 0) == 1 ? 1500 : 0;
+
+            var operation = new HttpFileDownloadClient().MakeDownload(url, target, new Options { SegmentCount = 4, MaxTryAgainOnFailover = 1 });
+            operation.Start();
+            await Task.Delay(500);
+            operation.Pause();
+            await Assert.ThrowsAnyAsync<OperationCanceledException>(() => operation.Task);
+            Assert.True(File.Exists(target + ".dlmeta"));
+
+            server.Requests.Clear();
+            operation.Resume();
+            await operation.Task;
+
+            Assert.Contains("GET paused.bin bytes=20000-29999", server.Requests);
+            Assert.DoesNotContain("GET paused.bin bytes=0-9999", server.Requests);
+            Assert.Equal(content, File.ReadAllBytes(target));
+            Assert.False(File.Exists(target + ".dlmeta"));
         }
 
         // J31: the queue runs file jobs through the registered handler factory, keeps duplicates out,

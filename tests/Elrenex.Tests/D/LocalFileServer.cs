@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace Elrenex.Tests.D
@@ -20,6 +21,7 @@ namespace Elrenex.Tests.D
         public string BaseUrl { get; }
         public ConcurrentQueue<string> Requests { get; } = new ConcurrentQueue<string>();
         public Func<long, bool> FailRange { get; set; } = _ => false;
+        public Func<long, int> DelayRangeMilliseconds { get; set; } = _ => 0;
 
         public LocalFileServer()
         {
@@ -78,6 +80,7 @@ namespace Elrenex.Tests.D
                         response.StatusCode = 500;
                         return;
                     }
+                    Thread.Sleep(DelayRangeMilliseconds(start));
                     response.StatusCode = 206;
                     response.Headers["Content-Range"] = $"bytes {start}-{end}/{content.Length}";
                 }
