@@ -41,6 +41,9 @@ namespace DG.Tweening
         public static Tweener DOAnchorPosY(this RectTransform target, float endValue, float duration, bool snapping = false)
             => Target(DOTween.To(() => target.anchoredPosition.y, y => target.anchoredPosition = new Vector2(target.anchoredPosition.x, y), endValue, duration), target);
 
+        public static Tweener DOAnchorPos3D(this RectTransform target, Vector3 endValue, float duration, bool snapping = false)
+            => Target(DOTween.To(() => target.anchoredPosition3D, x => target.anchoredPosition3D = x, endValue, duration), target);
+
         public static Tweener DOScale(this Transform target, Vector3 endValue, float duration)
             => Target(DOTween.To(() => target.localScale, x => target.localScale = x, endValue, duration), target);
 

@@ -3,6 +3,7 @@ using RENLELOR.Features.Login.Avatar;
 using Elrenex.Core.Ioc;
 using Elrenex.Core.Log;
 using UnityEngine;
+using Screen = TORREBEX.UI.Components.Screen;
 
 namespace RENLELOR.Features.Login
 {

@@ -11,6 +11,7 @@ using UnityWeld.Binding;
 
 namespace RENLELOR.Features.MainMenu
 {
+    using Avatar = Elrenex.Api.User.Types.Avatar;
     /// <summary>
     /// Friend list window whose online list is filled once, in Awake, with generated entries.
     /// </summary>

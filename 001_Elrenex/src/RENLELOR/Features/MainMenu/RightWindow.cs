@@ -6,6 +6,7 @@ using UnityEngine; using UnityWeld.Binding;
 
 namespace RENLELOR.Features.MainMenu
 {
+    using Avatar = Elrenex.Api.User.Types.Avatar;
 	[Binding]
 	public class RightWindow : Window
 	{

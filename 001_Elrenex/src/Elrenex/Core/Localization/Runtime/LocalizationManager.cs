@@ -35,7 +35,7 @@ namespace Elrenex.Core.Localization.Runtime
                 {
                     _texts = JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(path)) ?? new Dictionary<string, string>();
                 }
-                catch (Exception e)
+                catch (System.Exception e)
                 {
                     LogHelper.LogError($"[LocalizationManager] Bad language pack {path}: {e.Message}");
                     _texts = new Dictionary<string, string>();

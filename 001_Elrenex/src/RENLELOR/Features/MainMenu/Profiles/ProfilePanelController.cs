@@ -800,7 +800,7 @@ namespace RENLELOR.Features.MainMenu.Profiles
                 return new ProfileWorldGridData(category, worldGridDataList);
             });
 
-            var worldCategoriesData = await Task.WhenAll(worldTasks);
+            var worldCategoriesData = await UniTask.WhenAll(worldTasks);
 
             cancellationToken.ThrowIfCancellationRequested();
 

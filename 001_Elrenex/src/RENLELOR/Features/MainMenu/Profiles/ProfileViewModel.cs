@@ -9,7 +9,6 @@ using Elrenex.Service.Error.LocalState;
 using Elrenex.Service.Profile;
 using Elrenex.Service.User;
 using Elrenex.Shared.Datas.UserAPI;
-using Elrenex_App.Shared.Datas.ProfileAPIExtensions;
 using Elrenex._App.Shared.Datas.ProfileAPI;
 using TORREBEX.UI.Features.Common;
 using TORREBEX.UI.Features.MainMenu;
@@ -669,8 +668,7 @@ namespace RENLELOR.Features.MainMenu.Profiles
         {
             try
             {
-                // forceInstantiate creates a new toast each time, and blockBackground false keeps
-                // the screen usable while it shows for 5 seconds.
+                // forceNew creates a new toast each time; it shows for 5 seconds.
                 await popupManager.ShowWithDuration<AlertPopup>(popupParent.transform,
                 forceNew: true,
                 config: new PopupConfig
@@ -679,7 +677,7 @@ namespace RENLELOR.Features.MainMenu.Profiles
                 Duration = 5f,
                 Color = new Color32(39, 117, 255, 255),
                 Icon = SpriteAlertIconWarning,
-            }, blockBackground: false);
+            });
             }
             catch (Exception ex)
             {
@@ -698,7 +696,7 @@ namespace RENLELOR.Features.MainMenu.Profiles
                     Duration = 5f,
                     Color = new Color32(226, 55, 56, 255),
                     Icon = SpriteAlertIconWarning,
-                }, blockBackground: false);
+                });
             }
             catch (Exception ex)
             {
@@ -717,7 +715,7 @@ namespace RENLELOR.Features.MainMenu.Profiles
                 Duration = 5f,
                 Color = new Color32(0, 171, 85, 255),
                 Icon = SpriteAlertTickIcon,
-            }, blockBackground: false);
+            });
             }
             catch (Exception ex)
             {
@@ -736,7 +734,7 @@ namespace RENLELOR.Features.MainMenu.Profiles
                     Duration = 5f,
                     Color = new Color32(39, 117, 255, 255),
                     Icon = SpriteAlertIconWarning,
-                }, blockBackground: false);
+                });
             }
             catch (Exception ex)
             {

@@ -235,13 +235,13 @@ namespace RENLELOR.Features.MainMenu.Socials
 
 				_currentActions.Add(("Details", isOn => { if (isOn) ViewDetailUser(); }));
 				
-			}else if (friendStatus != null && !string.IsNullOrEmpty(friendStatus.FriendRequestState) && friendStatus.FriendRequestState.Equals("sent", StringComparison.OrdinalIgnoreCase))
+			}else if (friendStatus != null && !string.IsNullOrEmpty(friendStatus.RequestStatus) && friendStatus.RequestStatus.Equals("sent", StringComparison.OrdinalIgnoreCase))
 			{
 				
 				_currentActions.Add(("Details", isOn => { if (isOn) ViewDetailUser(); }));
 				
 				_currentActions.Add(("Unfollow", isOn => { if (isOn) UnfollowUser(); }));
-			}else if (friendStatus != null && !string.IsNullOrEmpty(friendStatus.FriendRequestState) && friendStatus.FriendRequestState.Equals("received", StringComparison.OrdinalIgnoreCase) 
+			}else if (friendStatus != null && !string.IsNullOrEmpty(friendStatus.RequestStatus) && friendStatus.RequestStatus.Equals("received", StringComparison.OrdinalIgnoreCase) 
 			          || !string.IsNullOrEmpty(_gridData?.RequestStatus) && _gridData.RequestStatus.Equals("pending", StringComparison.OrdinalIgnoreCase))
 			{
 				_currentActions.Add(("Accept", isOn => { if (isOn) AcceptFriendRequest(); }));

@@ -217,11 +217,7 @@ namespace RENLELOR.Features.MainMenu.WorldPlayListPanel
 					.Build();
 
 				// Show window with WorldDetailWindow
-				var window = await _windowManager.Show<WorldDetailWindow>(
-					skipAnimation: false,
-					config: config,
-					openFocus: false
-				);
+				var window = await _windowManager.Show<WorldDetailWindow>(config: config);
 
                 // Rechecked after the show await so a superseded request does not overwrite newer
                 // data.

@@ -13,7 +13,6 @@ namespace Elrenex._App.Features.CLIENT.TORREBEX_KEYBOARD.Scripts
         public Image Highlight { get; protected set; }
         public Image Icon { get; protected set; }
         public TextMeshProUGUI Text { get; protected set; }
-        protected Vector3 _originalScale;
     
         protected virtual void Awake()
         {

@@ -2,6 +2,7 @@ using System;
 using TMPro;
 using TORREBEX.UI.Components;
 using UnityEngine;
+using Screen = TORREBEX.UI.Components.Screen;
 
 namespace Elrenex._App.Features.CLIENT.TORREBEX_KEYBOARD.Scripts
 {
