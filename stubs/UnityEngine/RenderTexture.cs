@@ -14,8 +14,5 @@ namespace UnityEngine
         public bool IsCreated() => true;
         public bool Create() => true;
         public void Release() { }
-        public static RenderTexture active { get; set; }
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format) => new RenderTexture(width, height, depthBuffer);
-        public static void ReleaseTemporary(RenderTexture temp) { }
     }
 }

@@ -8,7 +8,5 @@ namespace UnityEngine
         public static float dpi { get; set; } = 96f;
         public static bool fullScreen { get; set; }
         public static int sleepTimeout { get; set; }
-        public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRateRatio = new RefreshRate { numerator = 60, denominator = 1 } };
-        public static Resolution[] resolutions => new[] { currentResolution };
     }
 }

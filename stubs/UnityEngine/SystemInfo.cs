@@ -31,6 +31,5 @@ namespace UnityEngine
         public static bool supportsVibration => false;
         public static BatteryStatus batteryStatus => BatteryStatus.Unknown;
         public static float batteryLevel => -1f;
-        public static bool supportsAsyncGPUReadback => false;
     }
 }
