@@ -436,8 +436,8 @@ namespace RENLELOR.Features.MainMenu.Socials
 				return UserType.RequestReceivedUser;
 			}
 			
-			if (relationStatus != null && !string.IsNullOrEmpty(relationStatus.FriendRequestState) 
-			                           && relationStatus.FriendRequestState.Equals("sent", StringComparison.OrdinalIgnoreCase))
+			if (relationStatus != null && !string.IsNullOrEmpty(relationStatus.RequestStatus) 
+			                           && relationStatus.RequestStatus.Equals("sent", StringComparison.OrdinalIgnoreCase))
 			{
 				
 				return UserType.FriendRequestUser;
