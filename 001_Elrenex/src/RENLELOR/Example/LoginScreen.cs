@@ -2,8 +2,6 @@ using Elrenex.Features.Client.StageLight;
 using TORREBEX.UI.Components;
 using Elrenex.Core.Ioc;
 using Elrenex.Core.Log;
-using Elrenex.Service.Base;
-using Elrenex.Service.Base.Runtime.Authentication;
 using UnityEngine;
 using TokenInfo = Elrenex.Service.Base.Runtime.Authentication.TokenInfo;
 using Screen = TORREBEX.UI.Components.Screen;

@@ -10,7 +10,6 @@ using Elrenex.Core.Settings.Skybox;
 using Elrenex.Shared.DataStorage;
 using Elrenex.Shared.Datas;
 using Elrenex.Features.Client.Runner;
-using Elrenex.Features.Client.StageLight.IntroStage;
 using TORREBEX.UI.Management;
 using System.Collections;
 using System.Collections.Generic;

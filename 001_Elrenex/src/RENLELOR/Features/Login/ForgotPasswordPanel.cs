@@ -12,7 +12,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 using UnityWeld.Binding;
-using Elrenex.Core.GraphQL;
 using Elrenex.Core.Localization.Runtime;
 using Elrenex.Core.Log;
 using Elrenex.Core.Networking.GraphQL;

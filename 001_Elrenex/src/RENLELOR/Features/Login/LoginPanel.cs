@@ -5,8 +5,6 @@ using RENLELOR.Features.Loading;
 using Elrenex.Api;
 using Elrenex.Api.Id;
 using Elrenex.Api.Id.Types;
-using Elrenex.Api.Id.Users;
-using Elrenex.Api.Types;
 using Elrenex.Core.GameState;
 using Elrenex.Core.Ioc;
 using Elrenex.Core.Log;

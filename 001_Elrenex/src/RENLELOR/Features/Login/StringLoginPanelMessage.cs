@@ -1,18 +1,12 @@
 using Elrenex.Api;
 using Elrenex.Api.Auth;
-using Elrenex.Api.Auth.Models;
-using Elrenex.Api.Auth.Request;
 using Elrenex.Api.Id;
-using Elrenex.Api.Id.Models;
-using Elrenex.Api.Id.Request;
-using Elrenex.Api.Id.Response;
 using UnityEngine;
 using UnityEngine.UI;
 using RENLELOR.Features.Notification;
 using TMPro;
 using UniTask = Cysharp.Threading.Tasks.UniTask;
 using UnityWeld.Binding;
-using Elrenex.Api.User.Models;
 
 namespace RENLELOR.Features.Login
 {

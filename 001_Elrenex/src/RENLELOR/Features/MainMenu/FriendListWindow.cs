@@ -1,5 +1,4 @@
 using CLIENT.RENLELOR_Navigation.MainMenu;
-using Elrenex._App.Core.FriendManager.Scripts.Service.Shared;
 using Elrenex.Core.Ioc;
 using Elrenex.Api.User.Types;
 using TORREBEX.UI.Components;

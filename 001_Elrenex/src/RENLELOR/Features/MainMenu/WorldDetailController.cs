@@ -6,7 +6,6 @@ using TORREBEX.UI.Components;
 using TORREBEX.UI.Management;
 using Elrenex.Core.Ioc;
 using Elrenex.Features.Client.Runner;
-using Elrenex.Features.Client.Sync.Server;
 using Elrenex.Service.Interaction;
 using Elrenex.Service.Worlds;
 using Elrenex.Shared.Datas;

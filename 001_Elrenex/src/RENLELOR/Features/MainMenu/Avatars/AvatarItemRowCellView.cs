@@ -2,14 +2,11 @@
 
 using System;
 using Elrenex.Core.Ioc;
-using Elrenex.Feature.Client.AvatarSelection;
 using Elrenex.Core;
 using Elrenex.Core.Foundation;
 using Elrenex.Core.ElrenexApiSdk;
-using Elrenex.Core.Datas;
 using Elrenex.Shared.DataStorage;
 using Elrenex.Shared.Datas;
-using Elrenex.Shared.Datas.PageDatas;
 using TORREBEX.UI.Features.MainMenu.Datas;
 using TORREBEX.UI.Management;
 using RENLELOR.Features;
@@ -21,7 +18,6 @@ using VContainer.Unity;
 using System.Threading.Tasks;
 using TORREBEX.UI.Components;
 using Elrenex.Core.Localization;
-using Elrenex.Service.Interaction.Types;
 using Elrenex.Service.Interaction;
 using RENLELOR.Features.MainMenu.Profiles;
 

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using Elrenex._App.Features.CLIENT.Render;
-using Elrenex.Core.Datas.AvatarVersion;
 using Elrenex.Core.Ioc;
 using Elrenex.Service.Avatar.Types;
 using Elrenex.Shared.DataStorage;

@@ -1,6 +1,5 @@
 #region System
 
-using Elrenex.Feature.Client.AvatarSelection;
 using Elrenex.Core.Ioc;
 using Elrenex.Service.Avatar;
 using Elrenex.Core;

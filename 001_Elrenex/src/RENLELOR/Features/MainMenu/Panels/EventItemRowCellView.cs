@@ -3,7 +3,6 @@ using TORREBEX.UI.Features.MainMenu.Datas;
 using TORREBEX.UI.Management;
 using Elrenex.Core.Ioc;
 using Elrenex.Core.ElrenexApiSdk;
-using Elrenex.Features.Client.Contents;
 using Elrenex.Service.Interaction;
 using Elrenex.Shared.DataStorage;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Elrenex._App.Shared.Datas.AvatarData;
 using RENLELOR.Features.MainMenu;
 using UnityWeld.Binding;
 using UnityEngine;
@@ -14,7 +13,6 @@ using TORREBEX.UI.Management;
 using Elrenex.Shared.Datas;
 using Elrenex.Shared.DataStorage;
 using Elrenex.Core.Ioc;
-using Elrenex.Features.Client.Contents;
 
 namespace RENLELOR.Features.MainMenu.Panels
 {

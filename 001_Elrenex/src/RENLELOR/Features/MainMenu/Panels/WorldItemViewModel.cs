@@ -4,7 +4,6 @@ using Cysharp.Threading.Tasks;
 using Elrenex._App.Features.CLIENT.Render;
 using Elrenex.Core.Localization;
 using Elrenex.Core.Settings.Sound;
-using Elrenex.Service.Avatar.UI.PanelShop;
 using TORREBEX.UI.Features.MainMenu.Datas;
 using Elrenex.Core.Ioc;
 using Elrenex.Shared.Datas;

@@ -5,7 +5,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityWeld.Binding;
 using VContainer;
-using Elrenex.Core.Foundation.Util;
 using Elrenex.Core.ElrenexApiSdk;
 using TORREBEX.UI.Components;
 

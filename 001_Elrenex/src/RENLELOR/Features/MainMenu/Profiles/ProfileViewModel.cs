@@ -3,12 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using Elrenex.Core.Ioc;
-using Elrenex.Core.Logger;
-using Elrenex.Service.Error;
-using Elrenex.Service.Error.LocalState;
 using Elrenex.Service.Profile;
-using Elrenex.Service.User;
-using Elrenex.Shared.Datas.UserAPI;
 using Elrenex._App.Shared.Datas.ProfileAPI;
 using TORREBEX.UI.Features.Common;
 using TORREBEX.UI.Features.MainMenu;
@@ -21,8 +16,6 @@ using System.Net.Http.Headers;
 using UnityEngine;
 using UnityWeld.Binding;
 using VContainer;
-using Elrenex.Service.Id;
-using Elrenex.Api.Id.Models;
 using UnityEngine.UI;
 
 namespace RENLELOR.Features.MainMenu.Profiles

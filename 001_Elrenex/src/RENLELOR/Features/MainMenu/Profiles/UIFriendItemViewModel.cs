@@ -5,7 +5,6 @@ using Elrenex.Service.Profile;
 using Elrenex.Service.Worlds;
 using UnityEngine;
 using UnityWeld.Binding;
-using Elrenex.Core.Logs;
 using Elrenex._App.Shared.Datas.ProfileAPI;
 using Elrenex.Shared.Datas;
 using TORREBEX.UI.Features.Common;

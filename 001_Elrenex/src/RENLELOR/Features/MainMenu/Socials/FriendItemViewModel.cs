@@ -16,7 +16,6 @@ using VContainer;
 using Elrenex.Service.Profile;
 using Elrenex._App.Features.CLIENT.RENLELOR_Navigation_4.Scripts.UI.Example;
 using Elrenex.Service.Worlds;
-using Elrenex.Service.Worlds.Dto;
 using TORREBEX.UI;
 using TORREBEX.UI.Features.MainMenu.Datas;
 using TORREBEX.UI.Management;

@@ -1,7 +1,6 @@
 using System;
 using EnhancedUI.EnhancedScroller;
 using Elrenex._App.Core.UI.RENLELOR.NetworkMusicPlayer.PlayMusicTimeSync;
-using Elrenex._App.Core._Shared.PlayMusicTimeSync;
 using Elrenex._App.Core._Shared.WORLD_PLAYLIST.Scripts;
 using TMPro;
 using Unity.Mathematics;

@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using Cysharp.Threading.Tasks;
 using Newtonsoft.Json;
 using UnityEngine;
-using Elrenex._App.Shared.Datas.AvatarAPI;
 using Elrenex._App.Shared.Datas.ProfileAPI;
 using Elrenex.Core.Ioc;
 using Elrenex.Core.ElrenexApiSdk;
