@@ -16,6 +16,8 @@ namespace UnityEngine.XR
 
         public string name { get; }
         public InputDeviceCharacteristics characteristics { get; }
+        private string _manufacturer;
+        public string manufacturer { get => _manufacturer ?? ""; set => _manufacturer = value; }
         public bool isValid => _features != null;
 
         public void SetFeatureValue<T>(InputFeatureUsage<T> usage, T value) => _features[usage.name] = value;

@@ -109,7 +109,7 @@ namespace Elrenex.Core.Networking.Checker
 
         void OnNewSceneLoaded(Scene loadedScene, LoadSceneMode a)
         {
-            _isInLoginScene = loadedScene.buildIndex == (int)SCENE.LOGIN;
+            _isInLoginScene = loadedScene.buildIndex == (int)Elrenex.Core.Fusion.SceneLoader.SceneType.LOGIN;
 
             if (_isInLoginScene)
             {

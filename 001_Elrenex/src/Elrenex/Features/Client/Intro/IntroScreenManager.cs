@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using DG.Tweening;
-using Elrenex.Features.Client.Avatar;
 using Elrenex.Features.CLIENT.Version;
-using Elrenex.Service.User;
 using Elrenex.Shared.Utils;
 using TORREBEX.UI;
 using TORREBEX.UI.Extensions;
@@ -11,7 +9,6 @@ using TORREBEX.UI.Features;
 using TORREBEX.UI.Management;
 using RENLELOR.Features.Login;
 using RENLELOR.Features.Screens;
-using Elrenex.Features.Client.Sound;
 using UnityEngine;
 using UnityEngine.XR;
 

@@ -7,7 +7,6 @@ using Elrenex._App.Shared.Datas.Notification;
 using Elrenex.Service.Profile;
 using Elrenex.Service.Notification;
 using Elrenex.Shared.WebSocket.Notifications;
-using Elrenex.Shared.WebSocket.WebSocketStateProvider;
 using UnityEngine;
 using VContainer;
 

@@ -34,6 +34,9 @@ namespace Elrenex.Features.Client.XR.Input
         [SerializeField] private float PositionDamp = 10;
         [SerializeField] private float RotationDamp = 10;
 
+        private InputDataController _data;
+        private Vector3 _avatarHandWorldPositionOverride;
+
         private float _lastHapticsAmplitude = 0f;
         private float _hapticsResetTime = 0f;
 

@@ -37,6 +37,8 @@ namespace Elrenex.Features.Client.XR.Input
 
         [SerializeField] private Camera Camera;
 
+        public Elrenex.Shared.Network.Player.Input.XRInput CurrentHeadsetInput;
+
         public override void Setup(NetworkRunner runner)
         {
             runner.GetComponent<NetworkEvents>().OnInput.AddListener(OnInput);
