@@ -4,6 +4,7 @@ using System.IO;
 using Newtonsoft.Json;
 using WebSocketSharp;
 using Elrenex.Core.Common.Utils;
+using Elrenex.Core.Foundation;
 using System.Diagnostics;
 using Elrenex.Features.Server.Cmd;
 using Elrenex.Shared.Utils;

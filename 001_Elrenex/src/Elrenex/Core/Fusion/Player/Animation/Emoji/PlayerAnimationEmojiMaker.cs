@@ -1,6 +1,5 @@
 using System.Collections;
 using Fusion;
-using Fusion.Addons.AnimationController;
 using RootMotion.FinalIK;
 using Elrenex.Core.Fusion.Player.Loader;
 using Elrenex.Core.Log;
@@ -18,7 +17,7 @@ namespace Elrenex.Core.Fusion.Player.Animation.Emoji
         [SerializeField] private PlayerVisualLoader _playerVisualLoader;
 
         private Animator _playerAnimator;
-        private Coroutine _playEmojiCoroutine;
+        private UnityEngine.Coroutine _playEmojiCoroutine;
 
         public void Awake()
         {
