@@ -1,0 +1,25 @@
+// Stand-in for XR Hands' XRHandSkeletonDriver: local joint poses written onto the referenced joint transforms.
+using System.Collections.Generic;
+using Unity.Collections;
+
+namespace UnityEngine.XR.Hands
+{
+    public class XRHandSkeletonDriver : MonoBehaviour
+    {
+        public List<JointToTransformReference> jointTransformReferences { get; set; } = new List<JointToTransformReference>();
+
+        protected NativeArray<Pose> m_JointLocalPoses;
+
+        protected virtual void ApplyUpdatedTransformPoses()
+        {
+            if (!m_JointLocalPoses.IsCreated) return;
+            foreach (var reference in jointTransformReferences)
+            {
+                var index = reference.xrHandJointID.ToIndex();
+                if (reference.jointTransform == null || index < 0 || index >= m_JointLocalPoses.Length) continue;
+                reference.jointTransform.localPosition = m_JointLocalPoses[index].position;
+                reference.jointTransform.localRotation = m_JointLocalPoses[index].rotation;
+            }
+        }
+    }
+}
