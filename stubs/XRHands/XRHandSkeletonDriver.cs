@@ -10,6 +10,16 @@ namespace UnityEngine.XR.Hands
 
         protected NativeArray<Pose> m_JointLocalPoses;
 
+        protected virtual void OnEnable()
+        {
+            m_JointLocalPoses = new NativeArray<Pose>(XRHandJointID.EndMarker.ToIndex(), Allocator.Persistent);
+        }
+
+        protected virtual void OnDisable()
+        {
+            if (m_JointLocalPoses.IsCreated) m_JointLocalPoses.Dispose();
+        }
+
         protected virtual void ApplyUpdatedTransformPoses()
         {
             if (!m_JointLocalPoses.IsCreated) return;

@@ -1,6 +1,5 @@
 using Cysharp.Threading.Tasks;
 using Fusion;
-using Fusion.Addons.KCC.Samples.FirstPerson;
 using Elrenex.Core.Log;
 using Elrenex.Shared.Manager;
 using UnityEngine;

@@ -4,7 +4,6 @@ using EnhancedUI.EnhancedScroller;
 using Elrenex._App.Features.CLIENT.RENLELOR.MainMenu.Datas.Events;
 using Elrenex.Core.Ioc;
 using Elrenex.Core.Log;
-using Elrenex.Core.Networking.GraphQL.Model;
 using Elrenex.Core.ElrenexApiSdk;
 using TORREBEX.UI.Features.MainMenu.Datas;
 using TORREBEX.UI.Management;
