@@ -6,7 +6,6 @@ using Elrenex.Core.Log;
 using Elrenex.Core.ElrenexApiSdk;
 using Elrenex.Features.Client.Runner;
 using Elrenex.Shared.Datas;
-using Elrenex.Shared.Network.Runner;
 using UnityEngine;
 using UnityEngine.UI;
 using VContainer;

@@ -4,7 +4,6 @@ using DG.Tweening;
 using Elrenex.Features.CLIENT.Version;
 using Elrenex.Shared.Utils;
 using TORREBEX.UI;
-using TORREBEX.UI.Extensions;
 using TORREBEX.UI.Features;
 using TORREBEX.UI.Management;
 using RENLELOR.Features.Login;

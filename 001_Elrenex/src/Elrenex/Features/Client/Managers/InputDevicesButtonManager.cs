@@ -4,7 +4,6 @@ using Elrenex.Core.GameState;
 using Elrenex.Core.Ioc;
 using Elrenex.Core.Log;
 using Elrenex.Core.SceneLoader;
-using Elrenex.Core.Scopes;
 using Elrenex.Features.Client.JoyStick;
 using Elrenex.Features.Client.Runner;
 using Elrenex.Shared.DataStorage;

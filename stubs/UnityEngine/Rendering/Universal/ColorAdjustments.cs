@@ -1,0 +1,11 @@
+// Stand-in for URP's ColorAdjustments post-processing override: exposure and saturation values; nothing is drawn.
+namespace UnityEngine.Rendering.Universal
+{
+    public sealed class ColorAdjustments : VolumeComponent
+    {
+        public VolumeParameter<float> postExposure = new VolumeParameter<float>(0f);
+        public ClampedFloatParameter contrast = new ClampedFloatParameter(0f, -100f, 100f);
+        public ClampedFloatParameter hueShift = new ClampedFloatParameter(0f, -180f, 180f);
+        public ClampedFloatParameter saturation = new ClampedFloatParameter(0f, -100f, 100f);
+    }
+}
