@@ -1,8 +1,7 @@
-// Stand-in for Fusion's IFixedStorage: the size marker of NetworkString (its Length in characters).
+// Stand-in for Fusion's IFixedStorage: marks the fixed-size storage structs of NetworkString.
 namespace Fusion
 {
     public interface IFixedStorage
     {
-        int Length { get; }
     }
 }

@@ -1,31 +1,51 @@
-// Stand-in for Fusion's NetworkString<TSize>: a plain string value (capped at the size's length).
+// Stand-in for Fusion's NetworkString<TSize>: a string stored inline (length plus TSize's characters, as Fusion lays it out), so it fits explicit-layout structs.
+using System.Runtime.CompilerServices;
+using System.Text;
+
 namespace Fusion
 {
-    public struct NetworkString<TSize> : System.IEquatable<NetworkString<TSize>>, INetworkStruct where TSize : unmanaged, IFixedStorage
+    public unsafe struct NetworkString<TSize> : System.IEquatable<NetworkString<TSize>>, INetworkStruct where TSize : unmanaged, IFixedStorage
     {
-        private string _value;
+        private int _length;
+        private TSize _data;
 
         public NetworkString(string value)
         {
-            _value = Cap(value);
+            _length = 0;
+            _data = default;
+            Set(value);
         }
 
-        public static int Capacity => new TSize().Length;
+        public static int Capacity => Unsafe.SizeOf<TSize>() / sizeof(int);
 
         public string Value
         {
-            get => _value ?? string.Empty;
-            set => _value = Cap(value);
+            get
+            {
+                var builder = new StringBuilder(_length);
+                fixed (TSize* storage = &_data)
+                {
+                    int* chars = (int*)storage;
+                    for (int i = 0; i < _length; i++) builder.Append((char)chars[i]);
+                }
+                return builder.ToString();
+            }
+            set => Set(value);
         }
 
-        public int Length => Value.Length;
+        public int Length => _length;
 
-        public void Set(string value) => _value = Cap(value);
-
-        private static string Cap(string value)
+        /// <summary>Stores the value, cut to the capacity.</summary>
+        public void Set(string value)
         {
-            int capacity = Capacity;
-            return value != null && value.Length > capacity ? value.Substring(0, capacity) : value;
+            value ??= string.Empty;
+            int length = System.Math.Min(value.Length, Capacity);
+            fixed (TSize* storage = &_data)
+            {
+                int* chars = (int*)storage;
+                for (int i = 0; i < length; i++) chars[i] = value[i];
+            }
+            _length = length;
         }
 
         public static implicit operator NetworkString<TSize>(string value) => new NetworkString<TSize>(value);

@@ -1,8 +1,8 @@
-// Stand-in for Fusion's _128: a NetworkString size of 128 characters.
+// Stand-in for Fusion's _128: storage for 128 characters of a NetworkString (4 bytes each, as Fusion lays it out).
 namespace Fusion
 {
-    public struct _128 : IFixedStorage
+    public unsafe struct _128 : IFixedStorage
     {
-        public int Length => 128;
+        private fixed int _data[128];
     }
 }

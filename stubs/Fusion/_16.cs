@@ -1,8 +1,8 @@
-// Stand-in for Fusion's _16: a NetworkString size of 16 characters.
+// Stand-in for Fusion's _16: storage for 16 characters of a NetworkString (4 bytes each, as Fusion lays it out).
 namespace Fusion
 {
-    public struct _16 : IFixedStorage
+    public unsafe struct _16 : IFixedStorage
     {
-        public int Length => 16;
+        private fixed int _data[16];
     }
 }

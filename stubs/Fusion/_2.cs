@@ -1,8 +1,8 @@
-// Stand-in for Fusion's _2: a NetworkString size of 2 characters.
+// Stand-in for Fusion's _2: storage for 2 characters of a NetworkString (4 bytes each, as Fusion lays it out).
 namespace Fusion
 {
-    public struct _2 : IFixedStorage
+    public unsafe struct _2 : IFixedStorage
     {
-        public int Length => 2;
+        private fixed int _data[2];
     }
 }

@@ -1,8 +1,8 @@
-// Stand-in for Fusion's _256: a NetworkString size of 256 characters.
+// Stand-in for Fusion's _256: storage for 256 characters of a NetworkString (4 bytes each, as Fusion lays it out).
 namespace Fusion
 {
-    public struct _256 : IFixedStorage
+    public unsafe struct _256 : IFixedStorage
     {
-        public int Length => 256;
+        private fixed int _data[256];
     }
 }

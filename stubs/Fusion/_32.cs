@@ -1,8 +1,8 @@
-// Stand-in for Fusion's _32: a NetworkString size of 32 characters.
+// Stand-in for Fusion's _32: storage for 32 characters of a NetworkString (4 bytes each, as Fusion lays it out).
 namespace Fusion
 {
-    public struct _32 : IFixedStorage
+    public unsafe struct _32 : IFixedStorage
     {
-        public int Length => 32;
+        private fixed int _data[32];
     }
 }

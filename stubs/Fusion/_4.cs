@@ -1,8 +1,8 @@
-// Stand-in for Fusion's _4: a NetworkString size of 4 characters.
+// Stand-in for Fusion's _4: storage for 4 characters of a NetworkString (4 bytes each, as Fusion lays it out).
 namespace Fusion
 {
-    public struct _4 : IFixedStorage
+    public unsafe struct _4 : IFixedStorage
     {
-        public int Length => 4;
+        private fixed int _data[4];
     }
 }

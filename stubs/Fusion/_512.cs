@@ -1,8 +1,8 @@
-// Stand-in for Fusion's _512: a NetworkString size of 512 characters.
+// Stand-in for Fusion's _512: storage for 512 characters of a NetworkString (4 bytes each, as Fusion lays it out).
 namespace Fusion
 {
-    public struct _512 : IFixedStorage
+    public unsafe struct _512 : IFixedStorage
     {
-        public int Length => 512;
+        private fixed int _data[512];
     }
 }

@@ -1,8 +1,8 @@
-// Stand-in for Fusion's _64: a NetworkString size of 64 characters.
+// Stand-in for Fusion's _64: storage for 64 characters of a NetworkString (4 bytes each, as Fusion lays it out).
 namespace Fusion
 {
-    public struct _64 : IFixedStorage
+    public unsafe struct _64 : IFixedStorage
     {
-        public int Length => 64;
+        private fixed int _data[64];
     }
 }

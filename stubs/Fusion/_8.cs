@@ -1,8 +1,8 @@
-// Stand-in for Fusion's _8: a NetworkString size of 8 characters.
+// Stand-in for Fusion's _8: storage for 8 characters of a NetworkString (4 bytes each, as Fusion lays it out).
 namespace Fusion
 {
-    public struct _8 : IFixedStorage
+    public unsafe struct _8 : IFixedStorage
     {
-        public int Length => 8;
+        private fixed int _data[8];
     }
 }

@@ -3,5 +3,6 @@ namespace Fusion.Addons.HandsSync
 {
     public class NetworkBonesStateSync : NetworkBehaviour
     {
+        public HandTrackingMode CurrentHandTrackingMode { get; set; }
     }
 }

@@ -1,7 +1,7 @@
 namespace Elrenex.Features.Server.Sync
 {
     using System.Runtime.InteropServices;
-    using Fusion;
+    using global::Fusion;
 
     /// <summary>
     /// Two 132-byte strings are followed by an 8-byte long at 264, so Size is 264 + 8 = 272.

@@ -3,6 +3,7 @@ using UnityEngine;
 using Example.ExpertMovement;
 using Fusion;
 using Fusion.Addons.KCC;
+using Elrenex.Features.Client.XR;
 using Elrenex.Features.Client.XR.Input;
 using Elrenex.Shared.Network.Player.Input;
 

@@ -2,6 +2,7 @@ using Fusion;
 using Fusion.Addons.KCC;
 using RootMotion.FinalIK;
 using Elrenex.Core.SceneLoader;
+using Elrenex.Features.Client.XR;
 using Elrenex.Features.Client.XR.Input;
 using Elrenex.Shared.Network.Player.HandInteraction;
 using Elrenex.Shared.Network.Player.Ik;

@@ -1,6 +1,7 @@
 using Fusion;
 using Fusion.Addons.KCC;
 using Elrenex.Core.SceneLoader;
+using Elrenex.Features.Client.XR;
 using Elrenex.Features.Client.XR.Input;
 using UnityEngine;
 

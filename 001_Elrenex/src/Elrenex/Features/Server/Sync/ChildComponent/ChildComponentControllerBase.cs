@@ -140,7 +140,7 @@ namespace Elrenex.Features.Server.Sync.ChildComponent
             return dicCmd.TryGetValue(animationName, out listCmd);
         }
         
-        protected List<string> GetListCmd(Fusion.NetworkArray<Fusion.NetworkString<Fusion._16>> arrCmd)
+        protected List<string> GetListCmd(global::Fusion.NetworkArray<global::Fusion.NetworkString<global::Fusion._16>> arrCmd)
         {
             var listCmd = new List<string>();
             foreach (var cmd in arrCmd) listCmd.Add(cmd.ToString());

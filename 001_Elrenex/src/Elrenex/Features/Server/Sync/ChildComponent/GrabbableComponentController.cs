@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Reflection;
+using Elrenex.QuickOutline.Scripts;
 using Elrenex.Shared.Network.Player;
 using Elrenex.Features.Server.Sync.Data;
 using UnityEngine.XR.Interaction.Toolkit;

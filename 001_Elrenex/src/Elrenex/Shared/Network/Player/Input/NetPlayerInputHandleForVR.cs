@@ -1,10 +1,13 @@
 using Fusion;
 using Fusion.Addons.KCC;
 using Elrenex.Core.Log;
+using Elrenex.Features.Client.XR;
 using Elrenex.Features.Client.XR.Input;
 using Elrenex.Shared.Network.Player.HandInteraction;
 using UnityEngine;
 using UnityEngine.InputSystem;
+using UnityEngine.Scripting;
+using InputAction = UnityEngine.InputSystem.InputAction;
 
 namespace Elrenex.Shared.Network.Player.Input
 {

@@ -13,6 +13,6 @@ namespace Elrenex.Shared.Network.Player.Input
     {
         private const int BONE_DATA_SIZE = 19;
 
-        [Networked, Capacity(BONE_DATA_SIZE)] public NetworkArray<byte> HandStateData { get; }
+        [Networked, Capacity(BONE_DATA_SIZE)] public NetworkArray<byte> HandStateData => default;
     }
 }
