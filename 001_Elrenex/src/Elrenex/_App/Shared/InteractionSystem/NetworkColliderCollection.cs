@@ -1,6 +1,5 @@
 using Fusion;
 using System.Collections.Generic;
-using UnityEngine.Assertions;
 using UnityEngine;
 using UnityEngine.Serialization;
 

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Elrenex._App.Shared.IN_GAME_DATA.Scripts.Environments;
 using Elrenex.Core.API;
-using Elrenex.Core.Networking.ScriptableObject;
 using VContainer;
 using Unity.Mathematics;
 using Elrenex.Features.Client.Runner;

@@ -5,7 +5,6 @@ using Elrenex._App.Core.Shared.USER_HOME.Scripts;
 using Elrenex.Core.API;
 using Elrenex.Core.ElrenexApiSdk;
 using Elrenex.Features.Client.Runner;
-using Elrenex.Services.Scripts.MusicNetworkService;
 using Elrenex.Shared.Config.Network;
 using Elrenex.Shared.Datas;
 using UnityEngine;

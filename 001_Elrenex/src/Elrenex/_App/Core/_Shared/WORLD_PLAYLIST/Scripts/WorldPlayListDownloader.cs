@@ -5,14 +5,6 @@ using System.Net.Security;
 using System.Threading.Tasks;
 using Gilzoide.UpdateManager;
 using Elrenex.Core.ElrenexApiSdk;
-using Elrenex.Shared.Definitions.Models;
-using Elrenex.Shared.Definitions.Definitions;
-using Elrenex.Shared.Definitions.Extensions;
-using Elrenex.Shared.Managers;
-using Elrenex.Shared.Utilities;
-using Elrenex.Service.Resources;
-using Elrenex.Service.Playlist;
-using Elrenex.Service.Song;
 using UnityEngine;
 using UnityEngine.Networking;
 

@@ -11,7 +11,6 @@ using Elrenex._App.Core._Shared.WORLD_PLAYLIST.Scripts;
 using Elrenex._App.Features.SERVER;
 using Elrenex.Features.Client.Runner;
 using Elrenex.Features.Client.StageLight;
-using Elrenex.Features.Server.Common;
 using Elrenex.Features.Server.Sync;
 using Elrenex.Features.Server.Sync.ChildComponent;
 using Elrenex.Core;
