@@ -46,9 +46,13 @@ namespace Elrenex._App.Shared.HANDLE_NETWORK_PLAYER_LOGIC.Scripts
 
         public void Connect()
         {
-            // The host comes from the file beside the executable each time, overwriting the
-            // serialized default.
-            m_Host = GetServerBotIp();
+            // The host comes from the file beside the executable each time; an empty file keeps
+            // the serialized default.
+            var fileHost = GetServerBotIp();
+            if (!string.IsNullOrWhiteSpace(fileHost))
+            {
+                m_Host = fileHost.Trim();
+            }
 
             // Closes any earlier socket so reconnecting never leaves two live clients.
             Disconnect();
