@@ -1,5 +1,4 @@
 using DG.Tweening;
-using Elrenex._App.Core.Log;
 using Elrenex._App.Shared.IN_GAME_DATA.Scripts.Environments;
 using Elrenex.Core.Log;
 using Elrenex.Core.Settings;
