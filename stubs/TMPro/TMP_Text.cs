@@ -27,5 +27,10 @@ namespace TMPro
 
         public void SetText(string sourceText) => text = sourceText;
         public virtual void ForceMeshUpdate(bool ignoreActiveState = false, bool forceTextReparsing = false) { }
+    
+        public float fontSizeMin { get; set; } = 18f;
+        public float fontSizeMax { get; set; } = 72f;
+        public TextWrappingModes textWrappingMode { get; set; } = TextWrappingModes.Normal;
+        public Vector4 margin { get; set; }
     }
 }

@@ -20,6 +20,12 @@ namespace Unity.Entities
 
         private bool MatchesDesc(int index, EntityQueryDesc d)
         {
+            if ((d.Options & EntityQueryOptions.IncludeDisabledEntities) == 0)
+            {
+                var disabled = m_Manager.GetStore(typeof(Disabled), false);
+                if (disabled != null && disabled.Has(index)) return false;
+            }
+
             foreach (var t in d.All ?? Array.Empty<ComponentType>())
             {
                 var s = m_Manager.GetStore(t.ManagedType, false);

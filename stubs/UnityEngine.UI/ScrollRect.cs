@@ -44,5 +44,10 @@ namespace UnityEngine.UI
         }
 
         public void StopMovement() => velocity = new Vector2(0f, 0f);
+    
+        public enum MovementType { Unrestricted, Elastic, Clamped }
+        public MovementType movementType { get; set; } = MovementType.Elastic;
+        public bool inertia { get; set; } = true;
+        public float scrollSensitivity { get; set; } = 1f;
     }
 }

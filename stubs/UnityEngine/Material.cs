@@ -43,5 +43,9 @@ namespace UnityEngine
         public bool IsKeywordEnabled(string keyword) => m_Values.ContainsKey("keyword:" + keyword);
 
         static string NameOf(int nameID) => "#" + nameID;
+        public void SetInt(string name, int value) => SetFloat(name, value);
+        public void SetInt(int nameID, int value) => SetFloat(nameID, value);
+        public void SetBuffer(string name, ComputeBuffer value) => m_Values[name] = value;
+        public void SetBuffer(int nameID, ComputeBuffer value) => m_Values[NameOf(nameID)] = value;
     }
 }

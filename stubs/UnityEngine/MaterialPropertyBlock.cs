@@ -18,5 +18,7 @@ namespace UnityEngine
         public void SetTexture(string name, Texture value) => m_Values[name] = value;
         public Color GetColor(string name) => m_Values.TryGetValue(name, out var v) && v is Color c ? c : default;
         public float GetFloat(string name) => m_Values.TryGetValue(name, out var v) && v is float f ? f : 0f;
+        public void SetVectorArray(int nameID, System.Collections.Generic.List<Vector4> values) => m_Values["#" + nameID] = values.ToArray();
+        public void SetVectorArray(string name, Vector4[] values) => m_Values[name] = values;
     }
 }

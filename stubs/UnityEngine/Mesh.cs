@@ -33,5 +33,13 @@ namespace UnityEngine
             for (int i = 0; i < n.Length; i++) n[i] = n[i].normalized;
             normals = n;
         }
+        public Vector2[] uv2 { get; set; } = new Vector2[0];
+        public Color[] colors { get; set; } = new Color[0];
+        public Rendering.IndexFormat indexFormat { get; set; }
+        public int subMeshCount { get; set; } = 1;
+        public uint GetIndexCount(int submesh) => (uint)triangles.Length;
+        public uint GetIndexStart(int submesh) => 0;
+        public uint GetBaseVertex(int submesh) => 0;
+        public void UploadMeshData(bool markNoLongerReadable) { }
     }
 }

@@ -8,5 +8,6 @@ namespace UnityEngine
         public static float dpi { get; set; } = 96f;
         public static bool fullScreen { get; set; }
         public static int sleepTimeout { get; set; }
+        public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRate = 60 };
     }
 }

@@ -9,10 +9,6 @@ namespace UnityEngine
         public TextureFormat format { get; private set; } = TextureFormat.RGBA32;
         public void Apply() { }
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable = false) { }
-        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear) : this(width, height, textureFormat, mipChain) { }
-        public void SetPixels(Color[] colors) { }
-    }
-    
         Color32[] m_Pixels = new Color32[0];
         internal byte[] m_Encoded;
 

@@ -103,11 +103,11 @@ namespace VolumetricLightBeamEntity
             {
                 if (geometryChanged)
                 {
-                    target.ForceApplyRuntimeData(regenerateMesh: regenerateMeshWhenGeometryChanged);
+                    target.ForceApplyRuntimeData(regenerateMeshIfNeeded: regenerateMeshWhenGeometryChanged);
                 }
                 else
                 {
-                    target.ForceApplyRuntimeDynamicData(syncTransform: true);
+                    target.ForceApplyRuntimeDynamicData(updateConeShape: true);
                 }
             }
 

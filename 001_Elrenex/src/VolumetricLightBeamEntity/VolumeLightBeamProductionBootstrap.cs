@@ -172,7 +172,7 @@ namespace VolumetricLightBeamEntity
                 if (Application.isPlaying)
                 {
                     // Regenerate the mesh only when the geometry parameters actually changed.
-                    beam.ForceApplyRuntimeData(regenerateMesh: geometryChanged);
+                    beam.ForceApplyRuntimeData(regenerateMeshIfNeeded: geometryChanged);
                 }
             }
 

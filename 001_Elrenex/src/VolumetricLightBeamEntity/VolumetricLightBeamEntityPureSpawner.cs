@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Elrenex.Features.Client.StageLight;
 using Unity.Entities;
 using Unity.Mathematics;
+using Unity.Transforms;
 using UnityEngine;
 
 namespace VolumetricLightBeamEntity

@@ -17,5 +17,11 @@ namespace UnityEngine
         public void GetData(Array data) { if (m_Data != null) Array.Copy(m_Data, data, Math.Min(m_Data.Length, data.Length)); }
         public void Release() { m_Data = null; }
         public void Dispose() => Release();
+        public void SetData<T>(Unity.Collections.NativeArray<T> data) where T : struct { m_Data = data.ToArray(); }
+        public void SetData<T>(Unity.Collections.NativeArray<T> data, int nativeBufferStartIndex, int computeBufferStartIndex, int count) where T : struct
+        {
+            if (m_Data == null || m_Data.Length < this.count) { var all = new T[this.count]; if (m_Data is T[] old) Array.Copy(old, all, Math.Min(old.Length, all.Length)); m_Data = all; }
+            Array.Copy(data.ToArray(), nativeBufferStartIndex, m_Data, computeBufferStartIndex, count);
+        }
     }
 }
