@@ -23,7 +23,12 @@ namespace UnityEngine
         public static void DrawTexture(Rect position, Texture image) { }
         public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode) { }
         public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode, bool alphaBlend) { }
-        public static Rect Window(int id, Rect clientRect, WindowFunction func, string text) => clientRect;
+        /// <summary>Runs the window's draw function once and returns the rect unchanged (nothing is dragged).</summary>
+        public static Rect Window(int id, Rect clientRect, WindowFunction func, string text)
+        {
+            func?.Invoke(id);
+            return clientRect;
+        }
         public static void DragWindow() { }
         public static void DragWindow(Rect position) { }
         public static void FocusControl(string name) { }

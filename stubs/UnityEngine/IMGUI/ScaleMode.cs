@@ -1,5 +1,0 @@
-// Stand-in for UnityEngine.ScaleMode.
-namespace UnityEngine
-{
-    public enum ScaleMode { StretchToFill = 0, ScaleAndCrop = 1, ScaleToFit = 2 }
-}
