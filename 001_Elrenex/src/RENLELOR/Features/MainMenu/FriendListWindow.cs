@@ -1,5 +1,4 @@
 using CLIENT.RENLELOR_Navigation.MainMenu;
-using Elrenex._App.Core.FriendManager.Scripts.Service.Shared;
 using Elrenex.Core.Ioc;
 using Elrenex.Api.User.Types;
 using TORREBEX.UI.Components;
@@ -11,6 +10,7 @@ using UnityWeld.Binding;
 
 namespace RENLELOR.Features.MainMenu
 {
+    using Avatar = Elrenex.Api.User.Types.Avatar;
     /// <summary>
     /// Friend list window whose online list is filled once, in Awake, with generated entries.
     /// </summary>

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Elrenex._App.Core._Shared.WorldCategoryData.Scripts;
 using Elrenex._App.Core.UI.RENLELOR.NetworkMusicPlayer.PlayMusicTimeSync;
 using Elrenex._App.Core._Shared.WORLD_PLAYLIST.Scripts;
 using Elrenex.Core.Ioc;
@@ -16,11 +15,8 @@ using TORREBEX.UI;
 using TORREBEX.UI.Management;
 using RENLELOR.Features.MainMenu.Avatars;
 using TMPro;
-using Elrenex.Services.WorldComment.Requests;
 using Elrenex.Service.Worlds;
-using Elrenex._App.Core._Shared.Services.Config;
 using TORREBEX.UI.Features.Common;
-using Elrenex._App.Core._Shared._Core.Services.UserContext;
 using Unity.Mathematics;
 using UnityEngine; using UnityWeld.Binding;
 using UnityEngine.UI;
@@ -217,11 +213,7 @@ namespace RENLELOR.Features.MainMenu.WorldPlayListPanel
 					.Build();
 
 				// Show window with WorldDetailWindow
-				var window = await _windowManager.Show<WorldDetailWindow>(
-					skipAnimation: false,
-					config: config,
-					openFocus: false
-				);
+				var window = await _windowManager.Show<WorldDetailWindow>(config: config);
 
                 // Rechecked after the show await so a superseded request does not overwrite newer
                 // data.
