@@ -35,6 +35,10 @@ namespace UnityEngine
             if (s_Booted) return;
             s_Booted = true;
             UnitySynchronizationContext.Instance.m_MainThread = Thread.CurrentThread.ManagedThreadId;
+            // On the process's own main thread (the host), `await` continues on the frame loop from the first object
+            // on, as in Unity; a test runner's worker threads are left as they are.
+            if (Thread.CurrentThread.ManagedThreadId == 1 && SynchronizationContext.Current == null)
+                SynchronizationContext.SetSynchronizationContext(UnitySynchronizationContext.Instance);
             SceneManagement.SceneManager.EnsureFirstScene();
             var methods = RuntimeInitializeMethods();
             foreach (var load in new[] { RuntimeInitializeLoadType.SubsystemRegistration, RuntimeInitializeLoadType.AfterAssembliesLoaded,
