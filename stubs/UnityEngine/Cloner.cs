@@ -34,6 +34,9 @@ namespace UnityEngine
                     return copy;
                 }
                 var plain = original.CloneShallow();
+                for (var t = plain.GetType(); t != null && t != typeof(Object); t = t.BaseType)
+                    foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                        if (!f.IsLiteral && !f.IsStatic && CopyCollection(f.GetValue(plain), out var own)) f.SetValue(plain, own);
                 plain.name = original.name + "(Clone)";
                 return plain;
             }
@@ -154,7 +157,21 @@ namespace UnityEngine
                 copy = n;
                 return true;
             }
+            if (engine && CopyCollection(v, out var own)) { copy = own; return true; }
             return engine;
+        }
+
+        /// <summary>A copy of a dictionary, set or list (its elements shared), so a copied object keeps its own.</summary>
+        static bool CopyCollection(object v, out object copy)
+        {
+            copy = null;
+            if (v == null || v is string) return false;
+            var t = v.GetType();
+            if (v is Array a) { copy = a.Clone(); return true; }
+            if (!t.IsGenericType || !(v is IEnumerable) || !(v is IDictionary || v is IList || t.GetInterfaces().Any(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(ISet<>))))
+                return false;
+            try { copy = Activator.CreateInstance(t, v); return true; }
+            catch (Exception) { return false; }
         }
     }
 }
