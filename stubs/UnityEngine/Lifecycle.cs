@@ -14,7 +14,7 @@ namespace UnityEngine
         static readonly Dictionary<Type, int> s_Order = new Dictionary<Type, int>();
         internal static readonly List<MonoBehaviour> s_Live = new List<MonoBehaviour>();
         static readonly List<MonoBehaviour> s_Pending = new List<MonoBehaviour>();
-        static bool s_LiveDirty;
+        static bool s_LiveDirty, s_FocusSent;
         static int s_BatchDepth;
         static long s_Seq;
 
@@ -23,6 +23,7 @@ namespace UnityEngine
             s_Live.Clear();
             s_Pending.Clear();
             s_BatchDepth = 0;
+            s_FocusSent = false;
         }
 
         internal static MethodInfo Message(Type type, string name)
@@ -217,6 +218,12 @@ namespace UnityEngine
         internal static void Run(string message)
         {
             if (message != "LateUpdate") RunStarts();
+            if (message == "Update" && !s_FocusSent)
+            {
+                // the application has the focus from its start: the scripts of the first frame are told once
+                s_FocusSent = true;
+                Broadcast("OnApplicationFocus", true);
+            }
             foreach (var mb in Snapshot())
                 if (mb.m_Started && Running(mb)) Call(mb, message);
         }
