@@ -4,6 +4,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using StagelightEntitySystemRefactor;
 using Elrenex.Core.Addressable;
+using Elrenex.Core.Foundation;
 using Elrenex.Core.GameState;
 using Elrenex.Core.Json.Converter;
 using Elrenex.Core.Localization;
