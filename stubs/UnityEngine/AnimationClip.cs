@@ -6,5 +6,8 @@ namespace UnityEngine
         public float length { get; set; }
         public float frameRate { get; set; } = 30f;
         public bool legacy { get; set; }
-    }
+    
+
+        public void SampleAnimation(GameObject go, float time) { }
+}
 }

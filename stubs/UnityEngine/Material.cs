@@ -75,5 +75,9 @@ namespace UnityEngine
         public void SetOverrideTag(string tag, string val) { }
         public void SetPass(int pass) { }
         public int passCount => 1;
+
+        /// <summary>A shader tag; shaders here carry none, so the default value.</summary>
+        public string GetTag(string tag, bool searchFallbacks) => "";
+        public string GetTag(string tag, bool searchFallbacks, string defaultValue) => defaultValue;
 }
 }

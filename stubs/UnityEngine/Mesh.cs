@@ -81,5 +81,12 @@ namespace UnityEngine
         public uint GetBaseVertex(int submesh) => 0;
         public int GetBlendShapeIndex(string blendShapeName) => -1;
         public string GetBlendShapeName(int shapeIndex) => "";
+
+        public Vector2[] uv3 { get; set; } = new Vector2[0];
+        public Vector2[] uv4 { get; set; } = new Vector2[0];
+        public Vector2[] uv5 { get; set; } = new Vector2[0];
+        public Vector2[] uv6 { get; set; } = new Vector2[0];
+        public Vector2[] uv7 { get; set; } = new Vector2[0];
+        public Vector2[] uv8 { get; set; } = new Vector2[0];
 }
 }

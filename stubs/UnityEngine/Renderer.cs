@@ -44,5 +44,15 @@ namespace UnityEngine
         public Bounds localBounds { get; set; }
         public void GetSharedMaterials(System.Collections.Generic.List<Material> m) { m.Clear(); m.AddRange(sharedMaterials); }
         public void GetMaterials(System.Collections.Generic.List<Material> m) { m.Clear(); m.AddRange(materials); }
+
+        public GameObject lightProbeProxyVolumeOverride { get; set; }
+        public Rendering.LightProbeUsage lightProbeUsage { get; set; }
+        public Rendering.ReflectionProbeUsage reflectionProbeUsage { get; set; } = Rendering.ReflectionProbeUsage.BlendProbes;
+        public Rendering.RayTracingMode rayTracingMode { get; set; }
+        public MotionVectorGenerationMode motionVectorGenerationMode { get; set; }
+        public int realtimeLightmapIndex { get; set; } = -1;
+        public Vector4 realtimeLightmapScaleOffset { get; set; }
+        public int rendererPriority { get; set; }
+        public bool staticShadowCaster { get; set; }
 }
 }

@@ -35,5 +35,7 @@ namespace UnityEngine
 
         public static bool supportsAsyncGPUReadback => false;
         public static Rendering.FoveatedRenderingCaps foveatedRenderingCaps => Rendering.FoveatedRenderingCaps.None;
+
+        public static Rendering.RenderingThreadingMode renderingThreadingMode => Rendering.RenderingThreadingMode.MultiThreaded;
 }
 }

@@ -11,13 +11,16 @@ namespace UnityEngine
         public WrapMode wrapMode { get; set; }
         public bool isPlaying => m_Playing;
         public bool Play() { m_Playing = clip != null; return m_Playing; }
-        public bool Play(string animation) { m_Playing = true; return true; }
+        public bool Play(string animation) { m_Playing = GetClip(animation) != null; return m_Playing; }
         public void Stop() => m_Playing = false;
         public void Stop(string name) => m_Playing = false;
         public void CrossFade(string animation) => Play(animation);
         public void CrossFade(string animation, float fadeLength) => Play(animation);
         public bool IsPlaying(string name) => m_Playing;
-        public void AddClip(AnimationClip clip, string newName) { }
+        readonly System.Collections.Generic.Dictionary<string, AnimationClip> m_Clips = new System.Collections.Generic.Dictionary<string, AnimationClip>();
+        public void AddClip(AnimationClip clip, string newName) { if (clip != null) m_Clips[newName] = clip; }
+        public AnimationClip GetClip(string name) => m_Clips.TryGetValue(name, out var c) ? c : clip != null && clip.name == name ? clip : null;
+        public int GetClipCount() => m_Clips.Count;
         public void Sample() { }
         public IEnumerator GetEnumerator() { yield break; }
     }

@@ -11,7 +11,8 @@ namespace UnityEngine
         public Transform rootBone { get; set; }
         public bool updateWhenOffscreen { get; set; }
         public SkinQuality quality { get; set; }
-        public new Bounds localBounds { get; set; }
+        public bool skinnedMotionVectors { get; set; } = true;
+        public bool forceMatrixRecalculationPerRender { get; set; }
         public float GetBlendShapeWeight(int index) => m_Weights.TryGetValue(index, out var w) ? w : 0f;
         public void SetBlendShapeWeight(int index, float value) => m_Weights[index] = value;
         public void BakeMesh(Mesh mesh) { if (sharedMesh != null) mesh.vertices = sharedMesh.vertices; }
