@@ -30,7 +30,7 @@ namespace UnityEngine
         internal AsyncOperation(Func<bool> poll)
         {
             m_Poll = poll;
-            s_Pending.Add(this);
+            lock (s_Pending) s_Pending.Add(this);
         }
 
         internal void Complete()
@@ -39,7 +39,7 @@ namespace UnityEngine
             m_OnDone?.Invoke();
             m_Done = true;
             progress = 1f;
-            s_Pending.Remove(this);
+            lock (s_Pending) s_Pending.Remove(this);
             var c = m_Completed;
             m_Completed = null;
             try { c?.Invoke(this); }
@@ -48,7 +48,9 @@ namespace UnityEngine
 
         internal static void PollAll()
         {
-            foreach (var op in s_Pending.ToArray())
+            AsyncOperation[] pending;
+            lock (s_Pending) pending = s_Pending.ToArray();
+            foreach (var op in pending)
             {
                 bool done;
                 try { done = op.m_Poll == null || op.m_Poll(); }
