@@ -20,8 +20,13 @@ namespace UnityEngine
 
         public event Action<AsyncOperation> completed
         {
-            add { if (m_Done) value(this); else m_Completed += value; }
-            remove { m_Completed -= value; }
+            add
+            {
+                bool now;
+                lock (this) { now = m_Done; if (!now) m_Completed += value; }
+                if (now) value(this);
+            }
+            remove { lock (this) m_Completed -= value; }
         }
 
         public AsyncOperation() { }
@@ -37,11 +42,16 @@ namespace UnityEngine
         {
             if (m_Done) return;
             m_OnDone?.Invoke();
-            m_Done = true;
             progress = 1f;
             lock (s_Pending) s_Pending.Remove(this);
-            var c = m_Completed;
-            m_Completed = null;
+            Action<AsyncOperation> c;
+            lock (this)
+            {
+                if (m_Done) return;
+                m_Done = true;
+                c = m_Completed;
+                m_Completed = null;
+            }
             try { c?.Invoke(this); }
             catch (Exception e) { Debug.LogException(e); }
         }
