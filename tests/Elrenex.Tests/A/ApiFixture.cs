@@ -40,6 +40,7 @@ namespace Elrenex.Tests.A
   ""resources"": [
     { ""id"": 7, ""key"": ""venue-pack"", ""version"": ""3"", ""fileName"": ""venue.zip"", ""mimeType"": ""application/zip"" },
     { ""key"": ""venue-lights"", ""version"": ""1"", ""fileName"": ""lights.json"" },
+    { ""key"": ""park-pack"", ""version"": ""1"", ""fileName"": ""park.zip"" },
     { ""id"": 12, ""key"": ""song-1"", ""version"": ""1"", ""fileName"": ""song.mp3"" }
   ]
 }";

@@ -14,5 +14,10 @@ namespace Elrenex.Shared.Datas
         public bool IsGroup;
         public ResourceData Resource;
         public JObject[] Components;
+
+        public SceneObject ToSceneObject()
+        {
+            return new SceneObject { id = Id, name = Name, parentId = ParentId, resource = Resource, components = Components };
+        }
     }
 }

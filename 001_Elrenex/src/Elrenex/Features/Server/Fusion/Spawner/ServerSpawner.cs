@@ -150,11 +150,11 @@ namespace Elrenex.Features.Server.Fusion.Spawner
                     continue;
                 }
 
-                ResourceObjectData resourceSceneObjectData = default;
+                ResourceData resourceSceneObjectData = default;
 
                 if (entity.Resource != null)
                 {
-                    resourceSceneObjectData = new ResourceObjectData
+                    resourceSceneObjectData = new ResourceData
                     {
                         key = entity.Resource.key,
                         type = entity.Resource.type,
