@@ -4,6 +4,7 @@ using System.IO;
 using Newtonsoft.Json;
 using WebSocketSharp;
 using Elrenex.Core.Common.Utils;
+using Elrenex.Core.Foundation;
 using System.Diagnostics;
 using Elrenex.Features.Server.Cmd;
 using Elrenex.Shared.Utils;
@@ -46,9 +47,13 @@ namespace Elrenex._App.Shared.HANDLE_NETWORK_PLAYER_LOGIC.Scripts
 
         public void Connect()
         {
-            // The host comes from the file beside the executable each time, overwriting the
-            // serialized default.
-            m_Host = GetServerBotIp();
+            // The host comes from the file beside the executable each time; an empty file keeps
+            // the serialized default.
+            var fileHost = GetServerBotIp();
+            if (!string.IsNullOrWhiteSpace(fileHost))
+            {
+                m_Host = fileHost.Trim();
+            }
 
             // Closes any earlier socket so reconnecting never leaves two live clients.
             Disconnect();
