@@ -14,6 +14,8 @@ namespace Elrenex.Host
             var s = new HostSettings();
             var url = Program.Option(args, "--backend") ?? Environment.GetEnvironmentVariable("ELRENEX_BACKEND");
             if (!string.IsNullOrEmpty(url)) s.Backend = url.TrimEnd('/');
+            // The API's endpoints (EnvExt) read the same setting.
+            Environment.SetEnvironmentVariable("ELRENEX_BACKEND", s.Backend);
             return s;
         }
     }

@@ -79,14 +79,9 @@ namespace Elrenex.Core.API
         {
             var tcs = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
             var operation = request.SendWebRequest();
-            if (operation.isDone)
-            {
-                tcs.TrySetResult(true);
-            }
-            else
-            {
-                operation.completed += _ => tcs.TrySetResult(true);
-            }
+            operation.completed += _ => tcs.TrySetResult(true);
+            // The request may end on its worker between the two lines above.
+            if (operation.isDone) tcs.TrySetResult(true);
             return tcs.Task;
         }
     }
