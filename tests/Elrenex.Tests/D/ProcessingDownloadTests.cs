@@ -7,7 +7,7 @@ using System.Threading.Tasks;
 using Elrenex.Core.Addressable;
 using Elrenex.Core.Download;
 using Elrenex.Core.Download.RequestHandler;
-using Elrenex.Core.ElrenexApiSdk;
+using Elrenex.Tests.A;
 using Elrenex.Core.GameObjectManager;
 using Elrenex.Core.GameState;
 using Elrenex.Core.JobManager;
@@ -25,28 +25,31 @@ namespace Elrenex.Tests.D
         private readonly string _folder = Directory.CreateTempSubdirectory("elrenex-d-").FullName;
         private readonly MultiProjectAddressableLoader _loader = new MultiProjectAddressableLoader();
         private readonly ProcessingManagerForDownload _manager;
+        private readonly ApiFixture _api;
 
         /// <summary>
-        /// The download side wired as RootLifeTimeScope registers it, injected into the component.
+        /// The download side registered as RootLifeTimeScope registers it (ElrenexApi on the backend
+        /// stand-in), injected into the component.
         /// </summary>
         public ProcessingDownloadTests()
         {
-            var builder = new ContainerBuilder();
-            builder.Register<IJobManager>(_ => new JobManager(10), Lifetime.Singleton);
-            builder.Register<IDownloadManager>(container =>
+            _api = new ApiFixture(builder =>
             {
-                var downloadManager = new DownloadManager(container.Resolve<IJobManager>());
-                downloadManager.RegisterRequestHandlerFactory(() => new FileDownloadHandler(new HttpFileDownloadClient()));
-                downloadManager.RegisterRequestHandlerFactory(() => new AddressableDownloadHandler(_loader));
-                return downloadManager;
-            }, Lifetime.Singleton);
-            builder.RegisterInstance(_loader);
-            builder.Register<ElrenexApi>(_ => null, Lifetime.Singleton);
-            builder.Register<GameObjectSpawner>(_ => new GameObjectSpawner(GameObjectSpawner.PoolMode.LOCAL), Lifetime.Singleton);
+                builder.Register<GameObjectSpawner>(_ => new GameObjectSpawner(GameObjectSpawner.PoolMode.LOCAL), Lifetime.Singleton);
+                builder.Register<IJobManager>(_ => new JobManager(10), Lifetime.Singleton);
+                builder.RegisterInstance(_loader);
+                builder.Register<IDownloadManager>(container =>
+                {
+                    var downloadManager = new DownloadManager(container.Resolve<IJobManager>());
+                    downloadManager.RegisterRequestHandlerFactory(() => new FileDownloadHandler(new HttpFileDownloadClient()));
+                    downloadManager.RegisterRequestHandlerFactory(() => new AddressableDownloadHandler(container.Resolve<MultiProjectAddressableLoader>()));
+                    return downloadManager;
+                }, Lifetime.Singleton);
+            });
             var owner = new GameObject("downloads");
             owner.SetActive(false);
             _manager = owner.AddComponent<ProcessingManagerForDownload>();
-            builder.Build().Inject(_manager);
+            _api.Container.Inject(_manager);
             owner.SetActive(true);
 
             var catalog = Directory.CreateDirectory(Path.Combine(_folder, "catalog_world")).FullName;
@@ -112,6 +115,21 @@ namespace Elrenex.Tests.D
             }
         }
 
+        // J32: a resource key is turned into its signed URL by the API and its file lands in the
+        // save folder under the resource's file name.
+        [Fact]
+        public async Task FileByResourceKeyIsDownloadedIntoTheSaveFolder()
+        {
+            var content = Enumerable.Range(0, 9000).Select(i => (byte)(i % 251)).ToArray();
+            File.WriteAllBytes(Path.Combine(_api.Folder, "song.mp3"), content);
+            var saveFolder = Directory.CreateDirectory(Path.Combine(_folder, "sounds")).FullName;
+
+            var path = await _manager.DownloadFile("song-1", "1", saveFolder);
+
+            Assert.Equal(Path.Combine(saveFolder, "song.mp3"), path);
+            Assert.Equal(content, File.ReadAllBytes(path));
+        }
+
         // J32: a file by URL lands in the save folder once; a missing file is reported, not returned.
         [Fact]
         public async Task FileByUrlIsDownloadedOnceAndAFailureIsReported()
@@ -141,6 +159,7 @@ namespace Elrenex.Tests.D
         public void Dispose()
         {
             _loader.UnloadAllCatalogs();
+            _api.DisposeAsync().AsTask().Wait();
             try { Directory.Delete(_folder, true); } catch (IOException) { }
         }
     }
