@@ -156,6 +156,17 @@ namespace UnityEngine.Networking
             using var linked = CancellationTokenSource.CreateLinkedTokenSource(abortToken, timeoutCts.Token);
             try
             {
+                if (Uri.TryCreate(url, UriKind.Absolute, out var fileUri) && fileUri.IsFile)
+                {
+                    // As in Unity, a file:// URL is read from disk.
+                    var fileBytes = await System.IO.File.ReadAllBytesAsync(fileUri.LocalPath, linked.Token);
+                    responseCode = 200;
+                    downloadedBytes = (ulong)fileBytes.Length;
+                    downloadProgress = 1f;
+                    downloadHandler?.ReceiveContent(fileBytes);
+                    result = Result.Success;
+                    return;
+                }
                 using var message = new HttpRequestMessage(new HttpMethod(method ?? kHttpVerbGET), url);
                 byte[] body = uploadHandler?.data;
                 if (body != null)

@@ -115,19 +115,24 @@ namespace Elrenex.Tests.D
             }
         }
 
-        // J32: a resource key is turned into its signed URL by the API and its file lands in the
-        // save folder under the resource's file name.
+        // J32: a resource key is turned into its signed URL by the API, its file lands in the save
+        // folder under the resource's file name, and is loaded as an audio clip.
         [Fact]
-        public async Task FileByResourceKeyIsDownloadedIntoTheSaveFolder()
+        public async Task AudioClipByResourceKeyIsDownloadedAndLoaded()
         {
             var content = Enumerable.Range(0, 9000).Select(i => (byte)(i % 251)).ToArray();
             File.WriteAllBytes(Path.Combine(_api.Folder, "song.mp3"), content);
-            var saveFolder = Directory.CreateDirectory(Path.Combine(_folder, "sounds")).FullName;
+            var saveFolder = Path.Combine(_folder, "sounds");
 
-            var path = await _manager.DownloadFile("song-1", "1", saveFolder);
+            var load = _manager.DownloadAudioClipsByResourceKey("song-1", saveFolder);
+            for (var frame = 0; frame < 1000 && !load.IsCompleted; frame++)
+            {
+                EngineLoop.Tick();
+                await Task.Delay(10);
+            }
 
-            Assert.Equal(Path.Combine(saveFolder, "song.mp3"), path);
-            Assert.Equal(content, File.ReadAllBytes(path));
+            Assert.Equal("song", (await load).name);
+            Assert.Equal(content, File.ReadAllBytes(Path.Combine(saveFolder, "song.mp3")));
         }
 
         // J32: a file by URL lands in the save folder once; a missing file is reported, not returned.
