@@ -3,7 +3,6 @@ using TORREBEX.UI.Components;
 using Elrenex.Core.Ioc;
 using Elrenex.Core.Log;
 using UnityEngine;
-using TokenInfo = Elrenex.Service.Base.Runtime.Authentication.TokenInfo;
 using Screen = TORREBEX.UI.Components.Screen;
 
 namespace RENLELOR.Example

@@ -25,7 +25,6 @@ using UnityEngine.UI;
 using UIUtil;
 using VContainer;
 using VContainer.Unity;
-using Logger = Elrenex.Core.GameState.Logger;
 using RENLELOR.Features.Screens;
 using TMPro;
 using UnityEngine.InputSystem;
