@@ -4,7 +4,8 @@ namespace Elrenex.Host
 {
     /// <summary>
     /// The client's boot scene: the root scope with the network settings, the client root scope with the scene
-    /// components it registers, the intro and login scopes, the intro screen and the UI controller.
+    /// components it registers, the intro and login scopes, the intro screen and the UI controller, and the UI prefabs
+    /// the TORREBEX managers instantiate.
     /// </summary>
     public static class ClientScene
     {
@@ -18,6 +19,7 @@ namespace Elrenex.Host
             scene.Add("Elrenex.Core.Ioc.LoginLifetimeScope");
             scene.Add("TORREBEX.UI.Features.UIController");
             scene.Add("Elrenex.Features.Client.Intro.IntroScreenManager");
+            ClientUi.Build(scene);
             return scene;
         }
     }
