@@ -23,5 +23,9 @@ namespace UnityEngine.InputSystem
         public KeyControl escapeKey => this[Key.Escape];
         public KeyControl leftShiftKey => this[Key.LeftShift];
         public KeyControl spaceKey => this[Key.Space];
+        public KeyControl wKey => this[Key.W];
+        public KeyControl aKey => this[Key.A];
+        public KeyControl sKey => this[Key.S];
+        public KeyControl dKey => this[Key.D];
     }
 }

@@ -9,6 +9,8 @@ namespace RootMotion.FinalIK
         {
             public Transform headTarget;
             public Transform pelvisTarget;
+            public float positionWeight = 1f;
+            public float rotationWeight = 1f;
         }
 
         public class Arm

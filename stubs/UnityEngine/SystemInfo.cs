@@ -31,5 +31,6 @@ namespace UnityEngine
         public static bool supportsVibration => false;
         public static BatteryStatus batteryStatus => BatteryStatus.Unknown;
         public static float batteryLevel => -1f;
+        public static Rendering.RenderingThreadingMode renderingThreadingMode => Rendering.RenderingThreadingMode.MultiThreaded;
     }
 }

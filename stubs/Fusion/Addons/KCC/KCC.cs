@@ -93,5 +93,8 @@ namespace Fusion.Addons.KCC
             if (enter) OnCollisionEnter?.Invoke(this, collision);
             else OnCollisionExit?.Invoke(this, collision);
         }
+
+        // The stand-in has no interpolation or anti-jitter: a teleport is a plain position set.
+        public void SetPosition(Vector3 position, bool teleport, bool allowAntiJitter) => SetPosition(position);
     }
 }

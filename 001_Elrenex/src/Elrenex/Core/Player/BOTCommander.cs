@@ -6,6 +6,7 @@ using Elrenex.Core.Common.Utils;
 using Elrenex.Core.Download;
 using Elrenex.Core.Download.Caching;
 using Elrenex.Core.Download.Request;
+using Elrenex.Core.Foundation;
 using Elrenex.Core.Fusion.Player.Loader;
 using Elrenex.Core.Ioc;
 using Elrenex.Core.JobManager;

@@ -8,6 +8,7 @@ using Elrenex.Core.Networking.Checker;
 using Elrenex.Core.Networking.GraphQL;
 using Elrenex.Core.ElrenexApiSdk;
 using Elrenex.Shared.Config.Network;
+using Elrenex.Shared.Utils;
 using UnityEngine;
 using Newtonsoft.Json;
 using System.Threading;

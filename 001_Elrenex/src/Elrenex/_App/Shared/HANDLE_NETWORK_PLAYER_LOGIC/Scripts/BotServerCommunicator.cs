@@ -59,12 +59,12 @@ namespace Elrenex._App.Shared.HANDLE_NETWORK_PLAYER_LOGIC.Scripts
             }
 
             // Command-line arguments win over serialized values only when non-empty.
-            var regionArg = CLIUtils.GetArg("-region");
+            var regionArg = CommandLineUtils.GetCommandArgument("-region");
             if (!string.IsNullOrEmpty(regionArg))
             {
                 m_Region = regionArg;
             }
-            var controllerIdArg = CLIUtils.GetArg("-controllerId");
+            var controllerIdArg = CommandLineUtils.GetCommandArgument("-controllerId");
             if (!string.IsNullOrEmpty(controllerIdArg))
             {
                 m_ControllerId = controllerIdArg;

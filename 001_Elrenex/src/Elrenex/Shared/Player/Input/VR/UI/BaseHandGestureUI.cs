@@ -17,6 +17,8 @@ namespace Elrenex.Shared.Player.Input.VR.UI
 
         protected Canvas cachedCanvas;
         protected float currentFingerDistance;
+        protected Vector3 lastMiddleFingerPos;
+        protected Vector3 lastThumbFingerPos;
         protected bool isUIActive;
 
         /// <summary>
