@@ -181,8 +181,13 @@ namespace Elrenex.Backend
             _sockets.Count(s => s.Key.State == WebSocketState.Open &&
                                 (userId == null || s.Value.UserId == userId) && (deviceCode == null || s.Value.DeviceCode == deviceCode));
 
+        /// <summary>
+        /// Pushes a message {event, data} to the matching sockets; the event name is repeated inside
+        /// data, where the client's socket manager reads it to route the message.
+        /// </summary>
         private async Task SendAsync(Func<(string UserId, string DeviceCode), bool> to, JsonObject message)
         {
+            if (message["data"] is JsonObject data && data["event"] == null) data["event"] = (string)message["event"];
             var bytes = Encoding.UTF8.GetBytes(message.ToJsonString());
             foreach (var pair in _sockets.ToArray().Where(p => to(p.Value)))
             {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Elrenex.Core.Download;
 using Elrenex.Core.Download.Caching;
@@ -48,6 +49,34 @@ namespace Elrenex.Tests.D
             Assert.NotEmpty(progress);
         }
 
+        // J30: Pause stops the running segments and keeps the finished ones; Resume fetches the rest.
+        [Fact]
+        public async Task PausedDownloadResumesWithTheMissingSegment()
+        {
+            using var server = new LocalFileServer();
+            var content = Content(40_000);
+            var url = server.Add("paused.bin", content);
+            var target = Path.Combine(_folder, "paused.bin");
+            var slowOnce = 1;
+            server.DelayRangeMilliseconds = start => start == 20_000 && Interlocked.Exchange(ref slowOnce, 0) == 1 ? 1500 : 0;
+
+            var operation = new HttpFileDownloadClient().MakeDownload(url, target, new Options { SegmentCount = 4, MaxTryAgainOnFailover = 1 });
+            operation.Start();
+            await Task.Delay(500);
+            operation.Pause();
+            await Assert.ThrowsAnyAsync<OperationCanceledException>(() => operation.Task);
+            Assert.True(File.Exists(target + ".dlmeta"));
+
+            server.Requests.Clear();
+            operation.Resume();
+            await operation.Task;
+
+            Assert.Contains("GET paused.bin bytes=20000-29999", server.Requests);
+            Assert.DoesNotContain("GET paused.bin bytes=0-9999", server.Requests);
+            Assert.Equal(content, File.ReadAllBytes(target));
+            Assert.False(File.Exists(target + ".dlmeta"));
+        }
+
         // J31: the queue runs file jobs through the registered handler factory, keeps duplicates out,
         // and reports progress, completion and failure by job id.
         [Fact]
@@ -83,25 +112,31 @@ namespace Elrenex.Tests.D
             Assert.False(manager.IsHandlerFactoryRegistered<AddressableDownloadRequest>());
         }
 
-        // J36: a cached file is found under the URL's hash until it is older than the expiry.
+        // J36: a request carrying the URL cache is served from it (under the URL's hash) until the
+        // cached copy is older than the expiry, then fetched again.
         [Fact]
         public async Task CachedFileIsReusedUntilItExpires()
         {
-            var url = "http://127.0.0.1/cover.png";
-            var source = Path.Combine(_folder, "cover.png");
-            File.WriteAllBytes(source, Content(100));
+            using var server = new LocalFileServer();
+            var content = Content(3_000);
+            var url = server.Add("cover.png", content);
             var cache = new CacheManager(Path.Combine(_folder, "cache"), TimeSpan.FromHours(1));
-            var key = cache.GenerateCacheKey(url);
+            var manager = new DownloadManager(new JobManager(10));
+            manager.RegisterRequestHandlerFactory(() => new FileDownloadHandler(new HttpFileDownloadClient()));
+            async Task Fetch(string name) => await manager.WaitAsync(manager.Enqueue(new FileDownloadRequest(url, Path.Combine(_folder, name), cache)));
 
-            Assert.Equal(Utils.GenerateSHA256Hash(url), key);
-            Assert.Null(await cache.GetCachedFilePathAsync(key));
-            await cache.SaveToCacheAsync(key, source);
-            var cached = await cache.GetCachedFilePathAsync(key);
-            Assert.Equal(File.ReadAllBytes(source), File.ReadAllBytes(cached));
+            await Fetch("first.png");
+            var fetched = server.Requests.Count;
+            await Fetch("second.png");
+            Assert.Equal(fetched, server.Requests.Count);
+            Assert.Equal(content, File.ReadAllBytes(Path.Combine(_folder, "second.png")));
+            var cached = await cache.GetCachedFilePathAsync(Utils.GenerateSHA256Hash(url));
+            Assert.Equal(content, File.ReadAllBytes(cached));
 
             File.SetLastWriteTimeUtc(cached, DateTime.UtcNow.AddHours(-2));
-            Assert.Null(await cache.GetCachedFilePathAsync(key));
-            Assert.False(File.Exists(cached));
+            await Fetch("third.png");
+            Assert.True(server.Requests.Count > fetched);
+            Assert.Equal(content, File.ReadAllBytes(Path.Combine(_folder, "third.png")));
         }
 
         public void Dispose()
