@@ -4,7 +4,6 @@ using Elrenex.Features.Server.Fusion.Spawner;
 using Elrenex.Shared.Datas;
 using VContainer;
 using UnityEngine;
-using UnityEngine.Device;
 using UnityEngine.Networking;
 
 namespace Elrenex.Shared.Media

@@ -1,3 +1,4 @@
+using Elrenex.Shared.Network.Player;
 using Fusion.XR.Shared.Rig;
 
 namespace Fusion.XR.Shared

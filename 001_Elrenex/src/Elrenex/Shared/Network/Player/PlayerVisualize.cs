@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Threading.Tasks;
 using Fusion;
+using Fusion.Addons.HandsSync;
 using Newtonsoft.Json;
 using ReadyPlayerMe.Core;
 using ReadyPlayerMe.XR;

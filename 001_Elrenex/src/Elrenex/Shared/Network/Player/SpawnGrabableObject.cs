@@ -9,7 +9,6 @@ using Elrenex.Shared.DataStorage;
 using System;
 using UnityEngine;
 using VContainer;
-using static Elrenex.Shared.Events.NpcDialogEvents;
 using UnityEngine.InputSystem;
 
 

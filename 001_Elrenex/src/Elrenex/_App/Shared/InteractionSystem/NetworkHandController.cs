@@ -5,7 +5,7 @@ using Fusion.Addons.KCC;
 using Elrenex.Shared.Network.Player;
 using Elrenex.Shared.Network.Player.Input;
 using Elrenex.Features.Client.XR.Input;
-using XRInput = Fusion.XR.Shared.Rig.XRInput;
+using XRInput = Elrenex.Shared.Network.Player.Input.XRInput;
 using static Elrenex._App.Features.CLIENT.SETUP_XR_RIG.Scripts.Devices.XRObjectIdentifier;
 using Elrenex.Core.Log;
 

@@ -28,7 +28,6 @@ using Object = UnityEngine.Object;
 using Elrenex.Features.Server.Sync;
 using Elrenex.Service.Worlds;
 using VContainer;
-using ReadyPlayerMe.Cache;
 
 namespace Elrenex.Features.Server.Fusion.Runner
 {

@@ -1,7 +1,6 @@
 using System.Collections;
 using Cysharp.Threading.Tasks;
 using UnityEngine;
-using UnityEngine.Video;
 
 namespace Elrenex.Features.Server.Sync.ChildComponent
 {

@@ -1,7 +1,6 @@
 using Cysharp.Threading.Tasks;
 using DG.Tweening;
 using Fusion;
-using Gilzoide.ManagedJobs;
 using Newtonsoft.Json;
 using Elrenex.Common.Data;
 using Elrenex.Core.GameState;
@@ -15,7 +14,6 @@ using Elrenex.Shared.VContainer;
 using System;
 using UnityEngine.Serialization;
 using UnityEngine;
-using UnityEngine.Video;
 using VContainer.Unity;
 using VContainer;
 

@@ -10,7 +10,6 @@ using Elrenex.Features.Server.Sync.Data;
 using System;
 using UnityEngine.Serialization;
 using UnityEngine;
-using UnityEngine.Video;
 using VContainer.Unity;
 using VContainer;
 

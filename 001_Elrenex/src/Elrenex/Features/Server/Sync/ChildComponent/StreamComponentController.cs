@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Fusion;
-using Gilzoide.ManagedJobs;
 using RenderHeads.Media.AVProVideo;
 using Elrenex.Common.Data.Network;
 using Elrenex.Core.GameState;

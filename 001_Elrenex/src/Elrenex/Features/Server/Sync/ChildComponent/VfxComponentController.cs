@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using Fusion;
-using Gilzoide.ManagedJobs;
 using Elrenex.Common.Data.Network;
 using Elrenex.Core.GameState;
 using Elrenex.Core.Ioc;

@@ -1,5 +1,4 @@
 using Fusion;
-using Fusion.Addons.FSM;
 using UnityEngine;
 
 namespace Elrenex.Shared.Network.Player.PlayerController

@@ -6,6 +6,7 @@ using Elrenex.Features.Server.Sync;
 using Elrenex.Shared.Manager;
 using Elrenex.Shared.Media;
 using Elrenex.Shared.VContainer;
+using MusicInfor = Elrenex.Core.Fusion.Player.Info.MusicInfor;
 using System;
 using System.Collections.Generic;
 using Elrenex.Core.Log;

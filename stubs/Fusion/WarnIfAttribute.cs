@@ -1,0 +1,9 @@
+// Stand-in for Fusion's [WarnIf] inspector attribute: no effect outside the editor.
+namespace Fusion
+{
+    [System.AttributeUsage(System.AttributeTargets.Field | System.AttributeTargets.Property, AllowMultiple = true)]
+    public class WarnIfAttribute : System.Attribute
+    {
+        public WarnIfAttribute(string conditionMember, bool compareToValue, string message) { }
+    }
+}
