@@ -1,3 +1,4 @@
+using Elrenex.Features.Client.XR.Input;
 using Fusion;
 using Fusion.Addons.HandsSync;
 using UnityEngine;
@@ -5,13 +6,25 @@ using UnityEngine;
 namespace Elrenex.Shared.Network.Player.Input
 {
     /// <summary>
-    /// The networked input of a player, gathered each tick by DesktopPlayerInput (keyboard and mouse) or the VR
-    /// input: movement and look, head and hand poses for IK, locomotion flags, body size and controller commands.
+    /// The player's network input for one tick: locomotion flags and directions, head and hand
+    /// poses with their tracking mode, body size, and both controllers' commands. Desktop input
+    /// fills the pose from the camera, VR input from the tracked devices.
     /// </summary>
     public struct XRInput : INetworkInput
     {
         public Vector2 MoveDirection;
         public Vector2 LookRotationDelta;
+
+        public NetworkBool IsFlying;
+        public NetworkBool IsSwimming;
+        public NetworkBool IsJumping;
+        public NetworkBool IsCrouching;
+        public NetworkBool IsSprinting;
+        public NetworkBool IsAiming;
+        public NetworkBool IsThirdPerson;
+
+        public float HeightModel;
+        public float WidthModel;
 
         public Vector3 HeadPosition;
         public Quaternion HeadRotation;
@@ -20,6 +33,7 @@ namespace Elrenex.Shared.Network.Player.Input
         public Quaternion LeftHandIKRotation;
         public Vector3 RightHandIKPosition;
         public Quaternion RightHandIKRotation;
+
         public HandTrackingMode LeftHandTrackingMode;
         public HandTrackingMode RightHandTrackingMode;
         public float LeftHandTrackingStateWeight;
@@ -28,15 +42,7 @@ namespace Elrenex.Shared.Network.Player.Input
         public XRControllerCommand leftControllerCommand;
         public XRControllerCommand rightControllerCommand;
 
-        public bool IsFlying;
-        public bool IsSwimming;
-        public bool IsJumping;
-        public bool IsCrouching;
-        public bool IsSprinting;
-        public bool IsThirdPerson;
-        public bool IsAiming;
-
-        public float HeightModel;
-        public float WidthModel;
+        public InputDataController Left;
+        public InputDataController Right;
     }
 }
