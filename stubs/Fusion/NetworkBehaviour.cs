@@ -35,5 +35,12 @@ namespace Fusion
         public void ReplicateToAll(bool replicate) { }
 
         public void ReplicateTo(PlayerRef player, bool replicate) { }
+
+        /// <summary>The id of a behaviour: its object's id and its index on that object.</summary>
+        public static NetworkBehaviourId NetworkWrap(NetworkRunner runner, NetworkBehaviour behaviour)
+        {
+            if (behaviour == null || behaviour.Object == null) return NetworkBehaviourId.None;
+            return new NetworkBehaviourId { Object = behaviour.Object.Id, Behaviour = System.Array.IndexOf(behaviour.Object.Behaviours, behaviour) };
+        }
     }
 }

@@ -447,5 +447,7 @@ namespace Fusion
                 }
             }
         }
+
+        public PhysicsScene GetPhysicsScene() => default;
     }
 }

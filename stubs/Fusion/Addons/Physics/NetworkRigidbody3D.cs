@@ -12,5 +12,9 @@ namespace Fusion.Addons.Physics
             if (position.HasValue) transform.position = position.Value;
             if (rotation.HasValue) transform.rotation = rotation.Value;
         }
+
+        [SerializeField] private Transform _interpolationTarget;
+        /// <summary>The transform drawn between ticks; the object's own one unless another is set.</summary>
+        public Transform InterpolationTarget { get => _interpolationTarget != null ? _interpolationTarget : transform; set => _interpolationTarget = value; }
     }
 }

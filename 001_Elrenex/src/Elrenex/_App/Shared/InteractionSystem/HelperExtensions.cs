@@ -130,7 +130,7 @@ namespace Elrenex._App.Shared.InteractionSystem
             }
         }
 
-        public static Vector3 GetAngularVelocity(Quaternion current, Quaternion target)
+        public static Vector3 GetAngularVelocity(this Quaternion current, Quaternion target)
         {
             var delta = target * Quaternion.Inverse(current);
              
@@ -154,7 +154,7 @@ namespace Elrenex._App.Shared.InteractionSystem
         }
          
         // gets force for current value. The force, times mass, then divided by delta, will cancel out current velocity
-        public static Vector3 ModifyForceWithMassCurrentValue(Vector3 force, Vector3 current, float mass, float deltaTime, float extrapolateCurrent)
+        public static Vector3 ModifyForceWithMassCurrentValue(this Vector3 force, Vector3 current, float mass, float deltaTime, float extrapolateCurrent)
         {
             // apply current velocity, which will be multiplied by mass once we use ForceMode.Acceleration
             force -= current * deltaTime * extrapolateCurrent;
