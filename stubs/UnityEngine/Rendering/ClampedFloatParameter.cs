@@ -1,7 +1,7 @@
 // Stand-in for UnityEngine.Rendering.ClampedFloatParameter: a float kept between min and max.
 namespace UnityEngine.Rendering
 {
-    public class ClampedFloatParameter : VolumeParameter<float>
+    public class ClampedFloatParameter : FloatParameter
     {
         float m_Value;
 

@@ -1,7 +1,7 @@
 // Stand-in for UnityEngine.Rendering.MinFloatParameter: a float kept at or above min.
 namespace UnityEngine.Rendering
 {
-    public class MinFloatParameter : VolumeParameter<float>
+    public class MinFloatParameter : FloatParameter
     {
         float m_Value;
 

@@ -1,0 +1,5 @@
+// Stand-in for URP's CameraRenderType.
+namespace UnityEngine.Rendering.Universal
+{
+    public enum CameraRenderType { Base, Overlay }
+}
