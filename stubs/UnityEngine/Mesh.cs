@@ -33,5 +33,10 @@ namespace UnityEngine
             for (int i = 0; i < n.Length; i++) n[i] = n[i].normalized;
             normals = n;
         }
+
+        public Rendering.IndexFormat indexFormat { get; set; }
+        public Vector2[] uv2 { get; set; } = new Vector2[0];
+        public Color[] colors { get; set; } = new Color[0];
+        public void UploadMeshData(bool markNoLongerReadable) { }
     }
 }
