@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Rendering.RenderPipelineManager: the camera render events (no renderer raises them).
+// Stand-in for UnityEngine.Rendering.RenderPipelineManager: camera-rendering events (no camera renders, so they are never raised).
 using System;
 
 namespace UnityEngine.Rendering
