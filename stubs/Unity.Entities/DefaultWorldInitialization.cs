@@ -39,7 +39,7 @@ namespace Unity.Entities
                     bool isUnmanaged = t.IsValueType && typeof(ISystem).IsAssignableFrom(t);
                     if (!isManaged && !isUnmanaged) continue;
                     if (t.GetCustomAttribute<DisableAutoCreationAttribute>(false) != null) continue;
-                    if (t == typeof(InitializationSystemGroup) || t == typeof(SimulationSystemGroup) || t == typeof(PresentationSystemGroup)) continue;
+                    if (t == typeof(InitializationSystemGroup) || t == typeof(SimulationSystemGroup) || t == typeof(PresentationSystemGroup) || t == typeof(UnmanagedSystem)) continue;
                     var filter = t.GetCustomAttribute<WorldSystemFilterAttribute>();
                     if (filter != null && (filter.FilterFlags & filterFlags) == 0) continue;
                     result.Add(t);

@@ -60,13 +60,19 @@ namespace Unity.Entities
             return system;
         }
 
+        /// <summary>Advances the World's time by the engine's frame time (Unity's UpdateWorldTimeSystem).</summary>
+        internal void UpdateTime()
+        {
+            UpdateCount++;
+            float dt = UnityEngine.Time.deltaTime;
+            Time = new Unity.Core.TimeData(Time.ElapsedTime + dt, dt);
+        }
+
         /// <summary>Updates the three root groups in Unity's player-loop order.</summary>
         public void Update()
         {
             if (!IsCreated) return;
-            UpdateCount++;
-            float dt = UnityEngine.Time.deltaTime;
-            Time = new Unity.Core.TimeData(Time.ElapsedTime + dt, dt);
+            UpdateTime();
             GetExistingSystemManaged<InitializationSystemGroup>()?.Update();
             GetExistingSystemManaged<SimulationSystemGroup>()?.Update();
             GetExistingSystemManaged<PresentationSystemGroup>()?.Update();

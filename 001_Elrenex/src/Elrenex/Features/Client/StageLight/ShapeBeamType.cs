@@ -1,9 +1,10 @@
 namespace Elrenex.Features.Client.StageLight
 {
-    public enum ShapeBeamType : int
+    /// <summary>Beam shape as the light-beam config names it; the numbers equal StageLightBeamShape's, which casts rely on.</summary>
+    public enum ShapeBeamType : byte
     {
-        Normal,
-        LazeRay,
-        LazeScanner
+        Normal = 1,
+        LazeRay = 2,
+        LazeScanner = 3
     }
 }

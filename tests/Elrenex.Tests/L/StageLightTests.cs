@@ -1,0 +1,199 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using BuilderGroupLightRuntime;
+using Elrenex.Features.Client.StageLight;
+using Elrenex.GPUInstancing;
+using StagelightEntitySystemRefactor;
+using Unity.Collections;
+using Unity.Entities;
+using UnityEngine;
+using VolumetricLightBeamEntity;
+using Xunit;
+
+namespace Elrenex.Tests.L
+{
+    /// <summary>J122–J126 and J128: stage-light layout and timeline JSON, the default World's builder, catalog and
+    /// cue systems, shape and performance profiles, downloaded timelines and material effect cues.</summary>
+    public class StageLightTests
+    {
+        const float Frame = 1f / 60f;
+
+        // Two lights in one group: a single beam on the left, a three-beam laser on the right.
+        const string LayoutJson = @"{""version"":2,""layers"":[{""id"":""lyr_main"",""type"":1,""components"":[
+            {""id"":""cmp_beams"",""type"":0,""groups"":[{""id"":""grp_truss"",""lights"":[
+                {""id"":""light_left"",""beamCount"":1,""shape"":0,""position"":{""x"":-2,""y"":5,""z"":0},""rotation"":{""x"":0,""y"":0,""z"":0,""w"":1},""scale"":{""x"":1,""y"":1,""z"":1}},
+                {""id"":""light_right"",""beamCount"":3,""shape"":1,""position"":{""x"":2,""y"":5,""z"":0},""rotation"":{""x"":0,""y"":0,""z"":0,""w"":1},""scale"":{""x"":1,""y"":1,""z"":1}}]}]}]}]}";
+
+        // Cue A runs 0..0.5 s on the whole group, cue B 1..1.5 s on one light.
+        const string TimelineJson = @"{""version"":1,""cues"":[
+            {""id"":""a"",""startTime"":0,""duration"":0.5,""layerId"":""lyr_main"",""groupId"":""grp_truss"",
+             ""groupColor"":{""type"":""StaticColor"",""start"":""#FF0000"",""end"":""#0000FF""}},
+            {""id"":""b"",""startTime"":1,""duration"":0.5,""layerId"":""lyr_main"",""groupId"":""grp_truss"",""lightId"":""light_right"",
+             ""lightIntensity"":{""start"":0.2,""end"":0.8}}]}";
+
+        static EntityManager Em => World.DefaultGameObjectInjectionWorld.EntityManager;
+
+        static void Frames(int n)
+        {
+            for (int i = 0; i < n; i++) EngineLoop.Tick(Frame);
+        }
+
+        static T Single<T>() where T : unmanaged, IComponentData => Em.CreateEntityQuery(ComponentType.ReadOnly<T>()).GetSingleton<T>();
+
+        [Fact]
+        public void J122_layout_json_gives_one_spawn_item_per_light_and_malformed_json_is_rejected()
+        {
+            var items = new List<StagelightEntitySystemRefactor.BuilderGroupLightSpawnItem>();
+            Assert.True(BuilderGroupLightJsonModel.TryParseLayout(LayoutJson, items, out var layout, out int hash));
+
+            Assert.Equal(BuilderGroupLightJsonModel.Fnv1a(LayoutJson), hash);
+            Assert.Equal(new[] { "light_left", "light_right" }, items.Select(i => i.lightId.ToString()));
+            Assert.Equal(new[] { 1, 3 }, items.Select(i => i.beamCount));
+            Assert.Equal(StageLightLightType.MultiBeam, items[1].typeLight);
+            Assert.Equal("grp_truss", items[0].groupId.ToString());
+            Assert.Equal(-2f, items[0].position.x);
+            Assert.Equal("lyr_main", layout.layers[0].id);
+
+            Assert.False(BuilderGroupLightJsonModel.TryParseLayout("{\"version\":2,\"layers\":[{", items, out _, out _));
+            Assert.Empty(items);
+        }
+
+        [Fact]
+        public void J123_runtime_layout_builds_beam_entities_and_the_catalog_in_the_default_world()
+        {
+            EngineLoop.Reset();
+            var runtime = new GameObject("StageLightRuntime").AddComponent<Authoring>();
+
+            Assert.True(runtime.BuildRuntimeLayout(LayoutJson, "venue_layout"));
+            Assert.Equal(2, runtime.LastSpawnItemCount);
+            Assert.Equal(4, runtime.LastBeamCount);
+            Frames(3);
+
+            var beams = Em.CreateEntityQuery(ComponentType.ReadOnly<BeamTag>(), ComponentType.ReadOnly<StageLightBeamBinding>())
+                .ToEntityArray(Allocator.Temp).ToArray();
+            Assert.Equal(4, beams.Length);
+            var catalog = Single<StageLightCatalog>();
+            Assert.Equal((1, 1, 2, 4), (catalog.layerCount, catalog.groupCount, catalog.lightCount, catalog.beamCount));
+            var right = beams.Select(b => Em.GetComponentData<StageLightBeamBinding>(b)).Where(b => b.lightId.ToString() == "light_right").ToArray();
+            Assert.Equal(3, right.Length);
+            Assert.All(right, b => Assert.Equal(3, b.lightBeamCount));
+        }
+
+        [Fact]
+        public void J124_timeline_json_is_parsed_pushed_and_its_active_cues_follow_the_clock()
+        {
+            var cues = new List<StageLightCueElement>();
+            var shaderCues = new List<StageLightShaderCueElement>();
+            Assert.True(StageLightTimelineJsonModel.TryParse(TimelineJson, cues, shaderCues, out _));
+            Assert.Equal(2, cues.Count);
+            Assert.Equal(StageLightColorEffect.StaticColor, cues[0].groupColorEffect);
+            Assert.Equal(StageLightTimelineJsonModel.Fnv1a("light_right"), cues[1].targetLightIdHash);
+            Assert.False(StageLightTimelineJsonModel.TryParse("{\"cues\":[{\"startTime\":", cues, shaderCues, out _));
+
+            EngineLoop.Reset();
+            var host = new GameObject("StageLightTimelineRuntime");
+            host.AddComponent<Authoring>().BuildRuntimeLayout(LayoutJson, "venue_layout");
+            var timeline = host.AddComponent<StageLightTimelineAuthoringRuntime>();
+            Frames(2);
+            Assert.True(timeline.StartRuntimeTimeline(TimelineJson, "song_1", null, null));
+            Assert.Equal(2, timeline.LastCueCount);
+
+            Frames(10);
+            var set = Single<StageLightActiveCueSet>();
+            Assert.Equal(1, set.activeCueCount);
+            var entity = Em.CreateEntityQuery(ComponentType.ReadOnly<StageLightActiveCueSet>()).GetSingletonEntity();
+            Assert.Equal(StageLightColorEffect.StaticColor, Em.GetBuffer<StageLightActiveCueElement>(entity)[0].cue.groupColorEffect);
+
+            Frames(60);
+            var later = Em.GetBuffer<StageLightActiveCueElement>(entity);
+            Assert.Equal(1, later.Length);
+            Assert.Equal(StageLightIntensityEffect.Lerp, later[0].cue.lightIntensityEffect);
+
+            Frames(40);
+            Assert.Equal(0, Single<StageLightActiveCueSet>().activeCueCount);
+        }
+
+        [Fact]
+        public void J125_shape_profiles_and_the_performance_profile_are_pushed()
+        {
+            EngineLoop.Reset();
+            Frames(1);
+            var settings = ScriptableObject.CreateInstance<LightBeamConfigSettings>();
+            settings.Configs.Add(new LightBeamConfig { environmentId = "other" });
+            settings.Configs.Add(new LightBeamConfig
+            {
+                environmentId = "venue_a",
+                fieldProperties =
+                {
+                    new FieldPropertiesLightBeamConfig { shapeBeamType = ShapeBeamType.Normal, spotAngle = 20f, fallOffEnd = 40f, coneRadiusStart = 0.1f, fresnelPow = 3f, localScale = Vector3.one },
+                    new FieldPropertiesLightBeamConfig { shapeBeamType = ShapeBeamType.LazeRay, spotAngle = 1f, fallOffEnd = 90f, coneRadiusStart = 0.01f, fresnelPow = 8f, localScale = new Vector3(1f, 1f, 2f) }
+                }
+            });
+
+            Assert.True(StageLightShapeProfileConfigUtility.TryPushProfiles(Em, settings, "venue_a"));
+            var entity = Em.CreateEntityQuery(ComponentType.ReadOnly<StageLightShapeProfileConfigState>()).GetSingletonEntity();
+            var state = Em.GetComponentData<StageLightShapeProfileConfigState>(entity);
+            Assert.Equal("venue_a", state.environmentId.ToString());
+            var profiles = Em.GetBuffer<StageLightShapeProfileElement>(entity).ToNativeArray(Allocator.Temp).ToArray();
+            Assert.Equal(new[] { StageLightBeamShape.Normal, StageLightBeamShape.LaserRay }, profiles.Select(p => p.shape));
+            Assert.Equal(90f, profiles[1].fallOffEnd);
+            Assert.True(StageLightShapeProfileConfigUtility.TryPushProfiles(Em, settings, "venue_a"));
+            Assert.Equal(state.version, Em.GetComponentData<StageLightShapeProfileConfigState>(entity).version);
+
+            var profileEntity = Em.CreateEntity();
+            Em.AddComponentData(profileEntity, new StageLightPerformanceProfile
+            {
+                enabled = 1, maxVisibleBeams = 321, distanceCullMin = 20f, distanceCullMax = 10f, distanceCullScale = 0.5f,
+                qualityTier = BeamShaderQualityTier.MobileVr, geometryRadiusScale = 1f
+            });
+            Frames(1);
+            Assert.Equal(321, BeamGpuIndirectRenderSystem.RuntimeMaxVisibleInstances);
+            Assert.Equal(20f, BeamGpuIndirectRenderSystem.RuntimeDistanceCullMax);
+        }
+
+        [Fact]
+        public void J126_downloaded_timelines_are_listed_and_the_newest_is_read()
+        {
+            string folder = StageLightDownloadedTimelineLibrary.GetPlayListsFolderPath();
+            if (Directory.Exists(folder)) Directory.Delete(folder, true);
+            Directory.CreateDirectory(Path.Combine(folder, "album"));
+            File.WriteAllText(Path.Combine(folder, "old_song.json"), TimelineJson);
+            File.WriteAllText(Path.Combine(folder, "album", "new_song.json"), "{\"version\":1,\"cues\":[]}");
+            File.WriteAllText(Path.Combine(folder, "empty.json"), "");
+            File.SetLastWriteTimeUtc(Path.Combine(folder, "old_song.json"), DateTime.UtcNow.AddHours(-1));
+
+            var entries = new List<StageLightDownloadedTimelineEntry>();
+            StageLightDownloadedTimelineLibrary.FindTimelineFiles(entries);
+            Assert.Equal(new[] { "new_song", "old_song" }, entries.Select(e => e.name).OrderBy(n => n));
+
+            Assert.True(StageLightDownloadedTimelineLibrary.TryReadLatestTimelineJson(out string json, out string sourceId, out string path, out int count));
+            Assert.Equal(2, count);
+            Assert.EndsWith("new_song.json", path);
+            Assert.Contains("cues", json);
+            Assert.False(string.IsNullOrEmpty(sourceId));
+        }
+
+        [Fact]
+        public void J128_material_effect_cue_sets_the_handler_properties_on_registered_renderers()
+        {
+            EngineLoop.Reset();
+            var material = new Material(Shader.Find("Custom/Kelp")) { name = "MI_Kelp" };
+            foreach (var p in new[] { "_Mode", "_GlowCutoff", "_SpeedGradien" }) material.SetFloat(p, 0f);
+            material.SetColor("_lighColor", Color.black);
+            var renderer = new GameObject("Kelp").AddComponent<MeshRenderer>();
+            renderer.sharedMaterials = new[] { material };
+            var vfx = new GameObject("Vfx").AddComponent<VFX_EnvironmentController>();
+
+            Assert.Equal(1, vfx.RegisterRendererTargets("MI_Kelp", new Renderer[] { renderer }));
+            Assert.True(vfx.ApplyTimelineShaderCue("MI_Kelp", 2, "#FF0000", null, 1.5f, 0.75f, true, true));
+
+            Assert.Equal(2f, material.GetFloat(Shader.PropertyToID("_Mode")));
+            Assert.Equal(Color.red, material.GetColor(Shader.PropertyToID("_lighColor")));
+            Assert.Equal(0.75f, material.GetFloat(Shader.PropertyToID("_GlowCutoff")));
+            Assert.Equal(-1.5f, material.GetFloat(Shader.PropertyToID("_SpeedGradien")));
+            Assert.False(vfx.ApplyTimelineShaderCue("No_Such_Material", 1, "#FFFFFF", null, 0f, 1f, true, true));
+        }
+    }
+}
