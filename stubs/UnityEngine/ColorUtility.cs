@@ -1,48 +1,53 @@
-// Stand-in for UnityEngine.ColorUtility: HTML colour strings (#RGB, #RGBA, #RRGGBB, #RRGGBBAA and colour names) to and from Color.
-using System;
-using System.Collections.Generic;
+// Stand-in for UnityEngine.ColorUtility: HTML colour strings (#RGB, #RGBA, #RRGGBB, #RRGGBBAA and colour names).
 using System.Globalization;
 
 namespace UnityEngine
 {
     public static class ColorUtility
     {
-        private static readonly Dictionary<string, Color32> s_Names = new Dictionary<string, Color32>(StringComparer.OrdinalIgnoreCase)
-        {
-            ["red"] = new Color32(255, 0, 0, 255), ["cyan"] = new Color32(0, 255, 255, 255), ["blue"] = new Color32(0, 0, 255, 255),
-            ["darkblue"] = new Color32(0, 0, 160, 255), ["lightblue"] = new Color32(173, 216, 230, 255), ["purple"] = new Color32(128, 0, 128, 255),
-            ["yellow"] = new Color32(255, 255, 0, 255), ["lime"] = new Color32(0, 255, 0, 255), ["fuchsia"] = new Color32(255, 0, 255, 255),
-            ["white"] = new Color32(255, 255, 255, 255), ["silver"] = new Color32(192, 192, 192, 255), ["grey"] = new Color32(128, 128, 128, 255),
-            ["gray"] = new Color32(128, 128, 128, 255), ["black"] = new Color32(0, 0, 0, 255), ["orange"] = new Color32(255, 165, 0, 255),
-            ["brown"] = new Color32(165, 42, 42, 255), ["maroon"] = new Color32(128, 0, 0, 255), ["green"] = new Color32(0, 128, 0, 255),
-            ["olive"] = new Color32(128, 128, 0, 255), ["navy"] = new Color32(0, 0, 128, 255), ["teal"] = new Color32(0, 128, 128, 255),
-            ["aqua"] = new Color32(0, 255, 255, 255), ["magenta"] = new Color32(255, 0, 255, 255)
-        };
-
         public static bool TryParseHtmlString(string htmlString, out Color color)
         {
-            color = new Color(1f, 1f, 1f, 1f);
+            color = new Color(0, 0, 0, 1);
             if (string.IsNullOrEmpty(htmlString)) return false;
-            if (htmlString[0] != '#')
+            var s = htmlString.Trim();
+            if (!s.StartsWith("#"))
             {
-                if (!s_Names.TryGetValue(htmlString, out Color32 named)) return false;
-                color = named;
-                return true;
+                switch (s.ToLowerInvariant())
+                {
+                    case "red": color = Color.red; return true;
+                    case "cyan": color = Color.cyan; return true;
+                    case "blue": color = Color.blue; return true;
+                    case "darkblue": color = new Color(0, 0, 160 / 255f); return true;
+                    case "lightblue": color = new Color(173 / 255f, 216 / 255f, 230 / 255f); return true;
+                    case "purple": color = new Color(128 / 255f, 0, 128 / 255f); return true;
+                    case "yellow": color = new Color(1, 1, 0); return true;
+                    case "lime": color = new Color(0, 1, 0); return true;
+                    case "fuchsia": case "magenta": color = Color.magenta; return true;
+                    case "white": color = Color.white; return true;
+                    case "silver": color = new Color(192 / 255f, 192 / 255f, 192 / 255f); return true;
+                    case "grey": case "gray": color = new Color(128 / 255f, 128 / 255f, 128 / 255f); return true;
+                    case "black": color = Color.black; return true;
+                    case "orange": color = new Color(1, 165 / 255f, 0); return true;
+                    case "brown": color = new Color(165 / 255f, 42 / 255f, 42 / 255f); return true;
+                    case "maroon": color = new Color(128 / 255f, 0, 0); return true;
+                    case "green": color = new Color(0, 128 / 255f, 0); return true;
+                    case "olive": color = new Color(128 / 255f, 128 / 255f, 0); return true;
+                    case "navy": color = new Color(0, 0, 128 / 255f); return true;
+                    case "teal": color = new Color(0, 128 / 255f, 128 / 255f); return true;
+                    case "aqua": color = Color.cyan; return true;
+                    default: return false;
+                }
             }
-
-            string hex = htmlString.Substring(1);
+            var hex = s.Substring(1);
             if (hex.Length == 3 || hex.Length == 4)
             {
-                var expanded = new char[hex.Length * 2];
-                for (int i = 0; i < hex.Length; i++) expanded[i * 2] = expanded[i * 2 + 1] = hex[i];
-                hex = new string(expanded);
+                var sb = new System.Text.StringBuilder();
+                foreach (var ch in hex) sb.Append(ch).Append(ch);
+                hex = sb.ToString();
             }
-
-            if ((hex.Length != 6 && hex.Length != 8) || !uint.TryParse(hex, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out uint value))
-                return false;
-
-            if (hex.Length == 6) value = (value << 8) | 0xFF;
-            color = new Color32((byte)(value >> 24), (byte)(value >> 16), (byte)(value >> 8), (byte)value);
+            if ((hex.Length != 6 && hex.Length != 8) || !uint.TryParse(hex, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out var v)) return false;
+            if (hex.Length == 6) v = (v << 8) | 0xFF;
+            color = new Color32((byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v);
             return true;
         }
 

@@ -1,9 +1,12 @@
-// Stand-in for UnityEngine.FrameTiming: one frame's CPU and GPU times in milliseconds.
+// Stand-in for UnityEngine.FrameTiming: values only.
 namespace UnityEngine
 {
     public struct FrameTiming
     {
         public double cpuFrameTime;
+        public double cpuMainThreadFrameTime;
+        public double cpuRenderThreadFrameTime;
         public double gpuFrameTime;
+        public ulong frameStartTimestamp;
     }
 }

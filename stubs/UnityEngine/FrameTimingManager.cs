@@ -1,14 +1,15 @@
-// Stand-in for UnityEngine.FrameTimingManager: reports the last frame's time as CPU time; no GPU timings.
+// Stand-in for UnityEngine.FrameTimingManager: the CPU time of the last frame from the stand-in's clock; no GPU time.
 namespace UnityEngine
 {
     public static class FrameTimingManager
     {
-        public static void CaptureFrameTimings() { }
-
+        static FrameTiming s_Last;
+        public static bool IsFeatureEnabled() => true;
+        public static void CaptureFrameTimings() => s_Last = new FrameTiming { cpuFrameTime = Time.unscaledDeltaTime * 1000.0, cpuMainThreadFrameTime = Time.unscaledDeltaTime * 1000.0 };
         public static uint GetLatestTimings(uint numFrames, FrameTiming[] timings)
         {
-            if (timings == null || timings.Length == 0 || numFrames == 0) return 0;
-            timings[0] = new FrameTiming { cpuFrameTime = Time.unscaledDeltaTime * 1000.0, gpuFrameTime = 0.0 };
+            if (numFrames == 0 || timings == null || timings.Length == 0 || Time.frameCount == 0) return 0;
+            timings[0] = s_Last;
             return 1;
         }
     }

@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.Resources: loads from a folder of the run (env ELRENEX_RESOURCES, else <data>/Resources):
-// text and binary files as TextAsset, .png/.jpg as Texture2D (or Sprite); null where nothing is there.
+// text and binary files as TextAsset, .png/.jpg as Texture2D (or Sprite), a ScriptableObject from a .json/.asset file of
+// its fields; null where nothing is there.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -39,6 +40,13 @@ namespace UnityEngine
                 var tex = new Texture2D(2, 2);
                 if (!tex.LoadImage(File.ReadAllBytes(file))) return null;
                 o = type == typeof(Sprite) ? Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0.5f, 0.5f)) : (Object)tex;
+            }
+            else if (typeof(ScriptableObject).IsAssignableFrom(type) && !type.IsAbstract && (ext == ".json" || ext == ".asset"))
+            {
+                // a ScriptableObject asset is kept as a JSON file of its serialized fields
+                var so = ScriptableObject.CreateInstance(type);
+                JsonUtility.FromJsonOverwrite(File.ReadAllText(file), so);
+                o = so;
             }
             else if (type.IsAssignableFrom(typeof(TextAsset)))
                 o = new TextAsset(File.ReadAllBytes(file));

@@ -9,6 +9,7 @@ namespace UnityEngine
         public TextureFormat format { get; private set; } = TextureFormat.RGBA32;
         public void Apply() { }
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable = false) { }
+    
         Color32[] m_Pixels = new Color32[0];
         internal byte[] m_Encoded;
 

@@ -1,14 +1,6 @@
-// Stand-in for UnityEngine.Rendering.FoveatedRenderingCaps: what foveated rendering the device supports (none here).
-using System;
-
+// Stand-in for UnityEngine.Rendering.FoveatedRenderingCaps: no foveated rendering here.
 namespace UnityEngine.Rendering
 {
-    [Flags]
-    public enum FoveatedRenderingCaps
-    {
-        None = 0,
-        FoveationImage = 1,
-        NonUniformRaster = 2,
-        ModeChangeOnlyBeforeRenderTargetSet = 4
-    }
+    [System.Flags]
+    public enum FoveatedRenderingCaps { None = 0, FoveationImage = 1, NonUniformRaster = 2, ModeChangeOnlyBeforeRenderTargetSet = 4 }
 }

@@ -16,7 +16,6 @@ using VContainer;
 using Elrenex.Service.Profile;
 using Elrenex._App.Features.CLIENT.RENLELOR_Navigation_4.Scripts.UI.Example;
 using Elrenex.Service.Worlds;
-using Elrenex.Service.Worlds.Dto;
 using TORREBEX.UI;
 using TORREBEX.UI.Features.MainMenu.Datas;
 using TORREBEX.UI.Management;
@@ -235,13 +234,13 @@ namespace RENLELOR.Features.MainMenu.Socials
 
 				_currentActions.Add(("Details", isOn => { if (isOn) ViewDetailUser(); }));
 				
-			}else if (friendStatus != null && !string.IsNullOrEmpty(friendStatus.FriendRequestState) && friendStatus.FriendRequestState.Equals("sent", StringComparison.OrdinalIgnoreCase))
+			}else if (friendStatus != null && !string.IsNullOrEmpty(friendStatus.RequestStatus) && friendStatus.RequestStatus.Equals("sent", StringComparison.OrdinalIgnoreCase))
 			{
 				
 				_currentActions.Add(("Details", isOn => { if (isOn) ViewDetailUser(); }));
 				
 				_currentActions.Add(("Unfollow", isOn => { if (isOn) UnfollowUser(); }));
-			}else if (friendStatus != null && !string.IsNullOrEmpty(friendStatus.FriendRequestState) && friendStatus.FriendRequestState.Equals("received", StringComparison.OrdinalIgnoreCase) 
+			}else if (friendStatus != null && !string.IsNullOrEmpty(friendStatus.RequestStatus) && friendStatus.RequestStatus.Equals("received", StringComparison.OrdinalIgnoreCase) 
 			          || !string.IsNullOrEmpty(_gridData?.RequestStatus) && _gridData.RequestStatus.Equals("pending", StringComparison.OrdinalIgnoreCase))
 			{
 				_currentActions.Add(("Accept", isOn => { if (isOn) AcceptFriendRequest(); }));
@@ -436,8 +435,8 @@ namespace RENLELOR.Features.MainMenu.Socials
 				return UserType.RequestReceivedUser;
 			}
 			
-			if (relationStatus != null && !string.IsNullOrEmpty(relationStatus.FriendRequestState) 
-			                           && relationStatus.FriendRequestState.Equals("sent", StringComparison.OrdinalIgnoreCase))
+			if (relationStatus != null && !string.IsNullOrEmpty(relationStatus.RequestStatus) 
+			                           && relationStatus.RequestStatus.Equals("sent", StringComparison.OrdinalIgnoreCase))
 			{
 				
 				return UserType.FriendRequestUser;

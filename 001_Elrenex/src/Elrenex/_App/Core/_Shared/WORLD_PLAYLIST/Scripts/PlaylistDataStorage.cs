@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
-using Elrenex._App.Core.Shared.AUDIO.Scripts;
 using Elrenex._App.Core.Shared.USER_HOME.Scripts;
 using Elrenex.Core.API;
 using Elrenex.Core.ElrenexApiSdk;
 using Elrenex.Features.Client.Runner;
-using Elrenex.Services.Scripts.MusicNetworkService;
 using Elrenex.Shared.Config.Network;
 using Elrenex.Shared.Datas;
 using UnityEngine;
