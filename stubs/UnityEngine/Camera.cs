@@ -60,7 +60,6 @@ namespace UnityEngine
             var world = ViewportToWorldPoint(new Vector3(position.x, position.y, 1f));
             return new Ray(transform.position, world - transform.position);
         }
-    
 
         public static Camera current => main;
         public static Camera[] allCameras => System.Array.FindAll(FindObjectsOfType<Camera>(), c => c.enabled);
@@ -94,5 +93,5 @@ namespace UnityEngine
             fieldOfView = other.fieldOfView; nearClipPlane = other.nearClipPlane; farClipPlane = other.farClipPlane; orthographic = other.orthographic;
             orthographicSize = other.orthographicSize; cullingMask = other.cullingMask; backgroundColor = other.backgroundColor; clearFlags = other.clearFlags; depth = other.depth;
         }
-}
+    }
 }

@@ -163,7 +163,6 @@ namespace UnityEngine
             => Lifecycle.SendMessage(SelfAndDescendants(false), methodName, parameter);
         public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
             => Lifecycle.SendMessage(SelfAndAncestors(), methodName, value);
-    
 
         public static GameObject CreatePrimitive(PrimitiveType type)
         {
@@ -176,5 +175,5 @@ namespace UnityEngine
             else go.AddComponent<MeshCollider>();
             return go;
         }
-}
+    }
 }

@@ -43,7 +43,6 @@ namespace UnityEngine
         public bool IsKeywordEnabled(string keyword) => m_Values.ContainsKey("keyword:" + keyword);
 
         static string NameOf(int nameID) => "#" + nameID;
-    
 
         public bool HasColor(string name) => m_Values.ContainsKey(name);
         public bool HasFloat(string name) => m_Values.ContainsKey(name);
@@ -75,5 +74,5 @@ namespace UnityEngine
         public void SetOverrideTag(string tag, string val) { }
         public void SetPass(int pass) { }
         public int passCount => 1;
-}
+    }
 }

@@ -33,7 +33,6 @@ namespace UnityEngine
             for (int i = 0; i < n.Length; i++) n[i] = n[i].normalized;
             normals = n;
         }
-    
 
         readonly System.Collections.Generic.List<int[]> m_SubMeshes = new System.Collections.Generic.List<int[]>();
         public Vector4[] tangents { get; set; } = new Vector4[0];
@@ -81,5 +80,5 @@ namespace UnityEngine
         public uint GetBaseVertex(int submesh) => 0;
         public int GetBlendShapeIndex(string blendShapeName) => -1;
         public string GetBlendShapeName(int shapeIndex) => "";
-}
+    }
 }

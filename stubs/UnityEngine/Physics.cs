@@ -45,11 +45,10 @@ namespace UnityEngine
 
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
             Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
-    
 
         public static SimulationMode simulationMode { get; set; }
 
         public static bool CheckCapsule(Vector3 start, Vector3 end, float radius, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
             => PhysicsQuery.OverlapCapsule(start, end, radius, new Collider[1], layerMask, queryTriggerInteraction) > 0;
-}
+    }
 }

@@ -14,7 +14,6 @@ namespace UnityEngine
         public bool IsCreated() => true;
         public bool Create() => true;
         public void Release() { }
-    
 
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format) : this(width, height, depth) { this.format = format; }
         public RenderTexture(RenderTextureDescriptor desc) : this(desc.width, desc.height, desc.depthBufferBits) { format = desc.colorFormat; }
@@ -30,5 +29,5 @@ namespace UnityEngine
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format) => new RenderTexture(width, height, depthBuffer, format);
         public static RenderTexture GetTemporary(RenderTextureDescriptor desc) => new RenderTexture(desc);
         public static void ReleaseTemporary(RenderTexture temp) { }
-}
+    }
 }

@@ -33,7 +33,6 @@ namespace UnityEngine
             if (m_Block != null) foreach (var kv in m_Block.m_Values) dest.m_Values[kv.Key] = kv.Value;
         }
         public void GetPropertyBlock(MaterialPropertyBlock dest, int materialIndex) => GetPropertyBlock(dest);
-    
 
         public int sortingLayerID { get; set; }
         public string sortingLayerName { get; set; } = "Default";
@@ -44,5 +43,5 @@ namespace UnityEngine
         public Bounds localBounds { get; set; }
         public void GetSharedMaterials(System.Collections.Generic.List<Material> m) { m.Clear(); m.AddRange(sharedMaterials); }
         public void GetMaterials(System.Collections.Generic.List<Material> m) { m.Clear(); m.AddRange(materials); }
-}
+    }
 }

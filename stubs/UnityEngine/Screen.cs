@@ -8,7 +8,6 @@ namespace UnityEngine
         public static float dpi { get; set; } = 96f;
         public static bool fullScreen { get; set; }
         public static int sleepTimeout { get; set; }
-    
 
         public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRateRatio = new RefreshRate { numerator = 60, denominator = 1 } };
         public static Resolution[] resolutions => new[] { currentResolution };
@@ -16,5 +15,5 @@ namespace UnityEngine
         public static void SetResolution(int width, int height, bool fullscreen) { Screen.width = width; Screen.height = height; fullScreen = fullscreen; }
         public static void SetResolution(int width, int height, FullScreenMode fullscreenMode) { Screen.width = width; Screen.height = height; fullScreenMode = fullscreenMode; }
         public static void SetResolution(int width, int height, FullScreenMode fullscreenMode, RefreshRate preferredRefreshRate) => SetResolution(width, height, fullscreenMode);
-}
+    }
 }

@@ -17,7 +17,6 @@ namespace UnityEngine
                 return id;
             }
         }
-    
 
         static readonly Dictionary<string, object> s_Globals = new Dictionary<string, object>();
         public int maximumLOD { get; set; }
@@ -37,5 +36,5 @@ namespace UnityEngine
         public static void EnableKeyword(string keyword) { }
         public static void DisableKeyword(string keyword) { }
         public static bool IsKeywordEnabled(string keyword) => false;
-}
+    }
 }

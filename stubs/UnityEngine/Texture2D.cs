@@ -9,7 +9,6 @@ namespace UnityEngine
         public TextureFormat format { get; private set; } = TextureFormat.RGBA32;
         public void Apply() { }
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable = false) { }
-    
         Color32[] m_Pixels = new Color32[0];
         internal byte[] m_Encoded;
 
@@ -68,5 +67,5 @@ namespace UnityEngine
         public byte[] EncodeToPNG() => m_Encoded ?? new byte[0];
         public byte[] EncodeToJPG() => m_Encoded ?? new byte[0];
         public byte[] EncodeToJPG(int quality) => EncodeToJPG();
-}
+    }
 }
