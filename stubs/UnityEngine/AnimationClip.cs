@@ -9,5 +9,5 @@ namespace UnityEngine
     
 
         public void SampleAnimation(GameObject go, float time) { }
-}
+    }
 }

@@ -43,7 +43,6 @@ namespace UnityEngine
         public bool IsKeywordEnabled(string keyword) => m_Values.ContainsKey("keyword:" + keyword);
 
         static string NameOf(int nameID) => "#" + nameID;
-    
 
         public bool HasColor(string name) => m_Values.ContainsKey(name);
         public bool HasFloat(string name) => m_Values.ContainsKey(name);
@@ -79,5 +78,5 @@ namespace UnityEngine
         /// <summary>A shader tag; shaders here carry none, so the default value.</summary>
         public string GetTag(string tag, bool searchFallbacks) => "";
         public string GetTag(string tag, bool searchFallbacks, string defaultValue) => defaultValue;
-}
+    }
 }

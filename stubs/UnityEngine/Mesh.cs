@@ -33,7 +33,6 @@ namespace UnityEngine
             for (int i = 0; i < n.Length; i++) n[i] = n[i].normalized;
             normals = n;
         }
-    
 
         readonly System.Collections.Generic.List<int[]> m_SubMeshes = new System.Collections.Generic.List<int[]>();
         public Vector4[] tangents { get; set; } = new Vector4[0];
@@ -88,5 +87,5 @@ namespace UnityEngine
         public Vector2[] uv6 { get; set; } = new Vector2[0];
         public Vector2[] uv7 { get; set; } = new Vector2[0];
         public Vector2[] uv8 { get; set; } = new Vector2[0];
-}
+    }
 }

@@ -33,7 +33,6 @@ namespace UnityEngine
             if (m_Block != null) foreach (var kv in m_Block.m_Values) dest.m_Values[kv.Key] = kv.Value;
         }
         public void GetPropertyBlock(MaterialPropertyBlock dest, int materialIndex) => GetPropertyBlock(dest);
-    
 
         public int sortingLayerID { get; set; }
         public string sortingLayerName { get; set; } = "Default";
@@ -54,5 +53,5 @@ namespace UnityEngine
         public Vector4 realtimeLightmapScaleOffset { get; set; }
         public int rendererPriority { get; set; }
         public bool staticShadowCaster { get; set; }
-}
+    }
 }
