@@ -238,6 +238,7 @@ namespace UnityEngine
             AsyncOperation.s_Pending.Clear();
             s_DestroyQueue.Clear();
             s_Invokes.Clear();
+            UnitySynchronizationContext.Instance.Clear();
             ScriptableObject.s_Live.Clear();
             Time.Reset();
             Application.Reset();

@@ -25,6 +25,11 @@ namespace UnityEngine
 
         public override SynchronizationContext CreateCopy() => this;
 
+        internal void Clear()
+        {
+            while (m_Queue.TryDequeue(out var item)) item.Item3?.Set();
+        }
+
         internal void Run()
         {
             int n = m_Queue.Count;
