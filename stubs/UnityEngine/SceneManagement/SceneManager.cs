@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.SceneManagement.SceneManager: loads and unloads scenes by name or index. Scenes are not
 // written here, so a loaded scene is an empty one; loading finishes in the next frame, as in Unity.
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine.Events;
@@ -12,8 +13,17 @@ namespace UnityEngine.SceneManagement
         static int s_NextHandle = 1, s_Active;
         static SceneInfo s_DontDestroy;
 
-        /// <summary>Name of the scene the program starts in (env ELRENEX_SCENE, else "Main").</summary>
-        static string FirstSceneName => System.Environment.GetEnvironmentVariable("ELRENEX_SCENE") is string s && s.Length > 0 ? s : "Main";
+        /// <summary>The build settings' scene names by build index: env ELRENEX_BUILD_SCENES, comma-separated (the
+        /// project's scenes are not written here, so the run says what they are called).</summary>
+        static string[] BuildScenes => (System.Environment.GetEnvironmentVariable("ELRENEX_BUILD_SCENES") ?? "")
+            .Split(',', System.StringSplitOptions.RemoveEmptyEntries | System.StringSplitOptions.TrimEntries);
+
+        /// <summary>Name of the scene the program starts in (env ELRENEX_SCENE, else build scene 0, else "Main").</summary>
+        static string FirstSceneName => System.Environment.GetEnvironmentVariable("ELRENEX_SCENE") is string s && s.Length > 0 ? s
+            : BuildScenes.Length > 0 ? BuildScenes[0] : "Main";
+
+        static string BuildSceneName(int index) => index >= 0 && index < BuildScenes.Length ? BuildScenes[index] : $"Scene{index}";
+        static int BuildSceneIndex(string name) => System.Array.IndexOf(BuildScenes, name);
 
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
         public static event UnityAction<Scene> sceneUnloaded;
@@ -24,7 +34,7 @@ namespace UnityEngine.SceneManagement
         internal static void EnsureFirstScene()
         {
             if (s_Scenes.Count > 0) return;
-            var first = New(FirstSceneName, 0);
+            var first = New(FirstSceneName, Math.Max(0, BuildSceneIndex(FirstSceneName)));
             first.loaded = true;
             s_Active = first.handle;
         }
@@ -54,7 +64,7 @@ namespace UnityEngine.SceneManagement
 
         public static int sceneCount => s_Scenes.Count(s => s.loaded);
         public static int loadedSceneCount => sceneCount;
-        public static int sceneCountInBuildSettings => s_Scenes.Count == 0 ? 1 : s_Scenes.Max(s => s.buildIndex) + 1;
+        public static int sceneCountInBuildSettings => Math.Max(BuildScenes.Length, s_Scenes.Count == 0 ? 1 : s_Scenes.Max(s => s.buildIndex) + 1);
 
         public static Scene GetActiveScene() { EnsureFirstScene(); return new Scene(s_Active); }
         public static bool SetActiveScene(Scene scene)
@@ -99,7 +109,8 @@ namespace UnityEngine.SceneManagement
         static (AsyncOperation, Scene) Load(string name, int index, LoadSceneMode mode)
         {
             EnsureFirstScene();
-            if (name == null) name = s_Scenes.FirstOrDefault(s => s.buildIndex == index)?.name ?? $"Scene{index}";
+            if (name == null) name = BuildSceneName(index);
+            else if (BuildSceneIndex(name) >= 0) index = BuildSceneIndex(name);
             else index = s_Scenes.FirstOrDefault(s => s.name == name)?.buildIndex ?? (s_Scenes.Count(s => s.buildIndex >= 0) == 0 ? 0 : s_Scenes.Max(s => s.buildIndex) + 1);
             var info = New(name, index);
             AsyncOperation op = null;
