@@ -63,6 +63,8 @@ namespace UnityEngine
             ReferenceLoopHandling = ReferenceLoopHandling.Ignore,
             ObjectCreationHandling = ObjectCreationHandling.Replace,
             NullValueHandling = NullValueHandling.Include,
+            // strings stay as written (Unity does not turn date-like text into dates)
+            DateParseHandling = DateParseHandling.None,
         };
 
         public static string ToJson(object obj) => ToJson(obj, false);

@@ -22,7 +22,7 @@ namespace UnityEngine
                     s_Values = new Dictionary<string, JToken>();
                     if (File.Exists(FilePath))
                     {
-                        try { s_Values = JsonConvert.DeserializeObject<Dictionary<string, JToken>>(File.ReadAllText(FilePath)) ?? s_Values; }
+                        try { s_Values = JsonConvert.DeserializeObject<Dictionary<string, JToken>>(File.ReadAllText(FilePath), new JsonSerializerSettings { DateParseHandling = DateParseHandling.None }) ?? s_Values; }
                         catch (JsonException) { }
                     }
                 }
