@@ -16,6 +16,8 @@ namespace VContainer.Unity
 
         [SerializeField] public ParentReference parentReference;
         [SerializeField] public bool autoRun = true;
+        /// <summary>Scene objects whose components are injected once the container is built.</summary>
+        [SerializeField] public List<GameObject> autoInjectGameObjects = new List<GameObject>();
 
         public IObjectResolver Container { get; private set; }
         public LifetimeScope Parent { get; private set; }
@@ -42,6 +44,9 @@ namespace VContainer.Unity
             Configure(builder);
             builder.RegisterInstance<LifetimeScope>(this);
             Container = builder.BuildWith(Parent?.Container as Container);
+            foreach (var go in autoInjectGameObjects.Where(g => g != null))
+                foreach (var component in go.GetComponentsInChildren<MonoBehaviour>(true))
+                    Container.Inject(component);
             foreach (var child in s_Waiting.Where(w => w.Parent == this).ToList())
             {
                 s_Waiting.Remove(child);
