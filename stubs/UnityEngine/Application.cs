@@ -38,7 +38,7 @@ namespace UnityEngine
 
         public static bool isPlaying => true;
         public static bool isEditor => false;
-        public static bool isBatchMode { get; set; } = true;
+        public static bool isBatchMode { get; set; }
         public static bool isFocused => true;
         public static bool isMobilePlatform => false;
         public static bool isConsolePlatform => false;
