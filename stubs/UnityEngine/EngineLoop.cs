@@ -158,7 +158,9 @@ namespace UnityEngine
             Time.s_Time += Time.s_DeltaTime;
             if (!s_AfterSceneLoadDone)
             {
+                // the first scene has loaded (its objects are awake): sceneLoaded, then the AfterSceneLoad methods
                 s_AfterSceneLoadDone = true;
+                SceneManagement.SceneManager.RaiseFirstSceneLoaded();
                 foreach (var m in s_AfterSceneLoad) Invoke(m);
             }
             var loop = LowLevel.PlayerLoop.GetCurrentPlayerLoop();

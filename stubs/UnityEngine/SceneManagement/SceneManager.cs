@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.SceneManagement.SceneManager: loads and unloads scenes by name or index. Scenes are not
-// written here, so a loaded scene is an empty one; loading finishes in the next frame, as in Unity.
+// written here, so a loaded scene is an empty one; loading finishes in the next frame, and the first scene raises
+// sceneLoaded at the first frame, as in Unity.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -37,6 +38,13 @@ namespace UnityEngine.SceneManagement
             var first = New(FirstSceneName, Math.Max(0, BuildSceneIndex(FirstSceneName)));
             first.loaded = true;
             s_Active = first.handle;
+        }
+
+        internal static void RaiseFirstSceneLoaded()
+        {
+            EnsureFirstScene();
+            try { sceneLoaded?.Invoke(GetActiveScene(), LoadSceneMode.Single); }
+            catch (System.Exception e) { Debug.LogException(e); }
         }
 
         internal static void Reset()
