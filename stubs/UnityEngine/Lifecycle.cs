@@ -232,7 +232,7 @@ namespace UnityEngine
         {
             foreach (var mb in Snapshot())
             {
-                if (mb.m_Destroyed) continue;
+                if (mb.m_Destroyed || mb.gameObject == null || !mb.gameObject.activeInHierarchy) continue;
                 var m = MonoBehaviour.FindMethod(mb.GetType(), message);
                 if (m == null) continue;
                 try { m.Invoke(mb, m.GetParameters().Length == 0 ? null : new[] { arg }); }
