@@ -19,6 +19,15 @@ namespace Elrenex.Host
             SceneBuilder.Set(config, "VersionInfoURL", settings.Backend + "/version.json");
             var env = configType.GetField("Env").FieldType;
             if (Enum.GetNames(env).Contains("Local")) SceneBuilder.Set(config, "Env", Enum.Parse(env, "Local"));
+            // The dedicated server reads worlds through the public route with this token (the backend stand-in
+            // accepts any, or the one its data file names).
+            var helperType = SceneBuilder.Find("Elrenex.Shared.Config.Network.ApiHelperConfig");
+            if (helperType != null)
+            {
+                var helper = Activator.CreateInstance(helperType);
+                SceneBuilder.Set(helper, "Default_X_unity_token", Environment.GetEnvironmentVariable("ELRENEX_UNITY_TOKEN") ?? "local-server");
+                SceneBuilder.Set(config, "ApiHelperConfig", helper);
+            }
             SceneBuilder.Set(rootScope, "_elrenexNetworkConfig", config);
         }
     }
