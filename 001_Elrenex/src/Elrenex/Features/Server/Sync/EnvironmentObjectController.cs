@@ -283,7 +283,7 @@ namespace Elrenex.Features.Server.Sync
                         {
                             _processingManagerForComponent.UpdateStatus(id, resourceId, WorldObjectStatus.PROCESSING);
                             AddMaterialSkybox(resourceId, material);
-                            _processingManager.UpdateJobStatus(id, resourceId, WorldObjectStatus.PROCESSED);
+                            _processingManagerForComponent.UpdateJobStatus(id, resourceId, WorldObjectStatus.PROCESSED);
                         });
                     }
                 }
