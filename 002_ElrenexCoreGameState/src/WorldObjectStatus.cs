@@ -16,9 +16,12 @@ namespace Elrenex.Core.GameState
         FINISHED,
 
         // Other names callers use for the same stages.
+        SettingUp = SETTING_UP,
+        Downloading = DOWNLOADING,
+        Failure = DOWNLOAD_FAILED,
         ComponentCreated = SPAWNED,
-        Spawning = PROCESSING, INIT = PROCESSING,
-        LOADED = SETUP_DONE, Active = SETUP_DONE, PROCESSED = SETUP_DONE,
+        Spawning = PROCESSING, INIT = PROCESSING, Init_PrefabLoadAsync = PROCESSING,
+        SetupDone = SETUP_DONE, Done_Success = SETUP_DONE, LOADED = SETUP_DONE, Active = SETUP_DONE, PROCESSED = SETUP_DONE,
         Completed = FINISHED
     }
 }
