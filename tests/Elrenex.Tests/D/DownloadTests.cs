@@ -9,6 +9,7 @@ using Elrenex.Core.Download.Caching;
 using Elrenex.Core.Download.Request;
 using Elrenex.Core.Download.RequestHandler;
 using Elrenex.Core.JobManager;
+using Newtonsoft.Json;
 using Xunit;
 
 namespace Elrenex.Tests.D
@@ -58,11 +59,12 @@ namespace Elrenex.Tests.D
             var url = server.Add("paused.bin", content);
             var target = Path.Combine(_folder, "paused.bin");
             var slowOnce = 1;
-            server.DelayRangeMilliseconds = start => start == 20_000 && Interlocked.Exchange(ref slowOnce, 0) == 1 ? 1500 : 0;
+            server.DelayRangeMilliseconds = start => start == 20_000 && Interlocked.Exchange(ref slowOnce, 0) == 1 ? 2000 : 0;
 
             var operation = new HttpFileDownloadClient().MakeDownload(url, target, new Options { SegmentCount = 4, MaxTryAgainOnFailover = 1 });
             operation.Start();
-            await Task.Delay(500);
+            for (var i = 0; i < 100 && CompletedSegments(target + ".dlmeta") < 3; i++)
+                await Task.Delay(20);
             operation.Pause();
             await Assert.ThrowsAnyAsync<OperationCanceledException>(() => operation.Task);
             Assert.True(File.Exists(target + ".dlmeta"));
@@ -75,6 +77,12 @@ namespace Elrenex.Tests.D
             Assert.DoesNotContain("GET paused.bin bytes=0-9999", server.Requests);
             Assert.Equal(content, File.ReadAllBytes(target));
             Assert.False(File.Exists(target + ".dlmeta"));
+        }
+
+        private static int CompletedSegments(string metadataPath)
+        {
+            try { return JsonConvert.DeserializeObject<Metadata>(File.ReadAllText(metadataPath))?.CompletedSegments.Count ?? 0; }
+            catch (Exception) { return 0; }
         }
 
         // J31: the queue runs file jobs through the registered handler factory, keeps duplicates out,
