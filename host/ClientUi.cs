@@ -50,6 +50,8 @@ namespace Elrenex.Host
                 foreach (var t in types.Where(t => elementType.IsAssignableFrom(t) && !t.IsAbstract && !t.ContainsGenericParameters))
                 {
                     var prefab = MakePrefab(scene, root, t, ControllersOf(t, types));
+                    if (prefab.GetComponent<CanvasGroup>() == null) prefab.AddComponent<CanvasGroup>();
+                    CompleteControls(prefab);
                     Prefabs[t] = prefab;
                     list.Add(prefab);
                 }
@@ -105,6 +107,48 @@ namespace Elrenex.Host
                 scene.Fill(c, 1);
             }
             return go;
+        }
+
+        /// <summary>
+        /// UI controls as Unity's UI menu makes them: a button with its Image and label, a toggle with its background,
+        /// checkmark and label, an input field with its text and placeholder, a dropdown with its caption and template,
+        /// a slider with its fill and handle.
+        /// </summary>
+        static void CompleteControls(GameObject prefab)
+        {
+            foreach (var button in prefab.GetComponentsInChildren<UnityEngine.UI.Button>(true))
+            {
+                if (button.targetGraphic == null) button.targetGraphic = button.GetComponent<UnityEngine.UI.Image>() ?? button.gameObject.AddComponent<UnityEngine.UI.Image>();
+                if (button.GetComponentInChildren<TMPro.TextMeshProUGUI>(true) == null) Child<TMPro.TextMeshProUGUI>(button, "Text (TMP)");
+            }
+            foreach (var toggle in prefab.GetComponentsInChildren<UnityEngine.UI.Toggle>(true))
+            {
+                if (toggle.targetGraphic == null) toggle.targetGraphic = Child<UnityEngine.UI.Image>(toggle, "Background");
+                if (toggle.graphic == null) toggle.graphic = Child<UnityEngine.UI.Image>(toggle, "Checkmark");
+                if (toggle.GetComponentInChildren<TMPro.TextMeshProUGUI>(true) == null) Child<TMPro.TextMeshProUGUI>(toggle, "Label");
+            }
+            foreach (var input in prefab.GetComponentsInChildren<TMPro.TMP_InputField>(true))
+            {
+                if (input.textComponent == null) input.textComponent = Child<TMPro.TextMeshProUGUI>(input, "Text");
+                if (input.placeholder == null) input.placeholder = Child<TMPro.TextMeshProUGUI>(input, "Placeholder");
+            }
+            foreach (var dropdown in prefab.GetComponentsInChildren<TMPro.TMP_Dropdown>(true))
+            {
+                if (dropdown.captionText == null) dropdown.captionText = Child<TMPro.TextMeshProUGUI>(dropdown, "Label");
+                if (dropdown.template == null) dropdown.template = Child<RectTransform>(dropdown, "Template");
+            }
+            foreach (var slider in prefab.GetComponentsInChildren<UnityEngine.UI.Slider>(true))
+            {
+                if (slider.fillRect == null) slider.fillRect = Child<RectTransform>(slider, "Fill");
+                if (slider.handleRect == null) slider.handleRect = Child<RectTransform>(slider, "Handle");
+            }
+        }
+
+        static T Child<T>(Component parent, string name) where T : Component
+        {
+            var go = new GameObject(name, typeof(RectTransform));
+            go.transform.SetParent(parent.transform, false);
+            return typeof(T) == typeof(RectTransform) ? (T)(Component)go.transform : go.AddComponent<T>();
         }
 
         /// <summary>Serialized fields of the project's own component types.</summary>

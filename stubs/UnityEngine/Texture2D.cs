@@ -68,5 +68,6 @@ namespace UnityEngine
         public byte[] EncodeToPNG() => m_Encoded ?? new byte[0];
         public byte[] EncodeToJPG() => m_Encoded ?? new byte[0];
         public byte[] EncodeToJPG(int quality) => EncodeToJPG();
+        public void LoadRawTextureData(Unity.Collections.NativeArray<byte> data) { }
 }
 }
