@@ -37,6 +37,8 @@ namespace Elrenex.Host
         public static void Build(SceneBuilder scene)
         {
             Prefabs.Clear();
+            // The rig's references the screen manager places the UI against (HeadFollow, cameras).
+            scene.Add(SceneBuilder.Find("HardwareComponentReferences"));
             var root = new GameObject("UI prefabs");
             root.SetActive(false);
             var types = SafeTypes();

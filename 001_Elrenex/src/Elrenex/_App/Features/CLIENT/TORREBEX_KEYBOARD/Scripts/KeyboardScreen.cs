@@ -40,14 +40,6 @@ namespace Elrenex._App.Features.CLIENT.TORREBEX_KEYBOARD.Scripts
         private void OnEnable()
         {
             Instance = this;
-            foreach (var key in GetComponentsInChildren<BaseButton>(true))
-            {
-                if (key.TypeKey != TypeKey.Value) continue;
-                var valueKey = key;
-                // Assigned, not added, so enabling the keyboard again keeps one handler per key.
-                if (!valueKey.TryGetComponent<KeyboardKeyFunc>(out _))
-                    valueKey.onPointerDown = _ => TypeKeyValue(valueKey);
-            }
         }
 
         private void OnDestroy()
@@ -66,6 +58,15 @@ namespace Elrenex._App.Features.CLIENT.TORREBEX_KEYBOARD.Scripts
             IsShifted = false;
             IsCapsLocked = false;
             ShowLetters(true);
+            // Keys set their type in their own Awake, so value keys are wired here, once the keyboard
+            // and its keys are up.
+            foreach (var key in GetComponentsInChildren<BaseButton>(true))
+            {
+                if (key.TypeKey != TypeKey.Value || key.TryGetComponent<KeyboardKeyFunc>(out _)) continue;
+                var valueKey = key;
+                // Assigned, not added, so a keyboard set up again keeps one handler per key.
+                valueKey.onPointerDown = _ => TypeKeyValue(valueKey);
+            }
         }
 
         private void TypeKeyValue(BaseButton key)

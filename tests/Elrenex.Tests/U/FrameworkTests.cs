@@ -1,0 +1,67 @@
+using RENLELOR.Features.Loading;
+using RENLELOR.Features.MainMenu;
+using RENLELOR.Features.Popups;
+using TMPro;
+using TORREBEX.UI;
+using TORREBEX.UI.Components;
+using TORREBEX.UI.Management;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Elrenex.Tests.U
+{
+    [Collection("U")]
+    public sealed class FrameworkTests
+    {
+        // J40: a screen is shown from its prefab with its config (scale, data), hidden into the pool and shown
+        // again from it; a window built with a bare config keeps its scale and stays enabled.
+        [Fact]
+        public void J40_ScreenAndWindowAreShownWithTheirConfig() => UiFixture.Play(ui =>
+        {
+            ui.Frames(2);
+            var screens = UiFixture.Shown<ScreenManager>();
+            var config = new ScreenConfig().GetBuilder().WithData("Welcome").WithScale(new Vector3(0.5f, 0.5f, 0.5f)).Build();
+
+            var loading = ui.Await(screens.Show<LoadingScreen>(false, config));
+            Assert.True(loading.gameObject.activeInHierarchy);
+            Assert.Equal(UIState.Showing, loading.CurrentState);
+            Assert.Equal(0.5f, loading.transform.localScale.x);
+            Assert.Same(config, loading.Config);
+            Assert.Same(loading, screens.GetScreen<LoadingScreen>());
+
+            ui.Await(screens.Hide<LoadingScreen>());
+            Assert.False(loading.gameObject.activeSelf);
+            Assert.Null(screens.GetScreen<LoadingScreen>());
+            Assert.Same(loading, ui.Await(screens.Show<LoadingScreen>()));
+
+            var windows = UiFixture.Shown<WindowManager>();
+            var center = ui.Await(windows.Show<CenterWindow>(false, new WindowConfig(), loading));
+            Assert.True(center.gameObject.activeInHierarchy);
+            Assert.True(center.enabled);
+            Assert.Equal(Vector3.one, center.transform.localScale);
+            Assert.Same(loading, center.ParentScreen);
+            Assert.Contains(center, loading.ChildWindows);
+        });
+
+        // J55: a confirm popup shows its message; confirm calls back with true, cancel with false and hides it.
+        [Fact]
+        public void J55_ConfirmPopupCallsBackOnConfirmAndCancel() => UiFixture.Play(ui =>
+        {
+            ui.Frames(2);
+            var popups = UiFixture.Shown<PopupManager>();
+            var popup = ui.Await(popups.Show<ConfirmPopup>(popups.transform, config: new PopupConfig { Message = "Go home?" }));
+            Assert.Equal("Go home?", UiFixture.Field<TextMeshProUGUI>(popup, "_txtMessage").text);
+
+            bool? answer = null;
+            popup.OnActionConfirm = confirmed => answer = confirmed;
+            UiFixture.Field<Button>(popup, "_btnConfirm").onClick.Invoke();
+            Assert.True(answer);
+
+            popup.OnActionConfirm = confirmed => answer = confirmed;
+            UiFixture.Field<Button>(popup, "_btnCancel").onClick.Invoke();
+            Assert.False(answer);
+            ui.Until(() => !popup.gameObject.activeSelf, 5, "popup hidden");
+        });
+    }
+}

@@ -1,0 +1,131 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Elrenex.Backend;
+using Elrenex.Host;
+using Elrenex.Shared.Utils;
+using UnityEngine;
+using Object = UnityEngine.Object;
+
+namespace Elrenex.Tests.U
+{
+    /// <summary>
+    /// The client as the host starts it (ClientScene: scopes, UIController, intro, the UI prefabs) against the backend
+    /// stand-in, played on a thread of its own that is the engine's main thread: awaits in the program continue in
+    /// its frames. A test body runs on that thread between frames; Until runs frames until its condition holds.
+    /// </summary>
+    public sealed class UiFixture
+    {
+        public const string Data = @"{
+  ""region"": ""Europe"", ""country"": ""Local"",
+  ""worlds"": [
+    { ""world_id"": ""w-venue"", ""owner_id"": ""creator"", ""template_key"": ""venue-pack"", ""template_version"": ""3"",
+      ""status"": ""active"", ""publish_status"": ""published"", ""metadata"": { ""name"": ""Neon Venue"" } }
+  ],
+  ""avatars"": [
+    { ""id"": ""av-1"", ""name"": ""Robot"", ""ownerId"": ""creator"", ""public"": true, ""featured"": true,
+      ""versions"": [ { ""id"": ""v1"", ""prefabUrl"": ""http://127.0.0.1:1/robot.glb"", ""thumbnailUrl"": ""http://127.0.0.1:1/robot.png"" } ] }
+  ]
+}";
+
+        public BackendServer Backend { get; private set; }
+        public SceneBuilder Scene { get; private set; }
+        public string Folder { get; } = Directory.CreateTempSubdirectory("elrenex-u-").FullName;
+
+        /// <summary>Runs the body on a fresh client scene; rethrows what the body or a frame threw.</summary>
+        public static void Play(Action<UiFixture> body, Action<UiFixture> beforeStart = null)
+        {
+            Exception failure = null;
+            var thread = new Thread(() =>
+            {
+                var fixture = new UiFixture();
+                try
+                {
+                    SynchronizationContext.SetSynchronizationContext(UnitySynchronizationContext.Instance);
+                    fixture.Start(beforeStart);
+                    body(fixture);
+                }
+                catch (Exception e)
+                {
+                    failure = e;
+                }
+                finally
+                {
+                    fixture.Stop();
+                    SynchronizationContext.SetSynchronizationContext(null);
+                }
+            }, 16 * 1024 * 1024);
+            thread.Start();
+            if (!thread.Join(TimeSpan.FromSeconds(90))) throw new TimeoutException("the client did not finish");
+            if (failure != null) throw new Exception(failure.Message, failure);
+        }
+
+        void Start(Action<UiFixture> beforeStart)
+        {
+            EngineLoop.Reset();
+            PlayerPrefs.DeleteAll();
+            var dataFile = Path.Combine(Folder, "data.json");
+            File.WriteAllText(dataFile, Data);
+            Backend = BackendServer.Start(0, dataFile, Folder);
+            EnvExt.BackendUrl = Backend.BaseUrl;
+            Scene = ClientScene.Build(new HostSettings { Backend = Backend.BaseUrl });
+            beforeStart?.Invoke(this);
+            Scene.Activate();
+        }
+
+        void Stop()
+        {
+            EngineLoop.Reset();
+            Backend?.DisposeAsync().AsTask().Wait(TimeSpan.FromSeconds(5));
+        }
+
+        /// <summary>Runs frames (a 60th of a second each, in real time) until the condition holds.</summary>
+        public void Until(Func<bool> condition, double seconds = 20, string what = null)
+        {
+            var end = DateTime.UtcNow.AddSeconds(seconds);
+            while (!condition())
+            {
+                if (DateTime.UtcNow > end) throw new TimeoutException("not reached: " + (what ?? "condition"));
+                Frames(1);
+            }
+        }
+
+        /// <summary>Runs frames until the program's task is done and returns its result.</summary>
+        public T Await<T>(System.Threading.Tasks.Task<T> task, double seconds = 20)
+        {
+            Until(() => task.IsCompleted, seconds, "task");
+            return task.GetAwaiter().GetResult();
+        }
+
+        public void Await(System.Threading.Tasks.Task task, double seconds = 20)
+        {
+            Until(() => task.IsCompleted, seconds, "task");
+            task.GetAwaiter().GetResult();
+        }
+
+        public void Frames(int count)
+        {
+            for (int i = 0; i < count; i++)
+            {
+                EngineLoop.Tick(1f / 60f);
+                Thread.Sleep(2);
+            }
+        }
+
+        /// <summary>The active object of this type in the scene (the managers' instances, not the prefabs).</summary>
+        public static T Shown<T>() where T : Component =>
+            Object.FindObjectsByType<T>(FindObjectsSortMode.None).FirstOrDefault(c => c.gameObject.activeInHierarchy);
+
+        public static T Field<T>(object target, string name)
+        {
+            for (var t = target.GetType(); t != null; t = t.BaseType)
+            {
+                var f = t.GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic |
+                                         System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.DeclaredOnly);
+                if (f != null) return (T)f.GetValue(target);
+            }
+            throw new MissingFieldException(target.GetType().Name, name);
+        }
+    }
+}
