@@ -52,6 +52,8 @@ namespace Elrenex.Host
                 foreach (var t in types.Where(t => elementType.IsAssignableFrom(t) && !t.IsAbstract && !t.ContainsGenericParameters))
                 {
                     var prefab = MakePrefab(scene, root, t, ControllersOf(t, types));
+                    // A screen is a world-space canvas; every element fades through its CanvasGroup.
+                    if (elementName.EndsWith(".Screen") && prefab.GetComponent<Canvas>() == null) prefab.AddComponent<Canvas>();
                     if (prefab.GetComponent<CanvasGroup>() == null) prefab.AddComponent<CanvasGroup>();
                     CompleteControls(prefab);
                     Prefabs[t] = prefab;

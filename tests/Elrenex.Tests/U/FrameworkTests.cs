@@ -1,4 +1,4 @@
-using RENLELOR.Features.Loading;
+using RENLELOR.Features.Screens;
 using RENLELOR.Features.MainMenu;
 using RENLELOR.Features.Popups;
 using TMPro;
@@ -8,6 +8,7 @@ using TORREBEX.UI.Management;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using AlertType = RENLELOR.Features.Screens.AlertType;
 
 namespace Elrenex.Tests.U
 {
@@ -15,33 +16,35 @@ namespace Elrenex.Tests.U
     public sealed class FrameworkTests
     {
         // J40: a screen is shown from its prefab with its config (scale, data), hidden into the pool and shown
-        // again from it; a window built with a bare config keeps its scale and stays enabled.
+        // again from it; a window built with a bare config keeps its scale and stays enabled under its screen.
         [Fact]
         public void J40_ScreenAndWindowAreShownWithTheirConfig() => UiFixture.Play(ui =>
         {
             ui.Frames(2);
             var screens = UiFixture.Shown<ScreenManager>();
-            var config = new ScreenConfig().GetBuilder().WithData("Welcome").WithScale(new Vector3(0.5f, 0.5f, 0.5f)).Build();
+            var data = new AlertDialogScreenConfig { Type = AlertType.Warning, Message = "Server busy" };
+            var config = new ScreenConfig().GetBuilder().WithData(data).WithScale(new Vector3(0.5f, 0.5f, 0.5f)).Build();
 
-            var loading = ui.Await(screens.Show<LoadingScreen>(false, config));
-            Assert.True(loading.gameObject.activeInHierarchy);
-            Assert.Equal(UIState.Showing, loading.CurrentState);
-            Assert.Equal(0.5f, loading.transform.localScale.x);
-            Assert.Same(config, loading.Config);
-            Assert.Same(loading, screens.GetScreen<LoadingScreen>());
+            var alert = ui.Await(screens.Show<AlertDialogScreen>(false, config));
+            Assert.True(alert.gameObject.activeInHierarchy);
+            Assert.Equal(UIState.Showing, alert.CurrentState);
+            Assert.Equal(0.5f, alert.transform.localScale.x);
+            Assert.Equal("Server busy", alert.Message);
+            Assert.Equal(AlertType.Warning, alert.Type);
+            Assert.Same(alert, screens.GetScreen<AlertDialogScreen>());
 
-            ui.Await(screens.Hide<LoadingScreen>());
-            Assert.False(loading.gameObject.activeSelf);
-            Assert.Null(screens.GetScreen<LoadingScreen>());
-            Assert.Same(loading, ui.Await(screens.Show<LoadingScreen>()));
+            ui.Await(screens.Hide<AlertDialogScreen>());
+            Assert.False(alert.gameObject.activeSelf);
+            Assert.Null(screens.GetScreen<AlertDialogScreen>());
+            Assert.Same(alert, ui.Await(screens.Show<AlertDialogScreen>()));
 
             var windows = UiFixture.Shown<WindowManager>();
-            var center = ui.Await(windows.Show<CenterWindow>(false, new WindowConfig(), loading));
+            var center = ui.Await(windows.Show<CenterWindow>(false, new WindowConfig(), alert));
             Assert.True(center.gameObject.activeInHierarchy);
             Assert.True(center.enabled);
             Assert.Equal(Vector3.one, center.transform.localScale);
-            Assert.Same(loading, center.ParentScreen);
-            Assert.Contains(center, loading.ChildWindows);
+            Assert.Same(alert, center.ParentScreen);
+            Assert.Contains(center, alert.ChildWindows);
         });
 
         // J55: a confirm popup shows its message; confirm calls back with true, cancel with false and hides it.
