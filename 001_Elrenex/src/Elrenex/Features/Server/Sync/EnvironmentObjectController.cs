@@ -62,7 +62,7 @@ namespace Elrenex.Features.Server.Sync
 
         private bool _isChangeByRPC;
         private int _tempTime;
-        private EnvironmentObject _environmentObject;
+        private EnvironmentData _environmentObject;
         /// <summary>
         /// Does nothing until the named material has been downloaded. AddMaterialSkybox calls this
         /// again once that key arrives.
@@ -145,8 +145,9 @@ namespace Elrenex.Features.Server.Sync
             }
         }
 
-        public void Setup(EnvironmentObject environmentObject, string catalogPath, string catalogPathAndroid)
+        public void Setup(EnvironmentData environmentObject, string catalogPath, string catalogPathAndroid)
         {
+            _environmentObject = environmentObject;
         }
 
         public void AddEnvironmentEffect(EnvironmentEffectControllerBase environmentEffectBase)
@@ -161,7 +162,7 @@ namespace Elrenex.Features.Server.Sync
         private void UpdateEnvironmentSeting()
         {
             EnvironmentEventMessageData environmentEventMessage = new EnvironmentEventMessageData();
-            environmentEventMessage.environmentId = _environmentObject.id;
+            environmentEventMessage.environmentId = _environmentObject.Id;
             if (_isChangeByRPC == false)
             {
                 ResetDataEnvironment();
@@ -356,7 +357,7 @@ namespace Elrenex.Features.Server.Sync
         
         private void HandleOnChangeEnvironment(string environmentId)
         {
-            if (environmentId.Equals(_environmentObject.id))
+            if (environmentId.Equals(_environmentObject.Id))
             {
                 
                 if (IsOn == false)
@@ -367,7 +368,7 @@ namespace Elrenex.Features.Server.Sync
                 
                 return;
             }
-            if (environmentId.Equals(_environmentObject.id) == false)
+            if (environmentId.Equals(_environmentObject.Id) == false)
             {
                 
                 if (IsOn == true)
