@@ -160,6 +160,7 @@ namespace Elrenex.Features.Client.Managers
             SetMixerVolume(soundSettings.VoicesVolume, AudioMixerType.VOICES);
             SetMixerVolume(soundSettings.BackgroundSoundVolume, AudioMixerType.BackgroundSound);
             SetMixerVolume(soundSettings.Environment, AudioMixerType.ENVIRONMENTS);
+            SetMixerVolume(soundSettings.NotificationVolume, AudioMixerType.Notifications);
             SetMixerVolume(soundSettings.MusicVolume, AudioMixerType.MUSIC);
         }
 
