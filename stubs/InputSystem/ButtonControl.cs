@@ -1,4 +1,4 @@
-// Stand-in for the Input System's ButtonControl (UnityEngine.InputSystem.Controls): a button a test can press.
+// Stand-in for the Input System's ButtonControl (UnityEngine.InputSystem.Controls): a button a test can press; like an input event, a press counts for the next frame.
 namespace UnityEngine.InputSystem.Controls
 {
     public class ButtonControl : InputControl
@@ -13,8 +13,8 @@ namespace UnityEngine.InputSystem.Controls
 
         public void SetPressed(bool pressed)
         {
-            if (pressed && !isPressed) _pressedFrame = Time.frameCount;
-            if (!pressed && isPressed) _releasedFrame = Time.frameCount;
+            if (pressed && !isPressed) _pressedFrame = Time.frameCount + 1;
+            if (!pressed && isPressed) _releasedFrame = Time.frameCount + 1;
             isPressed = pressed;
         }
     }

@@ -1,4 +1,4 @@
-// Stand-in for the Input System's InputAction: a plain action whose value and phase a test or device stand-in sets.
+// Stand-in for the Input System's InputAction: a plain action whose value and phase a test or device stand-in sets; the callbacks run at once and the this-frame queries answer for the next frame, as the input update runs at a frame's start.
 using System;
 using System.Collections.Generic;
 
@@ -47,19 +47,19 @@ namespace UnityEngine.InputSystem
             if (active && !_pressed)
             {
                 _pressed = true;
-                _pressedFrame = _performedFrame = Time.frameCount;
+                _pressedFrame = _performedFrame = Time.frameCount + 1;
                 started?.Invoke(new CallbackContext(this));
                 performed?.Invoke(new CallbackContext(this));
             }
             else if (active)
             {
-                _performedFrame = Time.frameCount;
+                _performedFrame = Time.frameCount + 1;
                 performed?.Invoke(new CallbackContext(this));
             }
             else if (_pressed)
             {
                 _pressed = false;
-                _releasedFrame = Time.frameCount;
+                _releasedFrame = Time.frameCount + 1;
                 canceled?.Invoke(new CallbackContext(this));
             }
         }
