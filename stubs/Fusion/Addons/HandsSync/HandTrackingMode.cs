@@ -5,6 +5,7 @@ namespace Fusion.Addons.HandsSync
     {
         NotTracked,
         ControllerTracking,
-        FingerTracking
+        FingerTracking,
+        PhysicsDriven
     }
 }

@@ -12,6 +12,8 @@ namespace Fusion.Addons.KCC
 
         public KCCData Data { get; } = new KCCData();
         public KCCData FixedData => Data;
+        public KCCData RenderData => Data;
+        public Transform Transform => transform;
         public bool IsSpawned { get; private set; }
         public Rigidbody Rigidbody => GetComponent<Rigidbody>();
         public Collider Collider => GetComponentInChildren<Collider>();
@@ -42,7 +44,12 @@ namespace Fusion.Addons.KCC
             Data.TargetPosition = Data.DesiredPosition = position;
         }
 
-        public void SetInputDirection(Vector3 direction) => Data.InputDirection = direction;
+        public void SetInputDirection(Vector3 direction, bool clampToNormalized = true)
+        {
+            Data.InputDirection = clampToNormalized && direction.sqrMagnitude > 1f ? direction.normalized : direction;
+        }
+
+        public void SetRadius(float radius) => Data.Radius = radius;
         public void SetKinematicVelocity(Vector3 velocity) => Data.KinematicVelocity = velocity;
         public void SetDynamicVelocity(Vector3 velocity) => Data.DynamicVelocity = velocity;
         public void SetExternalDelta(Vector3 delta) => Data.ExternalDelta = delta;
@@ -55,6 +62,20 @@ namespace Fusion.Addons.KCC
             Data.LookYaw = Data.LookYaw + delta.y;
             Data.TransformRotation = Quaternion.Euler(0f, Data.LookYaw, 0f);
             transform.rotation = Data.TransformRotation;
+        }
+
+        public void SetLookRotation(Vector2 lookRotation)
+        {
+            Data.LookPitch = Mathf.Clamp(lookRotation.x, -90f, 90f);
+            Data.LookYaw = lookRotation.y;
+            Data.TransformRotation = Quaternion.Euler(0f, Data.LookYaw, 0f);
+            transform.rotation = Data.TransformRotation;
+        }
+
+        public void SetLookRotation(Quaternion lookRotation)
+        {
+            var euler = lookRotation.eulerAngles;
+            SetLookRotation(new Vector2(euler.x > 180f ? euler.x - 360f : euler.x, euler.y));
         }
 
         /// <summary>Processors implementing the stage interface T are not run while suppressed.</summary>

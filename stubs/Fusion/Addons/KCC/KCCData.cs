@@ -16,11 +16,14 @@ namespace Fusion.Addons.KCC
         public Vector3 RealVelocity;
         public Vector3 Gravity;
         public float Height;
+        public float Radius;
         public float LookPitch;
         public float LookYaw;
         public bool IsGrounded = true;
         public bool IsSwimming;
         public bool IsFlying;
+
+        public float RealSpeed => RealVelocity.magnitude;
 
         public Vector2 GetLookRotation(bool pitch = true, bool yaw = true) => new Vector2(pitch ? LookPitch : 0f, yaw ? LookYaw : 0f);
     }

@@ -7,6 +7,8 @@ namespace Fusion.Addons.Physics
     {
         public Rigidbody Rigidbody => GetComponent<Rigidbody>();
 
+        public bool UseRenderSleepThresholds { get; set; }
+
         public void Teleport(Vector3? position = null, Quaternion? rotation = null)
         {
             if (position.HasValue) transform.position = position.Value;

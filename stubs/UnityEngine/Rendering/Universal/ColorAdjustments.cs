@@ -7,5 +7,6 @@ namespace UnityEngine.Rendering.Universal
         public ClampedFloatParameter contrast = new ClampedFloatParameter(0f, -100f, 100f);
         public ClampedFloatParameter hueShift = new ClampedFloatParameter(0f, -180f, 180f);
         public ClampedFloatParameter saturation = new ClampedFloatParameter(0f, -100f, 100f);
+        public VolumeParameter<Color> colorFilter = new VolumeParameter<Color>(Color.white);
     }
 }

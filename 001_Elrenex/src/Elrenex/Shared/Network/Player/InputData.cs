@@ -22,5 +22,6 @@ namespace Elrenex.Shared.Network.Player
         public bool IsJumping;
         public GrabInfo LeftGrabInfo;
         public GrabInfo RightGrabInfo;
+        public NetworkButtons Actions;
     }
 }

@@ -5,6 +5,7 @@ using RootMotion.FinalIK;
 using Elrenex.Core.Ioc;
 using Elrenex.Core.Settings;
 using Elrenex.Shared.Network.Player.Input;
+using Elrenex_APP.Shared.Network.Player;
 using Elrenex.Shared.DataStorage;
 using System;
 using UnityEngine;
@@ -108,7 +109,7 @@ namespace Elrenex.Shared.Network.Player
         [Networked]
         [DrawIf(nameof(IsEditorWritable), true)]
         [SerializeField]
-        private NetworkString<_64> UserId { get; set; }
+        public NetworkString<_64> UserId { get; set; }
 
         [Inject]
         private GlobalSettingsManager _globalSettingsManager;
@@ -120,12 +121,12 @@ namespace Elrenex.Shared.Network.Player
         [Networked]
         [DrawIf(nameof(IsEditorWritable), true)]
         [SerializeField]
-        private NetworkBool IsInitialized { get; set; } = false;
+        public NetworkBool IsInitialized { get; set; } = false;
 
         [Networked]
         [DrawIf(nameof(IsEditorWritable), true)]
         [SerializeField]
-        private NetworkBool IsInputBlocked { get; set; }
+        public NetworkBool IsInputBlocked { get; set; }
 
         private TrackingIKSettings _trackingIKSettings;
 
@@ -903,7 +904,7 @@ namespace Elrenex.Shared.Network.Player
             _visualKCC.name = name + " Visual KCC";
             _input?.SetReferences(_visual);
 
-            var layerType = HasInputAuthority ? PlayerVisualize.LayerType.Local : PlayerVisualize.LayerType.Network;
+            var layerType = HasInputAuthority ? PlayerVisualize.LayerType.HiddenMeshLayer : PlayerVisualize.LayerType.PlayerLayer;
             _visual.ChangePlayerLayer(layerType);
 
             // Unsubscribe first so re-spawn doesn't double-fire.

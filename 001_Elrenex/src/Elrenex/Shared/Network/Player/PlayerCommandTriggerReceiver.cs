@@ -4,6 +4,7 @@ using Elrenex.Core.Log;
 using Elrenex.Core.Networking;
 using UnityEngine;
 using UnityEngine.XR;
+using Elrenex._App.Shared.IN_GAME_DATA.Scripts.Behaviours;
 using Elrenex.Core.GameState;
 
 namespace Elrenex.Shared.Network.Player

@@ -19,7 +19,7 @@ namespace Elrenex.Shared.Network.Player
     {
         [SerializeField] private KCC _playerKcc;
         [Networked] private NetworkBool IsNeedResetPosition { get; set; }
-        [Networked] private NetworkBool IsDownloadFinished { get; set; }
+        [Networked] public NetworkBool IsDownloadFinished { get; set; }
         public Vector3 SpawnedPositon => _spawnedPositon;
         private InGamePresenter _inGamePresenter => InGameLifeTimeScope.Instance.InGamePresenter;
         private const float FallingVelocityThreshold = -300f;

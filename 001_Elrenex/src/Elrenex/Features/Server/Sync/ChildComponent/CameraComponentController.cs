@@ -19,6 +19,8 @@ namespace Elrenex.Features.Server.Sync.ChildComponent
         private float _nearDefault;
         private float _farDefault;
         private float _fieldOfViewDefault;
+        private Vector3 _offsetPositionDefault;
+        private Vector3 _offsetRotationDefault;
         private Camera _cameraObject;
         private RenderTexture _renderTextureCamera;
         private Material _matDataCamera;

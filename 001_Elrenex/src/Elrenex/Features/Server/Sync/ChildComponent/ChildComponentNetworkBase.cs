@@ -22,7 +22,7 @@ namespace Elrenex.Features.Server.Sync.ChildComponent
         public NetworkBool IsOn { get; set; } = false;
         
         [Networked]
-        protected NetworkString<_32> Id { get; set; } = "";
+        public NetworkString<_32> Id { get; set; } = "";
 
         public abstract ChildComponentControllerBase ChildComponentController { get; set; }
 

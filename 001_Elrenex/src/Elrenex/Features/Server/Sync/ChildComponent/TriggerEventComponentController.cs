@@ -15,6 +15,8 @@ namespace Elrenex.Features.Server.Sync.ChildComponent
     {
 
         [SerializeField] private string _typeCollider; //box or sphere
+        [SerializeField] private Vector3 _centerPosition;
+        [SerializeField] private Vector3 _boxBoundSize;
         [SerializeField] private float _sphereBoundSize;
         [SerializeField] private string[] _tags;
 

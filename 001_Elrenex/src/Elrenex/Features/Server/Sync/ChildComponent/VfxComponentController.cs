@@ -18,6 +18,7 @@ namespace Elrenex.Features.Server.Sync.ChildComponent
     public class VfxComponentController : ChildComponentControllerBase
     {
         private ParticleSystem _currentVfx;
+        private Vector3 _positionOffset;
 
         private Transform _vfxParent;
         
