@@ -11,5 +11,23 @@ namespace Elrenex.Shared.Datas
         public List<EnvironmentData> Environments;
         public List<EntityData> Entities;
         public List<Vector3> Spawnpoints;
+
+        /// <summary>How many entities, at the root and in the environments, name a resource to download.</summary>
+        public int CalculateResourcesCount()
+        {
+            int count = 0;
+            foreach (var entity in Entities ?? new List<EntityData>())
+            {
+                if (!string.IsNullOrEmpty(entity?.Resource?.key)) count++;
+            }
+            foreach (var environment in Environments ?? new List<EnvironmentData>())
+            {
+                foreach (var entity in environment?.Entities ?? new List<EntityData>())
+                {
+                    if (!string.IsNullOrEmpty(entity?.Resource?.key)) count++;
+                }
+            }
+            return count;
+        }
     }
 }

@@ -602,7 +602,7 @@ namespace Elrenex.Shared.LocalObject
             LogMeshSnapshot("Local.RunCombineMesh.Before", _visual ? _visual.gameObject : null);
             // The collider is added and made convex before it is known which mesh path applies.
             // Only the MeshFilter path assigns it a mesh.
-            var col = _visual.AddComponent<MeshCollider>();
+            var col = _visual.gameObject.AddComponent<MeshCollider>();
             col.convex = true;
 
             var meshFilters = _visual.GetComponentsInChildren<MeshFilter>();

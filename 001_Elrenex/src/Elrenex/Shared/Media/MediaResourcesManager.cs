@@ -8,6 +8,7 @@ using Elrenex.Core.ElrenexApiSdk;
 using Elrenex.Features.Server.Sync;
 using Elrenex.Features.Server.Sync.ChildComponent;
 using Elrenex.Shared.Utils;
+using Elrenex.Shared.VContainer;
 using UnityEngine;
 
 namespace Elrenex.Shared.Media

@@ -5,30 +5,32 @@ using UnityEngine;
 
 namespace Elrenex.Core.Json.Converter
 {
-    /// <summary>
-    /// Writes a Vector3 as {"x":..,"y":..,"z":..} and reads it back; missing axes read as 0.
-    /// </summary>
+    /// <summary>Reads a Vector3 from {x, y, z} (missing ones 0) or from an array in that order; writes the object form.</summary>
     public class Vector3JsonConverter : JsonConverter<Vector3>
     {
+        public override Vector3 ReadJson(JsonReader reader, Type objectType, Vector3 existingValue, bool hasExistingValue, JsonSerializer serializer)
+        {
+            var token = JToken.Load(reader);
+            var value = new Vector3();
+            string[] names = { "x", "y", "z" };
+            for (int i = 0; i < names.Length; i++)
+            {
+                var part = token is JArray array ? (i < array.Count ? array[i] : null) : token[names[i]];
+                if (part != null && part.Type != JTokenType.Null) value[i] = part.Value<float>();
+            }
+            return value;
+        }
+
         public override void WriteJson(JsonWriter writer, Vector3 value, JsonSerializer serializer)
         {
             writer.WriteStartObject();
             writer.WritePropertyName("x");
-            writer.WriteValue(value.x);
+            writer.WriteValue(value[0]);
             writer.WritePropertyName("y");
-            writer.WriteValue(value.y);
+            writer.WriteValue(value[1]);
             writer.WritePropertyName("z");
-            writer.WriteValue(value.z);
+            writer.WriteValue(value[2]);
             writer.WriteEndObject();
-        }
-
-        public override Vector3 ReadJson(JsonReader reader, Type objectType, Vector3 existingValue, bool hasExistingValue, JsonSerializer serializer)
-        {
-            var obj = JObject.Load(reader);
-            return new Vector3(
-                obj.Value<float?>("x") ?? 0f,
-                obj.Value<float?>("y") ?? 0f,
-                obj.Value<float?>("z") ?? 0f);
         }
     }
 }

@@ -1,5 +1,6 @@
 using Fusion;
 using Elrenex.Core.Log;
+using Elrenex.Core.Foundation;
 using Elrenex.Shared.Utils;
 
 namespace Elrenex.Features.Server.Sync

@@ -3,6 +3,7 @@ using System.IO;
 using Fusion;
 using Elrenex.Core.Ioc;
 using Elrenex.Core.GameState;
+using Elrenex.Core.Log;
 using Elrenex.Shared.Config;
 using VContainer;
 using Newtonsoft.Json;

@@ -99,7 +99,7 @@ namespace Elrenex.Features.Server.Sync.ChildComponent
             {
                 // The AudioSource is created only once. A reset reuses it and only reapplies
                 // playOnAwake and the volume.
-                _audioSource = _visual.AddComponent<AudioSource>();
+                _audioSource = _visual.gameObject.AddComponent<AudioSource>();
             }
 
             _audioSource.playOnAwake = _isPlayOnStart;

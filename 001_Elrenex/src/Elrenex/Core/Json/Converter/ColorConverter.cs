@@ -1,0 +1,7 @@
+namespace Elrenex.Core.Json.Converter
+{
+    /// <summary>The older name of ColorJsonConverter, which layouts are still read with.</summary>
+    public class ColorConverter : ColorJsonConverter
+    {
+    }
+}
