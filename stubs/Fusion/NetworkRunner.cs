@@ -449,5 +449,7 @@ namespace Fusion
                 }
             }
         }
+
+        public PhysicsScene GetPhysicsScene() => default;
     }
 }

@@ -3,10 +3,10 @@ namespace UnityEngine.Rendering.Universal
 {
     public sealed class ColorAdjustments : VolumeComponent
     {
-        public VolumeParameter<float> postExposure = new VolumeParameter<float>(0f);
+        public FloatParameter postExposure = new FloatParameter(0f);
         public ClampedFloatParameter contrast = new ClampedFloatParameter(0f, -100f, 100f);
         public ClampedFloatParameter hueShift = new ClampedFloatParameter(0f, -180f, 180f);
         public ClampedFloatParameter saturation = new ClampedFloatParameter(0f, -100f, 100f);
-        public VolumeParameter<Color> colorFilter = new VolumeParameter<Color>(Color.white);
+        public ColorParameter colorFilter = new ColorParameter(Color.white, true, false, true);
     }
 }
