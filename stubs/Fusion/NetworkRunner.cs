@@ -399,8 +399,6 @@ namespace Fusion
 
         public void SetIsSimulated(NetworkObject networkObject, bool isSimulated) { }
 
-        public PhysicsScene GetPhysicsScene() => Physics.defaultPhysicsScene;
-
         /// <summary>Each frame: gather the local player's input, then (on the runner that holds the session) run the network tick and render of every object.</summary>
         private void Update()
         {
