@@ -11,12 +11,14 @@ using Elrenex.Core.ElrenexApiSdk;
 using Elrenex.Core.SceneLoader;
 using Elrenex.Core.Settings;
 using Elrenex.Features.Client.DJ;
+using Elrenex.Features.Client.Managers;
 using Elrenex.Features.Client.Runner;
 using Elrenex.Features.Client.StageLight;
 using Elrenex.Features.Server;
 using Elrenex.Features.Server.Fusion.Spawner;
 using Elrenex.Features.Server.Sync;
 using Elrenex.Features.Server.Sync.ChildComponent;
+using Elrenex.Features.Server.Sync.Environment;
 using Elrenex.Features.Sync.Event;
 using Elrenex.Shared.DataStorage;
 using Elrenex.Shared.Manager;
@@ -64,6 +66,11 @@ namespace Elrenex.Shared.VContainer
             builder.RegisterComponentInHierarchy<InGamePresenter>();
             builder.RegisterComponentInHierarchy<GameEventManager>();
             builder.RegisterComponentInHierarchy<PlayerRemoteController>();
+            builder.RegisterComponentInHierarchy<InGameDataManager>();
+            builder.RegisterComponentInHierarchy<MediaResourcesManager>();
+            builder.RegisterComponentInHierarchy<DJGroupsManager>();
+            builder.RegisterComponentInHierarchy<SpectrumManager>();
+            builder.RegisterComponentInHierarchy<EnvironmentEventManager>();
         }
     }
 }

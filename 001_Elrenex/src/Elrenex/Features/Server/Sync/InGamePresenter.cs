@@ -10,6 +10,9 @@ using Elrenex.Core.Download;
 using Elrenex.Core.Ioc;
 using VContainer;
 using Elrenex.Core.ElrenexApiSdk;
+using Elrenex.Features.Client.Managers;
+using Elrenex.Shared.Manager;
+using Elrenex.Shared.Media;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
@@ -22,6 +25,12 @@ namespace Elrenex.Features.Server.Sync
         [Inject] public readonly PlayerRemoteController PlayerRemoteController;
         [Inject] public readonly GameEventManager GameEventManager;
         [Inject] public readonly ElrenexApi ElrenexApi;
+        [Inject] public readonly InGameDataManager InGameDataManager;
+        [Inject] public readonly MediaResourcesManager MediaResourcesManager;
+        [Inject] public readonly DJGroupsManager DJGroupsManager;
+        [Inject] public readonly SpectrumManager SpectrumManager;
+        [Inject] public readonly StreamsProjectorManager StreamsProjectorManager;
+        [Inject] public readonly EnvironmentEventManager EnvironmentEventManager;
         
         public bool IsServer;
         
