@@ -12,6 +12,7 @@ namespace Elrenex.Tests.M
         [Fact]
         public void SettingsAreSavedAndLoadedPerUser()
         {
+            EngineLoop.Reset();
             var manager = new GameObject("settings").AddComponent<GlobalSettingsManager>();
             var userA = "user-a-" + Guid.NewGuid().ToString("N");
             var userB = "user-b-" + Guid.NewGuid().ToString("N");
