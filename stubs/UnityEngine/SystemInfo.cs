@@ -31,14 +31,8 @@ namespace UnityEngine
         public static bool supportsVibration => false;
         public static BatteryStatus batteryStatus => BatteryStatus.Unknown;
         public static float batteryLevel => -1f;
-<<<<<<< HEAD
         public static Rendering.RenderingThreadingMode renderingThreadingMode => Rendering.RenderingThreadingMode.MultiThreaded;
-    }
-=======
-    
-
         public static bool supportsAsyncGPUReadback => false;
         public static Rendering.FoveatedRenderingCaps foveatedRenderingCaps => Rendering.FoveatedRenderingCaps.None;
-}
->>>>>>> main
+    }
 }
