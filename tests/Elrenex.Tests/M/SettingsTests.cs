@@ -8,7 +8,7 @@ namespace Elrenex.Tests.M
 {
     public sealed class SettingsTests
     {
-        // J100: the user's settings are saved for the current user, reset, and read back for that user only.
+        // J100: the user's settings are applied, saved for the current user, reset, and read back for that user only.
         [Fact]
         public void SettingsAreSavedAndLoadedPerUser()
         {
@@ -38,6 +38,12 @@ namespace Elrenex.Tests.M
                 manager.ResetToDefault();
                 Assert.Equal(0.8f, sound.MasterVolume);
                 Assert.False(manager.GetControlSettings().InvertMouseLook);
+
+                // The graphics choice is applied to the screen at once.
+                manager.GetGraphicSettings().VSync = false;
+                manager.GetGraphicSettings().FPSLimit = 90;
+                Assert.Equal(90, Application.targetFrameRate);
+                Assert.Equal(0, QualitySettings.vSyncCount);
 
                 manager.LoadSettings(userA);
                 Assert.Same(sound, manager.GetSoundSettings());

@@ -67,10 +67,32 @@ namespace Elrenex.Core.Settings
                 _defaults[name] = JsonConvert.SerializeObject(settings);
         }
 
+        private void OnEnable()
+        {
+            _graphicSettings.Subscribe(ApplyGraphicSettings);
+        }
+
+        private void OnDisable()
+        {
+            _graphicSettings.Unsubscribe(ApplyGraphicSettings);
+        }
+
         private void OnDestroy()
         {
             if (Instance == this)
                 Instance = null;
+        }
+
+        /// <summary>
+        /// Puts the user's display mode, resolution, anti-aliasing and frame rate on the screen;
+        /// VSync wins over the frame-rate limit.
+        /// </summary>
+        private static void ApplyGraphicSettings(GraphicSettings settings)
+        {
+            Screen.SetResolution(settings.ResolutionWidth, settings.ResolutionHeight, settings.FullScreenMode);
+            QualitySettings.antiAliasing = settings.AntiAliasing == AntiAliasingLevel.Disable ? 0 : 1 << (int)settings.AntiAliasing;
+            QualitySettings.vSyncCount = settings.VSync ? 1 : 0;
+            Application.targetFrameRate = settings.VSync ? -1 : settings.FPSLimit;
         }
 
         private static T OrCreate<T>(T settings) where T : ScriptableObject
