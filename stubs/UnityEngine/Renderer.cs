@@ -33,7 +33,6 @@ namespace UnityEngine
             if (m_Block != null) foreach (var kv in m_Block.m_Values) dest.m_Values[kv.Key] = kv.Value;
         }
         public void GetPropertyBlock(MaterialPropertyBlock dest, int materialIndex) => GetPropertyBlock(dest);
-    
 
         public int sortingLayerID { get; set; }
         public string sortingLayerName { get; set; } = "Default";
@@ -44,15 +43,5 @@ namespace UnityEngine
         public Bounds localBounds { get; set; }
         public void GetSharedMaterials(System.Collections.Generic.List<Material> m) { m.Clear(); m.AddRange(sharedMaterials); }
         public void GetMaterials(System.Collections.Generic.List<Material> m) { m.Clear(); m.AddRange(materials); }
-
-        public GameObject lightProbeProxyVolumeOverride { get; set; }
-        public Rendering.LightProbeUsage lightProbeUsage { get; set; }
-        public Rendering.ReflectionProbeUsage reflectionProbeUsage { get; set; } = Rendering.ReflectionProbeUsage.BlendProbes;
-        public Rendering.RayTracingMode rayTracingMode { get; set; }
-        public MotionVectorGenerationMode motionVectorGenerationMode { get; set; }
-        public int realtimeLightmapIndex { get; set; } = -1;
-        public Vector4 realtimeLightmapScaleOffset { get; set; }
-        public int rendererPriority { get; set; }
-        public bool staticShadowCaster { get; set; }
-}
+    }
 }
