@@ -1,13 +1,14 @@
 // Stand-in for Unity's main-thread SynchronizationContext: work posted from other threads runs on the frame loop
 // (Update's delayed tasks), so `await` continues on the main thread as in Unity.
+// Public (Unity keeps it internal) so that a test can make its own thread the main thread.
 using System.Collections.Concurrent;
 using System.Threading;
 
 namespace UnityEngine
 {
-    internal sealed class UnitySynchronizationContext : SynchronizationContext
+    public sealed class UnitySynchronizationContext : SynchronizationContext
     {
-        internal static readonly UnitySynchronizationContext Instance = new UnitySynchronizationContext();
+        public static readonly UnitySynchronizationContext Instance = new UnitySynchronizationContext();
         readonly ConcurrentQueue<(SendOrPostCallback, object, ManualResetEventSlim)> m_Queue = new ConcurrentQueue<(SendOrPostCallback, object, ManualResetEventSlim)>();
         internal int m_MainThread;
 
