@@ -79,6 +79,8 @@ namespace Elrenex.Tests.L
             var right = beams.Select(b => Em.GetComponentData<StageLightBeamBinding>(b)).Where(b => b.lightId.ToString() == "light_right").ToArray();
             Assert.Equal(3, right.Length);
             Assert.All(right, b => Assert.Equal(3, b.lightBeamCount));
+            var left = beams.Select(b => Em.GetComponentData<StageLightBeamBinding>(b)).Single(b => b.lightId.ToString() == "light_left");
+            Assert.True(left.groupWorldXOrderIndex < right[0].groupWorldXOrderIndex);
         }
 
         [Fact]
