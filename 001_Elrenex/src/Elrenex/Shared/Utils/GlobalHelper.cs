@@ -141,5 +141,31 @@ namespace Elrenex.Shared.Utils
             combined.RecalculateNormals();
             return (combined, materials.ToArray());
         }
+        /// <summary>
+        /// Bakes every skinned mesh under the root in its current pose and merges them into one
+        /// mesh in world space, handed to onCombined (not called when there is none).
+        /// </summary>
+        public static void CombineMeshesBySkinnedMeshRenderer(GameObject root, Action<Mesh> onCombined)
+        {
+            if (root == null) return;
+            var vertices = new List<Vector3>();
+            var triangles = new List<int>();
+            foreach (var skinned in root.GetComponentsInChildren<SkinnedMeshRenderer>())
+            {
+                if (skinned.sharedMesh == null) continue;
+                var baked = new Mesh();
+                skinned.BakeMesh(baked);
+                int offset = vertices.Count;
+                var toWorld = skinned.transform.localToWorldMatrix;
+                vertices.AddRange(baked.vertices.Select(v => toWorld.MultiplyPoint3x4(v)));
+                triangles.AddRange(skinned.sharedMesh.triangles.Select(t => t + offset));
+            }
+            if (vertices.Count == 0) return;
+            var combined = new Mesh { name = "CombinedSkinnedMesh" };
+            combined.vertices = vertices.ToArray();
+            combined.triangles = triangles.ToArray();
+            combined.RecalculateNormals();
+            onCombined?.Invoke(combined);
+        }
     }
 }
