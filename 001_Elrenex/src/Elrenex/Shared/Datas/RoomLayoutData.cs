@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 namespace Elrenex.Shared.Datas
@@ -12,20 +13,15 @@ namespace Elrenex.Shared.Datas
         public List<EntityData> Entities;
         public List<Vector3> Spawnpoints;
 
-        /// <summary>How many entities, at the root and in the environments, name a resource to download.</summary>
+        /// <summary>How many downloadable resources the layout holds: each environment's scene and every entity (root or in an environment) with a resource.</summary>
         public int CalculateResourcesCount()
         {
-            int count = 0;
-            foreach (var entity in Entities ?? new List<EntityData>())
-            {
-                if (!string.IsNullOrEmpty(entity?.Resource?.key)) count++;
-            }
+            int count = Entities?.Count(e => e?.Resource != null && !string.IsNullOrEmpty(e.Resource.key)) ?? 0;
             foreach (var environment in Environments ?? new List<EnvironmentData>())
             {
-                foreach (var entity in environment?.Entities ?? new List<EntityData>())
-                {
-                    if (!string.IsNullOrEmpty(entity?.Resource?.key)) count++;
-                }
+                if (environment == null) continue;
+                if (environment.Scene != null && !string.IsNullOrEmpty(environment.Scene.key)) count++;
+                count += environment.Entities?.Count(e => e?.Resource != null && !string.IsNullOrEmpty(e.Resource.key)) ?? 0;
             }
             return count;
         }

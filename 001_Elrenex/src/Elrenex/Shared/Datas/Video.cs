@@ -1,6 +1,9 @@
+using System;
+
 namespace Elrenex.Shared.Datas
 {
-    /// <summary>A video of the media library, as the API lists it.</summary>
+    /// <summary>A video resource of a world as the media lists give it: id and name.</summary>
+    [Serializable]
     public class Video
     {
         public string id;
