@@ -158,6 +158,8 @@ namespace UnityEngine.AddressableAssets
                 Object.DontDestroyOnLoad(prefab);
                 return prefab;
             }
+            if (type == typeof(Material))
+                return new Material((Shader)null) { name = name };
             if (typeof(Object).IsAssignableFrom(type) && type.GetConstructor(Type.EmptyTypes) != null)
             {
                 var asset = (Object)Activator.CreateInstance(type);
