@@ -16,9 +16,12 @@ public class GrabbableComponent : NetworkBehaviour
         _meshFilter = GetComponent<MeshFilter>();  // Get the MeshFilter component
         _meshRenderer = GetComponent<MeshRenderer>();  // Get the MeshRenderer component
         _netObject = GetComponent<NetworkObject>();  // Get the NetworkObject component
-        
+    }
+
+    public override void Spawned()
+    {
         // Only the state-authority peer spawns the wrapper, so other peers do not create
-        // duplicates.
+        // duplicates. Authority and the runner are known only once the object is spawned.
         if (_netObject && _netObject.HasStateAuthority)
         {
             SpawnGrabbablePrefab(_netObject);  // Spawn the new grabbable temp when this object is spawned
