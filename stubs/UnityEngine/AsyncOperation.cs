@@ -20,8 +20,13 @@ namespace UnityEngine
 
         public event Action<AsyncOperation> completed
         {
-            add { if (m_Done) value(this); else m_Completed += value; }
-            remove { m_Completed -= value; }
+            add
+            {
+                bool now;
+                lock (this) { now = m_Done; if (!now) m_Completed += value; }
+                if (now) value(this);
+            }
+            remove { lock (this) m_Completed -= value; }
         }
 
         public AsyncOperation() { }
@@ -30,25 +35,32 @@ namespace UnityEngine
         internal AsyncOperation(Func<bool> poll)
         {
             m_Poll = poll;
-            s_Pending.Add(this);
+            lock (s_Pending) s_Pending.Add(this);
         }
 
         internal void Complete()
         {
             if (m_Done) return;
             m_OnDone?.Invoke();
-            m_Done = true;
             progress = 1f;
-            s_Pending.Remove(this);
-            var c = m_Completed;
-            m_Completed = null;
+            lock (s_Pending) s_Pending.Remove(this);
+            Action<AsyncOperation> c;
+            lock (this)
+            {
+                if (m_Done) return;
+                m_Done = true;
+                c = m_Completed;
+                m_Completed = null;
+            }
             try { c?.Invoke(this); }
             catch (Exception e) { Debug.LogException(e); }
         }
 
         internal static void PollAll()
         {
-            foreach (var op in s_Pending.ToArray())
+            AsyncOperation[] pending;
+            lock (s_Pending) pending = s_Pending.ToArray();
+            foreach (var op in pending)
             {
                 bool done;
                 try { done = op.m_Poll == null || op.m_Poll(); }
