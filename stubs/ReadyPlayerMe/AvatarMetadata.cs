@@ -4,6 +4,6 @@ namespace ReadyPlayerMe.Core
     public class AvatarMetadata
     {
         public OutfitGender OutfitGender;
-        public string BodyType = "fullbody";
+        public BodyType BodyType = BodyType.FullBody;
     }
 }

@@ -18,5 +18,24 @@ namespace RootMotion.FinalIK
         public IKSolverVR solver = new IKSolverVR();
 
         public override IKSolver GetIKSolver() => solver;
+
+        /// <summary>Fills the body references from the Animator's humanoid bones, where it has them.</summary>
+        public bool AutoDetectReferences()
+        {
+            var animator = GetComponentInChildren<Animator>();
+            if (animator == null) return false;
+            references.root = transform;
+            references.pelvis = animator.GetBoneTransform(HumanBodyBones.Hips);
+            references.head = animator.GetBoneTransform(HumanBodyBones.Head);
+            references.leftHand = animator.GetBoneTransform(HumanBodyBones.LeftHand);
+            references.rightHand = animator.GetBoneTransform(HumanBodyBones.RightHand);
+            references.leftThigh = animator.GetBoneTransform(HumanBodyBones.LeftUpperLeg);
+            references.leftCalf = animator.GetBoneTransform(HumanBodyBones.LeftLowerLeg);
+            references.leftFoot = animator.GetBoneTransform(HumanBodyBones.LeftFoot);
+            references.rightThigh = animator.GetBoneTransform(HumanBodyBones.RightUpperLeg);
+            references.rightCalf = animator.GetBoneTransform(HumanBodyBones.RightLowerLeg);
+            references.rightFoot = animator.GetBoneTransform(HumanBodyBones.RightFoot);
+            return references.head != null;
+        }
     }
 }

@@ -30,6 +30,12 @@ namespace UnityEngine.XR
         }
 
         public bool SendHapticImpulse(uint channel, float amplitude, float duration = 1f) => isValid;
+
+        public bool TryGetHapticCapabilities(out HapticCapabilities capabilities)
+        {
+            capabilities = new HapticCapabilities { supportsImpulse = isValid, numChannels = isValid ? 1u : 0u };
+            return isValid;
+        }
         public bool SendHapticBuffer(uint channel, byte[] buffer) => isValid;
     }
 }
