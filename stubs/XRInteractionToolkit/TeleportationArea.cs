@@ -1,8 +1,8 @@
-// Stand-in for the XR Interaction Toolkit's TeleportationArea: a surface teleports may land on, on the given interaction layers.
+// Stand-in for XRI's TeleportationArea: a surface a player may teleport onto; the layers are kept, no teleport runs.
 namespace UnityEngine.XR.Interaction.Toolkit
 {
-    public class TeleportationArea : XRBaseInteractable
+    public class TeleportationArea : MonoBehaviour
     {
-        public int interactionLayers { get; set; } = -1;
+        public InteractionLayerMask interactionLayers { get; set; } = -1;
     }
 }
