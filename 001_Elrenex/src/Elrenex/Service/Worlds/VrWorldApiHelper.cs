@@ -4,6 +4,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Elrenex.Shared.Config.Network;
 using Elrenex.Shared.Datas;
+using TORREBEX.UI;
 using TORREBEX.UI.Management;
 using RENLELOR.Features.Screens;
 using Elrenex.Core.SceneLoader;

@@ -141,5 +141,30 @@ namespace Elrenex.Shared.Utils
             combined.RecalculateNormals();
             return (combined, materials.ToArray());
         }
+
+        /// <summary>
+        /// Merges the meshes of every skinned renderer under the object, in world space, into one mesh and hands it
+        /// to onCombined.
+        /// </summary>
+        public static void CombineMeshesBySkinnedMeshRenderer(GameObject root, Action<Mesh> onCombined)
+        {
+            var vertices = new List<Vector3>();
+            var triangles = new List<int>();
+            foreach (var skinned in root != null ? root.GetComponentsInChildren<SkinnedMeshRenderer>() : Array.Empty<SkinnedMeshRenderer>())
+            {
+                var mesh = skinned.sharedMesh;
+                if (mesh == null) continue;
+                int offset = vertices.Count;
+                var toWorld = skinned.transform.localToWorldMatrix;
+                vertices.AddRange(mesh.vertices.Select(v => toWorld.MultiplyPoint3x4(v)));
+                triangles.AddRange(mesh.triangles.Select(t => t + offset));
+            }
+
+            var combined = new Mesh { name = "CombinedSkinnedMesh" };
+            combined.vertices = vertices.ToArray();
+            combined.triangles = triangles.ToArray();
+            combined.RecalculateNormals();
+            onCombined?.Invoke(combined);
+        }
     }
 }
