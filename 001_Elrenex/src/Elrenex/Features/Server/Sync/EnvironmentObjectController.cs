@@ -11,6 +11,7 @@ using Elrenex.Features.Server.Fusion.Spawner;
 using Elrenex.Features.Server.Sync.Data;
 using Elrenex.Features.Server.Sync.Environment;
 using Elrenex.Shared.Datas;
+using Elrenex.Shared.VContainer;
 using UnityEngine;
 using UnityEngine.Rendering;
 using UnityEngine.Rendering.Universal;
@@ -236,6 +237,7 @@ namespace Elrenex.Features.Server.Sync
         /// </summary>
         public override void Spawned()
         {
+            InGameLifeTimeScope.Instance.InGamePresenter.GetManager<EnvironmentEventManager>().RegisterEnvironmentObject(Object.Id.ToString(), this);
             name = EnvironmentName.ToString();
             if (HasStateAuthority == false)
             {

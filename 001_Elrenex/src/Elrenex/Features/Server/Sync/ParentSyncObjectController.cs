@@ -68,7 +68,7 @@ namespace Elrenex.Features.Server.Sync
             GroupStatus = status;
             switch (componentType)
             {
-                case "LightBeam":
+                case "Light":
                     OnOffLightBeam(status);
                     break;
                 case "Vfx":
@@ -79,6 +79,10 @@ namespace Elrenex.Features.Server.Sync
 
         private void OnOffLightBeam(bool status)
         {
+            foreach (LightComponentNetworkSync c in GetComponentsInChildren<LightComponentNetworkSync>())
+            {
+                c.Status = status;
+            }
         }
 
         private void OnOffVfx(bool status)

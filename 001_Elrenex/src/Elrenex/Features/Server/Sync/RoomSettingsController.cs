@@ -11,8 +11,10 @@ using Elrenex.Features.Server.Sync.ChildComponent.Event;
 using Elrenex.Features.Sync.Event;
 using Elrenex.Shared;
 using Elrenex.Shared.Datas;
+using Elrenex.Shared.Manager;
 using Elrenex.Shared.Media;
 using Elrenex.Shared.Utils;
+using Elrenex.Shared.VContainer;
 
 
 using UnityEngine;
@@ -51,6 +53,7 @@ namespace Elrenex.Features.Server.Sync
         public override void Spawned()
         {
             base.Spawned();
+            InGameLifeTimeScope.Instance.InGamePresenter.GetManager<InGameDataManager>().RoomSettingsController = this;
             if (!HasStateAuthority)
             {
                 InitDownloadWorldTemplate();

@@ -167,7 +167,7 @@ namespace Elrenex.Features.Server.Fusion.Runner
 
         private void SpawnRoomConfig()
         {
-            _runner.Spawn(_roomConfigsPrefab);
+            CreateRoomSettingController(_currentWorldId, new RoomLayoutData());
         }
 
         private string GetSessionName()

@@ -596,6 +596,7 @@ namespace Elrenex.Features.Server.Fusion.Spawner
                 (_, goChildComponent) =>
                 {
                     goChildComponent.transform.SetParent(parrentManager.transform);
+                    goChildComponent.GetComponent<StreamController>().StreamData = streamData;
                 });
         }
 

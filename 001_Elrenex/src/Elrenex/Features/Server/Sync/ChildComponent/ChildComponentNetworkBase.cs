@@ -18,7 +18,7 @@ namespace Elrenex.Features.Server.Sync.ChildComponent
     /// </summary>
     public abstract class ChildComponentNetworkBase : NetworkBehaviour
     {
-        [Networked]
+        [Networked, OnChangedRender(nameof(OnStatusChanged))]
         public NetworkBool IsOn { get; set; } = false;
         
         [Networked]

@@ -48,6 +48,8 @@ namespace Elrenex.Features.Server.Sync.ChildComponent
                     .TryGetComponent<Rigidbody>(out var rigidbody);
                 rigidbody.mass = _grabbableData.weight > 0 ? _grabbableData.weight : 0.05f;
             }
+
+            _grabbableComponentController.SetupGrabbable(_grabbableData, ParentSyncObjectController.GetVisualComponent());
         }
 
         #region Grab Events

@@ -115,10 +115,7 @@ namespace Elrenex.Features.Server.Sync.ChildComponent
             }
             else if (isContainSkinMesh)
             {
-                _visual.gameObject.AddComponent<SkinnedMeshRenderer>();
-                // On this path _meshFilter has not been set by this call, so it is only usable if
-                // an earlier call set it.
-                _meshFilter.mesh = mesh;
+                _visual.gameObject.AddComponent<SkinnedMeshRenderer>().sharedMesh = mesh;
             }
 
             // The materials from every child MeshRenderer are flattened into one array on this

@@ -22,13 +22,13 @@ namespace Elrenex.Features.Server.Sync.ChildComponent
     {
         [Networked] private NetworkString<_32>                PortalName { get; set; } = "PortalName";
         [Networked, Capacity(30)] private NetworkArray<NetworkString<_32>> Tags { get; }
-        [Networked] private NetworkString<_32>                TypeCollider { get; set; } = new(PortalType.Box.ToString());
-        [Networked] private Vector3 CenterPosition { get; set; } = Vector3.zero;
+        [Networked, OnChangedRender(nameof(SetChangeTypeCollider))] private NetworkString<_32>                TypeCollider { get; set; } = new(PortalType.Box.ToString());
+        [Networked, OnChangedRender(nameof(SetChangeCenterPositionCollier))] private Vector3 CenterPosition { get; set; } = Vector3.zero;
 
-        [Networked] 
+        [Networked, OnChangedRender(nameof(SetChangeBoxBoundSize))] 
         private Vector3 BoxBoundSize { get; set; } = Vector3.one;
 
-        [Networked] private float SphereBoundSize { get; set; } = 1;
+        [Networked, OnChangedRender(nameof(SetChangeSphereBoundSize))] private float SphereBoundSize { get; set; } = 1;
 
         private PortalComponentSyncData _syncData;
 

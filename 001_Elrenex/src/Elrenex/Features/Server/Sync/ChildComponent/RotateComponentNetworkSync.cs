@@ -26,11 +26,11 @@ namespace Elrenex.Features.Server.Sync.ChildComponent
         public AngleOptions YOptions { get; set; }
         [Networked]
         public AngleOptions ZOptions { get; set; }
-        [Networked]
+        [Networked, OnChangedRender(nameof(OnChangeRandom))]
         public NetworkBool IsRandom { get; set; }
-        [Networked]
+        [Networked, OnChangedRender(nameof(OnChangeLoop))]
         public NetworkBool IsLoop { get; set; }
-        [Networked]
+        [Networked, OnChangedRender(nameof(OnChangeSpeed))]
         public float Speed { get; set; }
 
         private RotateComponentSyncData _rotateSyncDataDefault;

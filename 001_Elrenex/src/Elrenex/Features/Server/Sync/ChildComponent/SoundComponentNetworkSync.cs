@@ -24,11 +24,11 @@ namespace Elrenex.Features.Server.Sync.ChildComponent
     {
         [Networked]
         public SoundComponentSyncData SyncData { get; set; }
-        [Networked]
+        [Networked, OnChangedRender(nameof(OnChangeVolume))]
         public float Volume { get; set; }
         [Networked]
         public NetworkBool IsPlayOnStart { get; set; }
-        [Networked]
+        [Networked, OnChangedRender(nameof(OnChangeSound))]
         public NetworkString<_32> SyncSoundName { get; set; }
 
         SoundComponentController _soundComponentController;

@@ -388,9 +388,8 @@ namespace Elrenex.Features.Server.Sync.ChildComponent
         {
             var isGetMediaCamera = _inGamePresenter.GetManager<MediaResourcesManager>()
                 .GetCameraById(_sourceId.ToString(), out var component);
-            // Returns when the lookup succeeds, so the camera material is applied only after a
-            // failed lookup.
-            if (isGetMediaCamera)
+            // Without a registered camera of that id there is no material to show.
+            if (!isGetMediaCamera)
             {
                 return;
             }

@@ -22,9 +22,9 @@ namespace Elrenex.Features.Server.Sync.ChildComponent
     [Injectable(Scope.IN_GAME)]
     public class StreamComponentNetworkSync : ChildComponentNetworkBase
     {
-        [Networked]
+        [Networked, OnChangedRender(nameof(OnChangedSourceType))]
         public NetworkString<_32> SourceType { get; set; }
-        [Networked]
+        [Networked, OnChangedRender(nameof(OnChangedSourceId))]
         public NetworkString<_32> SourceId { get; set; }
 
         protected InGamePresenter _inGamePresenter => InGameLifeTimeScope.Instance.InGamePresenter;

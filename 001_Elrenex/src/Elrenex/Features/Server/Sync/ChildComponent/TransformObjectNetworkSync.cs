@@ -13,7 +13,7 @@ namespace Elrenex.Features.Server.Sync.ChildComponent
     /// </summary>
     public class TransformObjectNetworkSync : ChildComponentNetworkBase
     {
-        [Networked]
+        [Networked, OnChangedRender(nameof(OnChangeTransformData))]
         public TransformSyncData TransformSyncData { get; set; }
 
         TransformComponentController _transformComponentController;

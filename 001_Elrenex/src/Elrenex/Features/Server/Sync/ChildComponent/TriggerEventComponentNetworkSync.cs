@@ -18,11 +18,11 @@ namespace Elrenex.Features.Server.Sync.ChildComponent
         /// <summary>
         /// Holds at most 30 tags of up to 32 characters each.
         /// </summary>
-        [Networked] [Capacity(30)] private NetworkArray<NetworkString<_32>> Tags => default;
-        [Networked] private NetworkString<_32> TypeCollider { get; set; }
-        [Networked] private Vector3 CenterPosition { get; set; }
-        [Networked] private Vector3 BoxBoundSize { get; set; }
-        [Networked] private float SphereBoundSize { get; set; }
+        [Networked] [Capacity(30)] private NetworkArray<NetworkString<_32>> Tags { get; }
+        [Networked, OnChangedRender(nameof(OnChangeTypeCollider))] private NetworkString<_32> TypeCollider { get; set; }
+        [Networked, OnChangedRender(nameof(OnChangeCenterPosition))] private Vector3 CenterPosition { get; set; }
+        [Networked, OnChangedRender(nameof(OnChangeBoxBoundSize))] private Vector3 BoxBoundSize { get; set; }
+        [Networked, OnChangedRender(nameof(OnChangeSphereBoundSize))] private float SphereBoundSize { get; set; }
 
         private TriggerEventComponentController _triggerEventComponentController;
 

@@ -13,7 +13,7 @@ namespace Elrenex.Features.Server.Sync.ChildComponent
     /// </summary>
     public class VfxComponentNetworkSync : ChildComponentNetworkBase
     {
-        [Networked] private Vector3 PositionOffset { get; set; }
+        [Networked, OnChangedRender(nameof(OnPositionOffsetChanged))] private Vector3 PositionOffset { get; set; }
         [Networked] private Common.Data.Network.ResourceSceneObject Resource { get; set; }
 
         private VfxComponentController _vfxComponentController;

@@ -149,7 +149,7 @@ namespace Elrenex.Features.Server.Sync.ChildComponent.Event
                 var msg = new EventMessageData()
                 {
                     ParentNetworkIdToReceive = parentObjectEventController.ObjectId,
-                    ComponentNetworkIdToReceive  = messagesHandler.targetObjectId,
+                    ComponentNetworkIdToReceive  = messagesHandler.targetComponentId,
                     Message = messagesHandler.message,
                 };
                 
