@@ -42,5 +42,13 @@ namespace Fusion
             if (behaviour == null || behaviour.Object == null) return NetworkBehaviourId.None;
             return new NetworkBehaviourId { Object = behaviour.Object.Id, Behaviour = System.Array.IndexOf(behaviour.Object.Behaviours, behaviour) };
         }
+
+        /// <summary>No snapshots are kept: both ends are the current networked state, with alpha 1.</summary>
+        public bool TryGetSnapshotsBuffers(out NetworkBehaviourBuffer from, out NetworkBehaviourBuffer to, out float alpha)
+        {
+            from = to = new NetworkBehaviourBuffer(NetworkedState.Read(this));
+            alpha = 1f;
+            return true;
+        }
     }
 }

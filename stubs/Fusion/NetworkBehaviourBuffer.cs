@@ -10,5 +10,8 @@ namespace Fusion
         internal NetworkBehaviourBuffer(Dictionary<string, object> values) => _values = values;
 
         public bool Valid => _values != null;
+
+        /// <summary>The value a [Networked] property of the behaviour had, by its name.</summary>
+        public T ReinterpretState<T>(string name) => _values != null && _values.TryGetValue(name, out var value) && value is T typed ? typed : default;
     }
 }

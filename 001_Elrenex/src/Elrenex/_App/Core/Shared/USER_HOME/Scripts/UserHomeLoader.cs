@@ -1,5 +1,4 @@
 using System;
-using Elrenex.Core.Log;
 using Elrenex.Features.Client.Runner;
 using Elrenex.Service.Interaction;
 using Elrenex.Shared.Config.Network;
@@ -33,7 +32,7 @@ namespace Elrenex._App.Core.Shared.USER_HOME.Scripts
             var homeWorld = await _joinWorldRequester.GetWorldInfoById(_elrenexNetworkConfig.worldDefaultId);
             if (homeWorld == null)
             {
-                LogHelper.LogError($"[UserHomeLoader] Home world not found. id=[{_elrenexNetworkConfig.worldDefaultId}]");
+                Debug.LogError($"[UserHomeLoader] Home world not found. id=[{_elrenexNetworkConfig.worldDefaultId}]");
                 return;
             }
 

@@ -1011,7 +1011,7 @@ namespace Elrenex._App.Core.UI.RENLELOR.NetworkMusicPlayer.PlayMusicTimeSync.UI
                     {
                         var itemController = Instantiate(_uiTracksItemControllerPrefab, _scrollContentParent);
                         itemController.SetData(trackIndex, song, playlist, _toggleGroup,
-                        onToggledTrack: (isSelected) =>
+                        onValueChanged: (isSelected) =>
                         {
                             OnPlayTrackSelected(isSelected, song.id);
                         });
