@@ -20,6 +20,7 @@ namespace UnityEngine
         public void Stop() => Stop(true);
         public void Stop(bool withChildren) { m_Playing = false; if (withChildren) foreach (var c in GetComponentsInChildren<ParticleSystem>()) c.m_Playing = false; }
         public void Pause() => m_Playing = false;
+        public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior) => Stop(withChildren);
         public void Clear() { }
 
         public struct MainModule
