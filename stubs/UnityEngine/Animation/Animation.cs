@@ -22,6 +22,18 @@ namespace UnityEngine
         public AnimationClip GetClip(string name) => m_Clips.TryGetValue(name, out var c) ? c : clip != null && clip.name == name ? clip : null;
         public int GetClipCount() => m_Clips.Count;
         public void Sample() { }
-        public IEnumerator GetEnumerator() { yield break; }
+        readonly System.Collections.Generic.Dictionary<string, AnimationState> m_States = new System.Collections.Generic.Dictionary<string, AnimationState>();
+        /// <summary>The state of a clip this Animation holds; null for a name it does not hold.</summary>
+        public AnimationState this[string name]
+        {
+            get
+            {
+                var c = GetClip(name);
+                if (c == null) return null;
+                if (!m_States.TryGetValue(name, out var state)) m_States[name] = state = new AnimationState { name = name, clip = c };
+                return state;
+            }
+        }
+        public IEnumerator GetEnumerator() { foreach (var name in m_Clips.Keys) yield return this[name]; }
     }
 }

@@ -17,6 +17,7 @@ using UnityEngine.XR.Interaction.Toolkit;
 using UnityEngine.XR.Interaction.Toolkit.UI;
 using VContainer;
 using static Elrenex.Core.Settings.AccessibilitySettings;
+using InputDevice = UnityEngine.XR.InputDevice;
 
 namespace Elrenex.Shared.Network.Player;
 
