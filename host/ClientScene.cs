@@ -14,7 +14,14 @@ namespace Elrenex.Host
             var scene = new SceneBuilder();
             var root = scene.Add("Elrenex.Core.Ioc.RootLifeTimeScope");
             if (root != null) NetworkConfig.Apply(root, settings, isServer: false);
+            // Components the code expects on one object: the dispatcher reads its socket manager, the notification
+            // data its scheduler.
+            scene.Beside(SceneBuilder.Find("Elrenex.Shared.WebSocket.WebSocketManager"), "Elrenex.Shared.WebSocket.WebSocketDispatcher");
+            scene.Beside(SceneBuilder.Find("Elrenex.Features.Client.Notifications.NotificationScheduler"), "Elrenex.Features.Client.Notifications.NotificationDataManager");
             scene.Add("Elrenex.Shared.VContainer.ClientRootLifetimeScope");
+            // The connectivity probe asks the backend on this machine for the version file.
+            var checker = scene.Get(SceneBuilder.Find("Elrenex.Core.Networking.Checker.NetworkConnectivityChecker"));
+            if (checker != null) SceneBuilder.Set(checker, "probeUrl", settings.Backend + "/version.json");
             scene.Add("Elrenex.Core.Ioc.IntroLifetimeScope");
             scene.Add("Elrenex.Core.Ioc.LoginLifetimeScope");
             scene.Add("TORREBEX.UI.Features.UIController");

@@ -12,7 +12,8 @@ namespace UnityEngine.InputSystem
         public InputActionProperty(InputAction action) { _action = action; _reference = null; }
         public InputActionProperty(InputActionReference reference) { _action = null; _reference = reference; }
 
-        public InputAction action => _reference != null ? _reference.action : _action;
+        /// <summary>A scene's embedded action is never null: an unset one is an action with no bindings.</summary>
+        public InputAction action => _reference != null ? _reference.action : (_action ??= new InputAction());
         public InputActionReference reference => _reference;
     }
 }
