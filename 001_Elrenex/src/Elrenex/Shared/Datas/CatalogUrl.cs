@@ -1,6 +1,9 @@
+using System;
+
 namespace Elrenex.Shared.Datas
 {
-    /// <summary>The URL of one addressable catalog, per platform.</summary>
+    /// <summary>One catalog's URL per platform.</summary>
+    [Serializable]
     public class CatalogUrl
     {
         public string windows;

@@ -1,8 +1,10 @@
+using System;
 using System.Collections.Generic;
 
 namespace Elrenex.Shared.Datas
 {
-    /// <summary>catalogs-lock.json of a world package: each catalog alias with its catalog URL per platform.</summary>
+    /// <summary>A world package's catalogs-lock.json: each catalog alias with the catalog URL per platform.</summary>
+    [Serializable]
     public class CatalogUrls : Dictionary<string, CatalogUrl>
     {
     }

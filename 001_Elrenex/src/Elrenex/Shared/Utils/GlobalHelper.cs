@@ -141,25 +141,26 @@ namespace Elrenex.Shared.Utils
             combined.RecalculateNormals();
             return (combined, materials.ToArray());
         }
-
         /// <summary>
-        /// Merges the meshes of every skinned renderer under the object, in world space, into one mesh and hands it
-        /// to onCombined.
+        /// Bakes every skinned mesh under the root in its current pose and merges them into one
+        /// mesh in world space, handed to onCombined (not called when there is none).
         /// </summary>
         public static void CombineMeshesBySkinnedMeshRenderer(GameObject root, Action<Mesh> onCombined)
         {
+            if (root == null) return;
             var vertices = new List<Vector3>();
             var triangles = new List<int>();
-            foreach (var skinned in root != null ? root.GetComponentsInChildren<SkinnedMeshRenderer>() : Array.Empty<SkinnedMeshRenderer>())
+            foreach (var skinned in root.GetComponentsInChildren<SkinnedMeshRenderer>())
             {
-                var mesh = skinned.sharedMesh;
-                if (mesh == null) continue;
+                if (skinned.sharedMesh == null) continue;
+                var baked = new Mesh();
+                skinned.BakeMesh(baked);
                 int offset = vertices.Count;
                 var toWorld = skinned.transform.localToWorldMatrix;
-                vertices.AddRange(mesh.vertices.Select(v => toWorld.MultiplyPoint3x4(v)));
-                triangles.AddRange(mesh.triangles.Select(t => t + offset));
+                vertices.AddRange(baked.vertices.Select(v => toWorld.MultiplyPoint3x4(v)));
+                triangles.AddRange(skinned.sharedMesh.triangles.Select(t => t + offset));
             }
-
+            if (vertices.Count == 0) return;
             var combined = new Mesh { name = "CombinedSkinnedMesh" };
             combined.vertices = vertices.ToArray();
             combined.triangles = triangles.ToArray();
