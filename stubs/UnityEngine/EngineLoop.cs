@@ -158,7 +158,9 @@ namespace UnityEngine
             Time.s_Time += Time.s_DeltaTime;
             if (!s_AfterSceneLoadDone)
             {
+                // the first scene has loaded (its objects are awake): sceneLoaded, then the AfterSceneLoad methods
                 s_AfterSceneLoadDone = true;
+                SceneManagement.SceneManager.RaiseFirstSceneLoaded();
                 foreach (var m in s_AfterSceneLoad) Invoke(m);
             }
             var loop = LowLevel.PlayerLoop.GetCurrentPlayerLoop();
@@ -238,6 +240,7 @@ namespace UnityEngine
             AsyncOperation.s_Pending.Clear();
             s_DestroyQueue.Clear();
             s_Invokes.Clear();
+            UnitySynchronizationContext.Instance.Clear();
             ScriptableObject.s_Live.Clear();
             Time.Reset();
             Application.Reset();

@@ -11,6 +11,7 @@ using Elrenex.Features.Server.Fusion.Spawner;
 using Elrenex.Features.Server.Sync.Data;
 using Elrenex.Features.Server.Sync.Environment;
 using Elrenex.Shared.Datas;
+using Elrenex.Shared.VContainer;
 using UnityEngine;
 using UnityEngine.Rendering;
 using UnityEngine.Rendering.Universal;
@@ -62,7 +63,7 @@ namespace Elrenex.Features.Server.Sync
 
         private bool _isChangeByRPC;
         private int _tempTime;
-        private EnvironmentObject _environmentObject;
+        private EnvironmentData _environmentObject;
         /// <summary>
         /// Does nothing until the named material has been downloaded. AddMaterialSkybox calls this
         /// again once that key arrives.
@@ -145,8 +146,9 @@ namespace Elrenex.Features.Server.Sync
             }
         }
 
-        public void Setup(EnvironmentObject environmentObject, string catalogPath, string catalogPathAndroid)
+        public void Setup(EnvironmentData environmentObject, string catalogPath, string catalogPathAndroid)
         {
+            _environmentObject = environmentObject;
         }
 
         public void AddEnvironmentEffect(EnvironmentEffectControllerBase environmentEffectBase)
@@ -161,7 +163,7 @@ namespace Elrenex.Features.Server.Sync
         private void UpdateEnvironmentSeting()
         {
             EnvironmentEventMessageData environmentEventMessage = new EnvironmentEventMessageData();
-            environmentEventMessage.environmentId = _environmentObject.id;
+            environmentEventMessage.environmentId = _environmentObject.Id;
             if (_isChangeByRPC == false)
             {
                 ResetDataEnvironment();
@@ -235,6 +237,7 @@ namespace Elrenex.Features.Server.Sync
         /// </summary>
         public override void Spawned()
         {
+            InGameLifeTimeScope.Instance.InGamePresenter.GetManager<EnvironmentEventManager>().RegisterEnvironmentObject(Object.Id.ToString(), this);
             name = EnvironmentName.ToString();
             if (HasStateAuthority == false)
             {
@@ -283,7 +286,7 @@ namespace Elrenex.Features.Server.Sync
                         {
                             _processingManagerForComponent.UpdateStatus(id, resourceId, WorldObjectStatus.PROCESSING);
                             AddMaterialSkybox(resourceId, material);
-                            _processingManager.UpdateJobStatus(id, resourceId, WorldObjectStatus.PROCESSED);
+                            _processingManagerForComponent.UpdateJobStatus(id, resourceId, WorldObjectStatus.PROCESSED);
                         });
                     }
                 }
@@ -356,7 +359,7 @@ namespace Elrenex.Features.Server.Sync
         
         private void HandleOnChangeEnvironment(string environmentId)
         {
-            if (environmentId.Equals(_environmentObject.id))
+            if (environmentId.Equals(_environmentObject.Id))
             {
                 
                 if (IsOn == false)
@@ -367,7 +370,7 @@ namespace Elrenex.Features.Server.Sync
                 
                 return;
             }
-            if (environmentId.Equals(_environmentObject.id) == false)
+            if (environmentId.Equals(_environmentObject.Id) == false)
             {
                 
                 if (IsOn == true)

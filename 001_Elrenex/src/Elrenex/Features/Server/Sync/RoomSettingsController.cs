@@ -3,6 +3,7 @@ using System.IO;
 using Fusion;
 using Elrenex.Core.Ioc;
 using Elrenex.Core.GameState;
+using Elrenex.Core.Log;
 using Elrenex.Shared.Config;
 using VContainer;
 using Newtonsoft.Json;
@@ -10,8 +11,10 @@ using Elrenex.Features.Server.Sync.ChildComponent.Event;
 using Elrenex.Features.Sync.Event;
 using Elrenex.Shared;
 using Elrenex.Shared.Datas;
+using Elrenex.Shared.Manager;
 using Elrenex.Shared.Media;
 using Elrenex.Shared.Utils;
+using Elrenex.Shared.VContainer;
 
 
 using UnityEngine;
@@ -50,6 +53,7 @@ namespace Elrenex.Features.Server.Sync
         public override void Spawned()
         {
             base.Spawned();
+            InGameLifeTimeScope.Instance.InGamePresenter.GetManager<InGameDataManager>().RoomSettingsController = this;
             if (!HasStateAuthority)
             {
                 InitDownloadWorldTemplate();

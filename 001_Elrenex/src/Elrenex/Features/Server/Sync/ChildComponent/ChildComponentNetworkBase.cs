@@ -18,11 +18,11 @@ namespace Elrenex.Features.Server.Sync.ChildComponent
     /// </summary>
     public abstract class ChildComponentNetworkBase : NetworkBehaviour
     {
-        [Networked]
+        [Networked, OnChangedRender(nameof(OnStatusChanged))]
         public NetworkBool IsOn { get; set; } = false;
         
         [Networked]
-        protected NetworkString<_32> Id { get; set; } = "";
+        public NetworkString<_32> Id { get; set; } = "";
 
         public abstract ChildComponentControllerBase ChildComponentController { get; set; }
 
