@@ -1,23 +1,115 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using Fusion;
 using UnityEngine;
+using VContainer.Unity;
+using Object = UnityEngine.Object;
 
 namespace Elrenex.Host
 {
     /// <summary>
     /// The dedicated server's scene: the root scope (server), the server root scope, the in-game scope, and the
-    /// ServerRunner with its NetworkRunner, ServerSpawner and ServerSceneLoader. The command line is read by the
-    /// project's own CommandLineUtils.
+    /// ServerRunner with its NetworkRunner and NetworkEvents, ServerSpawner and ServerSceneLoader, and the prefabs the
+    /// runner and the spawner spawn. The rest of the command line (-session, -region, -port, -publicIP, -projectLink,
+    /// -userHome) is read by the project's own DedicatedServerConfig.
     /// </summary>
     public static class ServerScene
     {
+        /// <summary>The runner's prefabs: field → the component the prefab carries.</summary>
+        static readonly (string field, string type)[] RunnerPrefabs =
+        {
+            ("_layoutModelLoaderPrefab", "LayoutLoaderSync"), ("_roomConfigsPrefab", "RoomSettingsController"),
+        };
+
+        /// <summary>The spawner's prefabs: field → the component the prefab carries.</summary>
+        static readonly (string field, string type)[] SpawnerPrefabs =
+        {
+            ("_networkPlayerPrefab", "NetworkPlayerController"), ("_botPrefab", "NetworkPlayerController"),
+            ("_playerDefinerPrefab", "PlayerDefiner"), ("djController", "DJController"), ("emojiController", "EmojiController"),
+            ("roomObjectPrefab", "ParentSyncObjectController"), ("roomObjectGrabbablePrefab", "ParentSyncGrabbableObjectController"),
+            ("transformComponentPrefab", "TransformObjectNetworkSync"), ("vfxComponentPrefab", "VfxComponentNetworkSync"),
+            ("animationComponentPrefab", "AnimationComponentNetworkSync"), ("lightComponentPrefab", "LightComponentNetworkSync"),
+            ("moveComponentPrefab", "MovementComponentNetworkSync"), ("collisionComponentPrefab", "CollisionComponentNetworkSync"),
+            ("cameraFilterComponentPrefab", "CameraFilterComponentNetworkSync"), ("meshEffectComponentPrefab", "MeshEffectComponentNetworkSync"),
+            ("soundComponentPrefab", "SoundComponentNetworkSync"), ("cameraPrefab", "CameraComponentNetworkSync"),
+            ("streamObjectPrefab", "StreamComponentNetworkSync"), ("rotatePrefab", "RotateComponentNetworkSync"),
+            ("triggerEvent", "TriggerEventComponentNetworkSync"), ("portalComponentPrefab", "PortalSyncObjectNetwork"),
+            ("grababbleComponentPrefab", "GrabbableComponentSyncNetwork"), ("terrainComponentPrefab", "WorldTemplateSyncObjectNetwork"),
+            ("spawnPointComponentPrefab", "SpawnPointComponentSyncNetwork"), ("_networkAudioSource", "NetworkAudioManager"),
+            ("streamPrefab", "StreamController"), ("videoPrefab", "VideoController"),
+        };
+
+        /// <summary>The components InGameLifeTimeScope registers from its hierarchy.</summary>
+        static readonly string[] InGameManagers =
+        {
+            "Elrenex.Features.Server.Sync.InGamePresenter", "Elrenex.Features.Sync.Event.GameEventManager",
+            "Elrenex.Features.Server.Sync.PlayerRemoteController", "Elrenex.Shared.Manager.InGameDataManager",
+            "Elrenex.Shared.Media.MediaResourcesManager", "Elrenex.Shared.Media.DJGroupsManager",
+            "Elrenex.Features.Client.Managers.SpectrumManager", "Elrenex.Features.Server.Sync.Environment.EnvironmentEventManager",
+        };
+
         public static SceneBuilder Build(HostSettings settings)
         {
             var scene = new SceneBuilder();
             var root = scene.Add("Elrenex.Core.Ioc.RootLifeTimeScope");
             if (root != null) NetworkConfig.Apply(root, settings, isServer: true);
             scene.Add("Elrenex.Core.Ioc.ServerRootLifetimeScope");
-            scene.Add("Elrenex.Shared.VContainer.InGameLifeTimeScope");
-            scene.Add("Elrenex.Features.Server.Fusion.Runner.ServerRunner");
+            // The in-game scope finds its managers in its own hierarchy (RegisterComponentInHierarchy).
+            var inGame = SceneBuilder.Find("Elrenex.Shared.VContainer.InGameLifeTimeScope");
+            scene.DoNotFollow(inGame);
+            var inGameScope = scene.Add(inGame);
+            if (inGameScope != null)
+            {
+                foreach (var name in InGameManagers)
+                    scene.AddChild(SceneBuilder.Find(name), inGameScope.gameObject);
+                // The spectrum's audio source is handed in by the music player (SetAudioSource), not set in the scene.
+                var spectrum = inGameScope.GetComponentInChildren(SceneBuilder.Find(InGameManagers[6]), true);
+                if (spectrum != null) SceneBuilder.Set(spectrum, "_audioSource", null);
+                SceneBuilder.Set(inGameScope, "InGamePresenter", inGameScope.GetComponentInChildren(SceneBuilder.Find(InGameManagers[0]), true));
+                scene.Fill(inGameScope, 0);
+            }
+
+            // The runner's object holds the NetworkRunner and NetworkEvents, as Fusion's runner object does.
+            var runner = WithPrefabs(scene, "Elrenex.Features.Server.Fusion.Runner.ServerRunner", RunnerPrefabs);
+            if (runner == null) return scene;
+            var events = runner.gameObject.AddComponent<NetworkEvents>();
+            SceneBuilder.Set(runner, "_runner", runner.gameObject.AddComponent<NetworkRunner>());
+            SceneBuilder.Set(runner, "_networkEvents", events);
+            var spawner = WithPrefabs(scene, "Elrenex.Features.Server.Fusion.Spawner.ServerSpawner", SpawnerPrefabs);
+            if (spawner != null)
+            {
+                SceneBuilder.Set(spawner, "_networkEvents", events);
+                scene.Fill(spawner, 0);
+            }
+            scene.Fill(runner, 0);
+            // ServerRunner has [Inject] fields but is not [Injectable]: the scene lists it for the root scope to inject.
+            if (root is LifetimeScope scope) scope.autoInjectGameObjects.Add(runner.gameObject);
+            // Scenes are not written, so the IN_GAME scene the runner loads is empty: what the server's scenes hold
+            // is built here once and kept across that load.
+            foreach (var r in scene.Roots) Object.DontDestroyOnLoad(r);
             return scene;
+        }
+
+        static Component WithPrefabs(SceneBuilder scene, string fullName, (string field, string type)[] prefabs)
+        {
+            var type = SceneBuilder.Find(fullName);
+            if (type == null) return null;
+            scene.DoNotFollow(type);
+            var c = scene.Add(type);
+            foreach (var (field, name) in prefabs)
+                SceneBuilder.Set(c, field, scene.Prefab(field, ByName(name)));
+            return c;
+        }
+
+        static Type ByName(string name)
+        {
+            Type[] types;
+            try { types = SceneBuilder.Game.GetTypes(); }
+            catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
+            var t = types.FirstOrDefault(t => t.Name == name && typeof(Component).IsAssignableFrom(t));
+            if (t == null) Console.WriteLine($"[host] left out (not in the build yet): {name}");
+            return t;
         }
     }
 }

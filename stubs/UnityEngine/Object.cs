@@ -86,6 +86,8 @@ namespace UnityEngine
             foreach (var go in GameObject.s_All.ToArray())
             {
                 if (go.m_Destroyed || (!includeInactive && !go.activeInHierarchy)) continue;
+                // Like Unity's finds, objects marked DontSave (the host's prefab assets) are not returned.
+                if ((go.transform.root.gameObject.hideFlags & HideFlags.DontSave) == HideFlags.DontSave) continue;
                 if (type.IsInstanceOfType(go)) { yield return go; continue; }
                 foreach (var c in go.m_Components.ToArray())
                     if (!c.m_Destroyed && type.IsInstanceOfType(c)) yield return c;

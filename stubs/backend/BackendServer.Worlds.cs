@@ -91,6 +91,11 @@ namespace Elrenex.Backend
             {
                 lock (Store.Lock) return Ok(Store.Playlists[worldId]?.DeepClone() ?? new JsonArray());
             });
+            // The dedicated server reads a world's playlists through the public route (PlaylistDataStorage).
+            _app.MapGet(p + "/vr/public/world/{worldId}/playlists", (string worldId) =>
+            {
+                lock (Store.Lock) return Ok(Store.Playlists[worldId]?.DeepClone() ?? new JsonArray());
+            });
         }
     }
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Elrenex.Core.Ioc;
 using Elrenex.Core.Log;
 using Elrenex.Features.Client.Managers;
+using Elrenex.Features.Server.Sync;
 using Elrenex.Shared.DataStorage;
 using Elrenex.Shared.VContainer;
 using UnityEngine;
