@@ -1,7 +1,11 @@
 using System.Linq;
 using System.Threading.Tasks;
 using Elrenex.Service.Interaction;
+using Elrenex.Core.Networking.Checker;
+using Elrenex.Core.Settings;
+using Elrenex.Shared.Config.Network;
 using Elrenex.Shared.DataStorage;
+using Elrenex.Shared.WebSocket;
 using UnityEngine;
 using VContainer;
 using Xunit;
@@ -20,7 +24,12 @@ namespace Elrenex.Tests.A
             {
                 var holder = new GameObject("client-data");
                 holder.SetActive(false);
+                // As ClientRootLifetimeScope registers them (and RootLifeTimeScope the network config).
                 builder.RegisterComponent(holder.AddComponent<ClientDataStorage>());
+                builder.RegisterComponent(holder.AddComponent<WebSocketManager>());
+                builder.RegisterComponent(holder.AddComponent<GlobalSettingsManager>());
+                builder.RegisterComponent(holder.AddComponent<NetworkConnectivityChecker>());
+                builder.RegisterComponent(ScriptableObject.CreateInstance<ElrenexNetworkConfig>());
                 builder.Register<InteractionServiceClient>(Lifetime.Singleton);
             });
             var bob = await f.SignUpAndSignInAsync("bob@mail.test");
