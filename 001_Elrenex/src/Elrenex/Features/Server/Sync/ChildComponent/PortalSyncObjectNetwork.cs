@@ -9,6 +9,7 @@ using Elrenex.Shared.Manager;
 using Elrenex.Shared.VContainer;
 using TMPro;
 using UnityEngine;
+using WorldTemplate = TORREBEX.UI.Features.DataFake.TypesFake.WorldTemplate;
 
 namespace Elrenex.Features.Server.Sync.ChildComponent
 {
