@@ -114,12 +114,15 @@ namespace Elrenex.Host
         }
 
         /// <summary>
-        /// UI controls as Unity's UI menu makes them: a button with its Image and label, a toggle with its background,
+        /// UI objects and controls as Unity's UI menu makes them: a RectTransform on each, a button with its Image and label, a toggle with its background,
         /// checkmark and label, an input field with its text and placeholder, a dropdown with its caption and template,
         /// a slider with its fill and handle.
         /// </summary>
         static void CompleteControls(GameObject prefab)
         {
+            // Every object of a UI prefab is a UI object, with a RectTransform.
+            foreach (var go in prefab.GetComponentsInChildren<Transform>(true).Select(t => t.gameObject).ToList())
+                if (!(go.transform is RectTransform)) go.AddComponent<RectTransform>();
             foreach (var button in prefab.GetComponentsInChildren<UnityEngine.UI.Button>(true))
             {
                 if (button.targetGraphic == null) button.targetGraphic = button.GetComponent<UnityEngine.UI.Image>() ?? button.gameObject.AddComponent<UnityEngine.UI.Image>();

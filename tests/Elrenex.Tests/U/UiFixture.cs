@@ -29,6 +29,28 @@ namespace Elrenex.Tests.U
   ]
 }";
 
+        /// <summary>As on Unity's main thread, an await in the program continues in a later frame on this thread.</summary>
+        sealed class FrameContext : SynchronizationContext
+        {
+            readonly System.Collections.Concurrent.ConcurrentQueue<(SendOrPostCallback, object)> _queue = new();
+            public override void Post(SendOrPostCallback d, object state) => _queue.Enqueue((d, state));
+            public override void Send(SendOrPostCallback d, object state) => d(state);
+            public override SynchronizationContext CreateCopy() => this;
+
+            public void Drain()
+            {
+                // As in Unity, an exception thrown by a continuation (an async void method) is logged
+                // and the frame goes on.
+                for (int n = _queue.Count; n > 0 && _queue.TryDequeue(out var item); n--)
+                {
+                    try { item.Item1(item.Item2); }
+                    catch (Exception e) { Debug.LogException(e); }
+                }
+            }
+        }
+
+        readonly FrameContext _context = new FrameContext();
+
         public BackendServer Backend { get; private set; }
         public SceneBuilder Scene { get; private set; }
         public string Folder { get; } = Directory.CreateTempSubdirectory("elrenex-u-").FullName;
@@ -42,7 +64,7 @@ namespace Elrenex.Tests.U
                 var fixture = new UiFixture();
                 try
                 {
-                    SynchronizationContext.SetSynchronizationContext(UnitySynchronizationContext.Instance);
+                    SynchronizationContext.SetSynchronizationContext(fixture._context);
                     fixture.Start(beforeStart);
                     body(fixture);
                 }
@@ -109,6 +131,7 @@ namespace Elrenex.Tests.U
             for (int i = 0; i < count; i++)
             {
                 EngineLoop.Tick(1f / 60f);
+                _context.Drain();
                 Thread.Sleep(2);
             }
         }
