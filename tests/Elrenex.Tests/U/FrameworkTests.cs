@@ -1,3 +1,4 @@
+using RENLELOR.Features.Loading;
 using RENLELOR.Features.Screens;
 using RENLELOR.Features.MainMenu;
 using RENLELOR.Features.Popups;
@@ -45,6 +46,19 @@ namespace Elrenex.Tests.U
             Assert.Equal(Vector3.one, center.transform.localScale);
             Assert.Same(alert, center.ParentScreen);
             Assert.Contains(center, alert.ChildWindows);
+        });
+
+        // J44: the loading screen hides itself when loading has not ended after 15 seconds.
+        [Fact]
+        public void J44_LoadingScreenHidesItselfAfter15Seconds() => UiFixture.Play(ui =>
+        {
+            ui.Frames(2);
+            var screens = UiFixture.Shown<ScreenManager>();
+            var loading = ui.Await(screens.Show<LoadingScreen>(false, new ScreenConfig().GetBuilder().WithData("Welcome to the Loading!").Build()));
+            ui.Frames(60 * 14);
+            Assert.True(loading.gameObject.activeSelf);
+            ui.Frames(60 * 2);
+            Assert.False(loading.gameObject.activeSelf);
         });
 
         // J55: a confirm popup shows its message; confirm calls back with true, cancel with false and hides it.

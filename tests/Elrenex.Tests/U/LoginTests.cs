@@ -5,6 +5,8 @@ using Elrenex.Core.Localization.Runtime;
 using Elrenex.Host;
 using RENLELOR.Features.CreateProfile;
 using RENLELOR.Features.Login;
+using RENLELOR.Features.MainMenu.Profiles;
+using RENLELOR.Features.Screens;
 using TMPro;
 using TORREBEX.UI.Features;
 using UnityEngine.UI;
@@ -51,6 +53,29 @@ namespace Elrenex.Tests.U
             signIn.onClick.Invoke();
             ui.Until(() => UiFixture.Shown<CreateProfileScreenController>() != null, 20, "create-profile screen");
             Assert.False(string.IsNullOrEmpty(ui.Await(api.TokenStorage.LoadAsync()).AccessToken));
+        });
+
+        // J43: on the create-profile screen a birth date under 13 years ago is refused with the age alert, and no
+        // profile is created.
+        [Fact]
+        public void J43_CreateProfileRefusesUnder13() => UiFixture.Play(ui =>
+        {
+            var login = ShowLogin(ui);
+            var api = RootLifeTimeScope.Instance.Container.Resolve<ElrenexApi>();
+            ui.Await(api.IdPublicApiClient.CreateUser(new CreateUser
+                { email = "kid@mail.test", firstName = "Kid", lastName = "Lee", gender = "OTHER", password = "password123" }));
+            UiFixture.Field<TMP_InputField>(login, "_emailInputField").text = "kid@mail.test";
+            UiFixture.Field<TMP_InputField>(login, "_passInputField").text = "password123";
+            UiFixture.Field<Button>(login, "_btnSignIn").onClick.Invoke();
+            ui.Until(() => UiFixture.Shown<CreateProfileScreenController>() != null, 20, "create-profile screen");
+            ui.Frames(2);
+
+            var profile = UiFixture.Field<ProfileEditViewModel>(UiFixture.Shown<CreateProfileScreenController>(), "_profileEditViewModel");
+            profile.NickName = "little.kid";
+            profile.Birthdate = System.DateTime.Today.AddYears(-12).ToString("dd-MM-yyyy");
+            profile.Save();
+            ui.Until(() => UiFixture.Shown<AlertDialogScreen>() != null, 10, "age alert");
+            Assert.Contains("13", UiFixture.Shown<AlertDialogScreen>().Message);
         });
 
         // J41: forgot password refuses a malformed email with its message key and does not send it.
