@@ -8,6 +8,7 @@ using Elrenex.Features.Server.Sync.Data;
 using Elrenex.Shared.Manager;
 using Elrenex.Shared.VContainer;
 using TMPro;
+using static TORREBEX.UI.Features.DataFake.TypesFake;
 using UnityEngine;
 
 namespace Elrenex.Features.Server.Sync.ChildComponent
