@@ -10,6 +10,7 @@ using Elrenex.Shared.VContainer;
 using TMPro;
 using static TORREBEX.UI.Features.DataFake.TypesFake;
 using UnityEngine;
+using WorldTemplate = TORREBEX.UI.Features.DataFake.TypesFake.WorldTemplate;
 
 namespace Elrenex.Features.Server.Sync.ChildComponent
 {
