@@ -7,7 +7,6 @@ using Elrenex.Core.Ioc;
 using Elrenex.Features.Server.Sync.Data;
 using Elrenex.Shared.Manager;
 using Elrenex.Shared.VContainer;
-using static TORREBEX.UI.Features.DataFake.TypesFake;
 using TMPro;
 using UnityEngine;
 using WorldTemplate = TORREBEX.UI.Features.DataFake.TypesFake.WorldTemplate;
