@@ -86,8 +86,9 @@ namespace Elrenex._App.Shared.HANDLE_NETWORK_PLAYER_LOGIC.Scripts
             {
             };
             // Connection is asynchronous; Send and UpdateBotStatus before OnOpen act on a socket
-            // that is not yet open.
-            client.ConnectAsync();
+            // that is not yet open. The library's ConnectAsync starts its work with a delegate
+            // BeginInvoke, which .NET does not support, so the blocking Connect runs on a worker.
+            System.Threading.Tasks.Task.Run(client.Connect);
         }
 
         public void Send(Message remoteMessage)
