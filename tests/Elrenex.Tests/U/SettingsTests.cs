@@ -1,0 +1,68 @@
+using System.Collections.Generic;
+using RENLELOR.Features.MainMenu.Settings;
+using RENLELOR.Features.Screens;
+using TORREBEX.UI;
+using TORREBEX.UI.Components;
+using TORREBEX.UI.Management;
+using RENLELOR.Features.MainMenu;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Elrenex.Tests.U
+{
+    [Collection("U")]
+    public sealed class SettingsTests
+    {
+        sealed class Page : SettingSection
+        {
+            public override void Setup() { }
+        }
+
+        // J53: the settings panel opens on its first section; turning another section's menu on shows that section
+        // and hides the one before.
+        [Fact]
+        public void J53_SectionMenuSwitchesTheShownSection() => UiFixture.Play(ui =>
+        {
+            ui.Frames(2);
+            var screens = UiFixture.Shown<ScreenManager>();
+            var alert = ui.Await(screens.Show<AlertDialogScreen>());
+            var center = ui.Await(UiFixture.Shown<WindowManager>().Show<CenterWindow>(false, new WindowConfig(), alert));
+            var panel = ui.Await(UiFixture.Shown<PanelManager>().Show<SettingPanel>(center.transform));
+            ui.Frames(2);
+
+            var controller = panel.GetComponent<SettingPanelController>();
+            var menus = UiFixture.Field<List<SectionMenu>>(controller, "_sectionMenus");
+            var sections = UiFixture.Field<List<SettingSection>>(controller, "_sectionPrefabs");
+            Assert.True(sections[0].gameObject.activeSelf);
+            Assert.False(sections[1].gameObject.activeSelf);
+
+            menus[0].Toggle.isOn = false;
+            menus[1].Toggle.isOn = true;
+            Assert.True(sections[1].gameObject.activeSelf);
+            Assert.False(sections[0].gameObject.activeSelf);
+        }, ui =>
+        {
+            var prefab = Elrenex.Host.ClientUi.Prefabs[typeof(SettingPanel)];
+            var controller = prefab.GetComponent<SettingPanelController>();
+            var menus = UiFixture.Field<List<SectionMenu>>(controller, "_sectionMenus");
+            var sections = UiFixture.Field<List<SettingSection>>(controller, "_sectionPrefabs");
+            foreach (var type in new[] { SectionType.GRAPHICS, SectionType.CONTROL })
+            {
+                var menu = new GameObject(type.ToString(), typeof(RectTransform));
+                menu.transform.SetParent(prefab.transform, false);
+                // As in the prefab, each menu's toggle and type are set in the inspector.
+                var sectionMenu = menu.AddComponent<SectionMenu>();
+                sectionMenu.Toggle = menu.AddComponent<Toggle>();
+                sectionMenu.SectionType = type;
+                menus.Add(sectionMenu);
+                var section = new GameObject(type + " section", typeof(RectTransform));
+                section.transform.SetParent(prefab.transform, false);
+                var page = section.AddComponent<Page>();
+                page.SectionType = type;
+                section.SetActive(false);
+                sections.Add(page);
+            }
+        });
+    }
+}
