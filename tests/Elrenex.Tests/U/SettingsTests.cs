@@ -5,6 +5,7 @@ using TORREBEX.UI;
 using TORREBEX.UI.Components;
 using TORREBEX.UI.Management;
 using RENLELOR.Features.MainMenu;
+using RENLELOR.Features.Popups;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -19,17 +20,42 @@ namespace Elrenex.Tests.U
             public override void Setup() { }
         }
 
+        static SettingPanel ShowSettings(UiFixture ui, out CenterWindow center)
+        {
+            ui.Frames(2);
+            var alert = ui.Await(UiFixture.Shown<ScreenManager>().Show<AlertDialogScreen>());
+            center = ui.Await(UiFixture.Shown<WindowManager>().Show<CenterWindow>(false, new WindowConfig(), alert));
+            var panel = ui.Await(UiFixture.Shown<PanelManager>().Show<SettingPanel>(center.transform));
+            ui.Frames(2);
+            return panel;
+        }
+
+        // J53: logout asks to confirm; cancel keeps the session, confirm logs out (auto-login is turned off).
+        [Fact]
+        public void J53_LogoutAsksThenLogsOut() => UiFixture.Play(ui =>
+        {
+            var panel = ShowSettings(ui, out _);
+            Elrenex.Shared.Utils.Constant.SetIsAutoLogin(true);
+            var logout = UiFixture.Field<Button>(panel.GetComponent<SettingPanelController>(), "_btnLogout");
+
+            logout.onClick.Invoke();
+            ui.Until(() => UiFixture.Shown<ConfirmPopup>() != null, 10, "confirm popup");
+            UiFixture.Field<Button>(UiFixture.Shown<ConfirmPopup>(), "_btnCancel").onClick.Invoke();
+            ui.Frames(30);
+            Assert.True(Elrenex.Shared.Utils.Constant.GetAutoLoginStatus());
+
+            logout.onClick.Invoke();
+            ui.Until(() => UiFixture.Shown<ConfirmPopup>() != null, 10, "confirm popup");
+            UiFixture.Field<Button>(UiFixture.Shown<ConfirmPopup>(), "_btnConfirm").onClick.Invoke();
+            ui.Until(() => !Elrenex.Shared.Utils.Constant.GetAutoLoginStatus(), 10, "logged out");
+        }, AddSections);
+
         // J53: the settings panel opens on its first section; turning another section's menu on shows that section
         // and hides the one before.
         [Fact]
         public void J53_SectionMenuSwitchesTheShownSection() => UiFixture.Play(ui =>
         {
-            ui.Frames(2);
-            var screens = UiFixture.Shown<ScreenManager>();
-            var alert = ui.Await(screens.Show<AlertDialogScreen>());
-            var center = ui.Await(UiFixture.Shown<WindowManager>().Show<CenterWindow>(false, new WindowConfig(), alert));
-            var panel = ui.Await(UiFixture.Shown<PanelManager>().Show<SettingPanel>(center.transform));
-            ui.Frames(2);
+            var panel = ShowSettings(ui, out _);
 
             var controller = panel.GetComponent<SettingPanelController>();
             var menus = UiFixture.Field<List<SectionMenu>>(controller, "_sectionMenus");
@@ -41,7 +67,10 @@ namespace Elrenex.Tests.U
             menus[1].Toggle.isOn = true;
             Assert.True(sections[1].gameObject.activeSelf);
             Assert.False(sections[0].gameObject.activeSelf);
-        }, ui =>
+        }, AddSections);
+
+        /// <summary>Two section menus with their sections on the settings prefab, as the prefab lists them.</summary>
+        static void AddSections(UiFixture ui)
         {
             var prefab = Elrenex.Host.ClientUi.Prefabs[typeof(SettingPanel)];
             var controller = prefab.GetComponent<SettingPanelController>();
@@ -63,6 +92,6 @@ namespace Elrenex.Tests.U
                 section.SetActive(false);
                 sections.Add(page);
             }
-        });
+        }
     }
 }
