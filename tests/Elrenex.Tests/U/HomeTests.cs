@@ -1,0 +1,41 @@
+using System.Collections.Generic;
+using System.Linq;
+using Elrenex.Host;
+using RENLELOR.Features.MainMenu;
+using RENLELOR.Features.MainMenu.Panels;
+using RENLELOR.Features.Screens;
+using TORREBEX.UI;
+using TORREBEX.UI.Components;
+using TORREBEX.UI.Features.MainMenu.Datas;
+using TORREBEX.UI.Management;
+using Xunit;
+
+namespace Elrenex.Tests.U
+{
+    [Collection("U")]
+    public sealed class HomeTests
+    {
+        // J46: the home panel fills its five world categories in their fixed order from the world service.
+        [Fact]
+        public void J46_HomePanelFillsFiveWorldCategories() => UiFixture.Play(ui =>
+        {
+            ui.Frames(2);
+            var alert = ui.Await(UiFixture.Shown<ScreenManager>().Show<AlertDialogScreen>());
+            var center = ui.Await(UiFixture.Shown<WindowManager>().Show<CenterWindow>(false, new WindowConfig(), alert));
+            var panel = ui.Await(UiFixture.Shown<PanelManager>().Show<HomePanel>(center.transform));
+            var home = panel.GetComponentInChildren<HomePanelController>();
+
+            List<WorldCategoryGridData> Categories() => UiFixture.Field<List<WorldCategoryGridData>>(home, "_worldCategoriesData");
+            ui.Until(() => Categories().Count == 5, 10, "five categories");
+            Assert.Equal(new[] { "Top trending", "Popular Worlds", "Favorite Worlds", "Recommended For You", "Recently Join Worlds" },
+                Categories().Select(c => c.categoryName));
+            // Without a signed-in user the popular and recommended lists still hold the published world.
+            Assert.Contains(Categories()[1].worlds, w => w.WorldId == "w-venue");
+            Assert.Contains(Categories()[3].worlds, w => w.WorldId == "w-venue");
+        }, ui =>
+        {
+            // As in the home panel prefab, the panel carries its controller.
+            ui.Scene.AddChild(typeof(HomePanelController), ClientUi.Prefabs[typeof(HomePanel)]);
+        });
+    }
+}
