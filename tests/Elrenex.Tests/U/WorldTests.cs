@@ -1,0 +1,38 @@
+using System.Collections.Generic;
+using System.Linq;
+using Elrenex.Host;
+using RENLELOR.Features.MainMenu;
+using RENLELOR.Features.MainMenu.Panels;
+using RENLELOR.Features.Screens;
+using TORREBEX.UI;
+using TORREBEX.UI.Components;
+using TORREBEX.UI.Features.MainMenu.Datas;
+using TORREBEX.UI.Management;
+using Xunit;
+
+namespace Elrenex.Tests.U
+{
+    [Collection("U")]
+    public sealed class WorldTests
+    {
+        // J47: the world panel loads its five categories through the world panel data controller.
+        [Fact]
+        public void J47_WorldPanelLoadsItsCategories() => UiFixture.Play(ui =>
+        {
+            ui.Frames(2);
+            var alert = ui.Await(UiFixture.Shown<ScreenManager>().Show<AlertDialogScreen>());
+            var center = ui.Await(UiFixture.Shown<WindowManager>().Show<CenterWindow>(false, new WindowConfig(), alert));
+            var panel = ui.Await(UiFixture.Shown<PanelManager>().Show<WorldPanel>(center.transform));
+            var worlds = panel.GetComponentInChildren<WorldPanelController>();
+
+            List<WorldCategoryGridData> Categories() => UiFixture.Field<List<WorldCategoryGridData>>(worlds, "_worldCategoriesData");
+            ui.Until(() => Categories().Count == 5 && Categories().Any(c => c.worlds.Any(w => w.WorldId == "w-venue")), 10, "categories");
+            Assert.Equal(new[] { "Top trending", "Popular Worlds", "Favorite Worlds", "Recommended For You", "Recently Join Worlds" },
+                Categories().Select(c => c.categoryName));
+        }, ui =>
+        {
+            // As in the world panel prefab, the panel carries its controller.
+            ui.Scene.AddChild(typeof(WorldPanelController), ClientUi.Prefabs[typeof(WorldPanel)]);
+        });
+    }
+}
