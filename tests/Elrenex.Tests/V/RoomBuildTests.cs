@@ -52,6 +52,8 @@ namespace Elrenex.Tests.V
             try
             {
                 await runner.StartGame(new StartGameArgs { GameMode = GameMode.Server, SessionName = "wvenue_1" });
+                // Spawners of earlier tests never leave the static event: start from this scene's spawner alone.
+                typeof(LayoutModelLoader).GetField(nameof(LayoutModelLoader.OnLoaded), BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
                 scene.Activate();
                 var layout = new RoomLayoutData
                 {
