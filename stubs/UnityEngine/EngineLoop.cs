@@ -225,10 +225,12 @@ namespace UnityEngine
             PlayerPrefs.Save();
         }
 
-        /// <summary>For tests: drops every scene object (without callbacks), the time, the queues and the scenes.
+        /// <summary>For tests: unloads every scene object as a scene unload does (OnDisable, OnDestroy, so static
+        /// subscriptions are left), then drops the time, the queues and the scenes.
         /// The next frame or new GameObject boots again ([RuntimeInitializeOnLoadMethod] methods run again).</summary>
         public static void Reset()
         {
+            foreach (var go in GameObject.s_All.Where(g => !g.m_Destroyed && g.transform.m_Parent == null).ToArray()) Lifecycle.DestroyNow(go);
             foreach (var go in GameObject.s_All.ToArray())
             {
                 go.m_Destroyed = true;
