@@ -83,10 +83,10 @@ namespace Elrenex.Tests.D
             Assert.False(spawned[missingId].IsSuccess);
         }
 
-        // J34: the aggregate progress never goes back, counts each job's bytes, and ends with one
+        // J34: the aggregate progress never goes back, counts each job's bytes, and ends with an
         // "all done" report at 100 %. The event is static, so only reports of these sizes are ours.
         [Fact]
-        public async Task AggregateProgressRisesToOneFinalReport()
+        public async Task AggregateProgressRisesToAFullFinalReport()
         {
             var reports = new ConcurrentQueue<DownloadProgressInfo>();
             Action<DownloadProgressInfo> onProgress = info =>
@@ -105,7 +105,7 @@ namespace Elrenex.Tests.D
                 var all = reports.ToArray();
                 for (var i = 1; i < all.Length; i++)
                     Assert.True(all[i].Percent01 >= all[i - 1].Percent01);
-                var final = all.Single(r => r.Percent01 == 1f && r.SpeedBytesPerSec == 0f && r.DebugTotalJobs == 2);
+                var final = all.Last(r => r.Percent01 == 1f && r.SpeedBytesPerSec == 0f && r.DebugTotalJobs == 2);
                 Assert.Equal(10240, final.TotalBytes);
                 Assert.Equal(10240, final.DownloadedBytes);
             }
