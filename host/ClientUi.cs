@@ -25,10 +25,18 @@ namespace Elrenex.Host
         /// <summary>Prefab controllers whose name is not the element's name with "Controller" (or "UI" before it).</summary>
         static readonly Dictionary<string, string[]> Controllers = new Dictionary<string, string[]>
         {
-            ["RENLELOR.Features.MainMenu.SocialPanel"] = new[] { "RENLELOR.Features.MainMenu.Profiles.ProfilePanelController" },
+            ["RENLELOR.Features.MainMenu.Socials.SocialPanel"] = new[] { "RENLELOR.Features.MainMenu.Profiles.ProfilePanelController" },
             ["RENLELOR.Features.Loading.LoadingWorldProgressScreen"] = new[] { "RENLELOR.Features.Loading.LoadingWorldProgressController" },
             ["RENLELOR.Features.MainMenu.WorldDetailWindow"] = new[] { "RENLELOR.Features.MainMenu.WorldDetailController" },
-            ["RENLELOR.Features.MainMenu.AvatarDetailWindow"] = new[] { "RENLELOR.Features.MainMenu.Avatars.AvatarDetailController" },
+            ["RENLELOR.Features.MainMenu.Avatars.AvatarDetailWindow"] = new[] { "RENLELOR.Features.MainMenu.Avatars.AvatarDetailController" },
+            ["RENLELOR.Features.MainMenu.HomePanel"] = new[] { "RENLELOR.Features.MainMenu.Panels.HomePanelController" },
+            ["RENLELOR.Features.MainMenu.WorldPanel"] = new[] { "RENLELOR.Features.MainMenu.Panels.WorldPanelController" },
+            // The action handler finds its list manager and popup helper on its own object.
+            ["RENLELOR.Features.MainMenu.Settings.NotificationPanel"] = new[]
+            {
+                "RENLELOR.Features.MainMenu.Notifications.NotificationPanelController", "RENLELOR.Features.MainMenu.Notification.NotificationListManager",
+                "RENLELOR.Features.MainMenu.Notifications.NotificationActionHandler", "RENLELOR.Features.MainMenu.Notifications.PopupHelper"
+            },
         };
 
         /// <summary>The prefab object made for each element type, to look at or fill further.</summary>

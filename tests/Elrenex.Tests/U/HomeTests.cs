@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Elrenex.Host;
 using RENLELOR.Features.MainMenu;
 using RENLELOR.Features.MainMenu.Panels;
 using RENLELOR.Features.Screens;
@@ -32,10 +31,6 @@ namespace Elrenex.Tests.U
             // Without a signed-in user the popular and recommended lists still hold the published world.
             Assert.Contains(Categories()[1].worlds, w => w.WorldId == "w-venue");
             Assert.Contains(Categories()[3].worlds, w => w.WorldId == "w-venue");
-        }, ui =>
-        {
-            // As in the home panel prefab, the panel carries its controller.
-            ui.Scene.AddChild(typeof(HomePanelController), ClientUi.Prefabs[typeof(HomePanel)]);
         });
     }
 }

@@ -2,9 +2,20 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Net.Http;
+using System.Text;
+using System.Text.Json.Nodes;
+using Elrenex._App.Shared.Datas.ProfileAPI;
+using Elrenex.Api.Id.Types;
 using Elrenex.Backend;
+using Elrenex.Core.ElrenexApiSdk;
+using Elrenex.Core.Ioc;
 using Elrenex.Host;
+using Elrenex.Service.Profile;
+using Elrenex.Shared.DataStorage;
 using Elrenex.Shared.Utils;
+using Elrenex.Shared.VContainer;
+using VContainer;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
@@ -139,6 +150,50 @@ namespace Elrenex.Tests.U
         /// <summary>The active object of this type in the scene (the managers' instances, not the prefabs).</summary>
         public static T Shown<T>() where T : Component =>
             Object.FindObjectsByType<T>(FindObjectsSortMode.None).FirstOrDefault(c => c.gameObject.activeInHierarchy);
+
+        /// <summary>
+        /// Signs up and in through the client's API and creates the profile, as the login and create-profile screens
+        /// leave the client: the profile is in ClientDataStorage. Returns the user id.
+        /// </summary>
+        public string SignIn(string email, string nickName)
+        {
+            var api = RootLifeTimeScope.Instance.Container.Resolve<ElrenexApi>();
+            Await(api.IdPublicApiClient.CreateUser(new CreateUser { email = email, firstName = nickName, lastName = "Test", gender = "OTHER", password = "password123" }));
+            var (token, error) = Await(api.FetchTokenRequestAsync(email, "password123"));
+            if (token == null) throw new InvalidOperationException(error);
+            var scope = ClientRootLifetimeScope.Instance.Container;
+            var root = Await(scope.Resolve<ProfileServiceClient>().CreateNewProfileAsync(
+                new ProfileDataBase { NickName = nickName, Gender = "OTHER", Nation = "Local", Birthday = "2000-01-01" }));
+            scope.Resolve<ClientDataStorage>().SetProfile(root.Data);
+            return root.Data.UserId;
+        }
+
+        /// <summary>Another user on another device (plain HTTP): signed up, signed in, with a profile. Returns id and token.</summary>
+        public (string id, string token) OtherUser(string email, string nickName)
+        {
+            Post("/public/id", null, "{\"operationName\":\"CreateUser\",\"variables\":{\"input\":{\"email\":\"" + email +
+                                     "\",\"firstName\":\"" + nickName + "\",\"lastName\":\"Test\",\"password\":\"password123\"}}}");
+            using var client = new HttpClient();
+            var form = new FormUrlEncodedContent(new[]
+            {
+                new System.Collections.Generic.KeyValuePair<string, string>("grant_type", "password"),
+                new System.Collections.Generic.KeyValuePair<string, string>("email", email),
+                new System.Collections.Generic.KeyValuePair<string, string>("password", "password123")
+            });
+            var reply = client.PostAsync(Backend.BaseUrl + "/sso/token", form).Result.Content.ReadAsStringAsync().Result;
+            var token = (string)JsonNode.Parse(reply)["id_token"];
+            var profile = JsonNode.Parse(Post("/profile-api/profile", token, "{\"nick_name\":\"" + nickName + "\",\"gender\":\"OTHER\"}"));
+            return ((string)(profile["data"] ?? profile)["user_id"], token);
+        }
+
+        /// <summary>A request from another device, with its bearer token.</summary>
+        public string Post(string path, string token, string json)
+        {
+            using var client = new HttpClient();
+            using var request = new HttpRequestMessage(HttpMethod.Post, Backend.BaseUrl + path) { Content = new StringContent(json, Encoding.UTF8, "application/json") };
+            if (token != null) request.Headers.TryAddWithoutValidation("Authorization", "Bearer " + token);
+            return client.SendAsync(request).Result.Content.ReadAsStringAsync().Result;
+        }
 
         public static T Field<T>(object target, string name)
         {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Elrenex.Host;
 using RENLELOR.Features.MainMenu;
 using RENLELOR.Features.MainMenu.Panels;
 using RENLELOR.Features.Screens;
@@ -29,10 +28,6 @@ namespace Elrenex.Tests.U
             ui.Until(() => Categories().Count == 5 && Categories().Any(c => c.worlds.Any(w => w.WorldId == "w-venue")), 10, "categories");
             Assert.Equal(new[] { "Top trending", "Popular Worlds", "Favorite Worlds", "Recommended For You", "Recently Join Worlds" },
                 Categories().Select(c => c.categoryName));
-        }, ui =>
-        {
-            // As in the world panel prefab, the panel carries its controller.
-            ui.Scene.AddChild(typeof(WorldPanelController), ClientUi.Prefabs[typeof(WorldPanel)]);
         });
     }
 }

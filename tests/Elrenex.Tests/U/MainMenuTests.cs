@@ -1,0 +1,65 @@
+using System.Collections.Generic;
+using System.Linq;
+using Elrenex.Host;
+using RENLELOR.Features.MainMenu;
+using RENLELOR.Features.MainMenu.Settings;
+using TMPro;
+using TORREBEX.UI.Management;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using static RENLELOR.Features.MainMenu.MainMenuScreen;
+
+namespace Elrenex.Tests.U
+{
+    [Collection("U")]
+    public sealed class MainMenuTests
+    {
+        /// <summary>As in the menu prefabs: seven tab toggles in each left menu, the unread count inside its badge.</summary>
+        internal static void MenuPrefabs(UiFixture ui)
+        {
+            var left = ClientUi.Prefabs[typeof(LeftWindow)].GetComponent<LeftWindow>();
+            foreach (var name in new[] { "_normalToggles", "_smallToggles" })
+                for (int i = 0; i < 7; i++)
+                {
+                    var go = new GameObject(name + i, typeof(RectTransform));
+                    go.transform.SetParent(left.transform, false);
+                    UiFixture.Field<List<Toggle>>(left, name).Add(go.AddComponent<Toggle>());
+                }
+            var bottom = ClientUi.Prefabs[typeof(BottomWindow)].GetComponent<BottomWindow>();
+            var badge = new GameObject("Badge", typeof(RectTransform));
+            badge.transform.SetParent(bottom.transform, false);
+            UiFixture.Field<TextMeshProUGUI>(bottom, "_notificationCountText").transform.SetParent(badge.transform, false);
+        }
+
+        // J45: the menu opens its three windows on the World tab with the unread badge; a left tab shows its panel in
+        // the centre window, a bottom tab clears the left tabs and shows its own panel.
+        [Fact]
+        public void J45_MenuTabsShowTheirPanelsAndTheBadgeCountsUnread() => UiFixture.Play(ui =>
+        {
+            ui.Frames(2);
+            var me = ui.SignIn("ann@mail.test", "Ann");
+            var (_, bobToken) = ui.OtherUser("bob@mail.test", "Bob");
+            ui.Post("/profile-api/friends/invite", bobToken, "{\"friendId\":\"" + me + "\"}");
+
+            var menu = ui.Await(UiFixture.Shown<ScreenManager>().Show<MainMenuScreen>());
+            ui.Until(() => UiFixture.Shown<WorldPanel>() != null, 10, "world panel");
+            var bottom = menu.GetBottomWindow();
+            var count = UiFixture.Field<TextMeshProUGUI>(bottom, "_notificationCountText");
+            ui.Until(() => count.text == "1" && count.transform.parent.gameObject.activeSelf, 10, "unread badge");
+
+            ui.Frames(20); // tab switches closer than 0.3 s apart are refused
+            var leftTabs = UiFixture.Field<List<Toggle>>(menu.LeftWindow, "_normalToggles");
+            leftTabs[0].isOn = true;
+            ui.Until(() => UiFixture.Shown<HomePanel>() != null, 10, "home panel");
+            Assert.Equal(MainMenuGlobalTab.Home, menu.CurrentGlobalTab);
+            Assert.Same(menu.GetCentreWindow().transform, UiFixture.Shown<HomePanel>().transform.parent);
+
+            ui.Frames(20);
+            UiFixture.Field<Toggle>(bottom, "_toggleNotification").isOn = true;
+            ui.Until(() => UiFixture.Shown<NotificationPanel>() != null, 10, "notification panel");
+            Assert.Equal(MainMenuGlobalTab.Notification, menu.CurrentGlobalTab);
+            Assert.DoesNotContain(leftTabs, t => t.isOn);
+        }, MenuPrefabs);
+    }
+}
