@@ -46,7 +46,11 @@ namespace Elrenex.Host
         {
             Prefabs.Clear();
             // The rig's references the screen manager places the UI against (HeadFollow, cameras).
-            scene.Add(SceneBuilder.Find("HardwareComponentReferences"));
+            var rig = scene.Add(SceneBuilder.Find("HardwareComponentReferences"));
+            // The rig's main camera holds the UI camera as its first child.
+            var mainCamera = rig?.GetType().GetProperty("MainCameraTransform")?.GetValue(rig) as Camera;
+            if (mainCamera != null && mainCamera.transform.childCount == 0)
+                new GameObject("UI Camera", typeof(Camera)).transform.SetParent(mainCamera.transform, false);
             var root = new GameObject("UI prefabs");
             root.SetActive(false);
             var types = SafeTypes();

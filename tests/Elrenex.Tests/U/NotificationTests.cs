@@ -1,0 +1,86 @@
+using System.Collections.Generic;
+using System.Linq;
+using EnhancedUI.EnhancedScroller;
+using Elrenex.Host;
+using Elrenex.Features.Client.Notifications;
+using RENLELOR.Features.MainMenu.Notification;
+using RENLELOR.Features.MainMenu.Notifications;
+using RENLELOR.Features.MainMenu.Panels;
+using RENLELOR.Features.MainMenu.Settings;
+using RENLELOR.Features.Notification;
+using RENLELOR.Features.Popups;
+using TMPro;
+using TORREBEX.UI;
+using TORREBEX.UI.Management;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Elrenex.Tests.U
+{
+    [Collection("U")]
+    public sealed class NotificationTests
+    {
+        // J52: the floating icon counts the unread notifications; its click opens the menu on the notification panel,
+        // which lists the friend request; accepting it in its row makes the two friends and marks it read. Accepting
+        // it again is refused by the backend and the error dialog is shown.
+        [Fact]
+        public void J52_NotificationIconOpensTheListAndARequestIsAccepted() => UiFixture.Play(ui =>
+        {
+            ui.Frames(2);
+            var me = ui.SignIn("ann@mail.test", "Ann");
+            var (bob, bobToken) = ui.OtherUser("bob@mail.test", "Bob");
+            ui.Post("/profile-api/friends/invite", bobToken, "{\"friendId\":\"" + me + "\"}");
+
+            // As UIController shows it once the components are set up.
+            var icon = ui.Await(UiFixture.Shown<ScreenManager>().Show<NotificationScreen>(false, new ScreenConfig()));
+            icon.Setup();
+            var count = UiFixture.Field<TextMeshProUGUI>(icon, "_notificationCountText");
+            ui.Until(() => count.text == "1", 10, "unread count");
+
+            UiFixture.Field<Button>(icon, "_notificationButton").onClick.Invoke();
+            ui.Until(() => UiFixture.Shown<NotificationPanel>() != null, 10, "notification panel");
+            var scroller = UiFixture.Shown<NotificationPanel>().GetComponent<NotificationListManager>()
+                .GetComponentsInChildren<EnhancedScroller>().First();
+            ui.Until(() => scroller.GetCellViewAtDataIndex(0) is NotificationCellView, 10, "friend request row");
+            var row = UiFixture.Field<NotificationItemViewModel>(scroller.GetCellViewAtDataIndex(0), "viewModel");
+            var request = Assert.IsType<FriendInviteInfo>(row.NotificationData);
+            Assert.Equal(bob, request.senderId);
+
+            row.HandlerPointerClickAccepted();
+            ui.Until(() => request.actionStatus == "accepted", 10, "request accepted");
+            lock (ui.Backend.Store.Lock)
+            {
+                Assert.True(ui.Backend.Store.AreFriends(me, bob));
+                Assert.True((bool)ui.Backend.Store.Notifications.Single(n => (string)n["receiverId"] == me)["isRead"]);
+            }
+            Assert.True(request.isRead);
+
+            row.HandlerPointerClickAccepted();
+            ui.Until(() => UiFixture.Shown<AlertDialogPopup>() != null, 10, "error dialog");
+        }, ui =>
+        {
+            MainMenuTests.MenuPrefabs(ui);
+            // As in the prefabs: the icon's count inside its badge; the panel's list has the all-types scroller, whose
+            // row carries its view model.
+            var icon = ClientUi.Prefabs[typeof(NotificationScreen)].GetComponent<NotificationScreen>();
+            var badge = new GameObject("Badge", typeof(RectTransform));
+            badge.transform.SetParent(icon.transform, false);
+            UiFixture.Field<TextMeshProUGUI>(icon, "_notificationCountText").transform.SetParent(badge.transform, false);
+
+            var panel = ClientUi.Prefabs[typeof(NotificationPanel)];
+            var scroller = new GameObject("Scroller All", typeof(RectTransform)).AddComponent<EnhancedScroller>();
+            scroller.transform.SetParent(panel.transform, false);
+            var rowModel = (NotificationItemViewModel)ui.Scene.AddChild(typeof(NotificationItemViewModel), panel, "NotificationCellView");
+            var cell = rowModel.gameObject.AddComponent<NotificationCellView>();
+            SceneBuilder.Set(cell, "viewModel", rowModel);
+            UiFixture.Field<List<EnhancedScrollerCollection>>(panel.GetComponent<NotificationListManager>(), "scrollerCollections").Add(
+                new EnhancedScrollerCollection
+                {
+                    notificationType = NotificationMenuItem.NotificationType.ALL_TYPES, scrollerList = scroller, cellViewPrefab = cell,
+                    listAllNotificationDatas = new List<Elrenex._App.Shared.Datas.Notification.NotificationData>(),
+                    listUnread = new List<Elrenex._App.Shared.Datas.Notification.NotificationData>()
+                });
+        });
+    }
+}
