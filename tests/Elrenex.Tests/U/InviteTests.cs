@@ -1,0 +1,67 @@
+using System.Linq;
+using EnhancedUI.EnhancedScroller;
+using Elrenex.Backend;
+using Elrenex.Host;
+using Elrenex.Shared.Datas;
+using RENLELOR.Features.MainMenu;
+using RENLELOR.Features.MainMenu.Profiles;
+using RENLELOR.Features.Popups;
+using RENLELOR.Features.Screens;
+using TORREBEX.UI;
+using TORREBEX.UI.Components;
+using TORREBEX.UI.Management;
+using UnityEngine.UI;
+using Xunit;
+using AlertType = RENLELOR.Features.Popups.AlertType;
+
+namespace Elrenex.Tests.U
+{
+    [Collection("U")]
+    public sealed class InviteTests
+    {
+        // J51: the invite popup lists my friends; choosing one and confirming sends the world invitation and shows the
+        // success dialog. An invitation the backend refuses (a world it does not know) shows its message as an error.
+        [Fact]
+        public void J51_InvitePopupInvitesAFriendToAWorld() => UiFixture.Play(ui =>
+        {
+            ui.Frames(2);
+            var me = ui.SignIn("ann@mail.test", "Ann");
+            var (bob, _) = ui.OtherUser("bob@mail.test", "Bob");
+            lock (ui.Backend.Store.Lock) ui.Backend.Store.Friendships.Add(BackendStore.Pair(me, bob));
+            var alert = ui.Await(UiFixture.Shown<ScreenManager>().Show<AlertDialogScreen>());
+            var center = ui.Await(UiFixture.Shown<WindowManager>().Show<CenterWindow>(false, new WindowConfig(), alert));
+            var popups = UiFixture.Shown<PopupManager>();
+
+            AlertDialogPopup Invite(string worldId)
+            {
+                // As the world row's invite button opens it.
+                var popup = ui.Await(popups.Show<InviteFriendPopup>(center.transform, false,
+                    new PopupConfig { Title = "World", Content = new WorldInviteBody { WorldId = worldId, WorldName = "Neon Venue" } }));
+                var scroller = UiFixture.Field<EnhancedScroller>(popup.GetComponent<InviteFriendPopupController>(), "_scrollerListFriends");
+                ui.Until(() => (scroller.GetCellViewAtDataIndex(0) as InviteFriendItemCellView)?.colCellViews[0].FriendDataSelect?.UserId == bob, 10, "friend listed");
+                var friend = ((InviteFriendItemCellView)scroller.GetCellViewAtDataIndex(0)).colCellViews[0];
+                UiFixture.Field<Button>(friend, "_btnSelected").onClick.Invoke();
+                ui.Until(() => UiFixture.Shown<ProfileConfirmPopup>()?.OnActionConfirm != null, 10, "confirm popup");
+                UiFixture.Field<Button>(UiFixture.Shown<ProfileConfirmPopup>(), "_btnConfirm").onClick.Invoke();
+                ui.Until(() => UiFixture.Shown<AlertDialogPopup>() != null, 10, "result dialog");
+                return UiFixture.Shown<AlertDialogPopup>();
+            }
+
+            Assert.Equal(AlertType.Success, Invite("w-venue").Type);
+            lock (ui.Backend.Store.Lock)
+                Assert.Contains(ui.Backend.Store.WorldInvites.Values, i => i.SenderId == me && i.ReceiverId == bob && i.WorldId == "w-venue");
+
+            ui.Await(popups.HideAll());
+            var refused = Invite("w-gone");
+            Assert.Equal(AlertType.Error, refused.Type);
+            Assert.Equal("World w-gone not found", refused.Message);
+        }, ui =>
+        {
+            // As in the popup prefab: the friend row holds four friend cells.
+            var popup = ClientUi.Prefabs[typeof(InviteFriendPopup)];
+            var row = (InviteFriendItemCellView)ui.Scene.AddChild(typeof(InviteFriendItemCellView), popup, "InviteFriendRow");
+            row.colCellViews = Enumerable.Range(0, 4).Select(_ => (InviteFriendItemColCellView)ui.Scene.AddChild(typeof(InviteFriendItemColCellView), row.gameObject)).ToArray();
+            SceneBuilder.Set(popup.GetComponent<InviteFriendPopupController>(), "_inviteFriendCellViewVerticalPrefab", row);
+        });
+    }
+}
