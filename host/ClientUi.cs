@@ -74,6 +74,14 @@ namespace Elrenex.Host
             }
         }
 
+        /// <summary>A prefab of a cell view or other part an element instantiates from a serialized reference.</summary>
+        public static T Prefab<T>(SceneBuilder scene, GameObject parent) where T : Component
+        {
+            var prefab = MakePrefab(scene, parent, typeof(T), Enumerable.Empty<Type>());
+            CompleteControls(prefab);
+            return prefab.GetComponent<T>();
+        }
+
         static Type[] SafeTypes()
         {
             try { return SceneBuilder.Game.GetTypes(); }

@@ -182,7 +182,7 @@ namespace Elrenex.Tests.U
             });
             var reply = client.PostAsync(Backend.BaseUrl + "/sso/token", form).Result.Content.ReadAsStringAsync().Result;
             var token = (string)JsonNode.Parse(reply)["id_token"];
-            var profile = JsonNode.Parse(Post("/profile-api/profile", token, "{\"nick_name\":\"" + nickName + "\",\"gender\":\"OTHER\"}"));
+            var profile = JsonNode.Parse(Post("/profile-api/profile", token, "{\"nick_name\":\"" + nickName + "\",\"gender\":\"OTHER\",\"nation\":\"Local\",\"birthday\":\"2000-01-01\"}"));
             return ((string)(profile["data"] ?? profile)["user_id"], token);
         }
 

@@ -492,11 +492,11 @@ namespace RENLELOR.Features.MainMenu.Profiles
         /// _localPlayerId is fetched once and then reused, so later calls cost one request instead
         /// of two.
         /// </summary>
-        private async Task GetUserProfile(string profileId = "", CancellationToken cancellationToken = default)
+        private async Task GetUserProfile(string profileId = "", CancellationToken cancellationToken = default, bool forceRefresh = false)
         {
             if (string.IsNullOrEmpty(profileId))
             {
-                var localProfile = await _profileServiceClient.GetProfile(false, cancellationToken);
+                var localProfile = await _profileServiceClient.GetProfile(forceRefresh, cancellationToken);
                 if (string.IsNullOrEmpty(_localPlayerId))
                 {
                     _localPlayerId = localProfile.UserId;
@@ -506,7 +506,7 @@ namespace RENLELOR.Features.MainMenu.Profiles
             }
             else
             {
-                var fetchedProfile = await _profileServiceClient.GetProfileByID(profileId, false, cancellationToken);
+                var fetchedProfile = await _profileServiceClient.GetProfileByID(profileId, forceRefresh, cancellationToken);
 
                 // Viewing someone else first still needs the local id, so an extra GetProfile call
                 // fills it in when it is missing.
@@ -574,7 +574,7 @@ namespace RENLELOR.Features.MainMenu.Profiles
             await _windowManager.Hide<AvatarDetailWindow>();
 
             cancellationToken.ThrowIfCancellationRequested();
-            await GetUserProfile(_currentProfile.UserId, cancellationToken);
+            await GetUserProfile(_currentProfile.UserId, cancellationToken, forceRefresh: true);
             cancellationToken.ThrowIfCancellationRequested();
 
             // Replacing the shared source cancels any other LoadData still running. The linked
