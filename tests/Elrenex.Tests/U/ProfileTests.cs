@@ -1,3 +1,4 @@
+using System.Linq;
 using Elrenex.Host;
 using RENLELOR.Features.MainMenu;
 using RENLELOR.Features.MainMenu.Profiles;
@@ -7,6 +8,7 @@ using RENLELOR.Features.Screens;
 using TORREBEX.UI;
 using TORREBEX.UI.Components;
 using TORREBEX.UI.Management;
+using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
@@ -45,11 +47,52 @@ namespace Elrenex.Tests.U
             ui.Until(() => Header()?.IsFollow == true, 10, "followed");
             Assert.Equal("Unfollow", Header().FollowState);
             lock (ui.Backend.Store.Lock) Assert.Contains(me + "|" + bob, ui.Backend.Store.Follows);
-        }, ui =>
+        }, HeaderPrefab);
+
+        // J50: the header's edit button opens the editor on my profile; a nickname under 8 letters is refused on the
+        // form and nothing is sent; a valid one is saved, the editor closes and the header shows the new name.
+        [Fact]
+        public void J50_EditProfileChecksTheNicknameThenSaves() => UiFixture.Play(ui =>
         {
-            // As in the social panel prefab: the profile list's header cell.
+            ui.Frames(2);
+            var me = ui.SignIn("ann@mail.test", "ann.lee.vr");
+            var alert = ui.Await(UiFixture.Shown<ScreenManager>().Show<AlertDialogScreen>());
+            var center = ui.Await(UiFixture.Shown<WindowManager>().Show<CenterWindow>(false, new WindowConfig(), alert));
+            var profile = ui.Await(UiFixture.Shown<PanelManager>().Show<SocialPanel>(center.transform, false, true)).ProfilePanelController;
+            profile.OpenProfile();
+            ProfileHeaderCellView Header() => UiFixture.Field<ProfileHeaderCellView>(profile, "_profileHeaderCellView");
+            ui.Until(() => Header()?.ProfileHeaderViewModel.ProfileID == me, 10, "my profile");
+
+            UiFixture.Field<Button>(Header(), "_btnEditProfile").onClick.Invoke();
+            var editor = UiFixture.Field<ProfileEditController>(profile, "_profileEdit");
+            var form = UiFixture.Field<ProfileEditViewModel>(editor, "_profileEditViewModel");
+            ui.Until(() => form.NickName == "ann.lee.vr", 10, "editor filled");
+
+            form.NickName = "ann";
+            form.Save();
+            ui.Frames(10);
+            Assert.True(form.IsInValidNickName);
+            lock (ui.Backend.Store.Lock) Assert.Equal("ann.lee.vr", (string)ui.Backend.Store.Profiles[me]["nick_name"]);
+
+            form.NickName = "ann.in.space";
+            form.Save();
+            ui.Until(() => Header().ProfileHeaderViewModel.ProfileName == "ann.in.space", 10, "header renamed");
+            Assert.False(editor.gameObject.activeSelf);
+            lock (ui.Backend.Store.Lock) Assert.Equal("ann.in.space", (string)ui.Backend.Store.Profiles[me]["nick_name"]);
+        }, HeaderPrefab);
+
+        /// <summary>As in the social panel prefab: the profile list's header cell, with its three tab toggles.</summary>
+        static void HeaderPrefab(UiFixture ui)
+        {
             var profile = ClientUi.Prefabs[typeof(SocialPanel)].GetComponent<ProfilePanelController>();
-            SceneBuilder.Set(profile, "_headerCellViewPrefab", ClientUi.Prefab<ProfileHeaderCellView>(ui.Scene, profile.gameObject));
-        });
+            var header = ClientUi.Prefab<ProfileHeaderCellView>(ui.Scene, profile.gameObject);
+            SceneBuilder.Set(header, "_tabToggles", new[] { "Avatars", "Worlds", "Friends" }.Select(name =>
+            {
+                var tab = new GameObject(name, typeof(RectTransform));
+                tab.transform.SetParent(header.transform, false);
+                return tab.AddComponent<Toggle>();
+            }).ToArray());
+            SceneBuilder.Set(profile, "_headerCellViewPrefab", header);
+        }
     }
 }
