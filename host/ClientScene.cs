@@ -18,6 +18,7 @@ namespace Elrenex.Host
             // data its scheduler.
             scene.Beside(SceneBuilder.Find("Elrenex.Shared.WebSocket.WebSocketManager"), "Elrenex.Shared.WebSocket.WebSocketDispatcher");
             scene.Beside(SceneBuilder.Find("Elrenex.Features.Client.Notifications.NotificationScheduler"), "Elrenex.Features.Client.Notifications.NotificationDataManager");
+            scene.Beside(SceneBuilder.Find("Elrenex.Features.Client.Runner.ClientRunner"), "Elrenex.Features.Client.Runner.JoinWorldRequester");
             scene.Add("Elrenex.Shared.VContainer.ClientRootLifetimeScope");
             // The connectivity probe asks the backend on this machine for the version file.
             var checker = scene.Get(SceneBuilder.Find("Elrenex.Core.Networking.Checker.NetworkConnectivityChecker"));

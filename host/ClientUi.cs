@@ -38,7 +38,10 @@ namespace Elrenex.Host
         {
             Prefabs.Clear();
             // The rig's references the screen manager places the UI against (HeadFollow, cameras).
-            scene.Add(SceneBuilder.Find("HardwareComponentReferences"));
+            var rig = scene.Add(SceneBuilder.Find("HardwareComponentReferences"));
+            // The main camera carries the UI camera as its first child; the loading screens render through it.
+            if (rig?.GetType().GetProperty("MainCameraTransform")?.GetValue(rig) is Camera main)
+                new GameObject("UI Camera", typeof(Camera)).transform.SetParent(main.transform, false);
             var root = new GameObject("UI prefabs");
             root.SetActive(false);
             var types = SafeTypes();

@@ -19,6 +19,10 @@ namespace Elrenex.Host
             SceneBuilder.Set(config, "VersionInfoURL", settings.Backend + "/version.json");
             var env = configType.GetField("Env").FieldType;
             if (Enum.GetNames(env).Contains("Local")) SceneBuilder.Set(config, "Env", Enum.Parse(env, "Local"));
+            // As Unity's serializer leaves it in the asset: the Fusion settings are there, all off (sessions come
+            // from the master server).
+            var fusion = configType.GetField("FusionConfigInfo");
+            if (fusion != null) fusion.SetValue(config, Activator.CreateInstance(fusion.FieldType));
             // The dedicated server reads worlds through the public route with this token (the backend stand-in
             // accepts any, or the one its data file names).
             var helperType = SceneBuilder.Find("Elrenex.Shared.Config.Network.ApiHelperConfig");

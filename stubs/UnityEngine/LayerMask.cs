@@ -7,7 +7,8 @@ namespace UnityEngine
         private static readonly string[] s_Names =
         {
             "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI",
-            "Player", "LocalPlayer", "HiddenMesh", "PlayerHand", "PlayerHeadCollision", "PlayerNameTag", "Grabble", "Teleport"
+            "Player", "LocalPlayer", "HiddenMesh", "PlayerHand", "PlayerHeadCollision", "PlayerNameTag", "Grabble", "Teleport",
+            "VisibleLoadingObjects"
         };
 
         public int value { get; set; }

@@ -1,0 +1,92 @@
+using System;
+using System.Collections.Generic;
+using System.Text.Json.Nodes;
+using Elrenex.Api.Id.Types;
+using Elrenex.Core.ElrenexApiSdk;
+using Elrenex.Core.Ioc;
+using Elrenex.Features.Client.Runner;
+using Elrenex.Shared.DataStorage;
+using Elrenex.Shared.Utils;
+using Elrenex.Tests.U;
+using Fusion;
+using RENLELOR.Features.Screens;
+using UnityEngine;
+using VContainer;
+using Xunit;
+
+namespace Elrenex.Tests.C
+{
+    [Collection("U")]
+    public sealed class JoinWorldTests
+    {
+        static void SignIn(UiFixture ui)
+        {
+            ui.Frames(2);
+            var api = RootLifeTimeScope.Instance.Container.Resolve<ElrenexApi>();
+            ui.Await(api.IdPublicApiClient.CreateUser(new CreateUser
+                { email = "ann@mail.test", firstName = "Ann", lastName = "Lee", gender = "OTHER", password = "password123" }));
+            Constant.SetDeviceId(Guid.NewGuid().ToString());
+            Assert.NotNull(ui.Await(api.FetchTokenRequestAsync("ann@mail.test", "password123")).Item1);
+        }
+
+        static void AddWorldPackage(UiFixture ui)
+        {
+            lock (ui.Backend.Store.Lock)
+            {
+                ui.Backend.Store.Version = JsonNode.Parse("{\"minVersion\":\"0.1.0\",\"maintenanceMode\":false}");
+                ui.Backend.Store.Resources.Add(new JsonObject { ["key"] = "venue-pack", ["version"] = "3", ["fileName"] = "venue.zip" });
+            }
+        }
+
+        // J61: a world picked in the UI is looked up, its package link is set on the client runner, the master server
+        // matches it to the world's session and the client session starts there; the world becomes the current one.
+        [Fact]
+        public void PickedWorldJoinsItsSessionThroughTheMasterServer() => UiFixture.Play(ui =>
+        {
+            SignIn(ui);
+            var server = new GameObject("world server").AddComponent<NetworkRunner>();
+            ui.Await(server.StartGame(new StartGameArgs { GameMode = GameMode.Server, SessionName = "w-venue_Europe_1" }));
+            var changes = new List<bool>();
+            Action<bool> onChanged = changes.Add;
+            ClientRunner.OnServerChanged += onChanged;
+            try
+            {
+                var requester = UiFixture.Shown<JoinWorldRequester>();
+                var world = ui.Await(requester.GetWorldInfoById("w-venue"));
+                requester.SendJoinWorldRequest(world);
+                ui.Until(() => changes.Contains(true), 20, "session started");
+
+                var runner = UiFixture.Shown<ClientRunner>();
+                Assert.StartsWith(ui.Backend.BaseUrl + "/files/venue.zip", runner.LinkProjectFile);
+                Assert.True(runner.IsGameConnnected());
+                Assert.Equal("w-venue_Europe_1", runner.GetCurrentSessionName());
+                ui.Frames(2);
+                Assert.Equal("w-venue", UiFixture.Shown<ClientDataStorage>().GetCurrentWorld().WorldId);
+            }
+            finally
+            {
+                ClientRunner.OnServerChanged -= onChanged;
+                ui.Await(server.Shutdown());
+            }
+        }, AddWorldPackage);
+
+        // J61: while the master server has no session for the world yet, the requester counts down: after 5 s it asks
+        // for the join info, after 10 s it shows the timeout alert; no session starts.
+        [Fact]
+        public void UnmatchedJoinShowsTheTimeoutAlert() => UiFixture.Play(ui =>
+        {
+            SignIn(ui);
+            // Matchmaking still runs: the master server answers the join with no session.
+            lock (ui.Backend.Store.Lock) ui.Backend.Store.WorldSessions["w-venue"] = "";
+            var requester = UiFixture.Shown<JoinWorldRequester>();
+            var world = ui.Await(requester.GetWorldInfoById("w-venue"));
+            requester.SendJoinWorldRequest(world);
+            // Nor does the join info name a session yet.
+            ui.Until(() => { lock (ui.Backend.Store.Lock) return ui.Backend.Store.LastJoin.Count == 1; }, 10, "join asked");
+            lock (ui.Backend.Store.Lock) ui.Backend.Store.LastJoin.Clear();
+            ui.Until(() => UiFixture.Shown<AlertDialogScreen>() != null, 30, "timeout alert");
+            Assert.Equal("Connect to server timeout !", UiFixture.Shown<AlertDialogScreen>().Message);
+            Assert.False(UiFixture.Shown<ClientRunner>().IsGameConnnected());
+        }, AddWorldPackage);
+    }
+}
