@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.Resources: loads from a folder of the run (env ELRENEX_RESOURCES, else <data>/Resources):
 // text and binary files as TextAsset, .png/.jpg as Texture2D (or Sprite), a ScriptableObject from a .json/.asset file of
-// its fields; null where nothing is there.
+// its fields; a prefab that is not there is a blank object, anything else null.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -57,7 +57,8 @@ namespace UnityEngine
         public static Object Load(string path) => Load(path, typeof(Object));
         public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
         public static Object Load(string path, Type systemTypeInstance)
-            => Files(path, false).Select(f => LoadFile(f, systemTypeInstance)).FirstOrDefault(o => o != null);
+            => Files(path, false).Select(f => LoadFile(f, systemTypeInstance)).FirstOrDefault(o => o != null)
+               ?? (systemTypeInstance == typeof(GameObject) ? Placeholder(path) : null);
 
         public static Object[] LoadAll(string path) => LoadAll(path, typeof(Object));
         public static T[] LoadAll<T>(string path) where T : Object => LoadAll(path, typeof(T)).Cast<T>().ToArray();
@@ -77,5 +78,13 @@ namespace UnityEngine
         public static void UnloadAsset(Object assetToUnload) { }
         public static T[] FindObjectsOfTypeAll<T>() where T : Object => Object.FindObjectsOfType<T>(true);
         public static Object[] FindObjectsOfTypeAll(Type type) => Object.FindObjectsOfType(type, true);
+
+        /// <summary>A prefab (art) the run does not hold: a blank object kept across scenes, as a missing asset is.</summary>
+        static GameObject Placeholder(string path)
+        {
+            var prefab = new GameObject(Path.GetFileName(path));
+            Object.DontDestroyOnLoad(prefab);
+            return prefab;
+        }
     }
 }
