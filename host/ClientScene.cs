@@ -18,7 +18,12 @@ namespace Elrenex.Host
             // data its scheduler.
             scene.Beside(SceneBuilder.Find("Elrenex.Shared.WebSocket.WebSocketManager"), "Elrenex.Shared.WebSocket.WebSocketDispatcher");
             scene.Beside(SceneBuilder.Find("Elrenex.Features.Client.Notifications.NotificationScheduler"), "Elrenex.Features.Client.Notifications.NotificationDataManager");
+            // The join requester works through the ClientRunner on its own object.
+            scene.Beside(SceneBuilder.Find("Elrenex.Features.Client.Runner.ClientRunner"), "Elrenex.Features.Client.Runner.JoinWorldRequester");
             scene.Add("Elrenex.Shared.VContainer.ClientRootLifetimeScope");
+            // The home portals' fetcher sits under the user-home loader, whose services it takes.
+            var home = scene.Get(SceneBuilder.Find("Elrenex._App.Core.Shared.USER_HOME.Scripts.UserHomeLoader"));
+            if (home != null) scene.AddChild(SceneBuilder.Find("Elrenex._App.Core.Shared.USER_HOME.Scripts.UserHomeWorldPortalFetcher"), home.gameObject);
             // The connectivity probe asks the backend on this machine for the version file.
             var checker = scene.Get(SceneBuilder.Find("Elrenex.Core.Networking.Checker.NetworkConnectivityChecker"));
             if (checker != null) SceneBuilder.Set(checker, "probeUrl", settings.Backend + "/version.json");
