@@ -8,7 +8,6 @@ using Elrenex.Core.Foundation;
 using Elrenex.Core.GameState;
 using Elrenex.Core.Json.Converter;
 using Elrenex.Core.Localization;
-using Elrenex.Core.Foundation;
 using Elrenex.Core.Log;
 using Elrenex.Features.Client.StageLight;
 using Elrenex.Shared.Datas;
