@@ -29,7 +29,7 @@ namespace Elrenex.Tests.C
             Assert.NotNull(ui.Await(api.FetchTokenRequestAsync("ann@mail.test", "password123")).Item1);
         }
 
-        static void AddWorldPackage(UiFixture ui)
+        static void ServeVersionAndWorldPackage(UiFixture ui)
         {
             lock (ui.Backend.Store.Lock)
             {
@@ -68,7 +68,7 @@ namespace Elrenex.Tests.C
                 ClientRunner.OnServerChanged -= onChanged;
                 ui.Await(server.Shutdown());
             }
-        }, AddWorldPackage);
+        }, ServeVersionAndWorldPackage);
 
         // J61: while the master server has no session for the world yet, the requester counts down: after 5 s it asks
         // for the join info, after 10 s it shows the timeout alert; no session starts.
@@ -87,6 +87,6 @@ namespace Elrenex.Tests.C
             ui.Until(() => UiFixture.Shown<AlertDialogScreen>() != null, 30, "timeout alert");
             Assert.Equal("Connect to server timeout !", UiFixture.Shown<AlertDialogScreen>().Message);
             Assert.False(UiFixture.Shown<ClientRunner>().IsGameConnnected());
-        }, AddWorldPackage);
+        }, ServeVersionAndWorldPackage);
     }
 }
