@@ -71,7 +71,7 @@ namespace Elrenex.Tests.C
         }, ServeVersionAndWorldPackage);
 
         // J61: while the master server has no session for the world yet, the requester counts down: after 5 s it asks
-        // for the join info, after 10 s it shows the timeout alert; no session starts.
+        // for the join info, after 10 s it shows the timeout alert and raises the timeout event; no session starts.
         [Fact]
         public void UnmatchedJoinShowsTheTimeoutAlert() => UiFixture.Play(ui =>
         {
@@ -80,6 +80,9 @@ namespace Elrenex.Tests.C
             lock (ui.Backend.Store.Lock) ui.Backend.Store.WorldSessions["w-venue"] = "";
             var requester = UiFixture.Shown<JoinWorldRequester>();
             var world = ui.Await(requester.GetWorldInfoById("w-venue"));
+            var timedOut = false;
+            Action onTimedOut = () => timedOut = true;
+            JoinWorldRequester.OnJoinWorldTimedOut += onTimedOut;
             requester.SendJoinWorldRequest(world);
             // Nor does the join info name a session yet.
             ui.Until(() => { lock (ui.Backend.Store.Lock) return ui.Backend.Store.LastJoin.Count == 1; }, 10, "join asked");
@@ -87,6 +90,8 @@ namespace Elrenex.Tests.C
             ui.Until(() => UiFixture.Shown<AlertDialogScreen>() != null, 30, "timeout alert");
             Assert.Equal("Connect to server timeout !", UiFixture.Shown<AlertDialogScreen>().Message);
             Assert.False(UiFixture.Shown<ClientRunner>().IsGameConnnected());
+            JoinWorldRequester.OnJoinWorldTimedOut -= onTimedOut;
+            Assert.True(timedOut);
         }, ServeVersionAndWorldPackage);
     }
 }

@@ -236,6 +236,7 @@ namespace Elrenex.Features.Client.Runner
                 {
                     CancelCountDown();
                     ShowTimeOutDialog();
+                    OnJoinWorldTimedOut?.Invoke();
                 }
                 if(_shutDownTimer == 35)
                 {
@@ -243,8 +244,8 @@ namespace Elrenex.Features.Client.Runner
                 }
             }
 
-            // Reaching 0 without a connection raises the timeout event; if OnConnected stops the
-            // coroutine first, this point is never reached.
+            // The timeout dialog at 10 s stops the coroutine and raises the timeout event itself, so
+            // this point is reached only if that branch is skipped.
             if (_shutDownTimer == 0)
             {
                 OnJoinWorldTimedOut?.Invoke();
