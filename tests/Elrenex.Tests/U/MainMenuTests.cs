@@ -33,7 +33,7 @@ namespace Elrenex.Tests.U
         }
 
         // J45: the menu opens its three windows on the World tab with the unread badge; a left tab shows its panel in
-        // the centre window, a bottom tab clears the left tabs and shows its own panel.
+        // the centre window, a bottom tab clears the left tabs and shows its own panel; the search field suggests and opens results there.
         [Fact]
         public void J45_MenuTabsShowTheirPanelsAndTheBadgeCountsUnread() => UiFixture.Play(ui =>
         {
@@ -60,6 +60,13 @@ namespace Elrenex.Tests.U
             ui.Until(() => UiFixture.Shown<NotificationPanel>() != null, 10, "notification panel");
             Assert.Equal(MainMenuGlobalTab.Notification, menu.CurrentGlobalTab);
             Assert.DoesNotContain(leftTabs, t => t.isOn);
+
+            // Typing in the search field shows the suggestions; a chosen suggestion opens the result panel.
+            var search = UiFixture.Field<TMP_InputField>(bottom, "_inputFieldSearch");
+            search.text = "Neon";
+            Assert.True(UiFixture.Field<GameObject>(bottom, "_panelSuggestion").activeSelf);
+            bottom.ShowSearchResultPanel("Neon", TORREBEX.UI.Features.MainMenu.SearchType.World);
+            ui.Until(() => UiFixture.Shown<TORREBEX.UI.Features.MainMenu.SearchResultPanel>()?.transform.parent == menu.GetCentreWindow().transform, 10, "search results");
         }, MenuPrefabs);
     }
 }
