@@ -16,13 +16,14 @@ namespace Elrenex.Host
     /// </summary>
     public static class ServerScene
     {
-        /// <summary>The runner's prefabs: field → the component the prefab carries.</summary>
+        /// <summary>The runner's prefabs: field → the components the prefab carries (space-separated; the room's
+        /// users are tracked on the room config object, which nothing else spawns).</summary>
         static readonly (string field, string type)[] RunnerPrefabs =
         {
-            ("_layoutModelLoaderPrefab", "LayoutLoaderSync"), ("_roomConfigsPrefab", "RoomSettingsController"),
+            ("_layoutModelLoaderPrefab", "LayoutLoaderSync"), ("_roomConfigsPrefab", "RoomSettingsController UsersRoomManager"),
         };
 
-        /// <summary>The spawner's prefabs: field → the component the prefab carries.</summary>
+        /// <summary>The spawner's prefabs: field → the components the prefab carries (space-separated).</summary>
         static readonly (string field, string type)[] SpawnerPrefabs =
         {
             ("_networkPlayerPrefab", "NetworkPlayerController"), ("_botPrefab", "NetworkPlayerController"),
@@ -100,7 +101,7 @@ namespace Elrenex.Host
             scene.DoNotFollow(type);
             var c = scene.Add(type);
             foreach (var (field, name) in prefabs)
-                SceneBuilder.Set(c, field, scene.Prefab(field, ByName(name)));
+                SceneBuilder.Set(c, field, scene.Prefab(field, name.Split(' ').Select(ByName).ToArray()));
             return c;
         }
 

@@ -39,7 +39,8 @@ namespace Elrenex.Tests.S
             await process.StandardError.ReadToEndAsync();
             await process.WaitForExitAsync();
 
-            var calls = backend.RpcCalls;
+            // The room's users manager (J83) reports the CCU on its own timer: only the runner's reports count here.
+            var calls = backend.RpcCalls.Where(c => (string)c["method"] != "vrworld_ccu").ToList();
             Assert.True(calls.Count == 1, $"{typeof(ServerRunner).Name} sent {calls.Count} calls:\n{await output}");
             Assert.Equal(method, (string)calls[0]["method"]);
             Assert.Equal(session, (string)calls[0]["params"]["worldId"]);

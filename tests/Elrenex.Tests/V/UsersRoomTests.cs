@@ -1,0 +1,82 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text.Json.Nodes;
+using System.Threading.Tasks;
+using Elrenex.Backend;
+using Elrenex.Features.Server.Fusion.Runner;
+using Elrenex.Features.Server.Sync;
+using Elrenex.Host;
+using Elrenex.Service.Worlds;
+using Fusion;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace Elrenex.Tests.V
+{
+    /// <summary>J83 users in room: the room config object the server runner spawns tracks who is in the room, reports
+    /// joins and quits to the master server, gives control to the owner or the earliest joiner, and shuts an emptied
+    /// room down.</summary>
+    public class UsersRoomTests
+    {
+        [Fact]
+        public async Task J83_joins_and_quits_set_control_authority_reach_the_master_server_and_an_empty_room_shuts_down()
+        {
+            EngineLoop.Reset();
+            var folder = Directory.CreateTempSubdirectory("elrenex-v-").FullName;
+            File.WriteAllText(Path.Combine(folder, "data.json"), @"{ ""unity_token"": ""local-server"" }");
+            await using var backend = BackendServer.Start(0, Path.Combine(folder, "data.json"), folder);
+
+            // The server scene, less the runner's start (it reads the session from the process's command line).
+            var scene = ServerScene.Build(new HostSettings { Backend = backend.BaseUrl });
+            var serverRunner = Object.FindObjectsByType<ServerRunner>(FindObjectsInactive.Include, FindObjectsSortMode.None).Single();
+            EngineLoop.ActivateTogether(scene.Roots.Where(r => r != serverRunner.gameObject));
+            Object.FindAnyObjectByType<VrWorldApiHelper>(FindObjectsInactive.Include).OwnerId = "owner";
+            var runner = serverRunner.GetComponent<NetworkRunner>();
+            await runner.StartGame(new StartGameArgs { GameMode = GameMode.Server, SessionName = "wvenue_1" });
+            var room = runner.Spawn((NetworkObject)typeof(ServerRunner).GetField("_roomConfigsPrefab", System.Reflection.BindingFlags.Instance
+                | System.Reflection.BindingFlags.NonPublic).GetValue(serverRunner)).GetComponent<UsersRoomManager>();
+
+            async Task<JsonNode> Call(string method, Func<JsonNode, bool> match)
+            {
+                for (var i = 0; i < 500; i++)
+                {
+                    var call = backend.RpcCalls.FirstOrDefault(c => (string)c["method"] == method && match(c["params"]));
+                    if (call != null) return call["params"];
+                    EngineLoop.Tick();
+                    await Task.Delay(10);
+                }
+                throw new TimeoutException(method);
+            }
+
+            // Each client's copy of the object asks the server to add its user.
+            async Task<NetworkRunner> Join(string userId)
+            {
+                var client = new GameObject(userId).AddComponent<NetworkRunner>();
+                await client.StartGame(new StartGameArgs { GameMode = GameMode.Client, SessionName = "wvenue_1" });
+                room.RPC_AddPlayer(client.LocalPlayer, new UserInWorldInfo { UserId = userId, DisplayName = userId + "-name" });
+                return client;
+            }
+
+            var guest = await Join("guest");
+            Assert.Equal(guest.LocalPlayer, room.ControlAuthority);
+            var owner = await Join("owner");
+            Assert.Equal(owner.LocalPlayer, room.ControlAuthority);
+            var join = await Call("join_world", p => (string)p["userId"] == "owner");
+            Assert.Equal(("owner-name", 2, "wvenue_1"), ((string)join["displayName"], (int)join["ccu"], (string)join["session"]));
+
+            var guestPlayer = guest.LocalPlayer;
+            await owner.Shutdown();
+            Assert.Equal(guestPlayer, room.ControlAuthority);
+            await guest.Shutdown();
+            Assert.Equal(PlayerRef.None, room.ControlAuthority);
+            await Call("quit_world", p => (string)p["userId"] == "guest" && (int)p["ccu"] == 0);
+
+            // The emptied room counts 30 seconds down, then asks to be shut down.
+            Assert.DoesNotContain(backend.RpcCalls, c => (string)c["method"] == "shutdown_world");
+            for (var i = 0; i < 32; i++) EngineLoop.Tick(1f);
+            await Call("shutdown_world", p => (bool)p["success"]);
+        }
+    }
+}
