@@ -1,16 +1,21 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Reflection;
-using System.Threading.Tasks;
+using System.Threading;
+using Elrenex.Core.Addressable;
 using Elrenex.Core.Ioc;
 using Elrenex.Features.Server.Sync;
 using Elrenex.Features.Server.Sync.ChildComponent;
+using Elrenex.Features.Server.Sync.ChildComponent.Event;
 using Elrenex.Features.Sync.Event;
 using Elrenex.Host;
 using Elrenex.Shared.Datas;
 using Elrenex.Shared.LocalObject;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
+using VContainer;
+using VContainer.Unity;
 using Xunit;
 
 namespace Elrenex.Tests.V
@@ -32,12 +37,12 @@ namespace Elrenex.Tests.V
             ""inboundMessageHandler"": { ""records"": [] }, ""outboundMessageHandler"": { ""records"": [] } }");
 
         [Fact]
-        public async Task J88_loaded_layout_builds_the_local_objects_of_the_current_environment()
+        public void J88_loaded_layout_builds_the_local_objects_of_the_current_environment()
         {
             EngineLoop.Reset();
             var scene = new SceneBuilder();
             scene.DoNotFollow(SceneBuilder.Find("Elrenex.Service.Worlds.VrWorldApiHelper"));
-            scene.Add("Elrenex.Core.Ioc.RootLifeTimeScope");
+            var root = (LifetimeScope)scene.Add("Elrenex.Core.Ioc.RootLifeTimeScope");
             var inGame = scene.Add(SceneBuilder.Find("Elrenex.Shared.VContainer.InGameLifeTimeScope"));
             foreach (var name in InGameManagers)
                 scene.AddChild(SceneBuilder.Find(name), inGame.gameObject);
@@ -55,9 +60,16 @@ namespace Elrenex.Tests.V
             SceneBuilder.Set(manager, "parentLocalObjectPrefab", prefab.AddComponent<ParentLocalObjectController>());
             var onLoadedField = typeof(LayoutModelLoader).GetField(nameof(LayoutModelLoader.OnLoaded), BindingFlags.Static | BindingFlags.NonPublic);
             onLoadedField.SetValue(null, null);
+            // As in the program, `await` continues on the frame loop of the thread that runs the frames.
+            var context = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(UnitySynchronizationContext.Instance);
             try
             {
                 scene.Activate();
+                // The world's "props" catalog holds the lamp's visual.
+                var catalog = Directory.CreateTempSubdirectory("elrenex-v-").FullName;
+                File.WriteAllBytes(Path.Combine(catalog, "Lamp.prefab"), new byte[64]);
+                root.Container.Resolve<MultiProjectAddressableLoader>().RegisterCatalogAlias(catalog, "props");
                 var layout = new RoomLayoutData
                 {
                     Entities = new List<EntityData>(),
@@ -68,14 +80,21 @@ namespace Elrenex.Tests.V
                             new EntityData { Id = "table", Name = "Table", Components = new[] { Transform(2) } },
                             null, // a missing entity is skipped
                             new EntityData { Id = "cup", Name = "Cup", ParentId = "table", Components = new[] { Transform(1) } },
+                            new EntityData { Id = "lamp", Name = "Lamp", Resource = new ResourceData { key = "Lamp", version = "props" }, Components = new[] { Transform(5) } },
                         } },
                         new EnvironmentData { Id = "night", Entities = new List<EntityData> { new EntityData { Id = "moon", Name = "Moon", Components = new JObject[0] } } },
                     }
                 };
                 ((Action<RoomLayoutData>)onLoadedField.GetValue(null))(layout);
-                for (var i = 0; i < 300 && manager.LocalObjectsParent == null; i++) { EngineLoop.Tick(); await Task.Delay(5); }
-
                 var events = inGame.GetComponentInChildren<GameEventManager>(true);
+                ParentObjectEventController lamp = null;
+                for (var i = 0; i < 500 && (lamp == null || lamp.transform.Find("Visual") == null); i++)
+                {
+                    EngineLoop.Tick();
+                    Thread.Sleep(5);
+                    events.GetObjectById("lamp", out lamp);
+                }
+
                 Assert.True(events.GetObjectById("table", out var table));
                 Assert.True(events.GetObjectById("cup", out var cup));
                 Assert.False(events.GetObjectById("moon", out _));
@@ -84,9 +103,13 @@ namespace Elrenex.Tests.V
                 Assert.Equal(new Vector3(2, 0, 0), table.transform.localPosition);
                 Assert.Equal(new Vector3(3, 0, 0), cup.transform.position);
                 Assert.NotNull(cup.GetComponentInChildren<TransformComponentController>());
+                // The downloaded visual is put under its object before the components are built from the layout.
+                Assert.NotNull(lamp.transform.Find("Visual"));
+                Assert.Equal(new Vector3(5, 0, 0), lamp.transform.localPosition);
             }
             finally
             {
+                SynchronizationContext.SetSynchronizationContext(context);
                 onLoadedField.SetValue(null, null);
             }
         }
