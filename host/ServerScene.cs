@@ -28,15 +28,23 @@ namespace Elrenex.Host
         {
             ("_networkPlayerPrefab", "NetworkPlayerController"), ("_botPrefab", "NetworkPlayerController"),
             ("_playerDefinerPrefab", "PlayerDefiner"), ("djController", "DJController"), ("emojiController", "EmojiController"),
-            ("roomObjectPrefab", "ParentSyncObjectController"), ("roomObjectGrabbablePrefab", "ParentSyncGrabbableObjectController"),
-            ("transformComponentPrefab", "TransformObjectNetworkSync"), ("vfxComponentPrefab", "VfxComponentNetworkSync"),
-            ("animationComponentPrefab", "AnimationComponentNetworkSync"), ("lightComponentPrefab", "LightComponentNetworkSync"),
-            ("moveComponentPrefab", "MovementComponentNetworkSync"), ("collisionComponentPrefab", "CollisionComponentNetworkSync"),
-            ("cameraFilterComponentPrefab", "CameraFilterComponentNetworkSync"), ("meshEffectComponentPrefab", "MeshEffectComponentNetworkSync"),
-            ("soundComponentPrefab", "SoundComponentNetworkSync"), ("cameraPrefab", "CameraComponentNetworkSync"),
-            ("streamObjectPrefab", "StreamComponentNetworkSync"), ("rotatePrefab", "RotateComponentNetworkSync"),
-            ("triggerEvent", "TriggerEventComponentNetworkSync"), ("portalComponentPrefab", "PortalSyncObjectNetwork"),
-            ("grababbleComponentPrefab", "GrabbableComponentSyncNetwork"), ("terrainComponentPrefab", "WorldTemplateSyncObjectNetwork"),
+            ("roomObjectPrefab", "ParentSyncObjectController"), ("roomObjectGrabbablePrefab", "Rigidbody NetworkRigidbody3D ParentSyncGrabbableObjectController"),
+            // A child component's object: its event controller and controller beside its network sync, which read them.
+            ("transformComponentPrefab", "TransformComponentEventController TransformComponentController TransformObjectNetworkSync"),
+            ("vfxComponentPrefab", "VfxComponentEventController VfxComponentController VfxComponentNetworkSync"),
+            ("animationComponentPrefab", "AnimationComponentEventController AnimationComponentController AnimationComponentNetworkSync"),
+            ("lightComponentPrefab", "LightComponentEventController LightComponentController LightComponentNetworkSync"),
+            ("moveComponentPrefab", "MovementComponentEventController MovementComponentController MovementComponentNetworkSync"),
+            ("collisionComponentPrefab", "CollisionComponentEventController CollisionComponentController CollisionComponentNetworkSync"),
+            ("cameraFilterComponentPrefab", "CameraFilterComponentEventController CameraFilterComponentController CameraFilterComponentNetworkSync"),
+            ("meshEffectComponentPrefab", "MeshEffectComponentEventController MeshEffectComponentController MeshEffectComponentNetworkSync"),
+            ("soundComponentPrefab", "SoundComponentEventController SoundComponentController SoundComponentNetworkSync"),
+            ("cameraPrefab", "CameraComponentEventController CameraComponentController CameraComponentNetworkSync"),
+            ("streamObjectPrefab", "StreamComponentEventController StreamComponentController WebRTCPlayerController StreamComponentNetworkSync"),
+            ("rotatePrefab", "RotateComponentEventController RotateComponentController RotateComponentNetworkSync"),
+            ("triggerEvent", "TriggerEventComponentEventController TriggerEventComponentController TriggerEventComponentNetworkSync"),
+            ("grababbleComponentPrefab", "GrabbableComponentEventController GrabbableComponentController GrabbableComponentSyncNetwork"),
+            ("portalComponentPrefab", "PortalSyncObjectNetwork"), ("terrainComponentPrefab", "WorldTemplateSyncObjectNetwork"),
             ("spawnPointComponentPrefab", "SpawnPointComponentSyncNetwork"), ("_networkAudioSource", "NetworkAudioManager"),
             ("streamPrefab", "StreamController"), ("videoPrefab", "VideoController"),
         };
@@ -84,6 +92,8 @@ namespace Elrenex.Host
             {
                 SceneBuilder.Set(spawner, "_networkEvents", events);
                 scene.Fill(spawner, 0);
+                // No class syncs a light beam (clients draw beams from the stage light data): that prefab is unassigned.
+                SceneBuilder.Set(spawner, "lightBeamComponentPrefab", null);
             }
             scene.Fill(runner, 0);
             // ServerRunner has [Inject] fields but is not [Injectable]: the scene lists it for the root scope to inject.
@@ -107,9 +117,12 @@ namespace Elrenex.Host
 
         static Type ByName(string name)
         {
-            Type[] types;
-            try { types = SceneBuilder.Game.GetTypes(); }
-            catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
+            // The project's own types first, then the engine's and the network library's (the stand-ins).
+            var types = new[] { SceneBuilder.Game, typeof(NetworkObject).Assembly }.SelectMany(a =>
+            {
+                try { return a.GetTypes(); }
+                catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); }
+            });
             var t = types.FirstOrDefault(t => t.Name == name && typeof(Component).IsAssignableFrom(t));
             if (t == null) Console.WriteLine($"[host] left out (not in the build yet): {name}");
             return t;

@@ -150,7 +150,7 @@ namespace Elrenex.Features.Server.Fusion.Spawner
                     continue;
                 }
 
-                ResourceData resourceSceneObjectData = default;
+                ResourceData resourceSceneObjectData = new ResourceData();
 
                 if (entity.Resource != null)
                 {
@@ -565,12 +565,13 @@ namespace Elrenex.Features.Server.Fusion.Spawner
                         ChildComponentNetworkBase childComponentController =
                             goChildComponent.GetComponent<ChildComponentNetworkBase>();
 
+                        // Portal, spawn point and terrain objects have no controller and no event controller.
                         ChildComponentEventControllerBase eventController =
-                            childComponentController.ChildComponentController.EventController;
+                            childComponentController.ChildComponentController?.EventController;
 
-                        eventController.SetChildComponentController(
+                        eventController?.SetChildComponentController(
                             childComponentController.ChildComponentController);
-                        eventController.SetEventMsgData(componentData);
+                        eventController?.SetEventMsgData(componentData);
 
                         // The id is read from the component JSON and can be null if the entry has
                         // no "id" field.

@@ -46,7 +46,7 @@ namespace Elrenex.Features.Server.Sync.ChildComponent
         protected virtual void OnStatusChanged() {
             // The local controller is updated on every peer, but the OnIsOnChanged hook runs only
             // on the state authority.
-            ChildComponentController.Status = IsOn;
+            if (ChildComponentController) ChildComponentController.Status = IsOn;
             if (!HasStateAuthority) return;
             OnIsOnChanged();
          }

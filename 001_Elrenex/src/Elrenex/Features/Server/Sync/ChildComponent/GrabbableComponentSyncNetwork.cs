@@ -49,8 +49,12 @@ namespace Elrenex.Features.Server.Sync.ChildComponent
                 rigidbody.mass = _grabbableData.weight > 0 ? _grabbableData.weight : 0.05f;
             }
 
-            _grabbableComponentController.SetupGrabbable(_grabbableData, ParentSyncObjectController.GetVisualComponent());
+            // The components are in before the visual is downloaded: the grabbable is set up on the visual once it is there.
+            if (ParentSyncObjectController.GetVisualComponent() != null) SetupGrabbable(ParentSyncObjectController.GetVisualComponent().gameObject);
+            else ParentSyncObjectController.OnAddressableLoaded += SetupGrabbable;
         }
+
+        private void SetupGrabbable(GameObject visual) => _grabbableComponentController.SetupGrabbable(_grabbableData, visual.transform);
 
         #region Grab Events
 
