@@ -46,6 +46,7 @@ namespace Elrenex.Host
             ("grababbleComponentPrefab", "GrabbableComponentEventController GrabbableComponentController GrabbableComponentSyncNetwork"),
             ("portalComponentPrefab", "PortalSyncObjectNetwork"), ("terrainComponentPrefab", "WorldTemplateSyncObjectNetwork"),
             ("spawnPointComponentPrefab", "SpawnPointComponentSyncNetwork"), ("_networkAudioSource", "NetworkAudioManager"),
+            ("environmentPrefab", "EnvironmentObjectController"),
             ("streamPrefab", "StreamController"), ("videoPrefab", "VideoController"),
         };
 

@@ -62,7 +62,8 @@ namespace Elrenex.Tests.V
                 var controller = o.GetComponent<EnvironmentObjectController>();
                 typeof(EnvironmentObjectController).GetField("_visualEnviroment", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
                     .SetValue(controller, o.transform.Find("Visual").gameObject);
-                controller.Setup(new Elrenex.Shared.Datas.EnvironmentData(), "", "");
+                // As ServerSpawner sets up the object of each environment of the layout.
+                controller.Setup(new Elrenex.Shared.Datas.EnvironmentData { Id = "day" }, null, null);
             }).GetComponent<EnvironmentObjectController>();
             var visual = environment.transform.Find("Visual").gameObject;
             var rain = environment.GetComponentInChildren<RainEffectController>();
@@ -70,8 +71,7 @@ namespace Elrenex.Tests.V
             Assert.Contains(environment, environments.GetEnvironmentResources());
 
             rain.IsDefault = true;
-            // The environment's id is not set on spawn, so a message for the empty id is for it.
-            environments.OnReceivedMessage(new EnvironmentEventMessageData());
+            environments.OnReceivedMessage(new EnvironmentEventMessageData { environmentId = "day" });
             EngineLoop.Tick();
             Assert.True(environment.IsOn);
             Assert.True(visual.activeSelf);

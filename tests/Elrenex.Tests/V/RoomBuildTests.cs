@@ -7,6 +7,7 @@ using Elrenex.Features.Server.Fusion.Spawner;
 using Elrenex.Features.Server.Sync;
 using Elrenex.Features.Server.Sync.ChildComponent;
 using Elrenex.Features.Server.Sync.ChildComponent.Event;
+using Elrenex.Features.Server.Sync.Environment;
 using Elrenex.Host;
 using Elrenex.Shared.Datas;
 using Fusion;
@@ -16,7 +17,7 @@ using Xunit;
 
 namespace Elrenex.Tests.V
 {
-    /// <summary>J81 build the networked room: a loaded layout makes ServerSpawner spawn each root entity and its component objects under it.</summary>
+    /// <summary>J81 build the networked room: a loaded layout makes ServerSpawner spawn each root entity and its component objects under it, and an object per environment.</summary>
     public class RoomBuildTests
     {
         static readonly string[] InGameManagers =
@@ -48,6 +49,7 @@ namespace Elrenex.Tests.V
             SceneBuilder.Set(spawner, "roomObjectPrefab", scene.Prefab("roomObjectPrefab", typeof(ParentSyncObjectController)));
             SceneBuilder.Set(spawner, "transformComponentPrefab", 
                 scene.Prefab("transformComponentPrefab", typeof(TransformComponentEventController), typeof(TransformComponentController), typeof(TransformObjectNetworkSync)));
+            SceneBuilder.Set(spawner, "environmentPrefab", scene.Prefab("environmentPrefab", typeof(EnvironmentObjectController)));
             spawner.NetworkRunner = runner;
             try
             {
@@ -57,7 +59,7 @@ namespace Elrenex.Tests.V
                 scene.Activate();
                 var layout = new RoomLayoutData
                 {
-                    Environments = new List<EnvironmentData>(),
+                    Environments = new List<EnvironmentData> { new EnvironmentData { Id = "day" } },
                     Spawnpoints = new List<Vector3> { new Vector3(1, 0, 1) },
                     Entities = new List<EntityData>
                     {
@@ -75,6 +77,10 @@ namespace Elrenex.Tests.V
                 var child = Assert.Single(root.GetComponentsInChildren<TransformObjectNetworkSync>());
                 Assert.Equal("c1", child.Id);
                 Assert.Same(runner, child.Object.Runner);
+                // Each environment gets its object, which DJ environment messages reach.
+                var environments = inGame.GetComponentInChildren<EnvironmentEventManager>(true).GetEnvironmentResources();
+                Assert.Equal("day", typeof(EnvironmentObjectController).GetProperty("EnvironmentId", BindingFlags.Instance | BindingFlags.NonPublic)
+                    .GetValue(Assert.Single(environments)).ToString());
             }
             finally
             {

@@ -149,6 +149,7 @@ namespace Elrenex.Features.Server.Sync
         public void Setup(EnvironmentData environmentObject, string catalogPath, string catalogPathAndroid)
         {
             _environmentObject = environmentObject;
+            EnvironmentId = environmentObject.Id;
         }
 
         public void AddEnvironmentEffect(EnvironmentEffectControllerBase environmentEffectBase)

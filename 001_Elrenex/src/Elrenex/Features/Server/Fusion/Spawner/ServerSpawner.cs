@@ -133,6 +133,10 @@ namespace Elrenex.Features.Server.Fusion.Spawner
             // Entities is null.
             SetSpawnPointData(roomLayoutData.Spawnpoints);
 
+            // One environment object per environment of the layout, for its sky, time and weather and the DJ's switches.
+            foreach (var environment in roomLayoutData.Environments ?? new List<EnvironmentData>())
+                NetworkRunner.Spawn(environmentPrefab, onBeforeSpawned: (_, o) => o.GetComponent<EnvironmentObjectController>().Setup(environment, null, null));
+
             List<SceneObject> sceneObjects = new List<SceneObject>();
 
             if (roomLayoutData.Entities == null)
