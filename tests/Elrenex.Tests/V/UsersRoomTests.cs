@@ -38,13 +38,14 @@ namespace Elrenex.Tests.V
             var room = runner.Spawn((NetworkObject)typeof(ServerRunner).GetField("_roomConfigsPrefab", System.Reflection.BindingFlags.Instance
                 | System.Reflection.BindingFlags.NonPublic).GetValue(serverRunner)).GetComponent<UsersRoomManager>();
 
-            async Task<JsonNode> Call(string method, Func<JsonNode, bool> match)
+            // Frames of `step` seconds until the backend has the call.
+            async Task<JsonNode> Call(string method, Func<JsonNode, bool> match, float step = 1f / 60)
             {
                 for (var i = 0; i < 500; i++)
                 {
                     var call = backend.RpcCalls.FirstOrDefault(c => (string)c["method"] == method && match(c["params"]));
                     if (call != null) return call["params"];
-                    EngineLoop.Tick();
+                    EngineLoop.Tick(step);
                     await Task.Delay(10);
                 }
                 throw new TimeoutException(method);
@@ -72,11 +73,12 @@ namespace Elrenex.Tests.V
             await guest.Shutdown();
             Assert.Equal(PlayerRef.None, room.ControlAuthority);
             await Call("quit_world", p => (string)p["userId"] == "guest" && (int)p["ccu"] == 0);
+            var emptied = Time.time;
 
             // The emptied room counts 30 seconds down, then asks to be shut down.
             Assert.DoesNotContain(backend.RpcCalls, c => (string)c["method"] == "shutdown_world");
-            for (var i = 0; i < 32; i++) EngineLoop.Tick(1f);
-            await Call("shutdown_world", p => (bool)p["success"]);
+            await Call("shutdown_world", p => (bool)p["success"], step: 1f);
+            Assert.True(Time.time - emptied >= 29f);
         }
     }
 }
