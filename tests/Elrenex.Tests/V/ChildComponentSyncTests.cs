@@ -26,8 +26,6 @@ namespace Elrenex.Tests.V
             await runner.StartGame(new StartGameArgs { GameMode = GameMode.Host, SessionName = "child-" + Guid.NewGuid() });
             var room = new GameObject("Room").AddComponent<Room>();
             room.numberComponent = 1;
-            var visual = new GameObject("Model");
-            room.ShowVisual(visual);
 
             var prefab = new GameObject("LightProperty");
             prefab.AddComponent<NetworkObject>();
@@ -46,6 +44,9 @@ namespace Elrenex.Tests.V
 
             Assert.True(light.IsOn);
             Assert.Equal(2.5f, light.Intensity);
+            // As on the server, the visual is downloaded after the components are in.
+            var visual = new GameObject("Model");
+            room.ShowVisual(visual);
             var applied = visual.GetComponent<Light>();
             Assert.NotNull(applied);
             Assert.True(applied.enabled);

@@ -23,8 +23,6 @@ namespace Elrenex.Features.Server.Sync.ChildComponent
         /// </summary>
         public override void OnComponentsLoaded()
         {
-            _animationComponentController.SetVisual(ParentSyncObjectController.GetVisualComponent());
-            
             // Without raw data the authority keeps the current networked values instead of
             // resetting them.
             if (HasStateAuthority && ComponentRawData != null)
@@ -45,11 +43,19 @@ namespace Elrenex.Features.Server.Sync.ChildComponent
             }
 
             // Runs on every peer, so a late joiner starts the clip it finds in the shared state.
-            OnChangeAnimation();
+            WithVisual(visual =>
+            {
+                _animationComponentController.SetVisual(visual);
+                OnChangeAnimation();
+            });
         }
 
-        public void OnChangeAnimation() =>
-            _animationComponentController.RunAnimation(SyncedClipName.ToString(), SyncedIsLoop, SyncedSpeed);
+        public void OnChangeAnimation()
+        {
+            // A change before the visual is there is played once the visual arrives.
+            if (ParentSyncObjectController.GetVisualComponent() != null)
+                _animationComponentController.RunAnimation(SyncedClipName.ToString(), SyncedIsLoop, SyncedSpeed);
+        }
 
         /// <summary>
         /// Status is set before the controller is notified so the handler sees the new value.

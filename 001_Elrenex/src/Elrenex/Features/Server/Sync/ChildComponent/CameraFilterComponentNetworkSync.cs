@@ -49,7 +49,7 @@ namespace Elrenex.Features.Server.Sync.ChildComponent
             }
 
             // Every peer sets up the filter once, from the same defaults it holds in _defaultData.
-            _cameraFilterComponentController.SetupCameraFilter(_defaultData, ParentSyncObjectController.GetVisualComponent());
+            WithVisual(visual => _cameraFilterComponentController.SetupCameraFilter(_defaultData, visual));
         }
         
         protected virtual void OnHandleTriggerComponentResetToDefaultAction() => ResetDefault();

@@ -82,6 +82,17 @@ namespace Elrenex.Features.Server.Sync.ChildComponent
         }
         protected virtual void SpawnedOverride() { }
 
+        /// <summary>
+        /// Runs a setup on the object's visual: now if it is there, else once it is downloaded (the components are in
+        /// before the download ends).
+        /// </summary>
+        protected void WithVisual(System.Action<Transform> setup)
+        {
+            var visual = ParentSyncObjectController.GetVisualComponent();
+            if (visual != null) setup(visual);
+            else ParentSyncObjectController.OnAddressableLoaded += loaded => setup(loaded.transform);
+        }
+
         [ContextMenu("Trigger Start Event")]
         public virtual void HandleTriggerComponentStartAction()
         {

@@ -49,12 +49,8 @@ namespace Elrenex.Features.Server.Sync.ChildComponent
                 rigidbody.mass = _grabbableData.weight > 0 ? _grabbableData.weight : 0.05f;
             }
 
-            // The components are in before the visual is downloaded: the grabbable is set up on the visual once it is there.
-            if (ParentSyncObjectController.GetVisualComponent() != null) SetupGrabbable(ParentSyncObjectController.GetVisualComponent().gameObject);
-            else ParentSyncObjectController.OnAddressableLoaded += SetupGrabbable;
+            WithVisual(visual => _grabbableComponentController.SetupGrabbable(_grabbableData, visual));
         }
-
-        private void SetupGrabbable(GameObject visual) => _grabbableComponentController.SetupGrabbable(_grabbableData, visual.transform);
 
         #region Grab Events
 

@@ -32,7 +32,7 @@ namespace Elrenex.Features.Server.Sync.ChildComponent
                 SetSyncDataDefault(_syncData);
             }
 
-            _lightComponentController.SetLightData(new LightComponentSyncData
+            WithVisual(visual => _lightComponentController.SetLightData(new LightComponentSyncData
                 {
                     isOn = IsOn,
                     lightType = LightType,
@@ -43,7 +43,7 @@ namespace Elrenex.Features.Server.Sync.ChildComponent
                     falloff = Falloff,
                     spotAngle = SpotAngle,
                 },
-                ParentSyncObjectController.GetVisualComponent());
+                visual));
         }
 
         /// <summary>

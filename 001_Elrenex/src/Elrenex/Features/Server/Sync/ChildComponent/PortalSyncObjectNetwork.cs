@@ -75,7 +75,7 @@ namespace Elrenex.Features.Server.Sync.ChildComponent
 
             // Runs on every peer, so each client gets a local collider, rigidbody and label
             // whatever its authority.
-            SetupComponent();
+            WithVisual(_ => SetupComponent());
         }
 
         private void SetSyncDataDefault(PortalComponentSyncData syncData)
