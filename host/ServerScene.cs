@@ -16,27 +16,37 @@ namespace Elrenex.Host
     /// </summary>
     public static class ServerScene
     {
-        /// <summary>The runner's prefabs: field → the component the prefab carries.</summary>
+        /// <summary>The runner's prefabs: field → the components the prefab carries (space-separated; the room's
+        /// users are tracked on the room config object, which nothing else spawns).</summary>
         static readonly (string field, string type)[] RunnerPrefabs =
         {
-            ("_layoutModelLoaderPrefab", "LayoutLoaderSync"), ("_roomConfigsPrefab", "RoomSettingsController"),
+            ("_layoutModelLoaderPrefab", "LayoutLoaderSync"), ("_roomConfigsPrefab", "RoomSettingsController UsersRoomManager"),
         };
 
-        /// <summary>The spawner's prefabs: field → the component the prefab carries.</summary>
+        /// <summary>The spawner's prefabs: field → the components the prefab carries (space-separated).</summary>
         static readonly (string field, string type)[] SpawnerPrefabs =
         {
             ("_networkPlayerPrefab", "NetworkPlayerController"), ("_botPrefab", "NetworkPlayerController"),
             ("_playerDefinerPrefab", "PlayerDefiner"), ("djController", "DJController"), ("emojiController", "EmojiController"),
-            ("roomObjectPrefab", "ParentSyncObjectController"), ("roomObjectGrabbablePrefab", "ParentSyncGrabbableObjectController"),
-            ("transformComponentPrefab", "TransformObjectNetworkSync"), ("vfxComponentPrefab", "VfxComponentNetworkSync"),
-            ("animationComponentPrefab", "AnimationComponentNetworkSync"), ("lightComponentPrefab", "LightComponentNetworkSync"),
-            ("moveComponentPrefab", "MovementComponentNetworkSync"), ("collisionComponentPrefab", "CollisionComponentNetworkSync"),
-            ("cameraFilterComponentPrefab", "CameraFilterComponentNetworkSync"), ("meshEffectComponentPrefab", "MeshEffectComponentNetworkSync"),
-            ("soundComponentPrefab", "SoundComponentNetworkSync"), ("cameraPrefab", "CameraComponentNetworkSync"),
-            ("streamObjectPrefab", "StreamComponentNetworkSync"), ("rotatePrefab", "RotateComponentNetworkSync"),
-            ("triggerEvent", "TriggerEventComponentNetworkSync"), ("portalComponentPrefab", "PortalSyncObjectNetwork"),
-            ("grababbleComponentPrefab", "GrabbableComponentSyncNetwork"), ("terrainComponentPrefab", "WorldTemplateSyncObjectNetwork"),
+            ("roomObjectPrefab", "ParentSyncObjectController"), ("roomObjectGrabbablePrefab", "Rigidbody NetworkRigidbody3D ParentSyncGrabbableObjectController"),
+            // A child component's object: its event controller and controller beside its network sync, which read them.
+            ("transformComponentPrefab", "TransformComponentEventController TransformComponentController TransformObjectNetworkSync"),
+            ("vfxComponentPrefab", "VfxComponentEventController VfxComponentController VfxComponentNetworkSync"),
+            ("animationComponentPrefab", "AnimationComponentEventController AnimationComponentController AnimationComponentNetworkSync"),
+            ("lightComponentPrefab", "LightComponentEventController LightComponentController LightComponentNetworkSync"),
+            ("moveComponentPrefab", "MovementComponentEventController MovementComponentController MovementComponentNetworkSync"),
+            ("collisionComponentPrefab", "CollisionComponentEventController CollisionComponentController CollisionComponentNetworkSync"),
+            ("cameraFilterComponentPrefab", "CameraFilterComponentEventController CameraFilterComponentController CameraFilterComponentNetworkSync"),
+            ("meshEffectComponentPrefab", "MeshEffectComponentEventController MeshEffectComponentController MeshEffectComponentNetworkSync"),
+            ("soundComponentPrefab", "SoundComponentEventController SoundComponentController SoundComponentNetworkSync"),
+            ("cameraPrefab", "CameraComponentEventController CameraComponentController CameraComponentNetworkSync"),
+            ("streamObjectPrefab", "StreamComponentEventController StreamComponentController WebRTCPlayerController StreamComponentNetworkSync"),
+            ("rotatePrefab", "RotateComponentEventController RotateComponentController RotateComponentNetworkSync"),
+            ("triggerEvent", "TriggerEventComponentEventController TriggerEventComponentController TriggerEventComponentNetworkSync"),
+            ("grababbleComponentPrefab", "GrabbableComponentEventController GrabbableComponentController GrabbableComponentSyncNetwork"),
+            ("portalComponentPrefab", "PortalSyncObjectNetwork"), ("terrainComponentPrefab", "WorldTemplateSyncObjectNetwork"),
             ("spawnPointComponentPrefab", "SpawnPointComponentSyncNetwork"), ("_networkAudioSource", "NetworkAudioManager"),
+            ("environmentPrefab", "EnvironmentObjectController"),
             ("streamPrefab", "StreamController"), ("videoPrefab", "VideoController"),
         };
 
@@ -83,6 +93,8 @@ namespace Elrenex.Host
             {
                 SceneBuilder.Set(spawner, "_networkEvents", events);
                 scene.Fill(spawner, 0);
+                // No class syncs a light beam (clients draw beams from the stage light data): that prefab is unassigned.
+                SceneBuilder.Set(spawner, "lightBeamComponentPrefab", null);
             }
             scene.Fill(runner, 0);
             // ServerRunner has [Inject] fields but is not [Injectable]: the scene lists it for the root scope to inject.
@@ -100,15 +112,18 @@ namespace Elrenex.Host
             scene.DoNotFollow(type);
             var c = scene.Add(type);
             foreach (var (field, name) in prefabs)
-                SceneBuilder.Set(c, field, scene.Prefab(field, ByName(name)));
+                SceneBuilder.Set(c, field, scene.Prefab(field, name.Split(' ').Select(ByName).ToArray()));
             return c;
         }
 
         static Type ByName(string name)
         {
-            Type[] types;
-            try { types = SceneBuilder.Game.GetTypes(); }
-            catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
+            // The project's own types first, then the engine's and the network library's (the stand-ins).
+            var types = new[] { SceneBuilder.Game, typeof(NetworkObject).Assembly }.SelectMany(a =>
+            {
+                try { return a.GetTypes(); }
+                catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); }
+            });
             var t = types.FirstOrDefault(t => t.Name == name && typeof(Component).IsAssignableFrom(t));
             if (t == null) Console.WriteLine($"[host] left out (not in the build yet): {name}");
             return t;

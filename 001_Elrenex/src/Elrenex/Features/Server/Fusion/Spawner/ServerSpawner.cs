@@ -133,6 +133,10 @@ namespace Elrenex.Features.Server.Fusion.Spawner
             // Entities is null.
             SetSpawnPointData(roomLayoutData.Spawnpoints);
 
+            // One environment object per environment of the layout, for its sky, time and weather and the DJ's switches.
+            foreach (var environment in roomLayoutData.Environments ?? new List<EnvironmentData>())
+                NetworkRunner.Spawn(environmentPrefab, onBeforeSpawned: (_, o) => o.GetComponent<EnvironmentObjectController>().Setup(environment, null, null));
+
             List<SceneObject> sceneObjects = new List<SceneObject>();
 
             if (roomLayoutData.Entities == null)
@@ -150,7 +154,7 @@ namespace Elrenex.Features.Server.Fusion.Spawner
                     continue;
                 }
 
-                ResourceData resourceSceneObjectData = default;
+                ResourceData resourceSceneObjectData = new ResourceData();
 
                 if (entity.Resource != null)
                 {
@@ -565,12 +569,13 @@ namespace Elrenex.Features.Server.Fusion.Spawner
                         ChildComponentNetworkBase childComponentController =
                             goChildComponent.GetComponent<ChildComponentNetworkBase>();
 
+                        // Portal, spawn point and terrain objects have no controller and no event controller.
                         ChildComponentEventControllerBase eventController =
-                            childComponentController.ChildComponentController.EventController;
+                            childComponentController.ChildComponentController?.EventController;
 
-                        eventController.SetChildComponentController(
+                        eventController?.SetChildComponentController(
                             childComponentController.ChildComponentController);
-                        eventController.SetEventMsgData(componentData);
+                        eventController?.SetEventMsgData(componentData);
 
                         // The id is read from the component JSON and can be null if the entry has
                         // no "id" field.

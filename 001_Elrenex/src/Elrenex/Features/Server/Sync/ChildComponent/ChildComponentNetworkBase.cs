@@ -46,7 +46,7 @@ namespace Elrenex.Features.Server.Sync.ChildComponent
         protected virtual void OnStatusChanged() {
             // The local controller is updated on every peer, but the OnIsOnChanged hook runs only
             // on the state authority.
-            ChildComponentController.Status = IsOn;
+            if (ChildComponentController) ChildComponentController.Status = IsOn;
             if (!HasStateAuthority) return;
             OnIsOnChanged();
          }
@@ -81,6 +81,17 @@ namespace Elrenex.Features.Server.Sync.ChildComponent
             SpawnedOverride();
         }
         protected virtual void SpawnedOverride() { }
+
+        /// <summary>
+        /// Runs a setup on the object's visual: now if it is there, else once it is downloaded (the components are in
+        /// before the download ends).
+        /// </summary>
+        protected void WithVisual(System.Action<Transform> setup)
+        {
+            var visual = ParentSyncObjectController.GetVisualComponent();
+            if (visual != null) setup(visual);
+            else ParentSyncObjectController.OnAddressableLoaded += loaded => setup(loaded.transform);
+        }
 
         [ContextMenu("Trigger Start Event")]
         public virtual void HandleTriggerComponentStartAction()

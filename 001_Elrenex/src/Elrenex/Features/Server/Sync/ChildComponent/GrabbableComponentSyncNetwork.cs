@@ -49,7 +49,7 @@ namespace Elrenex.Features.Server.Sync.ChildComponent
                 rigidbody.mass = _grabbableData.weight > 0 ? _grabbableData.weight : 0.05f;
             }
 
-            _grabbableComponentController.SetupGrabbable(_grabbableData, ParentSyncObjectController.GetVisualComponent());
+            WithVisual(visual => _grabbableComponentController.SetupGrabbable(_grabbableData, visual));
         }
 
         #region Grab Events
