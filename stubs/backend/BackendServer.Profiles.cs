@@ -108,8 +108,10 @@ namespace Elrenex.Backend
                 var userId = UserOf(ctx);
                 lock (Store.Lock)
                 {
-                    if (userId == null || !Store.Blocks.Contains(userId + "|" + id)) return Ok(null);
-                    return Ok(new JsonObject { ["user_id"] = userId, ["blocked_id"] = id, ["region"] = Store.Region });
+                    // The block between the two, whichever of them made it: user_id blocked blocked_id.
+                    var blocker = userId == null ? null : Store.Blocks.Contains(userId + "|" + id) ? userId : Store.Blocks.Contains(id + "|" + userId) ? id : null;
+                    if (blocker == null) return Ok(null);
+                    return Ok(new JsonObject { ["user_id"] = blocker, ["blocked_id"] = blocker == userId ? id : userId, ["region"] = Store.Region });
                 }
             });
             _app.MapGet(ProfileApi + "/profile/{id}", (HttpContext ctx, string id) =>

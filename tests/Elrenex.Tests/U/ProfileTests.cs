@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using System.Linq;
+using EnhancedUI.EnhancedScroller;
 using Elrenex.Host;
 using RENLELOR.Features.MainMenu;
 using RENLELOR.Features.MainMenu.Profiles;
@@ -7,6 +9,7 @@ using RENLELOR.Features.Popups;
 using RENLELOR.Features.Screens;
 using TORREBEX.UI;
 using TORREBEX.UI.Components;
+using TORREBEX.UI.Features.MainMenu.Datas;
 using TORREBEX.UI.Management;
 using UnityEngine;
 using UnityEngine.UI;
@@ -81,7 +84,26 @@ namespace Elrenex.Tests.U
             lock (ui.Backend.Store.Lock) Assert.Equal("ann.in.space", (string)ui.Backend.Store.Profiles[me]["nick_name"]);
         }, HeaderPrefab);
 
-        /// <summary>As in the social panel prefab: the profile list's header cell, with its three tab toggles.</summary>
+        // J50: the profile of a user who blocked me lists only the blocked header, with their name, and none of their tabs.
+        [Fact]
+        public void J50_ProfileOfAUserWhoBlockedMeShowsTheBlockedHeader() => UiFixture.Play(ui =>
+        {
+            ui.Frames(2);
+            var me = ui.SignIn("ann@mail.test", "Ann");
+            var (bob, bobToken) = ui.OtherUser("bob@mail.test", "Bob");
+            ui.Post("/profile-api/friends/block/" + me, bobToken, "{}");
+            var alert = ui.Await(UiFixture.Shown<ScreenManager>().Show<AlertDialogScreen>());
+            var center = ui.Await(UiFixture.Shown<WindowManager>().Show<CenterWindow>(false, new WindowConfig(), alert));
+            var profile = ui.Await(UiFixture.Shown<PanelManager>().Show<SocialPanel>(center.transform, false, true)).ProfilePanelController;
+
+            profile.SetInitialProfileUserId(bob);
+            var scroller = UiFixture.Field<EnhancedScroller>(profile, "_scrollerCategories");
+            ui.Until(() => scroller.GetCellViewAtDataIndex(0) is ProfileHeaderBlockedCellView, 10, "blocked header");
+            Assert.Equal("Bob", UiFixture.Field<TMPro.TextMeshProUGUI>(scroller.GetCellViewAtDataIndex(0), "_nickname").text);
+            Assert.IsType<ProfileHeaderBlockedGridData>(Assert.Single(UiFixture.Field<List<ProfileGridData>>(profile, "_categoriesProfileData")));
+        }, HeaderPrefab);
+
+        /// <summary>As in the social panel prefab: the profile list's header cells, the full one with its three tab toggles.</summary>
         static void HeaderPrefab(UiFixture ui)
         {
             var profile = ClientUi.Prefabs[typeof(SocialPanel)].GetComponent<ProfilePanelController>();
@@ -93,6 +115,7 @@ namespace Elrenex.Tests.U
                 return tab.AddComponent<Toggle>();
             }).ToArray());
             SceneBuilder.Set(profile, "_headerCellViewPrefab", header);
+            SceneBuilder.Set(profile, "_headerBlockedCellViewPrefab", ClientUi.Prefab<ProfileHeaderBlockedCellView>(ui.Scene, profile.gameObject));
         }
     }
 }
