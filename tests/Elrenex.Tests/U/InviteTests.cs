@@ -19,8 +19,8 @@ namespace Elrenex.Tests.U
     [Collection("U")]
     public sealed class InviteTests
     {
-        // J51: the invite popup lists my friends; choosing one and confirming sends the world invitation and shows the
-        // success dialog. An invitation the backend refuses (a world it does not know) shows its message as an error.
+        // J51: the invite popup lists my friends; choosing one and confirming sends the world invitation, or shares the
+        // avatar, and shows the success dialog. An invitation the backend refuses (a world it does not know) shows its message as an error.
         [Fact]
         public void J51_InvitePopupInvitesAFriendToAWorld() => UiFixture.Play(ui =>
         {
@@ -32,11 +32,9 @@ namespace Elrenex.Tests.U
             var center = ui.Await(UiFixture.Shown<WindowManager>().Show<CenterWindow>(false, new WindowConfig(), alert));
             var popups = UiFixture.Shown<PopupManager>();
 
-            AlertDialogPopup Invite(string worldId)
+            AlertDialogPopup Invite(PopupConfig config)
             {
-                // As the world row's invite button opens it.
-                var popup = ui.Await(popups.Show<InviteFriendPopup>(center.transform, false,
-                    new PopupConfig { Title = "World", Content = new WorldInviteBody { WorldId = worldId, WorldName = "Neon Venue" } }));
+                var popup = ui.Await(popups.Show<InviteFriendPopup>(center.transform, false, config));
                 var scroller = UiFixture.Field<EnhancedScroller>(popup.GetComponent<InviteFriendPopupController>(), "_scrollerListFriends");
                 ui.Until(() => (scroller.GetCellViewAtDataIndex(0) as InviteFriendItemCellView)?.colCellViews[0].FriendDataSelect?.UserId == bob, 10, "friend listed");
                 var friend = ((InviteFriendItemCellView)scroller.GetCellViewAtDataIndex(0)).colCellViews[0];
@@ -47,12 +45,19 @@ namespace Elrenex.Tests.U
                 return UiFixture.Shown<AlertDialogPopup>();
             }
 
-            Assert.Equal(AlertType.Success, Invite("w-venue").Type);
+            // As the world row's and the avatar row's invite buttons open it.
+            PopupConfig World(string id) => new PopupConfig { Title = "World", Content = new WorldInviteBody { WorldId = id, WorldName = "Neon Venue" } };
+            Assert.Equal(AlertType.Success, Invite(World("w-venue")).Type);
             lock (ui.Backend.Store.Lock)
                 Assert.Contains(ui.Backend.Store.WorldInvites.Values, i => i.SenderId == me && i.ReceiverId == bob && i.WorldId == "w-venue");
 
             ui.Await(popups.HideAll());
-            var refused = Invite("w-gone");
+            Assert.Equal(AlertType.Success, Invite(new PopupConfig { Title = "Avatar", Content = new AvatarInviteBody { ShareAvatarId = "av-1" } }).Type);
+            lock (ui.Backend.Store.Lock)
+                Assert.Contains(ui.Backend.Store.Notifications, n => (string)n["receiverId"] == bob && (string)n["actionType"] == "avatar.shared" && (string)n["entityId"] == "av-1");
+
+            ui.Await(popups.HideAll());
+            var refused = Invite(World("w-gone"));
             Assert.Equal(AlertType.Error, refused.Type);
             Assert.Equal("World w-gone not found", refused.Message);
         }, ui =>
