@@ -20,9 +20,10 @@ namespace Elrenex.Tests.U
     public sealed class InviteTests
     {
         // J51: the invite popup lists my friends; choosing one and confirming sends the world invitation, or shares the
-        // avatar, and shows the success dialog. An invitation the backend refuses (a world it does not know) shows its message as an error.
+        // avatar, and shows the success dialog. An invitation the backend refuses (a world it does not know) shows its
+        // message as an error.
         [Fact]
-        public void J51_InvitePopupInvitesAFriendToAWorld() => UiFixture.Play(ui =>
+        public void J51_InvitePopupInvitesAFriendToAWorldOrSharesAnAvatar() => UiFixture.Play(ui =>
         {
             ui.Frames(2);
             var me = ui.SignIn("ann@mail.test", "Ann");
