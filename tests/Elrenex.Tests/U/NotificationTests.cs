@@ -22,8 +22,8 @@ namespace Elrenex.Tests.U
     public sealed class NotificationTests
     {
         // J52: the floating icon counts the unread notifications; its click opens the menu on the notification panel,
-        // which lists the friend request; accepting it in its row makes the two friends and marks it read. Accepting
-        // it again is refused by the backend and the error dialog is shown.
+        // which lists the friend request; accepting it in its row makes the two friends and marks it read, with no
+        // error dialog; deleting the row removes it.
         [Fact]
         public void J52_NotificationIconOpensTheListAndARequestIsAccepted() => UiFixture.Play(ui =>
         {
@@ -55,9 +55,12 @@ namespace Elrenex.Tests.U
                 Assert.True((bool)ui.Backend.Store.Notifications.Single(n => (string)n["receiverId"] == me)["isRead"]);
             }
             Assert.True(request.isRead);
+            ui.Frames(10);
+            Assert.Null(UiFixture.Shown<AlertDialogPopup>());
 
-            row.HandlerPointerClickAccepted();
-            ui.Until(() => UiFixture.Shown<AlertDialogPopup>() != null, 10, "error dialog");
+            UiFixture.Field<NotificationItemViewModel>(scroller.GetCellViewAtDataIndex(0), "viewModel").HandlerPointerClickDeleteNotification();
+            ui.Until(() => scroller.NumberOfCells == 0, 10, "row deleted");
+            lock (ui.Backend.Store.Lock) Assert.DoesNotContain(ui.Backend.Store.Notifications, n => (string)n["receiverId"] == me);
         }, ui =>
         {
             MainMenuTests.MenuPrefabs(ui);

@@ -290,9 +290,9 @@ namespace RENLELOR.Features.MainMenu.Notifications
                 var _result =
                     await _friendServiceClient.AcceptFriendRequest(friend.receiverId, friend.senderId,
                         friend.invitationId);
-                // The status is set to accepted even after the error popup, because this call is
-                // not inside an else.
-                if (string.IsNullOrEmpty(_result) || _result != "accepted")
+                // "success" is a fresh accept and "accepted" one already made. The status is set to
+                // accepted even after the error popup, because this call is not inside an else.
+                if (_result != "success" && _result != "accepted")
                 {
                     await _popupHelper.ShowErrorAsync(FRIENDS_ACCEPTED_TITLE_ERR, FRIENDS_ACCEPTED_MESSAGE_ERR);
                 }
@@ -323,8 +323,8 @@ namespace RENLELOR.Features.MainMenu.Notifications
                 var _result =
                     await _friendServiceClient.RejectFriendRequest(friend.receiverId, friend.senderId,
                         friend.invitationId);
-                // Only an exact "rejected" reply changes the stored status.
-                if (string.IsNullOrEmpty(_result) || _result != "rejected")
+                // A fresh ("success") or earlier ("rejected") rejection changes the stored status.
+                if (_result != "success" && _result != "rejected")
                 {
                     await _popupHelper.ShowErrorAsync(FRIENDS_REJECTED_TITLE_ERR, FRIENDS_REJECTED_MESSAGE_ERR);
                 }
