@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.RenderSettings: the scene's ambient light, fog and skybox as plain values.
+// Stand-in for UnityEngine.RenderSettings: the scene's ambient light, fog and skybox (a blank default sky material) as plain values.
 namespace UnityEngine
 {
     public sealed class RenderSettings : Object
@@ -15,7 +15,7 @@ namespace UnityEngine
         public static float fogDensity { get; set; } = 0.01f;
         public static float fogStartDistance { get; set; }
         public static float fogEndDistance { get; set; } = 300f;
-        public static Material skybox { get; set; }
+        public static Material skybox { get; set; } = new Material((Shader)null) { name = "Default-Skybox" };
         public static Light sun { get; set; }
         public static Color subtractiveShadowColor { get; set; }
         public static float reflectionIntensity { get; set; } = 1f;
