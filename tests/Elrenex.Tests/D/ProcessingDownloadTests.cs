@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Elrenex.Core.Addressable;
 using Elrenex.Core.Download;
@@ -86,7 +87,7 @@ namespace Elrenex.Tests.D
         // J34: the aggregate progress never goes back, counts each job's bytes, and ends with an
         // "all done" report at 100 %. The event is static, so only reports of these sizes are ours.
         [Fact]
-        public async Task AggregateProgressRisesToAFullFinalReport()
+        public void AggregateProgressRisesToAFullFinalReport()
         {
             var reports = new ConcurrentQueue<DownloadProgressInfo>();
             Action<DownloadProgressInfo> onProgress = info =>
@@ -94,23 +95,30 @@ namespace Elrenex.Tests.D
                 if (info.TotalBytes is 4096 or 10240)
                     reports.Enqueue(info);
             };
+            Func<DownloadProgressInfo, bool> isFinal = r => r.Percent01 == 1f && r.SpeedBytesPerSec == 0f && r.DebugTotalJobs == 2;
             ProcessingManager.OnUpdateDownloadProgress += onProgress;
+            // As in the program, the downloads and their `await`s run on the thread that runs the frames.
+            var context = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(UnitySynchronizationContext.Instance);
             try
             {
-                await _manager.DownloadAddressable<GameObject>("world", "Lamp", (_, _) => { });
-                await _manager.DownloadAddressable<GameObject>("world", "Stage", (_, _) => { });
-                await WaitUntil(() => reports.Any(r => r.Percent01 == 1f && r.SpeedBytesPerSec == 0f && r.DebugTotalJobs == 2));
-                await Task.Delay(1500);
+                var lamp = _manager.DownloadAddressable<GameObject>("world", "Lamp", (_, _) => { });
+                var stage = _manager.DownloadAddressable<GameObject>("world", "Stage", (_, _) => { });
+                RunFrames(10, () => reports.Any(isFinal));
+                // Any report after the final one would show here.
+                RunFrames(1.5, () => false);
 
+                Assert.True(lamp.IsCompletedSuccessfully && stage.IsCompletedSuccessfully);
                 var all = reports.ToArray();
                 for (var i = 1; i < all.Length; i++)
                     Assert.True(all[i].Percent01 >= all[i - 1].Percent01);
-                var final = all.Last(r => r.Percent01 == 1f && r.SpeedBytesPerSec == 0f && r.DebugTotalJobs == 2);
+                var final = all.Last(isFinal);
                 Assert.Equal(10240, final.TotalBytes);
                 Assert.Equal(10240, final.DownloadedBytes);
             }
             finally
             {
+                SynchronizationContext.SetSynchronizationContext(context);
                 ProcessingManager.OnUpdateDownloadProgress -= onProgress;
             }
         }
@@ -152,6 +160,15 @@ namespace Elrenex.Tests.D
             Assert.Equal(requests + 1, server.Requests.Count);
 
             await Assert.ThrowsAnyAsync<Exception>(() => _manager.DownloadFile(server.BaseUrl + "gone.mp3", cacheFolder));
+        }
+
+        private static void RunFrames(double seconds, Func<bool> done)
+        {
+            for (var end = DateTime.UtcNow.AddSeconds(seconds); DateTime.UtcNow < end && !done();)
+            {
+                EngineLoop.Tick();
+                Thread.Sleep(10);
+            }
         }
 
         private static async Task WaitUntil(Func<bool> condition)

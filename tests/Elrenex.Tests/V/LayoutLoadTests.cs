@@ -45,6 +45,8 @@ namespace Elrenex.Tests.V
             Set(loader, "_processingManagerForComponent", new GameObject("C").AddComponent<ProcessingManagerForComponent>());
             RoomLayoutData loaded = null;
             Action<RoomLayoutData> onLoaded = d => loaded = d;
+            // Spawners of earlier tests never leave the static event and may throw before this listener is reached.
+            typeof(LayoutModelLoader).GetField(nameof(LayoutModelLoader.OnLoaded), BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             LayoutModelLoader.OnLoaded += onLoaded;
             try
             {
