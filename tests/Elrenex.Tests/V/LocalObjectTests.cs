@@ -111,6 +111,8 @@ namespace Elrenex.Tests.V
             {
                 SynchronizationContext.SetSynchronizationContext(context);
                 onLoadedField.SetValue(null, null);
+                // The engine's catalogs are global: later tests must not find this one's "Lamp".
+                root.Container.Resolve<MultiProjectAddressableLoader>().UnloadAllCatalogs();
             }
         }
     }
