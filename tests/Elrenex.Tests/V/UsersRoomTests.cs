@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
+using System.Threading;
 using System.Threading.Tasks;
 using Elrenex.Backend;
 using Elrenex.Features.Server.Fusion.Runner;
@@ -27,6 +28,15 @@ namespace Elrenex.Tests.V
             var folder = Directory.CreateTempSubdirectory("elrenex-v-").FullName;
             File.WriteAllText(Path.Combine(folder, "data.json"), @"{ ""unity_token"": ""local-server"" }");
             await using var backend = BackendServer.Start(0, Path.Combine(folder, "data.json"), folder);
+            // As in the program, the room's `await`s continue on the thread that runs the frames: this one.
+            var context = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(UnitySynchronizationContext.Instance);
+            try { Run(backend); }
+            finally { SynchronizationContext.SetSynchronizationContext(context); }
+        }
+
+        static void Run(BackendServer backend)
+        {
 
             // The server scene, less the runner's start (it reads the session from the process's command line).
             var scene = ServerScene.Build(new HostSettings { Backend = backend.BaseUrl });
@@ -34,51 +44,62 @@ namespace Elrenex.Tests.V
             EngineLoop.ActivateTogether(scene.Roots.Where(r => r != serverRunner.gameObject));
             Object.FindAnyObjectByType<VrWorldApiHelper>(FindObjectsInactive.Include).OwnerId = "owner";
             var runner = serverRunner.GetComponent<NetworkRunner>();
-            await runner.StartGame(new StartGameArgs { GameMode = GameMode.Server, SessionName = "wvenue_1" });
+            Frames(runner.StartGame(new StartGameArgs { GameMode = GameMode.Server, SessionName = "wvenue_1" }));
             var room = runner.Spawn((NetworkObject)typeof(ServerRunner).GetField("_roomConfigsPrefab", System.Reflection.BindingFlags.Instance
                 | System.Reflection.BindingFlags.NonPublic).GetValue(serverRunner)).GetComponent<UsersRoomManager>();
 
             // Frames of `step` seconds until the backend has the call.
-            async Task<JsonNode> Call(string method, Func<JsonNode, bool> match, float step = 1f / 60)
+            JsonNode Call(string method, Func<JsonNode, bool> match, float step = 1f / 60)
             {
                 for (var i = 0; i < 500; i++)
                 {
                     var call = backend.RpcCalls.FirstOrDefault(c => (string)c["method"] == method && match(c["params"]));
                     if (call != null) return call["params"];
                     EngineLoop.Tick(step);
-                    await Task.Delay(10);
+                    Thread.Sleep(10);
                 }
                 throw new TimeoutException(method);
             }
 
             // Each client's copy of the object asks the server to add its user.
-            async Task<NetworkRunner> Join(string userId)
+            NetworkRunner Join(string userId)
             {
                 var client = new GameObject(userId).AddComponent<NetworkRunner>();
-                await client.StartGame(new StartGameArgs { GameMode = GameMode.Client, SessionName = "wvenue_1" });
+                Frames(client.StartGame(new StartGameArgs { GameMode = GameMode.Client, SessionName = "wvenue_1" }));
                 room.RPC_AddPlayer(client.LocalPlayer, new UserInWorldInfo { UserId = userId, DisplayName = userId + "-name" });
                 return client;
             }
 
-            var guest = await Join("guest");
+            var guest = Join("guest");
             Assert.Equal(guest.LocalPlayer, room.ControlAuthority);
-            var owner = await Join("owner");
+            var owner = Join("owner");
             Assert.Equal(owner.LocalPlayer, room.ControlAuthority);
-            var join = await Call("join_world", p => (string)p["userId"] == "owner");
+            var join = Call("join_world", p => (string)p["userId"] == "owner");
             Assert.Equal(("owner-name", 2, "wvenue_1"), ((string)join["displayName"], (int)join["ccu"], (string)join["session"]));
 
             var guestPlayer = guest.LocalPlayer;
-            await owner.Shutdown();
+            Frames(owner.Shutdown());
             Assert.Equal(guestPlayer, room.ControlAuthority);
-            await guest.Shutdown();
+            Frames(guest.Shutdown());
             Assert.Equal(PlayerRef.None, room.ControlAuthority);
-            await Call("quit_world", p => (string)p["userId"] == "guest" && (int)p["ccu"] == 0);
+            Call("quit_world", p => (string)p["userId"] == "guest" && (int)p["ccu"] == 0);
             var emptied = Time.time;
 
             // The emptied room counts 30 seconds down, then asks to be shut down.
             Assert.DoesNotContain(backend.RpcCalls, c => (string)c["method"] == "shutdown_world");
-            await Call("shutdown_world", p => (bool)p["success"], step: 1f);
+            Call("shutdown_world", p => (bool)p["success"], step: 1f);
             Assert.True(Time.time - emptied >= 29f);
+        }
+
+        // Frames until the task is done, as the program's frame loop runs while it waits.
+        static void Frames(Task task)
+        {
+            for (var i = 0; i < 500 && !task.IsCompleted; i++)
+            {
+                EngineLoop.Tick();
+                Thread.Sleep(10);
+            }
+            task.GetAwaiter().GetResult();
         }
     }
 }
