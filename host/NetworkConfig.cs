@@ -17,6 +17,7 @@ namespace Elrenex.Host
             var config = ScriptableObject.CreateInstance(configType);
             SceneBuilder.Set(config, "JsonRpcURL", settings.Backend + "/rpc");
             SceneBuilder.Set(config, "VersionInfoURL", settings.Backend + "/version.json");
+            SceneBuilder.Set(config, "worldDefaultId", settings.DefaultWorld);
             var env = configType.GetField("Env").FieldType;
             if (Enum.GetNames(env).Contains("Local")) SceneBuilder.Set(config, "Env", Enum.Parse(env, "Local"));
             // As Unity's serializer leaves it in the asset: the Fusion settings are there, all off (sessions come

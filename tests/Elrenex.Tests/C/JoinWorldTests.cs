@@ -9,8 +9,12 @@ using Elrenex.Shared.DataStorage;
 using Elrenex.Shared.Utils;
 using Elrenex.Tests.U;
 using Fusion;
+using RENLELOR.Features.Login;
 using RENLELOR.Features.Screens;
+using TMPro;
+using TORREBEX.UI.Features;
 using UnityEngine;
+using UnityEngine.UI;
 using VContainer;
 using Xunit;
 
@@ -92,6 +96,33 @@ namespace Elrenex.Tests.C
             Assert.False(UiFixture.Shown<ClientRunner>().IsGameConnnected());
             JoinWorldRequester.OnJoinWorldTimedOut -= onTimedOut;
             Assert.True(timedOut);
+        }, ServeVersionAndWorldPackage);
+
+        // J42: a user with a profile who signs in on the login panel is taken to the default world the host's settings
+        // name (--world): its session starts and it becomes the current world.
+        [Fact]
+        public void SignInWithAProfileJoinsTheDefaultWorld() => UiFixture.Play(ui =>
+        {
+            ui.Frames(2);
+            ui.OtherUser("bea@mail.test", "bea.lee");
+            var server = new GameObject("world server").AddComponent<NetworkRunner>();
+            ui.Await(server.StartGame(new StartGameArgs { GameMode = GameMode.Server, SessionName = "w-venue_Europe_1" }));
+            try
+            {
+                ui.Await(UiFixture.Shown<UIController>().ShowLoginWithFade());
+                ui.Until(() => UiFixture.Shown<UILoginPanelController>() != null, 10, "login panel");
+                ui.Frames(2);
+                var login = UiFixture.Shown<UILoginPanelController>();
+                UiFixture.Field<TMP_InputField>(login, "_emailInputField").text = "bea@mail.test";
+                UiFixture.Field<TMP_InputField>(login, "_passInputField").text = "password123";
+                UiFixture.Field<Button>(login, "_btnSignIn").onClick.Invoke();
+                ui.Until(() => UiFixture.Shown<ClientDataStorage>().GetCurrentWorld()?.WorldId == "w-venue", 30, "default world joined");
+                Assert.Equal("w-venue_Europe_1", UiFixture.Shown<ClientRunner>().GetCurrentSessionName());
+            }
+            finally
+            {
+                ui.Await(server.Shutdown());
+            }
         }, ServeVersionAndWorldPackage);
     }
 }

@@ -102,7 +102,7 @@ namespace Elrenex.Tests.U
             File.WriteAllText(dataFile, Data);
             Backend = BackendServer.Start(0, dataFile, Folder);
             EnvExt.BackendUrl = Backend.BaseUrl;
-            Scene = ClientScene.Build(new HostSettings { Backend = Backend.BaseUrl });
+            Scene = ClientScene.Build(new HostSettings { Backend = Backend.BaseUrl, DefaultWorld = "w-venue" });
             beforeStart?.Invoke(this);
             Scene.Activate();
         }
