@@ -51,7 +51,7 @@ namespace TMPro
             if (m_Text == value) return;
             m_Text = value;
             caretPosition = stringPosition = m_Text.Length;
-            if (textComponent != null) textComponent.text = contentType == ContentType.Password ? new string('*', m_Text.Length) : m_Text;
+            ForceLabelUpdate();
             if (sendCallback) onValueChanged.Invoke(m_Text);
         }
 
@@ -89,7 +89,8 @@ namespace TMPro
 
         public void ForceLabelUpdate()
         {
-            if (textComponent != null) textComponent.text = m_Text;
+            // The label shows the text as the content type says: masked for a password.
+            if (textComponent != null) textComponent.text = contentType == ContentType.Password ? new string('*', m_Text.Length) : m_Text;
         }
 
         public virtual void OnSelect(BaseEventData eventData) => ActivateInputField();

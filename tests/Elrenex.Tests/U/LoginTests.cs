@@ -27,7 +27,7 @@ namespace Elrenex.Tests.U
             return UiFixture.Shown<UILoginPanelController>();
         }
 
-        // J41 and J42: the login screen opens its window and panel; a too-short email or password is refused on the
+        // J41 and J42: the login screen opens its window and panel; the show-password toggle shows and masks the password; a too-short email or password is refused on the
         // form without a request; a right email and password signs in, stores the token, and a user without a
         // profile is sent to the create-profile screen.
         [Fact]
@@ -41,6 +41,13 @@ namespace Elrenex.Tests.U
 
             email.text = "ab";
             pass.text = "pw";
+            // The show-password toggle shows the typed password; on again, it is masked.
+            var hide = UiFixture.Field<Toggle>(login, "_toggleHideShowPass");
+            hide.isOn = true;
+            hide.isOn = false;
+            Assert.Equal("pw", pass.textComponent.text);
+            hide.isOn = true;
+            Assert.Equal("**", pass.textComponent.text);
             Assert.True(signIn.interactable);
             signIn.onClick.Invoke();
             ui.Until(() => message.text == StringLoginPanelMessage.AccountInvalid, 5, "invalid-account message");
