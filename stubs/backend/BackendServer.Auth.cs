@@ -75,13 +75,8 @@ namespace Elrenex.Backend
             });
         }
 
-        private static string RandomUserCode()
-        {
-            const string letters = "BCDFGHJKLMNPQRSTVWXZ";
-            var random = Random.Shared;
-            var chars = Enumerable.Range(0, 8).Select(_ => letters[random.Next(letters.Length)]).ToArray();
-            return new string(chars, 0, 4) + "-" + new string(chars, 4, 4);
-        }
+        /// <summary>A user code in the form the client's device-code tab shows: six digits, one to a slot.</summary>
+        private static string RandomUserCode() => Random.Shared.Next(0, 1_000_000).ToString("D6");
 
         private async Task<IResult> TokenAsync(HttpContext ctx)
         {
@@ -102,7 +97,7 @@ namespace Elrenex.Backend
                         var key = string.IsNullOrEmpty(deviceId) ? Guid.NewGuid().ToString() : deviceId;
                         if (!Store.GuestByDevice.TryGetValue(key, out var guestId) || !Store.Users.ContainsKey(guestId))
                         {
-                            guestId = NewId("guest-");
+                            guestId = NewAccountId();
                             Store.Users[guestId] = new BackendStore.User { Id = guestId, Email = guestId + "@guest.local", IsGuest = true };
                             Store.GuestByDevice[key] = guestId;
                         }

@@ -194,7 +194,7 @@ namespace Elrenex.Backend
                 ValidateAccount(input, true);
                 var user = new BackendStore.User
                 {
-                    Id = NewId("user-"), Email = (string)input["email"], Password = (string)input["password"],
+                    Id = NewAccountId(), Email = (string)input["email"], Password = (string)input["password"],
                     FirstName = (string)input["firstName"], LastName = (string)input["lastName"], Gender = (string)input["gender"]
                 };
                 Store.Users[user.Id] = user;

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text.Json.Nodes;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.StaticFiles;
 
 namespace Elrenex.Backend
 {
@@ -42,13 +43,16 @@ namespace Elrenex.Backend
                     return Json(new JsonObject { ["success"] = true, ["data"] = ResourceUrl(resource) });
                 }
             });
-            _app.MapGet("/files/{**path}", (string path) =>
+            // GET and HEAD, as a file server answers them: length, type and the file's name (Content-Disposition);
+            // a HEAD answer has the headers without the body.
+            _app.MapMethods("/files/{**path}", new[] { "GET", "HEAD" }, (string path) =>
             {
                 if (string.IsNullOrEmpty(_filesDir)) return Results.NotFound();
                 var root = Path.GetFullPath(_filesDir);
                 var full = Path.GetFullPath(Path.Combine(root, Uri.UnescapeDataString(path)));
                 if (!full.StartsWith(root, StringComparison.Ordinal) || !File.Exists(full)) return Results.NotFound();
-                return Results.File(full, "application/octet-stream", enableRangeProcessing: true);
+                if (!new FileExtensionContentTypeProvider().TryGetContentType(full, out var type)) type = "application/octet-stream";
+                return Results.File(full, type, Path.GetFileName(full), enableRangeProcessing: true);
             });
         }
     }

@@ -73,6 +73,13 @@ namespace Elrenex.Backend
             Fill("avatars", Avatars);
             Fill("events", Events);
             Fill("resources", Resources);
+            // What the backend stores carries its timestamps: the load is when these worlds were stored.
+            var now = DateTime.UtcNow.ToString("o");
+            foreach (var world in Worlds)
+            {
+                world["created_at"] ??= now;
+                world["updated_at"] ??= now;
+            }
             if (root["playlists"] is JsonObject playlists) Playlists = (JsonObject)playlists.DeepClone();
             Version = root["version"]?.DeepClone();
             Region = (string)root["region"] ?? Region;
@@ -92,6 +99,8 @@ namespace Elrenex.Backend
                     {
                         var copy = (JsonObject)profile.DeepClone();
                         copy["user_id"] = user.Id;
+                        copy["created_at"] ??= now;
+                        copy["updated_at"] ??= now;
                         Profiles[user.Id] = copy;
                     }
                 }

@@ -26,7 +26,8 @@ namespace Elrenex.Tests.A
         {
             await using var f = new ApiFixture();
             var code = await f.Api.RequestDeviceAuthorizationAsync();
-            Assert.False(string.IsNullOrEmpty(code.user_code));
+            // In the form the login panel's six code slots show.
+            Assert.Equal(6, code.user_code.Length);
             var pending = await Assert.ThrowsAsync<Exception>(() => f.Api.RequestTokenByDeviceCodeAsync(code.device_code));
             Assert.Equal("authorization_pending", pending.Message);
 

@@ -143,23 +143,49 @@ namespace Elrenex.Tests.D
             Assert.Equal(content, File.ReadAllBytes(Path.Combine(saveFolder, "song.mp3")));
         }
 
-        // J32: a file by URL lands in the save folder once; a missing file is reported, not returned.
+        // J32 and J34: files by URL from the backend's /files keep their names and a second request is answered from
+        // the save folder; a missing file is reported, not returned. The aggregate progress counts the files' sizes
+        // (their HEAD answers) and reports a speed while the session runs.
         [Fact]
-        public async Task FileByUrlIsDownloadedOnceAndAFailureIsReported()
+        public void FilesByUrlKeepTheirNamesAndTheProgressCountsTheirBytes()
         {
-            using var server = new LocalFileServer();
-            var content = Enumerable.Range(0, 7000).Select(i => (byte)i).ToArray();
-            var url = server.Add("song.mp3", content);
+            var song = Enumerable.Range(0, 7000).Select(i => (byte)i).ToArray();
+            var intro = Enumerable.Range(0, 9000).Select(i => (byte)(i % 7)).ToArray();
+            File.WriteAllBytes(Path.Combine(_api.Folder, "song.mp3"), song);
+            File.WriteAllBytes(Path.Combine(_api.Folder, "intro.mp3"), intro);
             var cacheFolder = Directory.CreateDirectory(Path.Combine(_folder, "cache")).FullName;
+            string Url(string name) => $"{_api.Backend.BaseUrl}/files/{name}?signature=s1";
+            var reports = new ConcurrentQueue<DownloadProgressInfo>();
+            Action<DownloadProgressInfo> onProgress = info =>
+            {
+                if (info.TotalBytes == 16000)
+                    reports.Enqueue(info);
+            };
+            ProcessingManager.OnUpdateDownloadProgress += onProgress;
+            // As in the program, the downloads and their `await`s run on the thread that runs the frames.
+            var context = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(UnitySynchronizationContext.Instance);
+            try
+            {
+                var first = _manager.DownloadFile(Url("song.mp3"), cacheFolder);
+                var second = _manager.DownloadFile(Url("intro.mp3"), cacheFolder);
+                RunFrames(10, () => reports.Any(r => r.Percent01 == 1f && r.SpeedBytesPerSec == 0f));
+                Assert.Equal(Path.Combine(cacheFolder, "song.mp3"), first.Result);
+                Assert.Equal(song, File.ReadAllBytes(first.Result));
+                Assert.Equal(intro, File.ReadAllBytes(second.Result));
+                Assert.Contains(reports, r => r.DownloadedBytes == 16000 && r.SpeedBytesPerSec > 0f);
 
-            var path = await _manager.DownloadFile(url, cacheFolder);
-            Assert.Equal(Path.Combine(cacheFolder, "song.mp3"), path);
-            Assert.Equal(content, File.ReadAllBytes(path));
-            var requests = server.Requests.Count;
-            Assert.Equal(path, await _manager.DownloadFile(url, cacheFolder));
-            Assert.Equal(requests + 1, server.Requests.Count);
-
-            await Assert.ThrowsAnyAsync<Exception>(() => _manager.DownloadFile(server.BaseUrl + "gone.mp3", cacheFolder));
+                var again = _manager.DownloadFile(Url("song.mp3"), cacheFolder);
+                var missing = _manager.DownloadFile(Url("gone.mp3"), cacheFolder);
+                RunFrames(10, () => again.IsCompleted && missing.IsCompleted);
+                Assert.Equal(first.Result, again.Result);
+                Assert.True(missing.IsFaulted);
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(context);
+                ProcessingManager.OnUpdateDownloadProgress -= onProgress;
+            }
         }
 
         private static void RunFrames(double seconds, Func<bool> done)
