@@ -137,6 +137,11 @@ namespace Elrenex.Backend
 
         private async Task HandleWebSocketAsync(HttpContext ctx)
         {
+            if (IsSocketIo(ctx))
+            {
+                await HandleSocketIoAsync(ctx);
+                return;
+            }
             if (!ctx.WebSockets.IsWebSocketRequest)
             {
                 ctx.Response.StatusCode = 400;

@@ -1,12 +1,15 @@
 using System.Collections.Generic;
 using Elrenex._App.Shared.Datas.Notification;
 using Elrenex.Features.Client.Notifications;
+using Elrenex.Shared.SocketIO;
 using Elrenex.Shared.WebSocket.Notifications;
+using Elrenex.Tests.U;
 using UnityEngine;
 using Xunit;
 
 namespace Elrenex.Tests.C
 {
+    [Collection("U")]
     public sealed class NotificationTransportTests
     {
         private static string FriendMessage(string id, string actionType, string status) =>
@@ -50,5 +53,17 @@ namespace Elrenex.Tests.C
                 Object.DestroyImmediate(go);
             }
         }
+
+        // J66: signing in connects the client's Socket.IO (SocketIoConnector on the client root scope) to the backend,
+        // beside the plain notification WebSocket.
+        [Fact]
+        public void SignInConnectsSocketIo() => UiFixture.Play(ui =>
+        {
+            ui.Frames(2);
+            var me = ui.SignIn("ann@mail.test", "Ann");
+            var connector = UiFixture.Shown<SocketIoConnector>();
+            ui.Until(() => UiFixture.Field<bool>(connector, "_isSocketConnected"), 20, "Socket.IO connected");
+            Assert.Equal(1, ui.Backend.OpenSocketIoCount(me));
+        });
     }
 }
