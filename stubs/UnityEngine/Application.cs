@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine.Application: paths under a folder of the run (env ELRENEX_DATA, else ./run/data),
+// Stand-in for UnityEngine.Application: paths under a folder of the run (env ELRENEX_DATA, else ./run/data), StreamingAssets
+// beside the program,
 // Quit sets a flag the frame loop sees, the log event, and plain values for the rest.
 using System;
 using System.IO;
@@ -32,7 +33,8 @@ namespace UnityEngine
         public static string persistentDataPath => Dir("persistent");
         public static string temporaryCachePath => Dir("cache");
         public static string dataPath => Dir("Data");
-        public static string streamingAssetsPath => Dir("StreamingAssets");
+        // As in a player build, StreamingAssets sit beside the program (the build copies the project's there).
+        public static string streamingAssetsPath { get { var p = Path.Combine(AppContext.BaseDirectory, "StreamingAssets"); Directory.CreateDirectory(p); return p; } }
         public static string consoleLogPath => Path.Combine(Root, "Player.log");
         public static string absoluteURL => "";
 

@@ -78,8 +78,8 @@ namespace Elrenex.Tests.U
             Key(keyboard, "Enter", TypeKey.Function, KeyboardKeyFunc.Function.Enter);
         });
 
-        // J57: the UI starts with the English pack; the login panel's Vietnamese toggle loads that pack and every
-        // localized text shows its text from it; a key the pack lacks shows the key.
+        // J57: the UI starts with the project's English pack; the login panel's Vietnamese toggle loads that pack and
+        // every localized text shows its text from it; a key the pack lacks shows the key.
         [Fact]
         public void J57_LanguageToggleReplacesTheTexts() => UiFixture.Play(ui =>
         {
@@ -96,9 +96,6 @@ namespace Elrenex.Tests.U
             Assert.Equal("NoSuchKey", text.text);
         }, ui =>
         {
-            Directory.CreateDirectory(Constant.LocalizationDirectory);
-            File.WriteAllText(Path.Combine(Constant.LocalizationDirectory, "en_US.json"), "{ \"SignUp\": \"Sign up\" }");
-            File.WriteAllText(Path.Combine(Constant.LocalizationDirectory, "vi_VN.json"), "{ \"SignUp\": \"Đăng ký\" }");
             var prefab = ClientUi.Prefabs[typeof(LoginPanel)].GetComponent<UILoginPanelController>();
             var label = UiFixture.Field<Button>(prefab, "_btnSignUp").GetComponentInChildren<TextMeshProUGUI>(true);
             label.text = "SignUp";
