@@ -68,6 +68,17 @@ namespace Elrenex.Core.GameState
             if (version != _checkVersion || SetupCompleted || !AllObjectsSetUp())
                 return;
 
+            CompleteSetup();
+        }
+
+        /// <summary>
+        /// Also called once a room with nothing to download is built: no object will report a status.
+        /// </summary>
+        public void CompleteSetup()
+        {
+            if (SetupCompleted)
+                return;
+
             SetupCompleted = true;
             _setupCompletion.TrySetResult(true);
             SceneTransitionFlowLogger.Log("Component", "AllComponentSetupDone", $"objects={jobsById.Count}");

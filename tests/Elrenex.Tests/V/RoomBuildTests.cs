@@ -1,91 +1,126 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Threading.Tasks;
+using Elrenex.Backend;
+using Elrenex.Core.Addressable;
+using Elrenex.Core.GameState;
+using Elrenex.Features.Server.Fusion.Runner;
 using Elrenex.Features.Server.Fusion.Spawner;
 using Elrenex.Features.Server.Sync;
 using Elrenex.Features.Server.Sync.ChildComponent;
-using Elrenex.Features.Server.Sync.ChildComponent.Event;
 using Elrenex.Features.Server.Sync.Environment;
+using Elrenex.Features.Sync.Event;
 using Elrenex.Host;
 using Elrenex.Shared.Datas;
 using Fusion;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
+using VContainer;
+using VContainer.Unity;
 using Xunit;
+using Object = UnityEngine.Object;
 
 namespace Elrenex.Tests.V
 {
-    /// <summary>J81 build the networked room: a loaded layout makes ServerSpawner spawn each root entity and its component objects under it, and an object per environment.</summary>
+    /// <summary>J81 build the networked room: a loaded layout makes ServerSpawner spawn each root entity and its component
+    /// objects under it, and an object per environment; J85 object events in a room built with nothing to download.</summary>
     public class RoomBuildTests
     {
-        static readonly string[] InGameManagers =
+        static readonly FieldInfo OnLoaded = typeof(LayoutModelLoader).GetField(nameof(LayoutModelLoader.OnLoaded), BindingFlags.Static | BindingFlags.NonPublic);
+
+        static EntityData Entity(string id, string name, string key, string parentId = null) => new EntityData
         {
-            "Elrenex.Features.Server.Sync.InGamePresenter", "Elrenex.Features.Sync.Event.GameEventManager",
-            "Elrenex.Features.Server.Sync.PlayerRemoteController", "Elrenex.Shared.Manager.InGameDataManager",
-            "Elrenex.Shared.Media.MediaResourcesManager", "Elrenex.Shared.Media.DJGroupsManager",
-            "Elrenex.Features.Client.Managers.SpectrumManager", "Elrenex.Features.Server.Sync.Environment.EnvironmentEventManager",
+            Id = id, Name = name, ParentId = parentId, Resource = new ResourceData { key = key, type = "prefab", version = "props" },
+            Components = new[] { JObject.Parse(@"{ ""$type"": ""Elrenex.Core.Component.Transform, Elrenex.Core"", ""id"": ""c-" + id + @""",
+                ""inboundMessageHandler"": { ""records"": [] }, ""outboundMessageHandler"": { ""records"": [] } }"),
+                                 JObject.Parse(@"{ ""$type"": ""Elrenex.Core.Component.Unknown, Elrenex.Core"", ""id"": ""u-" + id + @""" }") }
         };
 
-        [Fact]
-        public async Task J81_loaded_layout_spawns_root_objects_with_their_component_children()
+        /// <summary>The host's server scene, its runner started as ServerRunner starts it, and the layout handed to the
+        /// spawner as the loader hands it (after clearing the last room's setup status), with the world's "props"
+        /// catalog holding the given models. Awaits continue on the frame thread, as in the program.</summary>
+        static async Task Room(RoomLayoutData layout, Action<NetworkRunner> check, params string[] models)
         {
             EngineLoop.Reset();
-            var scene = new SceneBuilder();
-            scene.DoNotFollow(SceneBuilder.Find("Elrenex.Service.Worlds.VrWorldApiHelper"));
-            scene.Add("Elrenex.Core.Ioc.RootLifeTimeScope");
-            scene.Add("Elrenex.Core.Ioc.ServerRootLifetimeScope");
-            // The in-game scope with the managers the room objects register with, as ServerScene builds it.
-            var inGame = scene.Add(SceneBuilder.Find("Elrenex.Shared.VContainer.InGameLifeTimeScope"));
-            foreach (var name in InGameManagers)
-                scene.AddChild(SceneBuilder.Find(name), inGame.gameObject);
-            SceneBuilder.Set(inGame, "InGamePresenter", inGame.GetComponentInChildren(SceneBuilder.Find("Elrenex.Features.Server.Sync.InGamePresenter"), true));
-            var spawner = (ServerSpawner)scene.Add(typeof(ServerSpawner));
-            var runnerObject = new GameObject("ServerRunner");
-            var events = runnerObject.AddComponent<NetworkEvents>();
-            var runner = runnerObject.AddComponent<NetworkRunner>();
-            SceneBuilder.Set(spawner, "_networkEvents", events);
-            SceneBuilder.Set(spawner, "roomObjectPrefab", scene.Prefab("roomObjectPrefab", typeof(ParentSyncObjectController)));
-            SceneBuilder.Set(spawner, "transformComponentPrefab", 
-                scene.Prefab("transformComponentPrefab", typeof(TransformComponentEventController), typeof(TransformComponentController), typeof(TransformObjectNetworkSync)));
-            SceneBuilder.Set(spawner, "environmentPrefab", scene.Prefab("environmentPrefab", typeof(EnvironmentObjectController)));
-            spawner.NetworkRunner = runner;
+            var folder = Directory.CreateTempSubdirectory("elrenex-v-").FullName;
+            File.WriteAllText(Path.Combine(folder, "data.json"), @"{ ""unity_token"": ""local-server"" }");
+            await using var backend = BackendServer.Start(0, Path.Combine(folder, "data.json"), folder);
+            var context = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(UnitySynchronizationContext.Instance);
+            LifetimeScope root = null;
             try
             {
-                await runner.StartGame(new StartGameArgs { GameMode = GameMode.Server, SessionName = "wvenue_1" });
                 // Spawners of earlier tests never leave the static event: start from this scene's spawner alone.
-                typeof(LayoutModelLoader).GetField(nameof(LayoutModelLoader.OnLoaded), BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-                scene.Activate();
-                var layout = new RoomLayoutData
-                {
-                    Environments = new List<EnvironmentData> { new EnvironmentData { Id = "day" } },
-                    Spawnpoints = new List<Vector3> { new Vector3(1, 0, 1) },
-                    Entities = new List<EntityData>
-                    {
-                        new EntityData { Id = "e1", Name = "Stage", Resource = new ResourceData { key = "props", type = "prefab", version = "1" },
-                            Components = new[] { JObject.Parse(@"{ ""$type"": ""Elrenex.Core.Component.Transform, Elrenex.Core"", ""id"": ""c1"",
-                                   ""inboundMessageHandler"": { ""records"": [] }, ""outboundMessageHandler"": { ""records"": [] } }"),
-                                                 JObject.Parse(@"{ ""$type"": ""Elrenex.Core.Component.Unknown, Elrenex.Core"", ""id"": ""c2"" }") } },
-                    }
-                };
-                var onLoaded = (Action<RoomLayoutData>)typeof(LayoutModelLoader).GetField(nameof(LayoutModelLoader.OnLoaded), BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
-                onLoaded(layout);
-
-                var root = UnityEngine.Object.FindObjectsOfType<ParentSyncObjectController>().Single(p => p.Object.Runner == runner);
-                Assert.Equal("e1", root.NetworkedSceneObject.id.ToString());
-                var child = Assert.Single(root.GetComponentsInChildren<TransformObjectNetworkSync>());
-                Assert.Equal("c1", child.Id);
-                Assert.Same(runner, child.Object.Runner);
-                // Each environment gets its object, which DJ environment messages reach.
-                var environments = inGame.GetComponentInChildren<EnvironmentEventManager>(true).GetEnvironmentResources();
-                Assert.Equal("day", typeof(EnvironmentObjectController).GetProperty("EnvironmentId", BindingFlags.Instance | BindingFlags.NonPublic)
-                    .GetValue(Assert.Single(environments)).ToString());
+                OnLoaded.SetValue(null, null);
+                var scene = ServerScene.Build(new HostSettings { Backend = backend.BaseUrl });
+                root = (LifetimeScope)scene.Get(SceneBuilder.Find("Elrenex.Core.Ioc.RootLifeTimeScope"));
+                var serverRunner = Object.FindObjectsByType<ServerRunner>(FindObjectsInactive.Include, FindObjectsSortMode.None).Single();
+                EngineLoop.ActivateTogether(scene.Roots.Where(r => r != serverRunner.gameObject));
+                var runner = serverRunner.GetComponent<NetworkRunner>();
+                Frames(runner.StartGame(new StartGameArgs { GameMode = GameMode.Server, SessionName = "wvenue_1" }));
+                Object.FindAnyObjectByType<ServerSpawner>(FindObjectsInactive.Include).NetworkRunner = runner;
+                foreach (var model in models)
+                    File.WriteAllBytes(Path.Combine(folder, model + ".prefab"), new byte[64]);
+                root.Container.Resolve<MultiProjectAddressableLoader>().RegisterCatalogAlias(folder, "props");
+                root.Container.Resolve<ProcessingManagerForComponent>().ClearAll();
+                ((Action<RoomLayoutData>)OnLoaded.GetValue(null))(layout);
+                check(runner);
             }
             finally
             {
-                typeof(LayoutModelLoader).GetField(nameof(LayoutModelLoader.OnLoaded), BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+                OnLoaded.SetValue(null, null);
+                // The engine's catalogs are global: later tests must not find this one's models.
+                root?.Container.Resolve<MultiProjectAddressableLoader>().UnloadAllCatalogs();
+                SynchronizationContext.SetSynchronizationContext(context);
             }
         }
+
+        static void Frames(Task task)
+        {
+            for (var i = 0; i < 500 && !task.IsCompleted; i++) { EngineLoop.Tick(); Thread.Sleep(10); }
+            task.GetAwaiter().GetResult();
+        }
+
+        static ParentSyncObjectController Spawned(NetworkRunner runner, string id) =>
+            Object.FindObjectsOfType<ParentSyncObjectController>().Single(p => p.Object.Runner == runner && p.NetworkedSceneObject.id.ToString() == id);
+
+        [Fact]
+        public Task J81_loaded_layout_spawns_root_objects_with_their_component_children_and_children_under_their_parent() => Room(new RoomLayoutData
+        {
+            Environments = new List<EnvironmentData> { new EnvironmentData { Id = "day" } },
+            Spawnpoints = new List<Vector3> { new Vector3(1, 0, 1) },
+            // The stage's model is downloaded; the lamp, spawned after it, names it as its parent.
+            Entities = new List<EntityData> { Entity("e1", "Stage", "Stage"), Entity("e2", "Lamp", "", parentId: "e1") }
+        }, runner =>
+        {
+            var root = Spawned(runner, "e1");
+            for (var i = 0; i < 300 && root.GetVisualComponent() == null; i++) { EngineLoop.Tick(); Thread.Sleep(10); }
+            Assert.NotNull(root.GetVisualComponent());
+            var child = Assert.Single(root.GetComponentsInChildren<TransformObjectNetworkSync>().Where(c => c.transform.parent == root.transform));
+            Assert.Equal("c-e1", child.Id);
+            Assert.Same(runner, child.Object.Runner);
+            Assert.Same(root.transform, Spawned(runner, "e2").transform.parent);
+            // Each environment gets its object, which DJ environment messages reach.
+            var environments = Object.FindAnyObjectByType<EnvironmentEventManager>(FindObjectsInactive.Include).GetEnvironmentResources();
+            Assert.Equal("day", typeof(EnvironmentObjectController).GetProperty("EnvironmentId", BindingFlags.Instance | BindingFlags.NonPublic)
+                .GetValue(Assert.Single(environments)).ToString());
+        }, "Stage");
+
+        [Fact]
+        public Task J85_a_message_reaches_its_component_in_a_room_with_nothing_to_download() => Room(new RoomLayoutData
+        {
+            Entities = new List<EntityData> { Entity("e1", "Stage", "") }
+        }, runner =>
+        {
+            var component = Spawned(runner, "e1").GetComponentInChildren<TransformObjectNetworkSync>();
+            Spawned(runner, "e1").ParentObjectEventController.SendMessage(new EventMessageData
+                { ParentNetworkIdToReceive = "e1", ComponentNetworkIdToReceive = "c-e1", TriggerCondition = "OnTriggerStart" });
+            for (var i = 0; i < 200 && !component.IsOn; i++) { EngineLoop.Tick(); Thread.Sleep(10); }
+            Assert.True(component.IsOn);
+        });
     }
 }

@@ -227,6 +227,9 @@ namespace Elrenex.Features.Server.Sync
         public void SetObjectData(NetworkedSceneObject networkedSceneObject)
         {
             NetworkedSceneObject = networkedSceneObject;
+            // Registered by id before parenting, as a local object is: Init registers it only after its model's
+            // download request, and a child spawned in between would otherwise queue for a flush that has passed.
+            _inGamePresenter.GetManager<GameEventManager>().RegisterObject(NetworkedSceneObject.id.ToString(), ParentObjectEventController);
             SetParentNetworkedSceneObject();
         }
         [ContextMenu("test")]

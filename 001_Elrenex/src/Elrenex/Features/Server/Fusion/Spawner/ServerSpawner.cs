@@ -67,6 +67,7 @@ namespace Elrenex.Features.Server.Fusion.Spawner
         [SerializeField] private NetworkObject _playerDefinerPrefab;
         [SerializeField] private NetworkObject _networkAudioSource;
         [SerializeField] private ProcessingManagerForDownload _processingManagerForDownload;
+        [SerializeField] private ProcessingManagerForComponent _processingManagerForComponent;
         [SerializeField] private NetworkEvents _networkEvents;
         private Dictionary<PlayerRef, NetworkObject> _spawnedPlayers = new Dictionary<PlayerRef, NetworkObject>();
 
@@ -185,6 +186,9 @@ namespace Elrenex.Features.Server.Fusion.Spawner
             }
 
             SpawnRoomObjects(sceneObjects, false);
+            // A room with no model to download is set up once it is built: no object will report a status.
+            if (sceneObjects.All(o => string.IsNullOrEmpty(o.resource.key)))
+                _processingManagerForComponent.CompleteSetup();
         }
 
         public void SpawnNetworkAudioManager(List<Elrenex._App.Core._Shared.WORLD_PLAYLIST.Scripts.WorldPlayListData> worldPlayList)
