@@ -32,7 +32,7 @@ namespace Elrenex.Tests.V
     {
         static readonly FieldInfo OnLoaded = typeof(LayoutModelLoader).GetField(nameof(LayoutModelLoader.OnLoaded), BindingFlags.Static | BindingFlags.NonPublic);
 
-        static EntityData Entity(string id, string name, string key, string parentId = null) => new EntityData
+        internal static EntityData Entity(string id, string name, string key, string parentId = null) => new EntityData
         {
             Id = id, Name = name, ParentId = parentId, Resource = new ResourceData { key = key, type = "prefab", version = "props" },
             Components = new[] { JObject.Parse(@"{ ""$type"": ""Elrenex.Core.Component.Transform, Elrenex.Core"", ""id"": ""c-" + id + @""",
@@ -40,10 +40,10 @@ namespace Elrenex.Tests.V
                                  JObject.Parse(@"{ ""$type"": ""Elrenex.Core.Component.Unknown, Elrenex.Core"", ""id"": ""u-" + id + @""" }") }
         };
 
-        /// <summary>The host's server scene, its runner started as ServerRunner starts it, and the layout handed to the
-        /// spawner as the loader hands it (after clearing the last room's setup status), with the world's "props"
-        /// catalog holding the given models. Awaits continue on the frame thread, as in the program.</summary>
-        static async Task Room(RoomLayoutData layout, Action<NetworkRunner> check, params string[] models)
+        /// <summary>The host's server scene, its runner started and the room config spawned as ServerRunner does, and the
+        /// layout handed to the spawner as the loader hands it (after clearing the last room's setup status), with the
+        /// world's "props" catalog holding the given models. Awaits continue on the frame thread, as in the program.</summary>
+        internal static async Task Room(RoomLayoutData layout, Action<NetworkRunner> check, params string[] models)
         {
             EngineLoop.Reset();
             var folder = Directory.CreateTempSubdirectory("elrenex-v-").FullName;
@@ -62,7 +62,10 @@ namespace Elrenex.Tests.V
                 EngineLoop.ActivateTogether(scene.Roots.Where(r => r != serverRunner.gameObject));
                 var runner = serverRunner.GetComponent<NetworkRunner>();
                 Frames(runner.StartGame(new StartGameArgs { GameMode = GameMode.Server, SessionName = "wvenue_1" }));
+                // StartDedicatedServer goes on with the world id Awake took from the session.
+                SceneBuilder.Set(serverRunner, "_currentWorldId", "wvenue");
                 Object.FindAnyObjectByType<ServerSpawner>(FindObjectsInactive.Include).NetworkRunner = runner;
+                typeof(ServerRunner).GetMethod("SpawnRoomConfig", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(serverRunner, null);
                 foreach (var model in models)
                     File.WriteAllBytes(Path.Combine(folder, model + ".prefab"), new byte[64]);
                 root.Container.Resolve<MultiProjectAddressableLoader>().RegisterCatalogAlias(folder, "props");
@@ -119,7 +122,8 @@ namespace Elrenex.Tests.V
             var component = Spawned(runner, "e1").GetComponentInChildren<TransformObjectNetworkSync>();
             Spawned(runner, "e1").ParentObjectEventController.SendMessage(new EventMessageData
                 { ParentNetworkIdToReceive = "e1", ComponentNetworkIdToReceive = "c-e1", TriggerCondition = "OnTriggerStart" });
-            for (var i = 0; i < 200 && !component.IsOn; i++) { EngineLoop.Tick(); Thread.Sleep(10); }
+            // The room is set up once built, so the message is delivered at once (no frame runs: an earlier room's
+            // setup check, due a second after its last status, cannot complete this one's).
             Assert.True(component.IsOn);
         });
     }

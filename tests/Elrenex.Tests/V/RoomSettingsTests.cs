@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using Elrenex.Core.Download;
 using Elrenex.Core.ElrenexApiSdk;
@@ -6,6 +7,7 @@ using Elrenex.Features.Client.Managers;
 using Elrenex.Features.Server.Sync;
 using Elrenex.Features.Server.Sync.Environment;
 using Elrenex.Features.Sync.Event;
+using Elrenex.Shared.Datas;
 using Elrenex.Shared.Manager;
 using Elrenex.Shared.Media;
 using Elrenex.Shared.VContainer;
@@ -13,10 +15,12 @@ using Fusion;
 using UnityEngine;
 using VContainer;
 using Xunit;
+using Object = UnityEngine.Object;
 
 namespace Elrenex.Tests.V
 {
-    /// <summary>J91 room settings and in-game services: the spawned room settings reach the data manager the presenter finds.</summary>
+    /// <summary>J91 room settings and in-game services: the spawned room settings reach the data manager the presenter finds,
+    /// and count the resources of the room's layout once it is loaded.</summary>
     public class RoomSettingsTests
     {
         [Fact]
@@ -58,5 +62,12 @@ namespace Elrenex.Tests.V
             Assert.Throws<InvalidOperationException>(() => presenter.GetManager<IDownloadManager>());
             await runner.Shutdown();
         }
+
+        [Fact]
+        public Task J91_room_settings_count_the_resources_of_the_loaded_layout() => RoomBuildTests.Room(new RoomLayoutData
+        {
+            Entities = new List<EntityData>
+                { RoomBuildTests.Entity("e1", "Stage", "Stage"), RoomBuildTests.Entity("e2", "Lamp", ""), RoomBuildTests.Entity("e3", "Speaker", "Speaker") }
+        }, runner => Assert.Equal(2, Object.FindAnyObjectByType<RoomSettingsController>().RoomSettings.ResourcesCount), "Stage", "Speaker");
     }
 }

@@ -114,6 +114,7 @@ namespace Elrenex.Features.Server.Fusion.Runner
 
         private void OnDestroy()
         {
+            LayoutModelLoader.OnLoaded -= SetResourcesCount;
             CancelSendJson();
         }
 
@@ -168,6 +169,16 @@ namespace Elrenex.Features.Server.Fusion.Runner
         private void SpawnRoomConfig()
         {
             CreateRoomSettingController(_currentWorldId, new RoomLayoutData());
+            // The layout is loaded after this (SpawnLayoutLoader): the room's settings take its resource count then.
+            LayoutModelLoader.OnLoaded += SetResourcesCount;
+        }
+
+        private void SetResourcesCount(RoomLayoutData roomData)
+        {
+            var room = FindObjectOfType<RoomSettingsController>();
+            var roomSettings = room.RoomSettings;
+            roomSettings.ResourcesCount = roomData.CalculateResourcesCount();
+            room.RoomSettings = roomSettings;
         }
 
         private string GetSessionName()
