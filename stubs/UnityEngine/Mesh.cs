@@ -62,6 +62,7 @@ namespace UnityEngine
         public void SetVertices(System.Collections.Generic.List<Vector3> inVertices) => vertices = inVertices.ToArray();
         public void SetNormals(System.Collections.Generic.List<Vector3> inNormals) => normals = inNormals.ToArray();
         public void SetUVs(int channel, System.Collections.Generic.List<Vector2> uvs) { if (channel == 0) uv = uvs.ToArray(); else uv2 = uvs.ToArray(); }
+        public void SetUVs(int channel, System.Collections.Generic.List<Vector4> uvs) => SetUVs(channel, uvs.ConvertAll(v => new Vector2(v.x, v.y)));
         public void SetColors(System.Collections.Generic.List<Color> inColors) => colors = inColors.ToArray();
         public void Clear() { vertices = new Vector3[0]; triangles = new int[0]; m_SubMeshes.Clear(); normals = new Vector3[0]; uv = new Vector2[0]; uv2 = new Vector2[0]; colors = new Color[0]; tangents = new Vector4[0]; }
         public void Clear(bool keepVertexLayout) => Clear();
