@@ -43,33 +43,7 @@ namespace Unity.Mathematics
         public static bool2 operator <=(float2 a, float b) => new bool2(a.x <= b, a.y <= b);
         public static bool2 operator >=(float2 a, float2 b) => new bool2(a.x >= b.x, a.y >= b.y);
         public static bool2 operator >=(float2 a, float b) => new bool2(a.x >= b, a.y >= b);
-        public float2 xx { get => new float2(x, x); }
         public float3 xxx { get => new float3(x, x, x); }
-        public float4 xxxx { get => new float4(x, x, x, x); }
-        public float4 xxxy { get => new float4(x, x, x, y); }
-        public float3 xxy { get => new float3(x, x, y); }
-        public float4 xxyx { get => new float4(x, x, y, x); }
-        public float4 xxyy { get => new float4(x, x, y, y); }
-        public float3 xyx { get => new float3(x, y, x); }
-        public float4 xyxx { get => new float4(x, y, x, x); }
-        public float4 xyxy { get => new float4(x, y, x, y); }
-        public float3 xyy { get => new float3(x, y, y); }
-        public float4 xyyx { get => new float4(x, y, y, x); }
-        public float4 xyyy { get => new float4(x, y, y, y); }
-        public float2 yx { get => new float2(y, x); set { y = value.x; x = value.y; } }
-        public float3 yxx { get => new float3(y, x, x); }
-        public float4 yxxx { get => new float4(y, x, x, x); }
-        public float4 yxxy { get => new float4(y, x, x, y); }
-        public float3 yxy { get => new float3(y, x, y); }
-        public float4 yxyx { get => new float4(y, x, y, x); }
-        public float4 yxyy { get => new float4(y, x, y, y); }
-        public float2 yy { get => new float2(y, y); }
-        public float3 yyx { get => new float3(y, y, x); }
-        public float4 yyxx { get => new float4(y, y, x, x); }
-        public float4 yyxy { get => new float4(y, y, x, y); }
-        public float3 yyy { get => new float3(y, y, y); }
-        public float4 yyyx { get => new float4(y, y, y, x); }
-        public float4 yyyy { get => new float4(y, y, y, y); }
         public float this[int index] { get { switch (index) { case 0: return x; case 1: return y; default: throw new IndexOutOfRangeException(); } } set { switch (index) { case 0: x = value; break; case 1: y = value; break; default: throw new IndexOutOfRangeException(); } } }
         public bool Equals(float2 o) => x.Equals(o.x) && y.Equals(o.y);
         public override bool Equals(object o) => o is float2 v && Equals(v);
