@@ -416,10 +416,6 @@ namespace VolumetricLightBeamEntity
             PushCounters();
         }
 
-        /// <summary>
-        /// Builds a single line for the whole snapshot so one frame's figures stay together in the
-        /// log.
-        /// </summary>
         private static int s_LastSummaryFrame = -1;
 
         /// <summary>
@@ -475,6 +471,10 @@ namespace VolumetricLightBeamEntity
             }
         }
 
+        /// <summary>
+        /// Builds a single line for the whole snapshot so one frame's figures stay together in the
+        /// log.
+        /// </summary>
         private static void PrintSummary(int frame)
         {
             string line =

@@ -14,7 +14,7 @@ using Xunit;
 
 namespace Elrenex.Tests.L
 {
-    /// <summary>J122–J126 and J128: stage-light layout and timeline JSON, the default World's builder, catalog and
+    /// <summary>J120: a stand-alone beam and its effect, bridge, legacy adapter and production profile; J122–J126 and J128: stage-light layout and timeline JSON, the default World's builder, catalog and
     /// cue systems, shape and performance profiles, downloaded timelines and material effect cues.</summary>
     public class StageLightTests
     {
@@ -43,18 +43,51 @@ namespace Elrenex.Tests.L
         static T Single<T>() where T : unmanaged, IComponentData => Em.CreateEntityQuery(ComponentType.ReadOnly<T>()).GetSingleton<T>();
 
         [Fact]
+        public void J120_beam_authoring_gives_a_beam_entity_that_its_effect_bridge_adapter_and_production_profile_reach()
+        {
+            EngineLoop.Reset();
+            var rig = new GameObject("BeamRig");
+            var bridge = rig.AddComponent<VolumeLightBeamEffectManagerBridge>();
+            var beamObject = new GameObject("Beam");
+            beamObject.transform.SetParent(rig.transform);
+            var beam = beamObject.AddComponent<VolumeLightBeamAuthoring>();
+            beam.material = new Material(Shader.Find("Elrenex/VolumetricLightBeamEntity/URP"));
+            beamObject.AddComponent<VolumeLightBeamLegacySDAdapter>();
+            beamObject.AddComponent<VolumeLightBeamEffectAuthoring>();
+
+            Assert.True(beam.TryGetRuntimeEntity(out Entity entity));
+            Assert.True(Em.HasComponent<BeamTag>(entity) && Em.HasComponent<BeamCone>(entity) && Em.HasComponent<BeamEffectData>(entity));
+
+            var bootstrap = new GameObject("VLBE Bootstrap").AddComponent<VolumeLightBeamProductionBootstrap>();
+            bootstrap.profile = ScriptableObject.CreateInstance<VolumeLightBeamProductionProfile>();
+            Frames(1);
+            Assert.Equal(new[] { beam }, bridge.targets);
+            Assert.Equal(bootstrap.profile.occlusionUpdateEveryNFrames, Em.GetComponentData<BeamOcclusionData>(entity).updateEveryNFrames);
+
+            bridge.SetIntensityAll(3f, 0.5f);
+            Frames(1);
+            var photometry = Em.GetComponentData<BeamPhotometry>(entity);
+            Assert.Equal((3f, 0.5f), (photometry.intensityInside, photometry.intensityOutside));
+
+            beamObject.SetActive(false);
+            Assert.False(Em.HasComponent<BeamTag>(entity));
+        }
+
+        [Fact]
         public void J122_layout_json_gives_one_spawn_item_per_light_and_malformed_json_is_rejected()
         {
             var items = new List<StagelightEntitySystemRefactor.BuilderGroupLightSpawnItem>();
             Assert.True(BuilderGroupLightJsonModel.TryParseLayout(LayoutJson, items, out var layout, out int hash));
 
-            Assert.Equal(BuilderGroupLightJsonModel.Fnv1a(LayoutJson), hash);
             Assert.Equal(new[] { "light_left", "light_right" }, items.Select(i => i.lightId.ToString()));
             Assert.Equal(new[] { 1, 3 }, items.Select(i => i.beamCount));
             Assert.Equal(StageLightLightType.MultiBeam, items[1].typeLight);
             Assert.Equal("grp_truss", items[0].groupId.ToString());
             Assert.Equal(-2f, items[0].position.x);
             Assert.Equal("lyr_main", layout.layers[0].id);
+            // The hash tells layouts apart: moving one light gives another.
+            Assert.True(BuilderGroupLightJsonModel.TryParseLayout(LayoutJson.Replace("\"x\":-2", "\"x\":-3"), items, out _, out int movedHash));
+            Assert.NotEqual(hash, movedHash);
 
             Assert.False(BuilderGroupLightJsonModel.TryParseLayout("{\"version\":2,\"layers\":[{", items, out _, out _));
             Assert.Empty(items);
