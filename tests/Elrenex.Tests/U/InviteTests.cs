@@ -61,13 +61,6 @@ namespace Elrenex.Tests.U
             var refused = Invite(World("w-gone"));
             Assert.Equal(AlertType.Error, refused.Type);
             Assert.Equal("World w-gone not found", refused.Message);
-        }, ui =>
-        {
-            // As in the popup prefab: the friend row holds four friend cells.
-            var popup = ClientUi.Prefabs[typeof(InviteFriendPopup)];
-            var row = (InviteFriendItemCellView)ui.Scene.AddChild(typeof(InviteFriendItemCellView), popup, "InviteFriendRow");
-            row.colCellViews = Enumerable.Range(0, 4).Select(_ => (InviteFriendItemColCellView)ui.Scene.AddChild(typeof(InviteFriendItemColCellView), row.gameObject)).ToArray();
-            SceneBuilder.Set(popup.GetComponent<InviteFriendPopupController>(), "_inviteFriendCellViewVerticalPrefab", row);
         });
     }
 }

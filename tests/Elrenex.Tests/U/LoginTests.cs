@@ -93,11 +93,6 @@ namespace Elrenex.Tests.U
             var message = UiFixture.Field<TextMeshProUGUI>(panel, "_tmpMessageForgotPass");
             Assert.Equal(StringLoginPanelMessage.InvalidEmailFormat, message.text);
             Assert.Equal("InvalidEmailFormat", message.GetComponent<LocalizedTextMeshPro>().LocalizationKey);
-        }, ui =>
-        {
-            // The prefab's message text is a localized text, as the panel looks it up.
-            var prefab = ClientUi.Prefabs[typeof(ForgotPasswordPanel)].GetComponent<ForgotPasswordPanel>();
-            UiFixture.Field<TextMeshProUGUI>(prefab, "_tmpMessageForgotPass").gameObject.AddComponent<LocalizedTextMeshPro>();
         });
     }
 }

@@ -15,23 +15,6 @@ namespace Elrenex.Tests.U
     [Collection("U")]
     public sealed class MainMenuTests
     {
-        /// <summary>As in the menu prefabs: seven tab toggles in each left menu, the unread count inside its badge.</summary>
-        internal static void MenuPrefabs(UiFixture ui)
-        {
-            var left = ClientUi.Prefabs[typeof(LeftWindow)].GetComponent<LeftWindow>();
-            foreach (var name in new[] { "_normalToggles", "_smallToggles" })
-                for (int i = 0; i < 7; i++)
-                {
-                    var go = new GameObject(name + i, typeof(RectTransform));
-                    go.transform.SetParent(left.transform, false);
-                    UiFixture.Field<List<Toggle>>(left, name).Add(go.AddComponent<Toggle>());
-                }
-            var bottom = ClientUi.Prefabs[typeof(BottomWindow)].GetComponent<BottomWindow>();
-            var badge = new GameObject("Badge", typeof(RectTransform));
-            badge.transform.SetParent(bottom.transform, false);
-            UiFixture.Field<TextMeshProUGUI>(bottom, "_notificationCountText").transform.SetParent(badge.transform, false);
-        }
-
         // J45: the menu opens its three windows on the World tab with the unread badge; a left tab shows its panel in
         // the centre window, a bottom tab clears the left tabs and shows its own panel; the search field suggests and opens results there.
         [Fact]
@@ -67,6 +50,6 @@ namespace Elrenex.Tests.U
             Assert.True(UiFixture.Field<GameObject>(bottom, "_panelSuggestion").activeSelf);
             bottom.ShowSearchResultPanel("Neon", TORREBEX.UI.Features.MainMenu.SearchType.World);
             ui.Until(() => UiFixture.Shown<TORREBEX.UI.Features.MainMenu.SearchResultPanel>()?.transform.parent == menu.GetCentreWindow().transform, 10, "search results");
-        }, MenuPrefabs);
+        });
     }
 }

@@ -61,29 +61,6 @@ namespace Elrenex.Tests.U
             UiFixture.Field<NotificationItemViewModel>(scroller.GetCellViewAtDataIndex(0), "viewModel").HandlerPointerClickDeleteNotification();
             ui.Until(() => scroller.NumberOfCells == 0, 10, "row deleted");
             lock (ui.Backend.Store.Lock) Assert.DoesNotContain(ui.Backend.Store.Notifications, n => (string)n["receiverId"] == me);
-        }, ui =>
-        {
-            MainMenuTests.MenuPrefabs(ui);
-            // As in the prefabs: the icon's count inside its badge; the panel's list has the all-types scroller, whose
-            // row carries its view model.
-            var icon = ClientUi.Prefabs[typeof(NotificationScreen)].GetComponent<NotificationScreen>();
-            var badge = new GameObject("Badge", typeof(RectTransform));
-            badge.transform.SetParent(icon.transform, false);
-            UiFixture.Field<TextMeshProUGUI>(icon, "_notificationCountText").transform.SetParent(badge.transform, false);
-
-            var panel = ClientUi.Prefabs[typeof(NotificationPanel)];
-            var scroller = new GameObject("Scroller All", typeof(RectTransform)).AddComponent<EnhancedScroller>();
-            scroller.transform.SetParent(panel.transform, false);
-            var rowModel = (NotificationItemViewModel)ui.Scene.AddChild(typeof(NotificationItemViewModel), panel, "NotificationCellView");
-            var cell = rowModel.gameObject.AddComponent<NotificationCellView>();
-            SceneBuilder.Set(cell, "viewModel", rowModel);
-            UiFixture.Field<List<EnhancedScrollerCollection>>(panel.GetComponent<NotificationListManager>(), "scrollerCollections").Add(
-                new EnhancedScrollerCollection
-                {
-                    notificationType = NotificationMenuItem.NotificationType.ALL_TYPES, scrollerList = scroller, cellViewPrefab = cell,
-                    listAllNotificationDatas = new List<Elrenex._App.Shared.Datas.Notification.NotificationData>(),
-                    listUnread = new List<Elrenex._App.Shared.Datas.Notification.NotificationData>()
-                });
         });
     }
 }

@@ -50,7 +50,7 @@ namespace Elrenex.Tests.U
             ui.Until(() => Header()?.IsFollow == true, 10, "followed");
             Assert.Equal("Unfollow", Header().FollowState);
             lock (ui.Backend.Store.Lock) Assert.Contains(me + "|" + bob, ui.Backend.Store.Follows);
-        }, HeaderPrefab);
+        });
 
         // J50: the header's edit button opens the editor on my profile; a nickname under 8 letters is refused on the
         // form and nothing is sent; a valid one is saved, the editor closes and the header shows the new name.
@@ -82,7 +82,7 @@ namespace Elrenex.Tests.U
             ui.Until(() => Header().ProfileHeaderViewModel.ProfileName == "ann.in.space", 10, "header renamed");
             Assert.False(editor.gameObject.activeSelf);
             lock (ui.Backend.Store.Lock) Assert.Equal("ann.in.space", (string)ui.Backend.Store.Profiles[me]["nick_name"]);
-        }, HeaderPrefab);
+        });
 
         // J50: the profile of a user who blocked me lists only the blocked header, with their name, and none of their tabs.
         [Fact]
@@ -101,21 +101,6 @@ namespace Elrenex.Tests.U
             ui.Until(() => scroller.GetCellViewAtDataIndex(0) is ProfileHeaderBlockedCellView, 10, "blocked header");
             Assert.Equal("Bob", UiFixture.Field<TMPro.TextMeshProUGUI>(scroller.GetCellViewAtDataIndex(0), "_nickname").text);
             Assert.IsType<ProfileHeaderBlockedGridData>(Assert.Single(UiFixture.Field<List<ProfileGridData>>(profile, "_categoriesProfileData")));
-        }, HeaderPrefab);
-
-        /// <summary>As in the social panel prefab: the profile list's header cells, the full one with its three tab toggles.</summary>
-        static void HeaderPrefab(UiFixture ui)
-        {
-            var profile = ClientUi.Prefabs[typeof(SocialPanel)].GetComponent<ProfilePanelController>();
-            var header = ClientUi.Prefab<ProfileHeaderCellView>(ui.Scene, profile.gameObject);
-            SceneBuilder.Set(header, "_tabToggles", new[] { "Avatars", "Worlds", "Friends" }.Select(name =>
-            {
-                var tab = new GameObject(name, typeof(RectTransform));
-                tab.transform.SetParent(header.transform, false);
-                return tab.AddComponent<Toggle>();
-            }).ToArray());
-            SceneBuilder.Set(profile, "_headerCellViewPrefab", header);
-            SceneBuilder.Set(profile, "_headerBlockedCellViewPrefab", ClientUi.Prefab<ProfileHeaderBlockedCellView>(ui.Scene, profile.gameObject));
-        }
+        });
     }
 }

@@ -15,11 +15,6 @@ namespace Elrenex.Tests.U
     [Collection("U")]
     public sealed class SettingsTests
     {
-        sealed class Page : SettingSection
-        {
-            public override void Setup() { }
-        }
-
         static SettingPanel ShowSettings(UiFixture ui, out CenterWindow center)
         {
             ui.Frames(2);
@@ -48,7 +43,7 @@ namespace Elrenex.Tests.U
             ui.Until(() => UiFixture.Shown<ConfirmPopup>() != null, 10, "confirm popup");
             UiFixture.Field<Button>(UiFixture.Shown<ConfirmPopup>(), "_btnConfirm").onClick.Invoke();
             ui.Until(() => !Elrenex.Shared.Utils.Constant.GetAutoLoginStatus(), 10, "logged out");
-        }, AddSections);
+        });
 
         // J53: the settings panel opens on its first section; turning another section's menu on shows that section
         // and hides the one before.
@@ -67,31 +62,6 @@ namespace Elrenex.Tests.U
             menus[1].Toggle.isOn = true;
             Assert.True(sections[1].gameObject.activeSelf);
             Assert.False(sections[0].gameObject.activeSelf);
-        }, AddSections);
-
-        /// <summary>Two section menus with their sections on the settings prefab, as the prefab lists them.</summary>
-        static void AddSections(UiFixture ui)
-        {
-            var prefab = Elrenex.Host.ClientUi.Prefabs[typeof(SettingPanel)];
-            var controller = prefab.GetComponent<SettingPanelController>();
-            var menus = UiFixture.Field<List<SectionMenu>>(controller, "_sectionMenus");
-            var sections = UiFixture.Field<List<SettingSection>>(controller, "_sectionPrefabs");
-            foreach (var type in new[] { SectionType.GRAPHICS, SectionType.CONTROL })
-            {
-                var menu = new GameObject(type.ToString(), typeof(RectTransform));
-                menu.transform.SetParent(prefab.transform, false);
-                // As in the prefab, each menu's toggle and type are set in the inspector.
-                var sectionMenu = menu.AddComponent<SectionMenu>();
-                sectionMenu.Toggle = menu.AddComponent<Toggle>();
-                sectionMenu.SectionType = type;
-                menus.Add(sectionMenu);
-                var section = new GameObject(type + " section", typeof(RectTransform));
-                section.transform.SetParent(prefab.transform, false);
-                var page = section.AddComponent<Page>();
-                page.SectionType = type;
-                section.SetActive(false);
-                sections.Add(page);
-            }
-        }
+        });
     }
 }

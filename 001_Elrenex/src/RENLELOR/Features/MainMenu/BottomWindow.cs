@@ -407,19 +407,19 @@ namespace RENLELOR.Features.MainMenu
 
         private async void ShowSettingPanel()
         {
-            var settingPanel = await _panelManager.Show<SettingPanel>(_centreWindowParent);
+            var settingPanel = await _panelManager.Show<SettingPanel>(_centreWindowParent, hideOthers: true);
             settingPanel.Initialize();
         }
 
         public async void ShowNotificationPanel()
         {
-            var notificationPanel = await _panelManager.Show<NotificationPanel>(_centreWindowParent);
+            var notificationPanel = await _panelManager.Show<NotificationPanel>(_centreWindowParent, hideOthers: true);
             notificationPanel.Initialize();
         }
 
         public async void ShowSearchResultPanel(string keyword, TORREBEX.UI.Features.MainMenu.SearchType searchType)
         {
-            var searchResultPanel = await _panelManager.Show<TORREBEX.UI.Features.MainMenu.SearchResultPanel>(_centreWindowParent);
+            var searchResultPanel = await _panelManager.Show<TORREBEX.UI.Features.MainMenu.SearchResultPanel>(_centreWindowParent, hideOthers: true);
             var searchResultPanelController = searchResultPanel.GetComponent<TORREBEX.UI.Features.MainMenu.SearchResultPanelController>();
             if (searchResultPanelController != null)
             {

@@ -371,11 +371,11 @@ namespace RENLELOR.Features.MainMenu
 			HideWorldDetailPanel();
 			if (isHost)
 			{
-				await PanelManager.Show<MusicPlayerPanel>(_mainWindowParent);
+				await PanelManager.Show<MusicPlayerPanel>(_mainWindowParent, hideOthers: true);
 			}
 			else
 			{
-				await PanelManager.Show<WorldPlayListPanel.WorldPlayListPanel>(_mainWindowParent);
+				await PanelManager.Show<WorldPlayListPanel.WorldPlayListPanel>(_mainWindowParent, hideOthers: true);
 			}
 		}
 
@@ -719,7 +719,7 @@ namespace RENLELOR.Features.MainMenu
 			{
 				await _popupManager.HideAll();
 				HideWorldDetailPanel();
-				await PanelManager.Show<HomePanel>(_mainWindowParent);
+				await PanelManager.Show<HomePanel>(_mainWindowParent, hideOthers: true);
 				this.OnHomeToggleClicked?.Invoke();
 			}
 		}
@@ -732,7 +732,7 @@ namespace RENLELOR.Features.MainMenu
 				// popup.
 				await _popupManager.HideAllExcept(typeof(LoadingPopup));
 				HideWorldDetailPanel();
-				await PanelManager.Show<WorldPanel>(_mainWindowParent);
+				await PanelManager.Show<WorldPanel>(_mainWindowParent, hideOthers: true);
 				this.OnWorldToggleClicked?.Invoke();
 			}
 		}
@@ -743,7 +743,7 @@ namespace RENLELOR.Features.MainMenu
 			{
 				await _popupManager.HideAllExcept(typeof(LoadingPopup));
 				HideWorldDetailPanel();
-				await PanelManager.Show<RENLELOR.Features.MainMenu.Avatars.AvatarPanel>(_mainWindowParent);
+				await PanelManager.Show<RENLELOR.Features.MainMenu.Avatars.AvatarPanel>(_mainWindowParent, hideOthers: true);
 				this.OnAvatarToggleClicked?.Invoke();
 			}
 		}
@@ -783,7 +783,7 @@ namespace RENLELOR.Features.MainMenu
 				return null;
 			}
 			OnProfileToggleClicked?.Invoke();
-			SocialPanel socialPanel = await PanelManager.Show<SocialPanel>(centreWindow.transform, false, true);
+			SocialPanel socialPanel = await PanelManager.Show<SocialPanel>(centreWindow.transform, false, true, hideOthers: true);
 			if (openLocalProfileWhenReady)
 			{
 				socialPanel.ProfilePanelController.OpenProfile();
@@ -797,7 +797,7 @@ namespace RENLELOR.Features.MainMenu
 			{
 				await _popupManager.HideAll();
 				HideWorldDetailPanel();
-				await PanelManager.Show<EventPanel>(_mainWindowParent);
+				await PanelManager.Show<EventPanel>(_mainWindowParent, hideOthers: true);
 			}
 		}
 
@@ -807,7 +807,7 @@ namespace RENLELOR.Features.MainMenu
 			{
 				await _popupManager.HideAll();
 				HideWorldDetailPanel();
-				await PanelManager.Show<MorePanel>(_mainWindowParent);
+				await PanelManager.Show<MorePanel>(_mainWindowParent, hideOthers: true);
 			}
 		}
 
@@ -836,11 +836,11 @@ namespace RENLELOR.Features.MainMenu
 				HideWorldDetailPanel();
 				if (IsHostWorld())
 				{
-					await PanelManager.Show<MusicPlayerPanel>(_mainWindowParent);
+					await PanelManager.Show<MusicPlayerPanel>(_mainWindowParent, hideOthers: true);
 				}
 				else
 				{
-					await PanelManager.Show<WorldPlayListPanel.WorldPlayListPanel>(_mainWindowParent);
+					await PanelManager.Show<WorldPlayListPanel.WorldPlayListPanel>(_mainWindowParent, hideOthers: true);
 				}
 			}
 		}

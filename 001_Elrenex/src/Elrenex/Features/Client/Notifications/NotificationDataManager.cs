@@ -83,7 +83,7 @@ namespace Elrenex.Features.Client.Notifications
 	        {
 		        NotificationListData result;
 		        // An empty cursor asks for the first page, used when the service has no cached
-		        // entry yet.
+		        // page yet; that page replaces what pushes put in the list (the server holds those too).
 		        var cursor = string.Empty;
 		        var hasMore = true;
 		        var serviceAlreadyExists = false;
@@ -118,7 +118,7 @@ namespace Elrenex.Features.Client.Notifications
 						{
 							service = "";
 						}
-						if (serviceAlreadyExists)
+						if (serviceAlreadyExists && !string.IsNullOrEmpty(cursor))
 						{
 							// New page items are appended after the cached ones. Items already
 							// cached are not checked for duplicates, so refetching an overlapping
@@ -195,14 +195,14 @@ namespace Elrenex.Features.Client.Notifications
 			if (string.IsNullOrEmpty(notificationData.notificationId)) return;
 			if (!_dicNotificationsListByService.TryGetValue(notificationService, out var notificationList))
 			{
-				notificationList = new NotificationListData();
+				notificationList = new NotificationListData { HasMore = true };
 				_dicNotificationsListByService[notificationService] = notificationList;
 			}
 			notificationList.UpdateNotificationData(notificationData);
 			
 			if (!_dicNotificationsListByService.TryGetValue("", out var notificationList2))
 			{
-				notificationList2 = new NotificationListData();
+				notificationList2 = new NotificationListData { HasMore = true };
 				_dicNotificationsListByService[""] = notificationList2;
 			}
 			// When the service is already "", the first update already hit this list; skipping

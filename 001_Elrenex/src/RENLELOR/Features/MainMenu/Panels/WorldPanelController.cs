@@ -931,7 +931,7 @@ namespace RENLELOR.Features.MainMenu.Panels
                 var moreData = await _worldPanelDataController.GetWorldTemplatesForCategory(
                     _currentFullCategory,
                     20, 
-                    _currentPage, 
+                    _currentPage * 20, 
                     OnCategoryListRevalidated,
                     cancellationToken);
                 
