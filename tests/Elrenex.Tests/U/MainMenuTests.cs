@@ -16,7 +16,7 @@ namespace Elrenex.Tests.U
     public sealed class MainMenuTests
     {
         // J45: the menu opens its three windows on the World tab with the unread badge; a left tab shows its panel in
-        // the centre window, a bottom tab clears the left tabs and shows its own panel; the search field suggests and opens results there.
+        // the centre window, a bottom tab clears the left tabs and shows its own panel; the search field suggests and opens results there; each shown panel replaces the one before.
         [Fact]
         public void J45_MenuTabsShowTheirPanelsAndTheBadgeCountsUnread() => UiFixture.Play(ui =>
         {
@@ -37,19 +37,23 @@ namespace Elrenex.Tests.U
             ui.Until(() => UiFixture.Shown<HomePanel>() != null, 10, "home panel");
             Assert.Equal(MainMenuGlobalTab.Home, menu.CurrentGlobalTab);
             Assert.Same(menu.GetCentreWindow().transform, UiFixture.Shown<HomePanel>().transform.parent);
+            Assert.Null(UiFixture.Shown<WorldPanel>());
 
             ui.Frames(20);
             UiFixture.Field<Toggle>(bottom, "_toggleNotification").isOn = true;
             ui.Until(() => UiFixture.Shown<NotificationPanel>() != null, 10, "notification panel");
             Assert.Equal(MainMenuGlobalTab.Notification, menu.CurrentGlobalTab);
             Assert.DoesNotContain(leftTabs, t => t.isOn);
+            Assert.Null(UiFixture.Shown<HomePanel>());
 
             // Typing in the search field shows the suggestions; a chosen suggestion opens the result panel.
             var search = UiFixture.Field<TMP_InputField>(bottom, "_inputFieldSearch");
             search.text = "Neon";
-            Assert.True(UiFixture.Field<GameObject>(bottom, "_panelSuggestion").activeSelf);
-            bottom.ShowSearchResultPanel("Neon", TORREBEX.UI.Features.MainMenu.SearchType.World);
+            var suggestions = UiFixture.Field<GameObject>(bottom, "_panelSuggestion");
+            Assert.True(suggestions.activeSelf);
+            UiFixture.Field<Button>(suggestions.GetComponent<TORREBEX.UI.Features.MainMenu.SearchCategoryPanel>(), "suggestWorldItem").onClick.Invoke();
             ui.Until(() => UiFixture.Shown<TORREBEX.UI.Features.MainMenu.SearchResultPanel>()?.transform.parent == menu.GetCentreWindow().transform, 10, "search results");
+            Assert.Null(UiFixture.Shown<NotificationPanel>());
         });
     }
 }

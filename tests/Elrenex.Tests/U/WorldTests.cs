@@ -7,6 +7,8 @@ using TORREBEX.UI;
 using TORREBEX.UI.Components;
 using TORREBEX.UI.Features.MainMenu.Datas;
 using TORREBEX.UI.Management;
+using EnhancedUI.EnhancedScroller;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Elrenex.Tests.U
@@ -14,7 +16,8 @@ namespace Elrenex.Tests.U
     [Collection("U")]
     public sealed class WorldTests
     {
-        // J47: the world panel loads its five categories through the world panel data controller.
+        // J47: the world panel loads its five categories through the world panel data controller; a category's "show all"
+        // lists it page by page.
         [Fact]
         public void J47_WorldPanelLoadsItsCategories() => UiFixture.Play(ui =>
         {
@@ -28,6 +31,20 @@ namespace Elrenex.Tests.U
             ui.Until(() => Categories().Count == 5 && Categories().Any(c => c.worlds.Any(w => w.WorldId == "w-venue")), 10, "categories");
             Assert.Equal(new[] { "Top trending", "Popular Worlds", "Favorite Worlds", "Recommended For You", "Recently Join Worlds" },
                 Categories().Select(c => c.categoryName));
+
+            // "Show all" on a category's row lists its first page of 20; scrolling to the end pages on to the rest.
+            lock (ui.Backend.Store.Lock)
+                for (int i = 0; i < 24; i++)
+                    ui.Backend.Store.Worlds.Add(System.Text.Json.Nodes.JsonNode.Parse("{\"world_id\":\"w-" + i + "\",\"owner_id\":\"creator\",\"template_key\":\"venue-pack\",\"template_version\":\"3\",\"status\":\"active\",\"publish_status\":\"published\",\"metadata\":{\"name\":\"World " + i + "\"}}").AsObject());
+            var rows = UiFixture.Field<EnhancedScroller>(worlds, "_scrollerCategories");
+            UiFixture.Field<Button>(rows.GetCellViewAtDataIndex(1), "_btnShowAll").onClick.Invoke();
+            List<WorldGridData> All() => UiFixture.Field<List<WorldGridData>>(worlds, "_worldCategoryListData");
+            ui.Until(() => All().Count == 20, 10, "first page");
+            UiFixture.Field<EnhancedScroller>(worlds, "_scrollerCategoryList").NormalizedScrollPosition = 1f;
+            ui.Until(() => All().Count >= 25, 10, "next page");
+            ui.Frames(10);
+            Assert.Equal(25, All().Select(w => w.WorldId).Distinct().Count());
+            Assert.Equal(25, All().Count);
         });
     }
 }
