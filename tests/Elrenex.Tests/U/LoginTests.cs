@@ -55,10 +55,11 @@ namespace Elrenex.Tests.U
             Assert.False(string.IsNullOrEmpty(ui.Await(api.TokenStorage.LoadAsync()).AccessToken));
         });
 
-        // J43: on the create-profile screen a birth date under 13 years ago is refused with the age alert, and no
-        // profile is created.
+        // J43: the create-profile form is filled by typing and choosing; Save turns on once it is complete; a birth date
+        // under 13 years ago is refused with the age alert and no profile is created; an adult's profile is created
+        // with the chosen country and the screen closes.
         [Fact]
-        public void J43_CreateProfileRefusesUnder13() => UiFixture.Play(ui =>
+        public void J43_CreateProfileFormChecksTheAgeThenCreatesTheProfile() => UiFixture.Play(ui =>
         {
             var login = ShowLogin(ui);
             var api = RootLifeTimeScope.Instance.Container.Resolve<ElrenexApi>();
@@ -70,15 +71,35 @@ namespace Elrenex.Tests.U
             ui.Until(() => UiFixture.Shown<CreateProfileScreenController>() != null, 20, "create-profile screen");
             ui.Frames(2);
 
-            var profile = UiFixture.Field<ProfileEditViewModel>(UiFixture.Shown<CreateProfileScreenController>(), "_profileEditViewModel");
-            profile.NickName = "little.kid";
-            profile.Birthdate = System.DateTime.Today.AddYears(-12).ToString("dd-MM-yyyy");
-            profile.Save();
+            var form = UiFixture.Shown<CreateProfileScreenController>();
+            var save = UiFixture.Field<Button>(form, "_btnSave");
+            var year = UiFixture.Field<TMP_Dropdown>(form, "dropdownYear");
+            var country = UiFixture.Field<TMP_Dropdown>(form, "countryDropdown");
+            UiFixture.Field<TMP_InputField>(form, "_inputFieldNickName").text = "little.kid";
+            UiFixture.Field<TMP_Dropdown>(form, "dropdownMonth").value = 2;
+            UiFixture.Field<TMP_Dropdown>(form, "dropdownDay").value = 4;
+            year.value = year.options.FindIndex(o => o.text == (System.DateTime.Today.Year - 12).ToString());
+            Assert.False(save.interactable);
+            country.value = country.options.FindIndex(o => o.text == "Japan");
+            Assert.True(save.interactable);
+            save.onClick.Invoke();
             ui.Until(() => UiFixture.Shown<AlertDialogScreen>() != null, 10, "age alert");
             Assert.Contains("13", UiFixture.Shown<AlertDialogScreen>().Message);
+
+            year.value = year.options.FindIndex(o => o.text == "2001");
+            save.onClick.Invoke();
+            ui.Until(() => UiFixture.Shown<CreateProfileScreenController>() == null, 10, "profile created");
+            lock (ui.Backend.Store.Lock)
+            {
+                var profile = Assert.Single(ui.Backend.Store.Profiles.Values);
+                Assert.Equal("little.kid", (string)profile["nick_name"]);
+                Assert.Equal("Japan", (string)profile["nation"]);
+                Assert.StartsWith("2001-03-05", (string)profile["birthday"]);
+            }
         });
 
-        // J41: forgot password refuses a malformed email with its message key and does not send it.
+        // J41: typing an email turns Submit on; forgot password refuses a malformed email with its message key and does
+        // not send it; a right email is sent and the success panel shows.
         [Fact]
         public void J41_ForgotPasswordChecksTheEmail() => UiFixture.Play(ui =>
         {
@@ -88,11 +109,22 @@ namespace Elrenex.Tests.U
             var panel = UiFixture.Shown<ForgotPasswordPanel>();
             ui.Frames(2);
 
-            UiFixture.Field<TMP_InputField>(panel, "_emailInputField").text = "ann@@mail.test";
-            UiFixture.Field<Button>(panel, "_btnSubmit").onClick.Invoke();
+            var email = UiFixture.Field<TMP_InputField>(panel, "_emailInputField");
+            var submit = UiFixture.Field<Button>(panel, "_btnSubmit");
+            Assert.False(submit.interactable);
+            email.text = "ann@@mail.test";
+            Assert.True(submit.interactable);
+            submit.onClick.Invoke();
             var message = UiFixture.Field<TextMeshProUGUI>(panel, "_tmpMessageForgotPass");
             Assert.Equal(StringLoginPanelMessage.InvalidEmailFormat, message.text);
             Assert.Equal("InvalidEmailFormat", message.GetComponent<LocalizedTextMeshPro>().LocalizationKey);
+
+            var api = RootLifeTimeScope.Instance.Container.Resolve<ElrenexApi>();
+            ui.Await(api.IdPublicApiClient.CreateUser(new CreateUser
+                { email = "ann@mail.test", firstName = "Ann", lastName = "Lee", gender = "OTHER", password = "password123" }));
+            email.text = "ann@mail.test";
+            submit.onClick.Invoke();
+            ui.Until(() => UiFixture.Shown<ForgotPassSuccessPanel>() != null, 10, "request sent");
         });
     }
 }
