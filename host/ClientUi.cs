@@ -364,6 +364,9 @@ namespace Elrenex.Host
                 var area = input.transform.Find("Text Area") ?? Child<RectTransform>(input, "Text Area");
                 if (input.textComponent == null) input.textComponent = Child<TMPro.TextMeshProUGUI>(area, "Text");
                 if (input.placeholder == null) input.placeholder = Child<TMPro.TextMeshProUGUI>(area, "Placeholder");
+                // A placeholder is a localized text; the panels set its key.
+                if (input.placeholder.GetComponent<Elrenex.Core.Localization.Runtime.LocalizedTextMeshPro>() == null)
+                    input.placeholder.gameObject.AddComponent<Elrenex.Core.Localization.Runtime.LocalizedTextMeshPro>();
             }
             foreach (var dropdown in prefab.GetComponentsInChildren<TMPro.TMP_Dropdown>(true))
             {

@@ -79,30 +79,35 @@ namespace Elrenex.Tests.U
         });
 
         // J57: the UI starts with the English pack; the login panel's Vietnamese toggle loads that pack and every
-        // localized text shows its text from it; a key the pack lacks shows the key.
+        // localized text shows its text from it; the English toggle, one group with it, turns it off and brings
+        // English back; a key the pack lacks shows the key.
         [Fact]
         public void J57_LanguageToggleReplacesTheTexts() => UiFixture.Play(ui =>
         {
             var login = ShowLogin(ui);
-            var label = UiFixture.Field<Button>(login, "_btnSignUp").GetComponentInChildren<LocalizedTextMeshPro>(true);
-            var text = label.GetComponent<TextMeshProUGUI>();
+            // As a panel keys its field's placeholder.
+            var placeholder = UiFixture.Field<TMP_InputField>(login, "_emailInputField").placeholder;
+            var label = placeholder.GetComponent<LocalizedTextMeshPro>();
+            label.UseCustomKey = true;
+            label.LocalizationKey = "SignUp";
+            var text = placeholder.GetComponent<TextMeshProUGUI>();
             Assert.Equal("Sign up", text.text);
 
-            UiFixture.Field<Toggle>(login, "_viLangToggle").isOn = true;
+            var vi = UiFixture.Field<Toggle>(login, "_viLangToggle");
+            vi.isOn = true;
             Assert.Equal(CultureCodes.vi_VN, LocalizationManager.Instance.CurrentLanguage);
             Assert.Equal("Đăng ký", text.text);
+            UiFixture.Field<Toggle>(login, "_enLangToggle").isOn = true;
+            Assert.False(vi.isOn);
+            Assert.Equal(CultureCodes.en_US, LocalizationManager.Instance.CurrentLanguage);
+            Assert.Equal("Sign up", text.text);
             label.LocalizationKey = "NoSuchKey";
-            label.UseCustomKey = true;
             Assert.Equal("NoSuchKey", text.text);
         }, ui =>
         {
             Directory.CreateDirectory(Constant.LocalizationDirectory);
             File.WriteAllText(Path.Combine(Constant.LocalizationDirectory, "en_US.json"), "{ \"SignUp\": \"Sign up\" }");
             File.WriteAllText(Path.Combine(Constant.LocalizationDirectory, "vi_VN.json"), "{ \"SignUp\": \"Đăng ký\" }");
-            var prefab = ClientUi.Prefabs[typeof(LoginPanel)].GetComponent<UILoginPanelController>();
-            var label = UiFixture.Field<Button>(prefab, "_btnSignUp").GetComponentInChildren<TextMeshProUGUI>(true);
-            label.text = "SignUp";
-            label.gameObject.AddComponent<LocalizedTextMeshPro>();
         });
     }
 }
