@@ -164,6 +164,16 @@ namespace Elrenex.Host
                 Get<Component>(c, "_tmpMessageForgotPass").gameObject.AddComponent<Elrenex.Core.Localization.Runtime.LocalizedTextMeshPro>();
                 Link(c.gameObject, Get<Component>(c, "_emailInputField"), "onValueChanged", c, "UpdateButtonState");
             },
+            // The key layout: letter and digit keys with the function keys on the letter board, symbol keys on the other.
+            ["Elrenex._App.Features.CLIENT.TORREBEX_KEYBOARD.Scripts.KeyboardScreen"] = (scene, c) =>
+            {
+                var letters = Get<GameObject>(c, "_letterKeys");
+                foreach (var key in "1234567890qwertyuiopasdfghjklzxcvbnm") Key(letters, key.ToString(), null);
+                foreach (var function in new[] { "Tab", "CapsLock", "Shift", "Backspace", "Enter", "Space", "Symbol", "Close" }) Key(letters, function, function);
+                var symbols = Get<GameObject>(c, "_symbolKeys");
+                foreach (var key in "@.-_!?#$%&*()+=/:;,'\"") Key(symbols, key.ToString(), null);
+                foreach (var function in new[] { "ABC", "Shift", "Backspace", "Enter", "Space", "Close" }) Key(symbols, function, function);
+            },
             // The profile header's Avatars, Worlds and Friends tabs.
             ["RENLELOR.Features.MainMenu.Profiles.ProfileHeaderCellView"] = (scene, c) => SceneBuilder.Set(c, "_tabToggles",
                 new[] { "Avatars", "Worlds", "Friends" }.Select(tab => Child<UnityEngine.UI.Toggle>(c.transform, tab)).ToArray()),
@@ -420,6 +430,23 @@ namespace Elrenex.Host
             var badge = new GameObject("Badge", typeof(RectTransform));
             badge.transform.SetParent(text.transform.parent, false);
             text.transform.SetParent(badge.transform, false);
+        }
+
+        /// <summary>A keyboard key: its highlight image first, then its label; a function key also says its function.</summary>
+        static void Key(GameObject board, string label, string function)
+        {
+            var key = new GameObject(label, typeof(RectTransform));
+            key.transform.SetParent(board.transform, false);
+            Child<UnityEngine.UI.Image>(key.transform, "Highlight");
+            Child<TMPro.TextMeshProUGUI>(key.transform, "Label").text = label;
+            key.AddComponent<UnityEngine.UI.Button>();
+            var state = key.AddComponent(SceneBuilder.Find("Elrenex._App.Features.CLIENT.TORREBEX_KEYBOARD.Scripts.StateButton"));
+            var typeKey = state.GetType().GetField("typeKey", BindingFlags.Instance | BindingFlags.NonPublic);
+            typeKey.SetValue(state, Enum.Parse(typeKey.FieldType, function == null ? "Value" : "Function"));
+            if (function == null) return;
+            var func = key.AddComponent(SceneBuilder.Find("Elrenex._App.Features.CLIENT.TORREBEX_KEYBOARD.Scripts.KeyboardKeyFunc"));
+            var field = func.GetType().GetField("buttonFunction", BindingFlags.Instance | BindingFlags.NonPublic);
+            field.SetValue(func, Enum.Parse(field.FieldType, function));
         }
 
         static void Options(TMPro.TMP_Dropdown dropdown, IEnumerable<string> options) => dropdown.AddOptions(options.ToList());

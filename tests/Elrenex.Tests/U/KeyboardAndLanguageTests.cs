@@ -27,23 +27,8 @@ namespace Elrenex.Tests.U
             return UiFixture.Shown<UILoginPanelController>();
         }
 
-        /// <summary>A key as the keyboard prefab holds it: highlight image first, then its label or icon.</summary>
-        static StateButton Key(GameObject keyboard, string name, TypeKey type, KeyboardKeyFunc.Function? function = null)
-        {
-            var go = new GameObject(name, typeof(RectTransform));
-            go.transform.SetParent(keyboard.transform, false);
-            new GameObject("Highlight", typeof(RectTransform), typeof(Image)).transform.SetParent(go.transform, false);
-            var label = new GameObject("Label", typeof(RectTransform));
-            label.transform.SetParent(go.transform, false);
-            label.AddComponent<TextMeshProUGUI>().text = name;
-            var key = go.AddComponent<StateButton>();
-            SceneBuilder.Set(key, "typeKey", type);
-            if (function != null) SceneBuilder.Set(go.AddComponent<KeyboardKeyFunc>(), "buttonFunction", function.Value);
-            return key;
-        }
-
         static void Press(GameObject keyboard, string name) =>
-            keyboard.GetComponentsInChildren<StateButton>(true).Single(k => k.name == name).OnPointerDown(new PointerEventData(EventSystem.current));
+            keyboard.GetComponentsInChildren<StateButton>(true).First(k => k.name == name).OnPointerDown(new PointerEventData(EventSystem.current));
 
         // J56: selecting an input field opens the in-world keyboard for it; value keys type their label (shifted for
         // one key), backspace deletes, Enter submits the field's text.
@@ -68,14 +53,6 @@ namespace Elrenex.Tests.U
             Assert.Equal("aB", email.text);
             Press(keyboard.gameObject, "Enter");
             Assert.Equal("aB", submitted);
-        }, ui =>
-        {
-            var keyboard = ClientUi.Prefabs[typeof(KeyboardScreen)];
-            Key(keyboard, "a", TypeKey.Value);
-            Key(keyboard, "b", TypeKey.Value);
-            Key(keyboard, "Shift", TypeKey.Function, KeyboardKeyFunc.Function.Shift);
-            Key(keyboard, "Backspace", TypeKey.Function, KeyboardKeyFunc.Function.Backspace);
-            Key(keyboard, "Enter", TypeKey.Function, KeyboardKeyFunc.Function.Enter);
         });
 
         // J57: the UI starts with the English pack; the login panel's Vietnamese toggle loads that pack and every
