@@ -224,6 +224,7 @@ namespace Elrenex.Host
                 new GameObject("UI Camera", typeof(Camera)).transform.SetParent(main.transform, false);
             var root = new GameObject("UI prefabs");
             root.SetActive(false);
+            Sounds(scene, root);
             var types = SafeTypes();
             foreach (var (managerName, elementName, listName) in Managers)
             {
@@ -243,6 +244,29 @@ namespace Elrenex.Host
                     list.Add(prefab);
                 }
             }
+        }
+
+        /// <summary>
+        /// The UI's sound assets: the scene's audio mixer holds a group for each channel the sounds manager names, the
+        /// sound settings (one asset, shared with the settings manager) hold the audio-source prefab and a blank clip
+        /// for each UI sound type, in that type's order.
+        /// </summary>
+        static void Sounds(SceneBuilder scene, GameObject root)
+        {
+            var sounds = scene.Get(SceneBuilder.Find("Elrenex.Features.Client.Managers.SoundsManager"));
+            if (sounds == null) return;
+            var mixer = Get<UnityEngine.Audio.AudioMixer>(sounds, "_audioMixer");
+            foreach (string name in ((System.Collections.IDictionary)Get<object>(sounds, "_mixerNameByType")).Values)
+                mixer.groups.Add(new UnityEngine.Audio.AudioMixerGroup { name = name, audioMixer = mixer });
+            var settings = Get<ScriptableObject>(sounds, "_soundSettings");
+            var global = scene.Get(SceneBuilder.Find("Elrenex.Core.Settings.GlobalSettingsManager"));
+            if (global != null) SceneBuilder.Set(global, "_soundSettings", settings);
+            var source = new GameObject("AudioSource");
+            source.transform.SetParent(root.transform, false);
+            SceneBuilder.Set(settings, "AudioSourcePrefab", source.AddComponent<AudioSource>());
+            var clips = Get<List<AudioClip>>(settings, "AudioClips");
+            foreach (var type in Enum.GetNames(SceneBuilder.Find("Elrenex.Core.Settings.Sound.UISoundType")))
+                clips.Add(AudioClip.Create(type, 4410, 1, 44100, false));
         }
 
         /// <summary>A prefab of a cell view or other part an element instantiates from a serialized reference.</summary>

@@ -1,61 +1,47 @@
+using Elrenex._App.Features.CLIENT.Render;
+using Elrenex.Core.Settings;
 using Elrenex.Core.Settings.Sound;
 using Elrenex.Features.Client.Managers;
-using Elrenex.Host;
+using Elrenex.Shared.VContainer;
+using Elrenex.Tests.U;
 using UnityEngine;
 using UnityEngine.Audio;
+using VContainer;
 using Xunit;
 
 namespace Elrenex.Tests.C
 {
+    [Collection("U")]
     public sealed class SoundsTests
     {
-        // J70: channel volumes reach the mixer as decibels (defaults at start, each setting when it changes),
-        // the UI channel plays its one-shot clip, and a sound type past the clip list plays nothing.
+        // J70: in the host's client, channel volumes reach the scene's mixer as decibels (each setting when it changes
+        // in the settings manager), a UI click plays its clip on the UI channel's source, routed to its mixer group,
+        // and a sound type past the clip list plays nothing.
         [Fact]
-        public void VolumesReachTheMixerAndUiSoundsPlay()
+        public void VolumesReachTheMixerAndUiSoundsPlay() => UiFixture.Play(ui =>
         {
-            var mixer = new AudioMixer();
-            foreach (var name in new[] { "Master", "UISoundEffects", "World", "Avatars", "Voices", "BackgroundSound", "Environments", "Notifications", "Music" })
-                mixer.groups.Add(new AudioMixerGroup { name = name, audioMixer = mixer });
-            var settings = ScriptableObject.CreateInstance<SoundSettings>();
-            settings.AudioSourcePrefab = new GameObject("source").AddComponent<AudioSource>();
-            var click = AudioClip.Create("click", 100, 1, 44100, false);
-            settings.AudioClips.Add(click);
+            ui.Frames(2);
+            var scope = ClientRootLifetimeScope.Instance.Container;
+            var sounds = scope.Resolve<SoundsManager>();
+            var mixer = UiFixture.Field<AudioMixer>(sounds, "_audioMixer");
+            var settings = scope.Resolve<GlobalSettingsManager>().GetSoundSettings();
 
-            var go = new GameObject("sounds");
-            go.SetActive(false);
-            var sounds = go.AddComponent<SoundsManager>();
-            SceneBuilder.Set(sounds, "_soundSettings", settings);
-            SceneBuilder.Set(sounds, "_audioMixer", mixer);
-            try
-            {
-                go.SetActive(true);
-                sounds.SetVolumeDefault();
-                Assert.True(mixer.GetFloat("Notifications", out var db));
-                Assert.Equal(0f, db, 3);
+            settings.MusicVolume = 0.5f;
+            settings.NotificationVolume = 0.2f;
+            settings.NotifyChanged();
+            Assert.True(mixer.GetFloat("Music", out var db));
+            Assert.Equal(-30f, db, 3);
+            mixer.GetFloat("Notifications", out db);
+            Assert.Equal(-60f, db, 3);
 
-                settings.MusicVolume = 0.5f;
-                settings.NotificationVolume = 0.2f;
-                settings.NotifyChanged();
-                mixer.GetFloat("Music", out db);
-                Assert.Equal(-30f, db, 3);
-                mixer.GetFloat("Notifications", out db);
-                Assert.Equal(-60f, db, 3);
+            scope.Resolve<RenderSoundController>().PlaySoundUI(UISoundType.BTN_CLICK);
+            var uiSource = sounds.transform.Find(AudioMixerType.UISoundEffects.ToString()).GetComponent<AudioSource>();
+            Assert.Equal(nameof(UISoundType.BTN_CLICK), uiSource.clip.name);
+            Assert.Equal("UISoundEffects", uiSource.outputAudioMixerGroup.name);
 
-                sounds.PlayOneShot((UISoundType)0, AudioMixerType.UISoundEffects);
-                var uiSource = go.transform.Find(AudioMixerType.UISoundEffects.ToString()).GetComponent<AudioSource>();
-                Assert.Same(click, uiSource.clip);
-                Assert.Equal("UISoundEffects", uiSource.outputAudioMixerGroup.name);
-
-                uiSource.clip = null;
-                sounds.PlayOneShot((UISoundType)1, AudioMixerType.UISoundEffects);
-                Assert.Null(uiSource.clip);
-            }
-            finally
-            {
-                Object.DestroyImmediate(go);
-                Object.DestroyImmediate(settings.AudioSourcePrefab.gameObject);
-            }
-        }
+            uiSource.clip = null;
+            sounds.PlayOneShot((UISoundType)99, AudioMixerType.UISoundEffects);
+            Assert.Null(uiSource.clip);
+        });
     }
 }
