@@ -225,6 +225,7 @@ namespace Elrenex.Host
             var root = new GameObject("UI prefabs");
             root.SetActive(false);
             Sounds(scene, root);
+            DefaultAvatar(scene, root);
             var types = SafeTypes();
             foreach (var (managerName, elementName, listName) in Managers)
             {
@@ -267,6 +268,20 @@ namespace Elrenex.Host
             var clips = Get<List<AudioClip>>(settings, "AudioClips");
             foreach (var type in Enum.GetNames(SceneBuilder.Find("Elrenex.Core.Settings.Sound.UISoundType")))
                 clips.Add(AudioClip.Create(type, 4410, 1, 44100, false));
+        }
+
+        /// <summary>
+        /// The avatar preview's default model (RPMDefaultModel): an Animator with its "Renderer_Avatar" skinned renderer,
+        /// as a loaded avatar is; the preview shows it and moves loaded meshes onto it.
+        /// </summary>
+        static void DefaultAvatar(SceneBuilder scene, GameObject root)
+        {
+            var preview = scene.Get(SceneBuilder.Find("LoadRPMModel"));
+            if (preview == null) return;
+            var model = new GameObject("RPMDefaultModel", typeof(Animator));
+            model.transform.SetParent(root.transform, false);
+            new GameObject("Renderer_Avatar", typeof(SkinnedMeshRenderer)).transform.SetParent(model.transform, false);
+            SceneBuilder.Set(preview, "_defaultAvatar", model);
         }
 
         /// <summary>A prefab of a cell view or other part an element instantiates from a serialized reference.</summary>

@@ -7,6 +7,7 @@ using TORREBEX.UI;
 using TORREBEX.UI.Components;
 using TORREBEX.UI.Features.MainMenu.Datas;
 using TORREBEX.UI.Management;
+using VContainer;
 using Xunit;
 
 namespace Elrenex.Tests.U
@@ -26,7 +27,23 @@ namespace Elrenex.Tests.U
 
             List<AvatarCategoryGridData> Categories() => UiFixture.Field<List<AvatarCategoryGridData>>(avatars, "_avatarCategoriesData");
             ui.Until(() => Categories().Any(c => c.avatars.Any(a => a.id == "av-1")), 10, "explore avatars");
-            Assert.True(UiFixture.Field<UnityEngine.UI.Toggle>(avatars, "_toggleExploreAvatar").isOn);
+            var explore = UiFixture.Field<UnityEngine.UI.Toggle>(avatars, "_toggleExploreAvatar");
+            Assert.True(explore.isOn);
+            // The Explore and My tabs are one group: choosing My turns Explore off.
+            UiFixture.Field<UnityEngine.UI.Toggle>(avatars, "_toggleMyAvatar").isOn = true;
+            Assert.False(explore.isOn);
+        });
+
+        // J72: the avatar preview holds its default model and loads an avatar's model onto it.
+        [Fact]
+        public void J72_AvatarPreviewLoadsAModel() => UiFixture.Play(ui =>
+        {
+            ui.Frames(2);
+            var preview = Elrenex.Shared.VContainer.ClientRootLifetimeScope.Instance.Container.Resolve<RENLELOR.Features.Avatar.AvatarModelPreviewController>();
+            var done = false;
+            preview.OnActionLoadRpmModelCompleted += () => done = true;
+            preview.LoadModelAvatar("http://127.0.0.1:1/avatars/robot.glb");
+            ui.Until(() => done, 10, "avatar loaded");
         });
     }
 }
