@@ -14,7 +14,8 @@ namespace Elrenex.Tests.U
     [Collection("U")]
     public sealed class HomeTests
     {
-        // J46: the home panel fills its five world categories in their fixed order from the world service.
+        // J46: the home panel fills its five world categories in their fixed order from the world service and shows them
+        // as rows.
         [Fact]
         public void J46_HomePanelFillsFiveWorldCategories() => UiFixture.Play(ui =>
         {
@@ -31,6 +32,11 @@ namespace Elrenex.Tests.U
             // Without a signed-in user the popular and recommended lists still hold the published world.
             Assert.Contains(Categories()[1].worlds, w => w.WorldId == "w-venue");
             Assert.Contains(Categories()[3].worlds, w => w.WorldId == "w-venue");
+            // Each category is a row of its cell view, whose first item cell shows the world.
+            var rows = UiFixture.Field<EnhancedUI.EnhancedScroller.EnhancedScroller>(home, "_scrollerCategories");
+            ui.Until(() => rows.GetCellViewAtDataIndex(1) is HomeCategoriesCellView, 10, "category rows");
+            var popular = (HomeCategoriesCellView)rows.GetCellViewAtDataIndex(1);
+            Assert.Equal("Neon Venue", UiFixture.Field<HomeItemViewModel>(popular.rowCellViews[0], "homeItemViewModel").Name);
         });
     }
 }

@@ -13,7 +13,7 @@ namespace Elrenex.Tests.U
     [Collection("U")]
     public sealed class PlaylistTests
     {
-        // J54: the world playlist panel lists the songs of every playlist of the world, in order, each time it opens.
+        // J54: the world playlist panel lists the songs of every playlist of the world, in order, each time it opens, a row each.
         [Fact]
         public void J54_PlaylistPanelListsTheWorldsSongs() => UiFixture.Play(ui =>
         {
@@ -34,6 +34,7 @@ namespace Elrenex.Tests.U
 
             Assert.Equal(3, controller.GetNumberOfCells(null));
             Assert.Equal(new[] { "s1", "s2", "s3" }, UiFixture.Field<List<SongData>>(controller, "_worldPlayListDatas").ConvertAll(s => s.id));
+            Assert.IsType<UI_WorldPlayListItemCellView>(UiFixture.Field<EnhancedUI.EnhancedScroller.EnhancedScroller>(controller, "_scrollerCategories").GetCellViewAtDataIndex(2));
         });
     }
 }
