@@ -284,14 +284,6 @@ namespace Elrenex.Host
             SceneBuilder.Set(preview, "_defaultAvatar", model);
         }
 
-        /// <summary>A prefab of a cell view or other part an element instantiates from a serialized reference.</summary>
-        public static T Prefab<T>(SceneBuilder scene, GameObject parent) where T : Component
-        {
-            var prefab = MakePrefab(scene, parent, typeof(T), Enumerable.Empty<Type>());
-            CompleteControls(prefab);
-            return prefab.GetComponent<T>();
-        }
-
         static Type[] _types;
 
         static Type[] SafeTypes()

@@ -1,7 +1,6 @@
 using System.Linq;
 using EnhancedUI.EnhancedScroller;
 using Elrenex.Backend;
-using Elrenex.Host;
 using Elrenex.Shared.Datas;
 using RENLELOR.Features.MainMenu;
 using RENLELOR.Features.MainMenu.Profiles;

@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using Elrenex._App.Features.CLIENT.TORREBEX_KEYBOARD.Scripts;
 using Elrenex.Core.Localization.Runtime;
-using Elrenex.Host;
 using Elrenex.Shared.Utils;
 using RENLELOR.Features.Login;
 using TMPro;

@@ -2,7 +2,6 @@ using Elrenex.Api.Id.Types;
 using Elrenex.Core.ElrenexApiSdk;
 using Elrenex.Core.Ioc;
 using Elrenex.Core.Localization.Runtime;
-using Elrenex.Host;
 using RENLELOR.Features.CreateProfile;
 using RENLELOR.Features.Login;
 using RENLELOR.Features.MainMenu.Profiles;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Elrenex.Host;
 using RENLELOR.Features.MainMenu;
 using RENLELOR.Features.MainMenu.Settings;
 using TMPro;

@@ -6,7 +6,6 @@ using Elrenex.Shared.WebSocket;
 using Elrenex.Shared.VContainer;
 using Elrenex.Core.Ioc;
 using Elrenex.Core.ElrenexApiSdk;
-using Elrenex.Host;
 using Elrenex.Features.Client.Notifications;
 using RENLELOR.Features.MainMenu.Notification;
 using RENLELOR.Features.MainMenu.Notifications;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using EnhancedUI.EnhancedScroller;
-using Elrenex.Host;
 using RENLELOR.Features.MainMenu;
 using RENLELOR.Features.MainMenu.Profiles;
 using RENLELOR.Features.MainMenu.Socials;
