@@ -37,6 +37,7 @@ namespace Elrenex.Tests.U
                 for (int i = 0; i < 24; i++)
                     ui.Backend.Store.Worlds.Add(System.Text.Json.Nodes.JsonNode.Parse("{\"world_id\":\"w-" + i + "\",\"owner_id\":\"creator\",\"template_key\":\"venue-pack\",\"template_version\":\"3\",\"status\":\"active\",\"publish_status\":\"published\",\"metadata\":{\"name\":\"World " + i + "\"}}").AsObject());
             var rows = UiFixture.Field<EnhancedScroller>(worlds, "_scrollerCategories");
+            ui.Until(() => rows.GetCellViewAtDataIndex(1) is WorldCategoriesCellView, 10, "category rows");
             UiFixture.Field<Button>(rows.GetCellViewAtDataIndex(1), "_btnShowAll").onClick.Invoke();
             List<WorldGridData> All() => UiFixture.Field<List<WorldGridData>>(worlds, "_worldCategoryListData");
             ui.Until(() => All().Count == 20, 10, "first page");
