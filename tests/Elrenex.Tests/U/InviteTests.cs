@@ -1,7 +1,6 @@
 using System.Linq;
 using EnhancedUI.EnhancedScroller;
 using Elrenex.Backend;
-using Elrenex.Host;
 using Elrenex.Shared.Datas;
 using RENLELOR.Features.MainMenu;
 using RENLELOR.Features.MainMenu.Profiles;
@@ -61,13 +60,6 @@ namespace Elrenex.Tests.U
             var refused = Invite(World("w-gone"));
             Assert.Equal(AlertType.Error, refused.Type);
             Assert.Equal("World w-gone not found", refused.Message);
-        }, ui =>
-        {
-            // As in the popup prefab: the friend row holds four friend cells.
-            var popup = ClientUi.Prefabs[typeof(InviteFriendPopup)];
-            var row = (InviteFriendItemCellView)ui.Scene.AddChild(typeof(InviteFriendItemCellView), popup, "InviteFriendRow");
-            row.colCellViews = Enumerable.Range(0, 4).Select(_ => (InviteFriendItemColCellView)ui.Scene.AddChild(typeof(InviteFriendItemColCellView), row.gameObject)).ToArray();
-            SceneBuilder.Set(popup.GetComponent<InviteFriendPopupController>(), "_inviteFriendCellViewVerticalPrefab", row);
         });
     }
 }

@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using Elrenex._App.Features.CLIENT.TORREBEX_KEYBOARD.Scripts;
 using Elrenex.Core.Localization.Runtime;
-using Elrenex.Host;
 using Elrenex.Shared.Utils;
 using RENLELOR.Features.Login;
 using TMPro;
@@ -27,23 +26,8 @@ namespace Elrenex.Tests.U
             return UiFixture.Shown<UILoginPanelController>();
         }
 
-        /// <summary>A key as the keyboard prefab holds it: highlight image first, then its label or icon.</summary>
-        static StateButton Key(GameObject keyboard, string name, TypeKey type, KeyboardKeyFunc.Function? function = null)
-        {
-            var go = new GameObject(name, typeof(RectTransform));
-            go.transform.SetParent(keyboard.transform, false);
-            new GameObject("Highlight", typeof(RectTransform), typeof(Image)).transform.SetParent(go.transform, false);
-            var label = new GameObject("Label", typeof(RectTransform));
-            label.transform.SetParent(go.transform, false);
-            label.AddComponent<TextMeshProUGUI>().text = name;
-            var key = go.AddComponent<StateButton>();
-            SceneBuilder.Set(key, "typeKey", type);
-            if (function != null) SceneBuilder.Set(go.AddComponent<KeyboardKeyFunc>(), "buttonFunction", function.Value);
-            return key;
-        }
-
         static void Press(GameObject keyboard, string name) =>
-            keyboard.GetComponentsInChildren<StateButton>(true).Single(k => k.name == name).OnPointerDown(new PointerEventData(EventSystem.current));
+            keyboard.GetComponentsInChildren<StateButton>(true).First(k => k.name == name).OnPointerDown(new PointerEventData(EventSystem.current));
 
         // J56: selecting an input field opens the in-world keyboard for it; value keys type their label (shifted for
         // one key), backspace deletes, Enter submits the field's text.
@@ -68,38 +52,33 @@ namespace Elrenex.Tests.U
             Assert.Equal("aB", email.text);
             Press(keyboard.gameObject, "Enter");
             Assert.Equal("aB", submitted);
-        }, ui =>
-        {
-            var keyboard = ClientUi.Prefabs[typeof(KeyboardScreen)];
-            Key(keyboard, "a", TypeKey.Value);
-            Key(keyboard, "b", TypeKey.Value);
-            Key(keyboard, "Shift", TypeKey.Function, KeyboardKeyFunc.Function.Shift);
-            Key(keyboard, "Backspace", TypeKey.Function, KeyboardKeyFunc.Function.Backspace);
-            Key(keyboard, "Enter", TypeKey.Function, KeyboardKeyFunc.Function.Enter);
         });
 
         // J57: the UI starts with the project's English pack; the login panel's Vietnamese toggle loads that pack and
-        // every localized text shows its text from it; a key the pack lacks shows the key.
+        // every localized text shows its text from it; the English toggle, one group with it, turns it off and brings
+        // English back; a key the pack lacks shows the key.
         [Fact]
         public void J57_LanguageToggleReplacesTheTexts() => UiFixture.Play(ui =>
         {
             var login = ShowLogin(ui);
-            var label = UiFixture.Field<Button>(login, "_btnSignUp").GetComponentInChildren<LocalizedTextMeshPro>(true);
-            var text = label.GetComponent<TextMeshProUGUI>();
+            // As a panel keys its field's placeholder.
+            var placeholder = UiFixture.Field<TMP_InputField>(login, "_emailInputField").placeholder;
+            var label = placeholder.GetComponent<LocalizedTextMeshPro>();
+            label.UseCustomKey = true;
+            label.LocalizationKey = "SignUp";
+            var text = placeholder.GetComponent<TextMeshProUGUI>();
             Assert.Equal("Sign up", text.text);
 
-            UiFixture.Field<Toggle>(login, "_viLangToggle").isOn = true;
+            var vi = UiFixture.Field<Toggle>(login, "_viLangToggle");
+            vi.isOn = true;
             Assert.Equal(CultureCodes.vi_VN, LocalizationManager.Instance.CurrentLanguage);
             Assert.Equal("Đăng ký", text.text);
+            UiFixture.Field<Toggle>(login, "_enLangToggle").isOn = true;
+            Assert.False(vi.isOn);
+            Assert.Equal(CultureCodes.en_US, LocalizationManager.Instance.CurrentLanguage);
+            Assert.Equal("Sign up", text.text);
             label.LocalizationKey = "NoSuchKey";
-            label.UseCustomKey = true;
             Assert.Equal("NoSuchKey", text.text);
-        }, ui =>
-        {
-            var prefab = ClientUi.Prefabs[typeof(LoginPanel)].GetComponent<UILoginPanelController>();
-            var label = UiFixture.Field<Button>(prefab, "_btnSignUp").GetComponentInChildren<TextMeshProUGUI>(true);
-            label.text = "SignUp";
-            label.gameObject.AddComponent<LocalizedTextMeshPro>();
         });
     }
 }

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Elrenex.Host;
 using RENLELOR.Features.MainMenu;
 using RENLELOR.Features.MainMenu.Settings;
 using TMPro;
@@ -15,25 +14,8 @@ namespace Elrenex.Tests.U
     [Collection("U")]
     public sealed class MainMenuTests
     {
-        /// <summary>As in the menu prefabs: seven tab toggles in each left menu, the unread count inside its badge.</summary>
-        internal static void MenuPrefabs(UiFixture ui)
-        {
-            var left = ClientUi.Prefabs[typeof(LeftWindow)].GetComponent<LeftWindow>();
-            foreach (var name in new[] { "_normalToggles", "_smallToggles" })
-                for (int i = 0; i < 7; i++)
-                {
-                    var go = new GameObject(name + i, typeof(RectTransform));
-                    go.transform.SetParent(left.transform, false);
-                    UiFixture.Field<List<Toggle>>(left, name).Add(go.AddComponent<Toggle>());
-                }
-            var bottom = ClientUi.Prefabs[typeof(BottomWindow)].GetComponent<BottomWindow>();
-            var badge = new GameObject("Badge", typeof(RectTransform));
-            badge.transform.SetParent(bottom.transform, false);
-            UiFixture.Field<TextMeshProUGUI>(bottom, "_notificationCountText").transform.SetParent(badge.transform, false);
-        }
-
         // J45: the menu opens its three windows on the World tab with the unread badge; a left tab shows its panel in
-        // the centre window, a bottom tab clears the left tabs and shows its own panel; the search field suggests and opens results there.
+        // the centre window, a bottom tab clears the left tabs and shows its own panel; the search field suggests and opens results there; each shown panel replaces the one before.
         [Fact]
         public void J45_MenuTabsShowTheirPanelsAndTheBadgeCountsUnread() => UiFixture.Play(ui =>
         {
@@ -54,19 +36,23 @@ namespace Elrenex.Tests.U
             ui.Until(() => UiFixture.Shown<HomePanel>() != null, 10, "home panel");
             Assert.Equal(MainMenuGlobalTab.Home, menu.CurrentGlobalTab);
             Assert.Same(menu.GetCentreWindow().transform, UiFixture.Shown<HomePanel>().transform.parent);
+            Assert.Null(UiFixture.Shown<WorldPanel>());
 
             ui.Frames(20);
             UiFixture.Field<Toggle>(bottom, "_toggleNotification").isOn = true;
             ui.Until(() => UiFixture.Shown<NotificationPanel>() != null, 10, "notification panel");
             Assert.Equal(MainMenuGlobalTab.Notification, menu.CurrentGlobalTab);
             Assert.DoesNotContain(leftTabs, t => t.isOn);
+            Assert.Null(UiFixture.Shown<HomePanel>());
 
             // Typing in the search field shows the suggestions; a chosen suggestion opens the result panel.
             var search = UiFixture.Field<TMP_InputField>(bottom, "_inputFieldSearch");
             search.text = "Neon";
-            Assert.True(UiFixture.Field<GameObject>(bottom, "_panelSuggestion").activeSelf);
-            bottom.ShowSearchResultPanel("Neon", TORREBEX.UI.Features.MainMenu.SearchType.World);
+            var suggestions = UiFixture.Field<GameObject>(bottom, "_panelSuggestion");
+            Assert.True(suggestions.activeSelf);
+            UiFixture.Field<Button>(suggestions.GetComponent<TORREBEX.UI.Features.MainMenu.SearchCategoryPanel>(), "suggestWorldItem").onClick.Invoke();
             ui.Until(() => UiFixture.Shown<TORREBEX.UI.Features.MainMenu.SearchResultPanel>()?.transform.parent == menu.GetCentreWindow().transform, 10, "search results");
-        }, MenuPrefabs);
+            Assert.Null(UiFixture.Shown<NotificationPanel>());
+        });
     }
 }
