@@ -1,17 +1,43 @@
+using System;
+using Fusion;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 
 namespace Elrenex.Host
 {
     /// <summary>
-    /// The client's boot scene: the root scope with the network settings, the client root scope with the scene
+    /// The client's boot scene (CLIENT): the root scope with the network settings, the client root scope with the scene
     /// components it registers, the intro and login scopes, the intro screen and the UI controller, and the UI prefabs
-    /// the TORREBEX managers instantiate.
+    /// the TORREBEX managers instantiate. Its objects are kept across the in-game load until logout (DontDestroyKeeper),
+    /// but for the rig, which the in-game scene brings its own of. The host builds it again whenever the code loads
+    /// CLIENT (logout), and the in-game scene (ClientInGameScene) whenever the code loads IN_GAME.
     /// </summary>
     public static class ClientScene
     {
+        static HostSettings s_Settings;
+
         public static SceneBuilder Build(HostSettings settings)
         {
+            s_Settings = settings;
+            SceneManager.SetBuildScenes(SceneBuilder.BuildScenes, SceneBuilder.BuildScenes[SceneBuilder.SceneIndex("CLIENT")]);
+            SceneManager.sceneBuilding -= OnSceneLoading;
+            SceneManager.sceneBuilding += OnSceneLoading;
+            // The world's dedicated server (ServerRunner) loads IN_GAME for its session; a client of it loads that.
+            NetworkRunner.RemoteServerScene = SceneRef.FromIndex(SceneBuilder.SceneIndex("IN_GAME"));
+            return BuildScene(settings);
+        }
+
+        static void OnSceneLoading(Scene scene)
+        {
+            if (scene.buildIndex == SceneBuilder.SceneIndex("CLIENT")) BuildScene(s_Settings).Activate();
+            else if (scene.buildIndex == SceneBuilder.SceneIndex("IN_GAME")) ClientInGameScene.Build().Activate();
+        }
+
+        static SceneBuilder BuildScene(HostSettings settings)
+        {
             var scene = new SceneBuilder();
+            // The venue manager is an object of the in-game scene (a UI prefab that names it finds it there).
+            scene.Elsewhere(SceneBuilder.Find("Elrenex._App.Shared.IN_GAME_DATA.Scripts.Environments.EnvironmentManager"));
             var root = scene.Add("Elrenex.Core.Ioc.RootLifeTimeScope");
             if (root != null) NetworkConfig.Apply(root, settings, isServer: false);
             // Components the code expects on one object: the dispatcher reads its socket manager, the notification
@@ -31,7 +57,15 @@ namespace Elrenex.Host
             scene.Add("Elrenex.Core.Ioc.LoginLifetimeScope");
             scene.Add("TORREBEX.UI.Features.UIController");
             scene.Add("Elrenex.Features.Client.Intro.IntroScreenManager");
+            // The lost/reconnected panel with its texts and buttons.
+            scene.Add("Elrenex.Core.Networking.Checker.NetworkConnectivityUIController");
             ClientUi.Build(scene);
+            // The UI prefabs are assets: they outlive the scene.
+            foreach (var prefab in ClientUi.Prefabs.Values) UnityEngine.Object.DontDestroyOnLoad(prefab.transform.root.gameObject);
+            var keeper = SceneBuilder.Find("_App.Features.CLIENT.SETUP_CLIENT.Scripts.DontDestroyKeeper");
+            var rig = SceneBuilder.Find("HardwareComponentReferences");
+            foreach (var r in scene.Roots)
+                if (keeper != null && (rig == null || r.GetComponent(rig) == null)) r.AddComponent(keeper);
             return scene;
         }
     }

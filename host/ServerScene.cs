@@ -50,13 +50,14 @@ namespace Elrenex.Host
             ("streamPrefab", "StreamController"), ("videoPrefab", "VideoController"),
         };
 
-        /// <summary>The components InGameLifeTimeScope registers from its hierarchy.</summary>
-        static readonly string[] InGameManagers =
+        /// <summary>The components InGameLifeTimeScope registers from its hierarchy, and the venue's manager beside them.</summary>
+        internal static readonly string[] InGameManagers =
         {
             "Elrenex.Features.Server.Sync.InGamePresenter", "Elrenex.Features.Sync.Event.GameEventManager",
             "Elrenex.Features.Server.Sync.PlayerRemoteController", "Elrenex.Shared.Manager.InGameDataManager",
             "Elrenex.Shared.Media.MediaResourcesManager", "Elrenex.Shared.Media.DJGroupsManager",
             "Elrenex.Features.Client.Managers.SpectrumManager", "Elrenex.Features.Server.Sync.Environment.EnvironmentEventManager",
+            "Elrenex._App.Shared.IN_GAME_DATA.Scripts.Environments.EnvironmentManager",
         };
 
         public static SceneBuilder Build(HostSettings settings)

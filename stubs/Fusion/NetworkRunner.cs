@@ -26,6 +26,11 @@ namespace Fusion
         private readonly Dictionary<PlayerRef, HashSet<NetworkObject>> _alwaysInterested = new Dictionary<PlayerRef, HashSet<NetworkObject>>();
         private NetworkRunner _host;
         private int _lastPlayer;
+
+        /// <summary>The stand-in's own, for the host: the scene a dedicated server in another process loads for its
+        /// sessions (no runner here can tell it); a client whose session is not in this process loads it, as a
+        /// Fusion client loads its server's scene. None: no scene.</summary>
+        public static SceneRef RemoteServerScene;
         private uint _lastObject;
         private int _tick;
 
@@ -130,6 +135,7 @@ namespace Fusion
             {
                 RegisterSceneObjects();
                 if (mode != GameMode.Server) LocalPlayer = AddPlayer(this);
+                if (mode == GameMode.Client && RemoteServerScene.IsValid) LoadScene(RemoteServerScene, LoadSceneMode.Single).GetAwaiter();
             }
 
             args.OnGameStarted?.Invoke(this);

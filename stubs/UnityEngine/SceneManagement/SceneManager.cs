@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.SceneManagement.SceneManager: loads and unloads scenes by name or index. Scenes are not
-// written here, so a loaded scene is an empty one; loading finishes in the next frame, and the first scene raises
-// sceneLoaded at the first frame, as in Unity.
+// written here, so a loaded scene holds what the host builds in it (sceneBuilding), else nothing; loading finishes in
+// the next frame, and the first scene raises sceneLoaded at the first frame, as in Unity.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -14,14 +14,37 @@ namespace UnityEngine.SceneManagement
         static int s_NextHandle = 1, s_Active;
         static SceneInfo s_DontDestroy;
 
-        /// <summary>The build settings' scene names by build index: env ELRENEX_BUILD_SCENES, comma-separated (the
-        /// project's scenes are not written here, so the run says what they are called).</summary>
-        static string[] BuildScenes => (System.Environment.GetEnvironmentVariable("ELRENEX_BUILD_SCENES") ?? "")
+        static string[] s_BuildScenes;
+        static string s_FirstScene;
+
+        /// <summary>The build settings' scene names by build index: as the host names them (SetBuildScenes), else env
+        /// ELRENEX_BUILD_SCENES, comma-separated (the project's scenes are not written here, so the run says what
+        /// they are called).</summary>
+        static string[] BuildScenes => s_BuildScenes ?? (System.Environment.GetEnvironmentVariable("ELRENEX_BUILD_SCENES") ?? "")
             .Split(',', System.StringSplitOptions.RemoveEmptyEntries | System.StringSplitOptions.TrimEntries);
 
-        /// <summary>Name of the scene the program starts in (env ELRENEX_SCENE, else build scene 0, else "Main").</summary>
+        /// <summary>Name of the scene the program starts in (env ELRENEX_SCENE, else as the host names it, else build
+        /// scene 0, else "Main").</summary>
         static string FirstSceneName => System.Environment.GetEnvironmentVariable("ELRENEX_SCENE") is string s && s.Length > 0 ? s
-            : BuildScenes.Length > 0 ? BuildScenes[0] : "Main";
+            : s_FirstScene ?? (BuildScenes.Length > 0 ? BuildScenes[0] : "Main");
+
+        /// <summary>The stand-in's own, for the host: names the build settings' scenes and the scene the program is
+        /// in (until EngineLoop.Reset); the first scene, if made already, takes that name and index.</summary>
+        public static void SetBuildScenes(string[] names, string firstScene)
+        {
+            s_BuildScenes = names;
+            s_FirstScene = firstScene;
+            if (s_Scenes.Count == 1 && s_Scenes[0].handle == s_Active)
+            {
+                s_Scenes[0].name = FirstSceneName;
+                s_Scenes[0].buildIndex = Math.Max(0, BuildSceneIndex(FirstSceneName));
+                s_Scenes[0].path = $"Assets/Scenes/{FirstSceneName}.unity";
+            }
+        }
+
+        /// <summary>The stand-in's own, for the host: scenes are not written here, so the host makes what a scene
+        /// holds while it loads (objects made then go into it, and wake before sceneLoaded, as a scene's do).</summary>
+        public static event UnityAction<Scene> sceneBuilding;
 
         static string BuildSceneName(int index) => index >= 0 && index < BuildScenes.Length ? BuildScenes[index] : $"Scene{index}";
         static int BuildSceneIndex(string name) => System.Array.IndexOf(BuildScenes, name);
@@ -52,6 +75,9 @@ namespace UnityEngine.SceneManagement
             s_Scenes.Clear();
             s_DontDestroy = null;
             s_Active = 0;
+            s_BuildScenes = null;
+            s_FirstScene = null;
+            sceneBuilding = null;
         }
 
         static SceneInfo New(string name, int buildIndex)
@@ -138,6 +164,14 @@ namespace UnityEngine.SceneManagement
             info.loaded = true;
             Time.s_LevelLoadTime = Time.s_Time;
             if (mode == LoadSceneMode.Single) SetActiveScene(new Scene(info.handle));
+            if (sceneBuilding != null)
+            {
+                int active = s_Active;
+                s_Active = info.handle;
+                try { sceneBuilding(new Scene(info.handle)); }
+                catch (Exception e) { Debug.LogException(e); }
+                finally { if (Find(active)?.loaded == true) s_Active = active; }
+            }
             sceneLoaded?.Invoke(new Scene(info.handle), mode);
         }
 
