@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.InputSystem.XR;
 using Object = UnityEngine.Object;
@@ -69,7 +70,16 @@ namespace Elrenex.Host
                 SceneBuilder.Set(input, "_radialMenu", scene.Get(SceneBuilder.Find("Elrenex.Features.Client.JoyStick.UIRadialMenuController"))?.gameObject);
                 scene.Fill(input, 0);
             }
+            // The music player's UI: its track row prefab (a toggle), and its loading bar's gradient (two colour stops).
+            scene.Asset("UITracksItem", SceneBuilder.Find("Elrenex._App.Core.UI.RENLELOR.NetworkMusicPlayer.PlayMusicTimeSync.UI.UITracksItemController"), typeof(UnityEngine.UI.Toggle));
             scene.Add("Elrenex._App.Core.UI.RENLELOR.NetworkMusicPlayer.PlayMusicTimeSync.UI.UINetworkAudioController");
+            var bar = scene.Get(SceneBuilder.Find("TORREBEX.UI.Features.Common.LoadingBarGradient"));
+            if (bar != null)
+            {
+                var stops = (System.Collections.IList)bar.GetType().GetField("colorList", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(bar);
+                var stop = bar.GetType().GetNestedType("GradiantColorSetting");
+                while (stops.Count < 2) stops.Add(Activator.CreateInstance(stop));
+            }
             return scene;
         }
 
@@ -111,7 +121,6 @@ namespace Elrenex.Host
                 SceneBuilder.Set(menu, "_uiJoystickConfig", config);
                 SceneBuilder.Set(menu, "_joystickPrefabs", scene.Asset("Radial Menu", typeof(UltimateRadialMenu)));
                 scene.Fill(menu, 1);
-                scene.Register(menu);
             }
             // The local player: its visual (avatar body with IK and animator) and the body it moves with its inputs.
             scene.Together("Visual", SceneBuilder.Find("VisualPlayer"), typeof(RootMotion.FinalIK.VRIK), typeof(Animator), SceneBuilder.Find("ReadyPlayerMe.XR.HeightCalibrator"));
