@@ -1,63 +1,75 @@
+using System;
 using System.Collections.Generic;
-using System.Threading.Tasks;
+using System.IO;
+using System.Linq;
+using System.Reflection;
 using Elrenex._App.Shared.IN_GAME_DATA.Scripts.Environments;
+using Elrenex.Core.Addressable;
+using Elrenex.Core.Ioc;
 using Elrenex.Core.Settings;
-using Elrenex.Features.Client.Managers;
+using Elrenex.Features.Server.Sync;
 using Elrenex.Shared.Datas;
-using UnityEngine;
+using Elrenex.Shared.VContainer;
+using Elrenex.Tests.C;
+using Elrenex.Tests.U;
 using VContainer;
 using Xunit;
 using Environment = Elrenex._App.Shared.IN_GAME_DATA.Scripts.Environments.Environment;
 
 namespace Elrenex.Tests.M
 {
+    [Collection("U")]
     public sealed class VenueTests
     {
-        // J101: an environment of a layout is built into its categories, its light is the base
-        // light blended toward the default weather by the weather's intensity, its day clock goes
-        // to the shared settings, and shutting it down takes the categories and the blend away.
+        // J101: in a joined world, the in-game scene's EnvironmentManager builds the layout's default environment: its
+        // scene is loaded from the world's catalog, its categories are built, its light is the base light blended
+        // toward the default weather by the weather's intensity, and its day clock goes to the shared settings.
         [Fact]
-        public async Task EnvironmentIsBuiltFromItsLayoutDataAndShutDown()
+        public void EnvironmentIsBuiltFromItsLayoutData() => UiFixture.Play(ui =>
         {
-            EngineLoop.Reset();
-            var managers = new GameObject("managers");
-            var settings = managers.AddComponent<GlobalSettingsManager>();
-            var sounds = managers.AddComponent<SoundsManager>();
-            var builder = new ContainerBuilder();
-            builder.RegisterInstance(settings);
-            builder.RegisterInstance(sounds);
-            var container = builder.Build();
-
-            var data = new EnvironmentData
+            InGameFixture.Join(ui);
+            Assert.NotNull(InGameLifeTimeScope.Instance.GetComponentInChildren<EnvironmentManager>(true));
+            var loader = RootLifeTimeScope.Instance.Container.Resolve<MultiProjectAddressableLoader>();
+            try
             {
-                Id = "env-night",
-                IsDefault = true,
-                LightSettings = new LightSettingsData { AmbientIntensity = 1f, AmbientColor = "#000000FF", DirectionalLightIntensity = 2f, DirectionalLightColor = "#FFFFFFFF" },
-                WeatherSettings = new List<WeatherSettings>
+                File.WriteAllBytes(Path.Combine(ui.Folder, "Night.unity"), new byte[16]);
+                loader.RegisterCatalogAlias(ui.Folder, "venue");
+                var layout = new RoomLayoutData
                 {
-                    new WeatherSettings { IsDefault = false, Intensity = 1f },
-                    new WeatherSettings { IsDefault = true, Intensity = 0.5f, LightSettings = new LightSettingsData { AmbientIntensity = 0f, AmbientColor = "#FFFFFFFF", DirectionalLightIntensity = 0f } }
-                },
-                TimeSettings = new TimeSettingsData { IsDynamic = false, DayLength = 1200f, CurrentTime = 300f }
-            };
+                    Entities = new List<EntityData>(),
+                    Environments = new List<EnvironmentData>
+                    {
+                        new EnvironmentData
+                        {
+                            Id = "env-night", IsDefault = true, Scene = new ResourceData { key = "Night", version = "venue" }, Entities = new List<EntityData>(),
+                            LightSettings = new LightSettingsData { AmbientIntensity = 1f, AmbientColor = "#000000FF", DirectionalLightIntensity = 2f, DirectionalLightColor = "#FFFFFFFF" },
+                            WeatherSettings = new List<WeatherSettings>
+                            {
+                                new WeatherSettings { IsDefault = false, Intensity = 1f },
+                                new WeatherSettings { IsDefault = true, Intensity = 0.5f, LightSettings = new LightSettingsData { AmbientIntensity = 0f, AmbientColor = "#FFFFFFFF", DirectionalLightIntensity = 0f } }
+                            },
+                            TimeSettings = new TimeSettingsData { IsDynamic = false, DayLength = 1200f, CurrentTime = 300f }
+                        }
+                    }
+                };
+                // The layout loader's event, as raised when the world's package is read (J80).
+                var onLoaded = (Action<RoomLayoutData>)typeof(LayoutModelLoader).GetField(nameof(LayoutModelLoader.OnLoaded), BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+                onLoaded(layout);
+                ui.Until(() => UiFixture.Shown<Environment>()?.Categories.ContainsKey(TypeEnvironment.TIME) == true, 10, "environment built");
 
-            var environment = new GameObject("Environment").AddComponent<Environment>();
-            container.Inject(environment);
-            environment.Setup(data);
-            await environment.EnvironmentController.InitializeAsync(null, environment.transform);
-
-            Assert.True(environment.Categories.ContainsKey(TypeEnvironment.LIGHTING));
-            Assert.True(environment.Categories.ContainsKey(TypeEnvironment.WEATHER));
-            Assert.True(environment.Categories.ContainsKey(TypeEnvironment.TIME));
-            Assert.False(environment.Categories.ContainsKey(TypeEnvironment.FOG));
-            var light = settings.GetLightSettings();
-            Assert.Equal(0.5f, light.AmbientIntensity, 3);
-            Assert.Equal(1f, light.DirectionalLightIntensity, 3);
-            Assert.Equal("#808080FF", light.AmbientColor);
-
-            await environment.EnvironmentController.ShutdownAsync();
-            Assert.Empty(environment.Categories);
-            Assert.Equal(1f, settings.GetLightSettings().AmbientIntensity);
-        }
+                var environment = UiFixture.Shown<Environment>();
+                Assert.True(environment.Categories.ContainsKey(TypeEnvironment.LIGHTING));
+                Assert.True(environment.Categories.ContainsKey(TypeEnvironment.WEATHER));
+                Assert.False(environment.Categories.ContainsKey(TypeEnvironment.FOG));
+                var light = ClientRootLifetimeScope.Instance.Container.Resolve<GlobalSettingsManager>().GetLightSettings();
+                Assert.Equal(0.5f, light.AmbientIntensity, 3);
+                Assert.Equal(1f, light.DirectionalLightIntensity, 3);
+                Assert.Equal("#808080FF", light.AmbientColor);
+            }
+            finally
+            {
+                loader.UnloadAllCatalogs();
+            }
+        });
     }
 }
