@@ -58,10 +58,19 @@ namespace Elrenex.Host
             scene.Add("TORREBEX.UI.Features.UIController");
             scene.Add("Elrenex.Features.Client.Intro.IntroScreenManager");
             // The lost/reconnected panel with its texts and buttons.
-            scene.Add("Elrenex.Core.Networking.Checker.NetworkConnectivityUIController");
+            var connectivity = scene.Add("Elrenex.Core.Networking.Checker.NetworkConnectivityUIController");
+            if (connectivity != null)
+                foreach (var text in new[] { "titleText", "messageText", "countdownText" })
+                {
+                    var go = new GameObject(text, typeof(RectTransform));
+                    go.transform.SetParent(connectivity.transform, false);
+                    SceneBuilder.Set(connectivity, text, go.AddComponent<TMPro.TextMeshProUGUI>());
+                }
             ClientUi.Build(scene);
-            // The UI prefabs are assets: they outlive the scene.
+            // The UI prefabs are assets: they outlive the scene. The alerts' texts are shown as a printed line.
             foreach (var prefab in ClientUi.Prefabs.Values) UnityEngine.Object.DontDestroyOnLoad(prefab.transform.root.gameObject);
+            foreach (var (type, prefab) in ClientUi.Prefabs)
+                if (type.Name.Contains("Alert")) prefab.AddComponent<AlertPrinter>();
             var keeper = SceneBuilder.Find("_App.Features.CLIENT.SETUP_CLIENT.Scripts.DontDestroyKeeper");
             var rig = SceneBuilder.Find("HardwareComponentReferences");
             foreach (var r in scene.Roots)

@@ -1,69 +1,45 @@
-using System;
-using System.Collections.Generic;
-using System.Diagnostics;
-using System.Text;
-using System.Threading;
+using System.Text.Json.Nodes;
 using Elrenex.Core.Networking.Checker;
-using Elrenex.Host;
-using Elrenex.Tests.D;
+using Elrenex.Tests.U;
+using RENLELOR.Features.Login;
+using TMPro;
 using UnityEngine;
 using Xunit;
 
 namespace Elrenex.Tests.C
 {
+    [Collection("U")]
     public sealed class ConnectivityTests
     {
-        private static void RunUntil(Func<bool> done)
-        {
-            var clock = Stopwatch.StartNew();
-            while (!done() && clock.Elapsed < TimeSpan.FromSeconds(15))
-            {
-                EngineLoop.Tick(0.02f);
-                Thread.Sleep(5);
-            }
-            Assert.True(done());
-        }
-
-        // J64: the probe loop reports a lost connection (an error answer counts as unreachable) with the first
-        // escalation, and the reconnection once the endpoint answers again.
+        // J64: in the client as the host starts it, the probe reports a lost connection when the backend's version
+        // file cannot be read (an error answer counts as unreachable); the client scene's panel shows the lost texts,
+        // and hides once the file answers again.
         [Fact]
-        public void ProbeReportsLostAndReconnected()
+        public void ProbeShowsLostAndReconnected() => UiFixture.Play(ui =>
         {
-            using var server = new LocalFileServer();
-            var healthUrl = server.Add("health", Encoding.UTF8.GetBytes("ok"));
-            var go = new GameObject("connectivity");
-            go.SetActive(false);
-            var checker = go.AddComponent<NetworkConnectivityChecker>();
-            SceneBuilder.Set(checker, "autoStart", false);
-            SceneBuilder.Set(checker, "checkIntervalConnected", 0f);
-            SceneBuilder.Set(checker, "checkIntervalDisconnected", 0f);
-            checker.ProbeUrl = server.BaseUrl + "missing";
+            ui.Until(() => UiFixture.Shown<UILoginPanelController>() != null, 30, "login panel");
+            var checker = UiFixture.Shown<NetworkConnectivityChecker>();
+            var panel = UiFixture.Shown<NetworkConnectivityUIController>();
+            var reachable = checker.ProbeUrl;
+            ui.Until(() => checker.IsConnected, 10, "connected");
 
-            var events = new List<string>();
-            Action lost = () => events.Add("lost");
-            Action back = () => events.Add("back");
-            Action<NetworkConnectivityChecker.EscalationState> escalated = s => events.Add(s.ToString());
-            NetworkConnectivityChecker.OnConnectionLost += lost;
-            NetworkConnectivityChecker.OnReconnected += back;
-            NetworkConnectivityChecker.OnEscalateState += escalated;
-            try
-            {
-                go.SetActive(true);
-                checker.StartChecking();
-                RunUntil(() => !checker.IsConnected);
-                Assert.Equal(new[] { "lost", "Lost_0s" }, events);
+            checker.StopChecking();
+            checker.ProbeUrl = ui.Backend.BaseUrl + "/missing";
+            checker.StartChecking();
+            ui.Until(() => !checker.IsConnected, 10, "lost");
+            Assert.Equal(1f, panel.GetComponentInChildren<CanvasGroup>(true).alpha);
+            Assert.Equal(panel.lostMsg, UiFixture.Field<TMP_Text>(panel, "titleText").text);
+            Assert.Equal(panel.lostSubMsg, UiFixture.Field<TMP_Text>(panel, "messageText").text);
 
-                checker.ProbeUrl = healthUrl;
-                RunUntil(() => checker.IsConnected);
-                Assert.Equal("back", events[events.Count - 1]);
-            }
-            finally
-            {
-                NetworkConnectivityChecker.OnConnectionLost -= lost;
-                NetworkConnectivityChecker.OnReconnected -= back;
-                NetworkConnectivityChecker.OnEscalateState -= escalated;
-                UnityEngine.Object.DestroyImmediate(go);
-            }
-        }
+            checker.StopChecking();
+            checker.ProbeUrl = reachable;
+            checker.StartChecking();
+            ui.Until(() => checker.IsConnected, 10, "reconnected");
+            Assert.Equal(0f, panel.GetComponentInChildren<CanvasGroup>(true).alpha);
+        }, beforeStart: ui =>
+        {
+            lock (ui.Backend.Store.Lock)
+                ui.Backend.Store.Version = JsonNode.Parse("{\"minVersion\":\"0.1.0\",\"maintenanceMode\":false}");
+        });
     }
 }

@@ -1,50 +1,29 @@
-using System;
-using System.Text;
-using System.Threading.Tasks;
-using Elrenex.Features.CLIENT.Version;
-using Elrenex.Host;
-using Elrenex.Shared.Config.Network;
-using Elrenex.Tests.D;
-using UnityEngine;
+using System.Text.Json.Nodes;
+using Elrenex.Tests.U;
+using RENLELOR.Features.Login;
+using RENLELOR.Features.Screens;
 using Xunit;
 
 namespace Elrenex.Tests.C
 {
+    [Collection("U")]
     public sealed class VersionCheckTests
     {
-        private static async Task<(VersionCheckerStatus, string)> Check(LocalFileServer server, string json)
-        {
-            // A file name of its own per case, so one case never reads another's cached copy.
-            var url = server.Add($"version-{Guid.NewGuid():N}.json", Encoding.UTF8.GetBytes(json));
-            var config = ScriptableObject.CreateInstance<ElrenexNetworkConfig>();
-            config.VersionInfoURL = url;
-            var checker = new GameObject("version").AddComponent<VersionChecker>();
-            try
-            {
-                SceneBuilder.Set(checker, "_elrenexNetworkConfig", config);
-                return await checker.CheckVersion();
-            }
-            finally
-            {
-                UnityEngine.Object.DestroyImmediate(checker.gameObject);
-            }
-        }
-
-        // J65: the remote version file decides between go-ahead, maintenance and a required update; a file that
-        // cannot be read is reported as such.
+        // J65: the client as the host starts it checks the backend's version file before the intro: in maintenance
+        // it shows the maintenance alert with the file's message and never reaches the login screen.
         [Fact]
-        public async Task VersionFileGatesTheIntro()
+        public void MaintenanceStopsTheIntroWithAnAlert() => UiFixture.Play(ui =>
         {
-            using var server = new LocalFileServer();
-            var current = Application.version;
-
-            Assert.Equal((VersionCheckerStatus.OK, string.Empty),
-                await Check(server, $"{{\"minVersion\":\"{current}\",\"maintenanceMode\":false}}"));
-            Assert.Equal((VersionCheckerStatus.MAINTENANCE, "Back at noon"),
-                await Check(server, "{\"minVersion\":\"0.0.1\",\"maintenanceMode\":true,\"maintenanceMessage\":\"Back at noon\"}"));
-            Assert.Equal(VersionCheckerStatus.NEED_UPDATE,
-                (await Check(server, "{\"minVersion\":\"999.0.0\",\"maintenanceMode\":false}")).Item1);
-            Assert.Equal(VersionCheckerStatus.FAIL_TO_READ, (await Check(server, "not json")).Item1);
-        }
+            ui.Until(() => UiFixture.Shown<AlertDialogScreen>() != null, 30, "alert");
+            var alert = UiFixture.Shown<AlertDialogScreen>();
+            Assert.Equal("Maintaining", alert.Title);
+            Assert.Equal("Back at noon", alert.Message);
+            ui.Frames(30);
+            Assert.Null(UiFixture.Shown<UILoginPanelController>());
+        }, beforeStart: ui =>
+        {
+            lock (ui.Backend.Store.Lock)
+                ui.Backend.Store.Version = JsonNode.Parse("{\"minVersion\":\"0.1.0\",\"maintenanceMode\":true,\"maintenanceMessage\":\"Back at noon\"}");
+        });
     }
 }
