@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
+using Fusion.XR.Shared.Locomotion;
 using UnityEngine.InputSystem.XR;
 using Object = UnityEngine.Object;
 
@@ -93,7 +94,12 @@ namespace Elrenex.Host
             var camera = new GameObject("Main Camera", typeof(Camera), typeof(TrackedPoseDriver)) { tag = "MainCamera" };
             camera.transform.SetParent(rig.transform, false);
             var fader = SceneBuilder.Find("Elrenex.Features.Client.SceneTransition.AdvancedCameraFader");
-            if (fader != null) scene.Fill(camera.AddComponent(fader), 1);
+            if (fader != null && camera.AddComponent(fader) is Fader fading)
+            {
+                scene.Fill(fading, 1);
+                // The fade renderer before the eyes carries a (blank) material whose colour the fader changes.
+                if (fading.target != null) fading.target.material = new Material((Shader)null);
+            }
             rig.GetComponent<Unity.XR.CoreUtils.XROrigin>().Camera = camera.GetComponent<Camera>();
             var hardware = rig.GetComponent(SceneBuilder.Find("HardwareComponentReferences"));
             if (hardware != null) SceneBuilder.Set(hardware, "<MainCameraTransform>k__BackingField", camera.GetComponent<Camera>());

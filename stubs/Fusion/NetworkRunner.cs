@@ -31,6 +31,7 @@ namespace Fusion
         /// sessions (no runner here can tell it); a client whose session is not in this process loads it, as a
         /// Fusion client loads its server's scene. None: no scene.</summary>
         public static SceneRef RemoteServerScene;
+        private bool _remote;
         private uint _lastObject;
         private int _tick;
 
@@ -47,7 +48,7 @@ namespace Fusion
         public bool IsPlayer => IsRunning && GameMode != GameMode.Server;
         public bool IsSharedModeMasterClient => IsRunning && GameMode == GameMode.Shared && Session == this;
         public bool IsSceneAuthority => IsServer || IsSharedModeMasterClient;
-        public bool IsConnectedToServer => IsRunning && GameMode == GameMode.Client && _host != null;
+        public bool IsConnectedToServer => IsRunning && GameMode == GameMode.Client && (_host != null || _remote);
         public bool IsForward => true;
         public bool IsResimulation => false;
         public bool IsFirstTick => true;
@@ -135,7 +136,9 @@ namespace Fusion
             {
                 RegisterSceneObjects();
                 if (mode != GameMode.Server) LocalPlayer = AddPlayer(this);
-                if (mode == GameMode.Client && RemoteServerScene.IsValid) LoadScene(RemoteServerScene, LoadSceneMode.Single).GetAwaiter();
+                // A client whose session is not in this process is connected to that server.
+                _remote = mode == GameMode.Client && RemoteServerScene.IsValid;
+                if (_remote) LoadScene(RemoteServerScene, LoadSceneMode.Single).GetAwaiter();
             }
 
             args.OnGameStarted?.Invoke(this);

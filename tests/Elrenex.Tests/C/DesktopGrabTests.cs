@@ -10,9 +10,8 @@ namespace Elrenex.Tests.C
         // J74: in a joined world on desktop, the grabbable object under the main camera's ray is hovered, grabbed
         // (kinematic) and thrown on release with the arc velocity; with nothing hovered, grab does nothing.
         [Fact]
-        public void ObjectIsHeldAndThrown() => UiFixture.Play(ui =>
+        public void ObjectIsHeldAndThrown() => InGameFixture.Play(ui =>
         {
-            InGameFixture.Join(ui);
             var manager = DesktopGrabManager.Instance;
             Assert.NotNull(manager);
             manager.TryGrabOrRelease();

@@ -10,12 +10,10 @@ namespace Elrenex.Tests.C
         // J63: in a joined world, the scene's lobby runner joins the session lobby and publishes the running sessions
         // (the world's own among them), which the room-select popup lists.
         [Fact]
-        public void LobbyListsRunningSessions() => UiFixture.Play(ui =>
+        public void LobbyListsRunningSessions() => InGameFixture.Play(ui =>
         {
-            SubClientRunner.listLatestRoomInfo = new System.Collections.Generic.List<Fusion.SessionInfo>();
-            InGameFixture.Join(ui);
             ui.Until(() => SubClientRunner.listLatestRoomInfo.Exists(s => s.Name == "w-venue_Europe_1"), 10, "session listed");
             Assert.NotNull(UiFixture.Shown<SubClientRunner>());
-        });
+        }, beforeJoin: ui => SubClientRunner.listLatestRoomInfo = new System.Collections.Generic.List<Fusion.SessionInfo>());
     }
 }

@@ -10,11 +10,10 @@ namespace Elrenex.Tests.C
         // J71: in a joined world on desktop, W walks the scene's local player forward with its visual following, F
         // toggles flying, and a crouch toggle while flying is refused.
         [Fact]
-        public void DesktopInputMovesAndSwitchesTheLocalPlayer() => UiFixture.Play(ui =>
+        public void DesktopInputMovesAndSwitchesTheLocalPlayer() => InGameFixture.Play(ui =>
         {
             var keyboard = Keyboard.current = new Keyboard();
             Mouse.current = new Mouse();
-            InGameFixture.Join(ui);
             var player = UiFixture.Shown<LocalPlayerController>();
             var visual = UiFixture.Shown<VisualPlayer>();
             Assert.Same(player, HardwareComponentReferences.Instance.LocalPlayerController);

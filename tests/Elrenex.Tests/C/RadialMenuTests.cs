@@ -17,9 +17,8 @@ namespace Elrenex.Tests.C
         // home button switches to its page, the page's back button returns home, and the menu reopens on the page it
         // was closed on.
         [Fact]
-        public void RadialMenuPagesFollowTheirButtons() => UiFixture.Play(ui =>
+        public void RadialMenuPagesFollowTheirButtons() => InGameFixture.Play(ui =>
         {
-            InGameFixture.Join(ui);
             var shortcuts = UiFixture.Shown<InputDevicesButtonManager>();
             shortcuts.EnableJoystickMenuPanel(true);
             var menu = UiFixture.Shown<UltimateRadialMenu>();

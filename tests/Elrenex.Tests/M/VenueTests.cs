@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Elrenex._App.Shared.IN_GAME_DATA.Scripts.Environments;
 using Elrenex.Core.Addressable;
 using Elrenex.Core.Ioc;
@@ -25,9 +24,8 @@ namespace Elrenex.Tests.M
         // scene is loaded from the world's catalog, its categories are built, its light is the base light blended
         // toward the default weather by the weather's intensity, and its day clock goes to the shared settings.
         [Fact]
-        public void EnvironmentIsBuiltFromItsLayoutData() => UiFixture.Play(ui =>
+        public void EnvironmentIsBuiltFromItsLayoutData() => InGameFixture.Play(ui =>
         {
-            InGameFixture.Join(ui);
             Assert.NotNull(InGameLifeTimeScope.Instance.GetComponentInChildren<EnvironmentManager>(true));
             var loader = RootLifeTimeScope.Instance.Container.Resolve<MultiProjectAddressableLoader>();
             try
@@ -52,9 +50,7 @@ namespace Elrenex.Tests.M
                         }
                     }
                 };
-                // The layout loader's event, as raised when the world's package is read (J80).
-                var onLoaded = (Action<RoomLayoutData>)typeof(LayoutModelLoader).GetField(nameof(LayoutModelLoader.OnLoaded), BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
-                onLoaded(layout);
+                InGameFixture.Loaded(layout);
                 ui.Until(() => UiFixture.Shown<Environment>()?.Categories.ContainsKey(TypeEnvironment.TIME) == true, 10, "environment built");
 
                 var environment = UiFixture.Shown<Environment>();

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using Elrenex.Core.Addressable;
 using Elrenex.Core.Ioc;
 using Elrenex.Features.Server.Sync;
@@ -30,9 +29,8 @@ namespace Elrenex.Tests.V
             ""inboundMessageHandler"": { ""records"": [] }, ""outboundMessageHandler"": { ""records"": [] } }");
 
         [Fact]
-        public void J88_loaded_layout_builds_the_local_objects_of_the_current_environment() => UiFixture.Play(ui =>
+        public void J88_loaded_layout_builds_the_local_objects_of_the_current_environment() => InGameFixture.Play(ui =>
         {
-            InGameFixture.Join(ui);
             var manager = UiFixture.Shown<LocalObjectManager>();
             var events = UiFixture.Shown<GameEventManager>();
             var loader = RootLifeTimeScope.Instance.Container.Resolve<MultiProjectAddressableLoader>();
@@ -56,9 +54,7 @@ namespace Elrenex.Tests.V
                         new EnvironmentData { Id = "night", Entities = new List<EntityData> { new EntityData { Id = "moon", Name = "Moon", Components = new JObject[0] } } },
                     }
                 };
-                // The layout loader's event, as raised when the world's package is read (J80).
-                var onLoaded = (Action<RoomLayoutData>)typeof(LayoutModelLoader).GetField(nameof(LayoutModelLoader.OnLoaded), BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
-                onLoaded(layout);
+                InGameFixture.Loaded(layout);
                 ParentObjectEventController lamp = null;
                 ui.Until(() => events.GetObjectById("lamp", out lamp) && lamp.transform.Find("Visual") != null, 10, "lamp with its visual");
 
