@@ -1,4 +1,8 @@
 using System;
+using System.Diagnostics;
+using System.IO.Compression;
+using System.Threading.Tasks;
+using Elrenex.Backend;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -67,5 +71,37 @@ namespace Elrenex.Tests.M
                 loader.UnloadAllCatalogs();
             }
         });
+
+        // J101 on the server: the host's `server` run holds EnvironmentManager in its in-game scene; the world's layout
+        // (from its package) switches it to the default environment, whose scene the server clears of objects
+        // without colliders (ServerSceneCleaner).
+        [Fact]
+        public async Task ServerClearsTheEnvironmentSceneOfTheLayout()
+        {
+            var folder = Directory.CreateTempSubdirectory("elrenex-m-").FullName;
+            var catalog = Directory.CreateDirectory(Path.Combine(folder, "venue")).FullName;
+            File.WriteAllBytes(Path.Combine(catalog, "Night.unity"), new byte[16]);
+            using (var archive = ZipFile.Open(Path.Combine(folder, "venue.zip"), ZipArchiveMode.Create))
+            {
+                using (var w = new StreamWriter(archive.CreateEntry("pack/layoutModel.json").Open()))
+                    w.Write(@"{ ""Environments"": [ { ""Id"": ""env-night"", ""IsDefault"": true, ""Scene"": { ""key"": ""Night"", ""version"": ""venue"" }, ""Entities"": [] } ], ""Entities"": [], ""Spawnpoints"": [] }");
+                using (var w = new StreamWriter(archive.CreateEntry("pack/catalogs-lock.json").Open()))
+                    w.Write(@"{ ""venue"": { ""windows"": " + System.Text.Json.JsonSerializer.Serialize(catalog) + " } }");
+            }
+            File.WriteAllText(Path.Combine(folder, "data.json"), @"{ ""unity_token"": ""local-server"",
+  ""worlds"": [ { ""world_id"": ""wvenue"", ""owner_id"": ""creator"", ""template_key"": ""venue-pack"", ""template_version"": ""3"", ""metadata"": { ""name"": ""Venue"" } } ],
+  ""resources"": [ { ""key"": ""venue-pack"", ""version"": ""3"", ""fileName"": ""venue.zip"" } ] }");
+            await using var backend = BackendServer.Start(0, Path.Combine(folder, "data.json"), folder);
+
+            var start = new ProcessStartInfo("dotnet") { WorkingDirectory = folder, RedirectStandardOutput = true, RedirectStandardError = true };
+            foreach (var a in new[] { typeof(Elrenex.Host.Program).Assembly.Location, "server", "--seconds", "6", "--backend", backend.BaseUrl, "-session", "wvenue_1" })
+                start.ArgumentList.Add(a);
+            using var process = Process.Start(start);
+            var output = process.StandardOutput.ReadToEndAsync();
+            await process.StandardError.ReadToEndAsync();
+            await process.WaitForExitAsync();
+
+            Assert.Contains("objects without colliders in scene 'Night'", await output);
+        }
     }
 }
