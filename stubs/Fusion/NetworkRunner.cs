@@ -26,6 +26,12 @@ namespace Fusion
         private readonly Dictionary<PlayerRef, HashSet<NetworkObject>> _alwaysInterested = new Dictionary<PlayerRef, HashSet<NetworkObject>>();
         private NetworkRunner _host;
         private int _lastPlayer;
+
+        /// <summary>The stand-in's own, for the host: the scene a dedicated server in another process loads for its
+        /// sessions (no runner here can tell it); a client whose session is not in this process loads it, as a
+        /// Fusion client loads its server's scene. None: no scene.</summary>
+        public static SceneRef RemoteServerScene;
+        private bool _remote;
         private uint _lastObject;
         private int _tick;
 
@@ -42,7 +48,7 @@ namespace Fusion
         public bool IsPlayer => IsRunning && GameMode != GameMode.Server;
         public bool IsSharedModeMasterClient => IsRunning && GameMode == GameMode.Shared && Session == this;
         public bool IsSceneAuthority => IsServer || IsSharedModeMasterClient;
-        public bool IsConnectedToServer => IsRunning && GameMode == GameMode.Client && _host != null;
+        public bool IsConnectedToServer => IsRunning && GameMode == GameMode.Client && (_host != null || _remote);
         public bool IsForward => true;
         public bool IsResimulation => false;
         public bool IsFirstTick => true;
@@ -130,6 +136,9 @@ namespace Fusion
             {
                 RegisterSceneObjects();
                 if (mode != GameMode.Server) LocalPlayer = AddPlayer(this);
+                // A client whose session is not in this process is connected to that server.
+                _remote = mode == GameMode.Client && RemoteServerScene.IsValid;
+                if (_remote) LoadScene(RemoteServerScene, LoadSceneMode.Single).GetAwaiter();
             }
 
             args.OnGameStarted?.Invoke(this);
