@@ -116,6 +116,7 @@ namespace Elrenex.Tests.V
         [Fact]
         public Task J85_a_message_reaches_its_component_in_a_room_with_nothing_to_download() => Room(new RoomLayoutData
         {
+            Environments = new List<EnvironmentData>(),
             Entities = new List<EntityData> { Entity("e1", "Stage", "") }
         }, runner =>
         {

@@ -66,6 +66,7 @@ namespace Elrenex.Tests.V
         [Fact]
         public Task J91_room_settings_count_the_resources_of_the_loaded_layout() => RoomBuildTests.Room(new RoomLayoutData
         {
+            Environments = new List<EnvironmentData>(),
             Entities = new List<EntityData>
                 { RoomBuildTests.Entity("e1", "Stage", "Stage"), RoomBuildTests.Entity("e2", "Lamp", ""), RoomBuildTests.Entity("e3", "Speaker", "Speaker") }
         }, runner => Assert.Equal(2, Object.FindAnyObjectByType<RoomSettingsController>().RoomSettings.ResourcesCount), "Stage", "Speaker");
