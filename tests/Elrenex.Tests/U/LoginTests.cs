@@ -1,3 +1,4 @@
+using System.Linq;
 using Elrenex.Api.Id.Types;
 using Elrenex.Core.ElrenexApiSdk;
 using Elrenex.Core.Ioc;
@@ -59,6 +60,24 @@ namespace Elrenex.Tests.U
             signIn.onClick.Invoke();
             ui.Until(() => UiFixture.Shown<CreateProfileScreenController>() != null, 20, "create-profile screen");
             Assert.False(string.IsNullOrEmpty(ui.Await(api.TokenStorage.LoadAsync()).AccessToken));
+        });
+
+        // J12: the code tab shows the backend's six-digit device code in its slots; another signed-in device approves
+        // it, and this client signs in as that user (auth_success over the socket, then its own socket with the token).
+        [Fact]
+        public void J12_CodeTabSignsInWhenAnotherDeviceApproves() => UiFixture.Play(ui =>
+        {
+            var login = ShowLogin(ui);
+            var slots = UiFixture.Field<TextMeshProUGUI[]>(login, "_codeTexts");
+            UiFixture.Field<Toggle>(login, "_codeTabToggle").isOn = true;
+            ui.Until(() => slots.All(s => char.IsDigit(s.text, 0)), 10, "code shown");
+            var code = string.Concat(slots.Select(s => s.text));
+            lock (ui.Backend.Store.Lock) Assert.Contains(ui.Backend.Store.DeviceCodes.Values, c => c.UserCode == code);
+            ui.Until(() => ui.Backend.OpenSocketCount(deviceCode: code) == 1, 10, "device socket");
+
+            var (id, token) = ui.OtherUser("phone@mail.test", "phone.user");
+            ui.Post("/sso/device/approve", token, "{\"user_code\":\"" + code + "\"}");
+            ui.Until(() => ui.Backend.OpenSocketCount(userId: id) == 1, 10, "signed in as the approving user");
         });
 
         // J43: the create-profile form is filled by typing and choosing; Save turns on once it is complete; a birth date
