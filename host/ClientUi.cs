@@ -86,11 +86,13 @@ namespace Elrenex.Host
                         toggles.Add(Toggle(holder, tab, group));
                 }
             },
-            // The unread count sits in its badge, which the window hides for 0; the search suggestions are a category panel.
+            // The unread count sits in its badge, which the window hides for 0; the search suggestions are a category panel,
+            // hidden until the user types.
             ["RENLELOR.Features.MainMenu.BottomWindow"] = (scene, c) =>
             {
                 InBadge(Get<TMPro.TextMeshProUGUI>(c, "_notificationCountText"));
                 var suggestions = Get<GameObject>(c, "_panelSuggestion");
+                suggestions.SetActive(false);
                 var type = SceneBuilder.Find("TORREBEX.UI.Features.MainMenu.SearchCategoryPanel");
                 SceneBuilder.AddInjector(suggestions, type);
                 var panel = suggestions.AddComponent(type);

@@ -50,6 +50,7 @@ namespace Elrenex.Tests.U
             search.text = "Neon";
             var suggestions = UiFixture.Field<GameObject>(bottom, "_panelSuggestion");
             Assert.True(suggestions.activeSelf);
+            ui.Frames(1); // the suggestion buttons listen from the panel's Start, a frame after it shows
             UiFixture.Field<Button>(suggestions.GetComponent<TORREBEX.UI.Features.MainMenu.SearchCategoryPanel>(), "suggestWorldItem").onClick.Invoke();
             ui.Until(() => UiFixture.Shown<TORREBEX.UI.Features.MainMenu.SearchResultPanel>()?.transform.parent == menu.GetCentreWindow().transform, 10, "search results");
             Assert.Null(UiFixture.Shown<NotificationPanel>());
