@@ -33,7 +33,7 @@ namespace Elrenex.Tests.C
             Assert.NotNull(ui.Await(api.FetchTokenRequestAsync("ann@mail.test", "password123")).Item1);
         }
 
-        static void ServeVersionAndWorldPackage(UiFixture ui)
+        internal static void ServeVersionAndWorldPackage(UiFixture ui)
         {
             lock (ui.Backend.Store.Lock)
             {

@@ -3,12 +3,16 @@ using Elrenex.Api.Id.Types;
 using Elrenex.Core.ElrenexApiSdk;
 using Elrenex.Core.Ioc;
 using Elrenex.Core.Localization.Runtime;
+using Elrenex.Shared.DataStorage;
+using Elrenex.Tests.C;
+using Fusion;
 using RENLELOR.Features.CreateProfile;
 using RENLELOR.Features.Login;
 using RENLELOR.Features.MainMenu.Profiles;
 using RENLELOR.Features.Screens;
 using TMPro;
 using TORREBEX.UI.Features;
+using UnityEngine;
 using UnityEngine.UI;
 using VContainer;
 using Xunit;
@@ -82,7 +86,7 @@ namespace Elrenex.Tests.U
 
         // J43: the create-profile form is filled by typing and choosing; Save turns on once it is complete; a birth date
         // under 13 years ago is refused with the age alert and no profile is created; an adult's profile is created
-        // with the chosen country and the screen closes.
+        // with the chosen country, the screen closes and the user joins the default world through the master server.
         [Fact]
         public void J43_CreateProfileFormChecksTheAgeThenCreatesTheProfile() => UiFixture.Play(ui =>
         {
@@ -112,16 +116,26 @@ namespace Elrenex.Tests.U
             Assert.Contains("13", UiFixture.Shown<AlertDialogScreen>().Message);
 
             year.value = year.options.FindIndex(o => o.text == "2001");
-            save.onClick.Invoke();
-            ui.Until(() => UiFixture.Shown<CreateProfileScreenController>() == null, 10, "profile created");
-            lock (ui.Backend.Store.Lock)
+            var server = new GameObject("world server").AddComponent<NetworkRunner>();
+            ui.Await(server.StartGame(new StartGameArgs { GameMode = GameMode.Server, SessionName = "w-venue_Europe_1" }));
+            try
             {
-                var profile = Assert.Single(ui.Backend.Store.Profiles.Values);
-                Assert.Equal("little.kid", (string)profile["nick_name"]);
-                Assert.Equal("Japan", (string)profile["nation"]);
-                Assert.StartsWith("2001-03-05", (string)profile["birthday"]);
+                save.onClick.Invoke();
+                ui.Until(() => UiFixture.Shown<CreateProfileScreenController>() == null, 10, "profile created");
+                lock (ui.Backend.Store.Lock)
+                {
+                    var profile = Assert.Single(ui.Backend.Store.Profiles.Values);
+                    Assert.Equal("little.kid", (string)profile["nick_name"]);
+                    Assert.Equal("Japan", (string)profile["nation"]);
+                    Assert.StartsWith("2001-03-05", (string)profile["birthday"]);
+                }
+                ui.Until(() => UiFixture.Shown<ClientDataStorage>().GetCurrentWorld()?.WorldId == "w-venue", 30, "default world joined");
             }
-        });
+            finally
+            {
+                ui.Await(server.Shutdown());
+            }
+        }, JoinWorldTests.ServeVersionAndWorldPackage);
 
         // J41: typing an email turns Submit on; forgot password refuses a malformed email with its message key and does
         // not send it; a right email is sent and the success panel shows.
