@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.AudioSource: plays a clip silently; the play state and position are tracked,
-// and the position advances with Time.deltaTime while playing.
+// and the position advances with Time.deltaTime while playing. A one-shot clip keeps the source playing while it runs.
 namespace UnityEngine
 {
     public class AudioSource : Behaviour
@@ -7,6 +7,7 @@ namespace UnityEngine
         float m_Time;
         bool m_Playing;
         float m_StartedAt;
+        float m_OneShotEnd = float.MinValue;
 
         public AudioClip clip { get; set; }
         public bool loop { get; set; }
@@ -19,9 +20,8 @@ namespace UnityEngine
         public float maxDistance { get; set; } = 500f;
         public int priority { get; set; } = 128;
         public Audio.AudioMixerGroup outputAudioMixerGroup { get; set; }
-        public AudioClip lastOneShot { get; private set; }
 
-        public bool isPlaying => m_Playing && clip != null && (loop || CurrentTime() < clip.length || clip.length <= 0f);
+        public bool isPlaying => m_Playing && clip != null && (loop || CurrentTime() < clip.length || clip.length <= 0f) || Time.time < m_OneShotEnd;
 
         public float time
         {
@@ -40,9 +40,12 @@ namespace UnityEngine
         public void Play(ulong delay) => Play();
         public void Pause() { m_Time = CurrentTime(); m_Playing = false; }
         public void UnPause() { if (!m_Playing) { m_StartedAt = Time.time; m_Playing = true; } }
-        public void Stop() { m_Playing = false; m_Time = 0f; }
-        public void PlayOneShot(AudioClip clip) => lastOneShot = clip;
-        public void PlayOneShot(AudioClip clip, float volumeScale) => lastOneShot = clip;
+        public void Stop() { m_Playing = false; m_Time = 0f; m_OneShotEnd = float.MinValue; }
+        public void PlayOneShot(AudioClip clip) => PlayOneShot(clip, 1f);
+        public void PlayOneShot(AudioClip clip, float volumeScale)
+        {
+            if (clip != null) m_OneShotEnd = Mathf.Max(m_OneShotEnd, Time.time + clip.length / pitch);
+        }
 
         public int timeSamples { get => clip == null ? 0 : (int)(time * clip.frequency); set { if (clip != null) time = (float)value / clip.frequency; } }
         public bool spatialize { get; set; }

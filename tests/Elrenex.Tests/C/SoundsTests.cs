@@ -1,7 +1,10 @@
+using System.IO;
+using System.Text.Json.Nodes;
 using Elrenex._App.Features.CLIENT.Render;
 using Elrenex.Core.Settings;
 using Elrenex.Core.Settings.Sound;
 using Elrenex.Features.Client.Managers;
+using Elrenex.Shared.Datas;
 using Elrenex.Shared.VContainer;
 using Elrenex.Tests.U;
 using UnityEngine;
@@ -16,7 +19,8 @@ namespace Elrenex.Tests.C
     {
         // J70: in the host's client, channel volumes reach the scene's mixer as decibels (each setting when it changes
         // in the settings manager), a UI click plays its clip on the UI channel's source, routed to its mixer group,
-        // and a sound type past the clip list plays nothing.
+        // and a sound type past the clip list plays nothing; a background sound (BGM), set up, downloaded by its
+        // resource key and played as an environment does, plays on its channel's source.
         [Fact]
         public void VolumesReachTheMixerAndUiSoundsPlay() => UiFixture.Play(ui =>
         {
@@ -37,11 +41,23 @@ namespace Elrenex.Tests.C
             scope.Resolve<RenderSoundController>().PlaySoundUI(UISoundType.BTN_CLICK);
             var uiSource = sounds.transform.Find(AudioMixerType.UISoundEffects.ToString()).GetComponent<AudioSource>();
             Assert.Equal(nameof(UISoundType.BTN_CLICK), uiSource.clip.name);
+            Assert.True(uiSource.isPlaying);
             Assert.Equal("UISoundEffects", uiSource.outputAudioMixerGroup.name);
 
             uiSource.clip = null;
             sounds.PlayOneShot((UISoundType)99, AudioMixerType.UISoundEffects);
             Assert.Null(uiSource.clip);
+
+            File.WriteAllBytes(Path.Combine(ui.Folder, "theme.mp3"), new byte[4096]);
+            lock (ui.Backend.Store.Lock)
+                ui.Backend.Store.Resources.Add(new JsonObject { ["key"] = "theme", ["version"] = "1", ["fileName"] = "theme.mp3" });
+            var bgm = new BgSoundSettings { Resource = new ResourceData { key = "theme", version = "1" } };
+            sounds.SetupAudioSource(AudioMixerType.BackgroundSound);
+            ui.Await(sounds.DownloadSoundBg(bgm.Resource));
+            sounds.OnPlaySound(AudioMixerType.BackgroundSound, bgm, 0);
+            var bgmSource = sounds.transform.Find(AudioMixerType.BackgroundSound.ToString()).GetComponent<AudioSource>();
+            Assert.True(bgmSource.isPlaying);
+            Assert.Equal("BackgroundSound", bgmSource.outputAudioMixerGroup.name);
         });
     }
 }
