@@ -273,17 +273,17 @@ namespace Elrenex.Host
         }
 
         /// <summary>
-        /// The avatar preview's default model (RPMDefaultModel): an Animator with its "Renderer_Avatar" skinned renderer,
-        /// as a loaded avatar is; the preview shows it and moves loaded meshes onto it.
+        /// The default avatar model (RPMDefaultModel): an Animator with its "Renderer_Avatar" skinned renderer, as a loaded
+        /// avatar is; the preview shows it and moves loaded meshes onto it, and the in-game player loads it from Resources.
         /// </summary>
         static void DefaultAvatar(SceneBuilder scene, GameObject root)
         {
-            var preview = scene.Get(SceneBuilder.Find("LoadRPMModel"));
-            if (preview == null) return;
             var model = new GameObject("RPMDefaultModel", typeof(Animator));
             model.transform.SetParent(root.transform, false);
             new GameObject("Renderer_Avatar", typeof(SkinnedMeshRenderer)).transform.SetParent(model.transform, false);
-            SceneBuilder.Set(preview, "_defaultAvatar", model);
+            Resources.Register("RPMDefaultModel", model);
+            var preview = scene.Get(SceneBuilder.Find("LoadRPMModel"));
+            if (preview != null) SceneBuilder.Set(preview, "_defaultAvatar", model);
         }
 
         static Type[] _types;

@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.Resources: loads from a folder of the run (env ELRENEX_RESOURCES, else <data>/Resources):
 // text and binary files as TextAsset, .png/.jpg as Texture2D (or Sprite), a ScriptableObject from a .json/.asset file of
-// its fields; a prefab that is not there is a blank object, anything else null.
+// its fields; an asset the host registers under its resource path (as a built player holds its Resources folder) comes
+// first; a prefab that is not there is a blank object, anything else null.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -54,10 +55,16 @@ namespace UnityEngine
             return o;
         }
 
+        static readonly Dictionary<string, Object> s_Registered = new Dictionary<string, Object>();
+
+        /// <summary>The host's asset for a resource path (a prefab it builds), as the player's Resources folder holds it.</summary>
+        public static void Register(string path, Object asset) => s_Registered[path] = asset;
+
         public static Object Load(string path) => Load(path, typeof(Object));
         public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
         public static Object Load(string path, Type systemTypeInstance)
-            => Files(path, false).Select(f => LoadFile(f, systemTypeInstance)).FirstOrDefault(o => o != null)
+            => (s_Registered.TryGetValue(path ?? "", out var asset) && asset != null && systemTypeInstance.IsInstanceOfType(asset) ? asset : null)
+               ?? Files(path, false).Select(f => LoadFile(f, systemTypeInstance)).FirstOrDefault(o => o != null)
                ?? (systemTypeInstance == typeof(GameObject) ? Placeholder(path) : null);
 
         public static Object[] LoadAll(string path) => LoadAll(path, typeof(Object));

@@ -7,6 +7,7 @@ using TORREBEX.UI;
 using TORREBEX.UI.Components;
 using TORREBEX.UI.Features.MainMenu.Datas;
 using TORREBEX.UI.Management;
+using UnityEngine;
 using VContainer;
 using Xunit;
 
@@ -34,7 +35,8 @@ namespace Elrenex.Tests.U
             Assert.False(explore.isOn);
         });
 
-        // J72: the avatar preview holds its default model and loads an avatar's model onto it.
+        // J72: the avatar preview holds its default model, the one the in-game player loads from Resources, and loads an
+        // avatar's model onto it.
         [Fact]
         public void J72_AvatarPreviewLoadsAModel() => UiFixture.Play(ui =>
         {
@@ -44,6 +46,7 @@ namespace Elrenex.Tests.U
             preview.OnActionLoadRpmModelCompleted += () => done = true;
             preview.LoadModelAvatar("http://127.0.0.1:1/avatars/robot.glb");
             ui.Until(() => done, 10, "avatar loaded");
+            Assert.Same(UiFixture.Field<GameObject>(UiFixture.Field<LoadRPMModel>(preview, "_loadRpmModel"), "_defaultAvatar"), Resources.Load<GameObject>("RPMDefaultModel"));
         });
     }
 }
