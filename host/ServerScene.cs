@@ -23,10 +23,28 @@ namespace Elrenex.Host
             ("_layoutModelLoaderPrefab", "LayoutLoaderSync"), ("_roomConfigsPrefab", "RoomSettingsController UsersRoomManager"),
         };
 
-        /// <summary>The spawner's prefabs: field → the components the prefab carries (space-separated).</summary>
+        /// <summary>Prefabs that other prefabs and scene objects name by field (made first): the player's visual body,
+        /// which NetworkPlayerController spawns, and the emoji EmojiSpawner spawns over a player.</summary>
+        static readonly (string field, string type)[] NamedPrefabs =
+        {
+            // The visual: PlayerVisualize with its VRIK and Animator, height calibrator, hand IK targets with their
+            // physics hands, and name tag.
+            ("_visualPrefab", "NetworkTransform PlayerVisualize VRIK Animator HeightCalibrator; Left: NetworkHandIK Rigidbody NetworkRigidbody3D BodyProperties XRObject;"
+                + " Right: NetworkHandIK Rigidbody NetworkRigidbody3D BodyProperties XRObject; NameTag: PlayerNameTagController"),
+            ("emojiPrefabs", "EmojiSyncController"),
+        };
+
+        /// <summary>The ids of the emojis the emoji prefab holds (each an object with an Animator that plays "Show").</summary>
+        static readonly string[] EmojiIds = { "smile", "heart", "clap", "laugh" };
+
+        /// <summary>The player's rig: its KCC with a collider and environment processor, and the input bootstrapper
+        /// with its VR and desktop inputs.</summary>
+        const string PlayerRig = "NetworkPlayerController KCC EnvironmentProcessor PlayerInputBootstrapper VRPlayerInput DesktopPlayerInput; Collider: CapsuleCollider";
+
+        /// <summary>The spawner's prefabs: field → the components the prefab carries (space-separated; "part: ..." a child's).</summary>
         static readonly (string field, string type)[] SpawnerPrefabs =
         {
-            ("_networkPlayerPrefab", "NetworkPlayerController"), ("_botPrefab", "NetworkPlayerController"),
+            ("_networkPlayerPrefab", PlayerRig), ("_botPrefab", PlayerRig),
             ("_playerDefinerPrefab", "PlayerDefiner"), ("djController", "DJController"), ("emojiController", "EmojiController"),
             ("roomObjectPrefab", "ParentSyncObjectController"), ("roomObjectGrabbablePrefab", "Rigidbody NetworkRigidbody3D ParentSyncGrabbableObjectController"),
             // A child component's object: its event controller and controller beside its network sync, which read them.
@@ -82,6 +100,13 @@ namespace Elrenex.Host
                 scene.Fill(inGameScope, 0);
             }
 
+            foreach (var (field, spec) in NamedPrefabs)
+            {
+                var prefab = scene.Prefab(field, Parts(spec));
+                if (field == "emojiPrefabs") Emojis(prefab);
+                else HandSettings(prefab);
+            }
+
             // The runner's object holds the NetworkRunner and NetworkEvents, as Fusion's runner object does.
             var runner = WithPrefabs(scene, "Elrenex.Features.Server.Fusion.Runner.ServerRunner", RunnerPrefabs);
             if (runner == null) return scene;
@@ -112,8 +137,45 @@ namespace Elrenex.Host
             scene.DoNotFollow(type);
             var c = scene.Add(type);
             foreach (var (field, name) in prefabs)
-                SceneBuilder.Set(c, field, scene.Prefab(field, name.Split(' ').Select(ByName).ToArray()));
+                SceneBuilder.Set(c, field, scene.Prefab(field, Parts(name)));
             return c;
+        }
+
+        /// <summary>"A B; part: C D" → the root's components A, B and the child "part"'s C, D.</summary>
+        static (string, Type[])[] Parts(string spec) => spec.Split(';').Select(p => p.Split(':')).Select(p =>
+            (p.Length == 1 ? "" : p[0].Trim(), p[^1].Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(ByName).ToArray())).ToArray();
+
+        /// <summary>A physics hand's body settings hold one entry (the defaults), which its forces read.</summary>
+        static void HandSettings(NetworkObject prefab)
+        {
+            var type = ByName("BodyProperties");
+            foreach (var body in type == null ? Array.Empty<Component>() : prefab.GetComponentsInChildren(type, true))
+            {
+                var settings = type.GetField("Settings", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(body);
+                var entries = settings.GetType().GetField("Settings", BindingFlags.Instance | BindingFlags.NonPublic);
+                var entry = Array.CreateInstance(entries.FieldType.GetElementType(), 1);
+                entry.SetValue(Activator.CreateInstance(entries.FieldType.GetElementType()), 0);
+                entries.SetValue(settings, entry);
+            }
+        }
+
+        /// <summary>The emoji prefab's list: per id an object whose Animator child plays "Show" (art stays blank).</summary>
+        static void Emojis(NetworkObject prefab)
+        {
+            var controller = prefab.GetComponent(ByName("EmojiSyncController"));
+            if (controller == null) return;
+            var list = (System.Collections.IList)controller.GetType().GetField("_listEmojiPrefabs", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(controller);
+            var dataType = list.GetType().GetGenericArguments()[0];
+            foreach (var id in EmojiIds)
+            {
+                var emoji = new GameObject(id);
+                emoji.transform.SetParent(controller.transform.parent, false);
+                new GameObject("Visual").AddComponent<Animator>().transform.SetParent(emoji.transform, false);
+                var data = Activator.CreateInstance(dataType);
+                dataType.GetField("id").SetValue(data, id);
+                dataType.GetField("emojiPrefab").SetValue(data, emoji);
+                list.Add(data);
+            }
         }
 
         static Type ByName(string name)
