@@ -3,6 +3,8 @@ using System.Linq;
 using System.Reflection;
 using Fusion;
 using UnityEngine;
+using UnityEngine.Rendering;
+using UnityEngine.Rendering.Universal;
 using VContainer.Unity;
 using Object = UnityEngine.Object;
 
@@ -118,6 +120,14 @@ namespace Elrenex.Host
             {
                 SceneBuilder.Set(spawner, "_networkEvents", events);
                 scene.Fill(spawner, 0);
+                // The environment's volume profile holds the Bloom its night setting turns up and down.
+                var environment = (NetworkObject)spawner.GetType().GetField("environmentPrefab", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(spawner);
+                var volume = environment.GetComponentInChildren<Volume>(true);
+                if (volume != null)
+                {
+                    volume.sharedProfile = ScriptableObject.CreateInstance<VolumeProfile>();
+                    volume.sharedProfile.Add<Bloom>();
+                }
                 // No class syncs a light beam (clients draw beams from the stage light data): that prefab is unassigned.
                 SceneBuilder.Set(spawner, "lightBeamComponentPrefab", null);
             }
