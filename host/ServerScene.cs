@@ -128,6 +128,11 @@ namespace Elrenex.Host
                     volume.sharedProfile = ScriptableObject.CreateInstance<VolumeProfile>();
                     volume.sharedProfile.Add<Bloom>();
                 }
+                // The media managers are network objects of the in-game scene that spawn their videos and streams
+                // through the spawner.
+                foreach (var name in new[] { "Elrenex.Shared.Media.VideosManager", "Elrenex.Shared.Media.StreamsManager" })
+                    if (inGameScope != null && scene.AddChild(SceneBuilder.Find(name), inGameScope.gameObject) is Component media)
+                        media.gameObject.AddComponent<NetworkObject>();
                 // No class syncs a light beam (clients draw beams from the stage light data): that prefab is unassigned.
                 SceneBuilder.Set(spawner, "lightBeamComponentPrefab", null);
             }

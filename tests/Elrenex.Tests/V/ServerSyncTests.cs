@@ -2,14 +2,18 @@ using Elrenex.Features.Client.DJ;
 using Elrenex.Features.Server.Sync;
 using Elrenex.Features.Server.Sync.ChildComponent;
 using Elrenex.Features.Server.Sync.ChildComponent.Event;
+using Elrenex.Core.Fusion.Sync.Data;
+using Elrenex.Shared.Datas;
 using Elrenex.Shared.Media;
+using System.Collections.Generic;
+using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 
 namespace Elrenex.Tests.V
 {
-    /// <summary>J85 object events, J87 DJ controls and J89 media managers, through the sync and media classes.</summary>
+    /// <summary>J85 object events, J87 DJ controls and J89 media managers (from the host's server scene), through the sync and media classes.</summary>
     public class ServerSyncTests
     {
         [Fact]
@@ -46,19 +50,25 @@ namespace Elrenex.Tests.V
         }
 
         [Fact]
-        public void J89_media_manager_finds_registered_cameras_by_id_until_removed()
+        public async Task J89_videos_and_streams_added_to_the_scenes_media_managers_are_spawned_under_them_and_registered()
         {
-            EngineLoop.Reset();
-            var media = new GameObject("Media").AddComponent<MediaResourcesManager>();
-            var camera = new GameObject("Camera").AddComponent<CameraComponentNetworkSync>();
+            using var server = await ServerSession.Start("wvenue_1");
+            var videos = Object.FindAnyObjectByType<VideosManager>();
+            var streams = Object.FindAnyObjectByType<StreamsManager>();
+            var media = Object.FindAnyObjectByType<MediaResourcesManager>();
 
-            media.AddCamera("cam-1", camera);
+            videos.AddVideoData(new List<Video> { new Video { id = "v1", name = "Intro" } });
+            streams.AddStream(new StreamData { streamId = "s1", streamName = "Live" });
 
-            Assert.True(media.GetCameraById("cam-1", out var found));
-            Assert.Same(camera, found);
-            Assert.False(media.GetCameraById("cam-2", out _));
-            media.RemoveCamera("cam-1");
-            Assert.False(media.GetCameraById("cam-1", out _));
+            var video = Assert.Single(media.GetVideoResources());
+            Assert.Equal("v1", video.VideoData.videoId.ToString());
+            Assert.Same(videos.transform, video.transform.parent);
+            Assert.True(media.GetStreamById("s1"));
+            Assert.Same(streams.transform, Assert.Single(media.GetStreamResources()).transform.parent);
+
+            server.Runner.Despawn(video.Object);
+            Assert.Empty(media.GetVideoResources());
+            Assert.True(server.Errors.Count == 0, string.Join("\n---\n", server.Errors));
         }
     }
 }
