@@ -29,19 +29,20 @@ namespace Elrenex.Host
         /// which NetworkPlayerController spawns, and the emoji EmojiSpawner spawns over a player.</summary>
         static readonly (string field, string type)[] NamedPrefabs =
         {
-            // The visual: PlayerVisualize with its VRIK and Animator, height calibrator, hand IK targets with their
-            // physics hands, and name tag.
-            ("_visualPrefab", "NetworkTransform PlayerVisualize VRIK Animator HeightCalibrator; Left: NetworkHandIK Rigidbody NetworkRigidbody3D BodyProperties XRObject;"
-                + " Right: NetworkHandIK Rigidbody NetworkRigidbody3D BodyProperties XRObject; NameTag: PlayerNameTagController"),
+            // The visual: PlayerVisualize with its VRIK and Animator, height calibration, rig sync, hand IK targets with
+            // their physics and synced hands, and name tag.
+            ("_visualPrefab", "NetworkTransform PlayerVisualize VRIK Animator HeightCalibrator NetworkHeightCalibrator NetworkRig; Left: NetworkHandIK Rigidbody NetworkRigidbody3D BodyProperties XRObject NetworkHand;"
+                + " Right: NetworkHandIK Rigidbody NetworkRigidbody3D BodyProperties XRObject NetworkHand; NameTag: PlayerNameTagController"),
             ("emojiPrefabs", "EmojiSyncController"),
         };
 
         /// <summary>The ids of the emojis the emoji prefab holds (each an object with an Animator that plays "Show").</summary>
         static readonly string[] EmojiIds = { "smile", "heart", "clap", "laugh" };
 
-        /// <summary>The player's rig: its KCC with a collider and environment processor, and the input bootstrapper
-        /// with its VR and desktop inputs.</summary>
-        const string PlayerRig = "NetworkPlayerController KCC EnvironmentProcessor PlayerInputBootstrapper VRPlayerInput DesktopPlayerInput; Collider: CapsuleCollider";
+        /// <summary>The player's rig: its KCC with a collider and environment processor, the input bootstrapper with its
+        /// VR and desktop inputs, fall reset, area of interest, world-command receiver and sound.</summary>
+        const string PlayerRig = "NetworkPlayerController KCC EnvironmentProcessor PlayerInputBootstrapper VRPlayerInput DesktopPlayerInput"
+            + " PlayerFallReset PlayerInterestController PlayerCommandTriggerReceiver NetPlayerSoundController; Collider: CapsuleCollider";
 
         /// <summary>The spawner's prefabs: field → the components the prefab carries (space-separated; "part: ..." a child's).</summary>
         static readonly (string field, string type)[] SpawnerPrefabs =
