@@ -245,6 +245,8 @@ namespace UnityEngine
             UnitySynchronizationContext.Instance.Clear();
             ScriptableObject.s_Live.Clear();
             Time.Reset();
+            // Each run starts in a scene with the default sky, whatever sky the last one set.
+            RenderSettings.skybox = new Material((Shader)null) { name = "Default-Skybox" };
             Application.Reset();
             SceneManagement.SceneManager.Reset();
             s_Booted = false;
