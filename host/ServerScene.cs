@@ -31,7 +31,8 @@ namespace Elrenex.Host
         {
             // The visual: PlayerVisualize with its VRIK and Animator, height calibration, rig sync, hand IK targets with
             // their physics and synced hands, and name tag.
-            ("_visualPrefab", "NetworkTransform PlayerVisualize VRIK Animator HeightCalibrator NetworkHeightCalibrator NetworkRig; Left: NetworkHandIK Rigidbody NetworkRigidbody3D BodyProperties XRObject NetworkHand;"
+            ("_visualPrefab", "NetworkTransform PlayerVisualize VRIK Animator HeightCalibrator NetworkHeightCalibrator NetworkRig;"
+                + " Left: NetworkHandIK Rigidbody NetworkRigidbody3D BodyProperties XRObject NetworkHand;"
                 + " Right: NetworkHandIK Rigidbody NetworkRigidbody3D BodyProperties XRObject NetworkHand; NameTag: PlayerNameTagController"),
             ("emojiPrefabs", "EmojiSyncController"),
         };
