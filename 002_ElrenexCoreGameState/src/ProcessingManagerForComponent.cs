@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
+using Cysharp.Threading.Tasks;
 
 namespace Elrenex.Core.GameState
 {
@@ -12,7 +13,7 @@ namespace Elrenex.Core.GameState
     {
         /// <summary>
         /// Objects are reported one after another as their downloads end, so the check waits this
-        /// long after the last change before it decides that every object is in.
+        /// long (in frames' unscaled time) after the last change before it decides that every object is in.
         /// </summary>
         private const int SettleDelayMilliseconds = 1000;
 
@@ -64,7 +65,7 @@ namespace Elrenex.Core.GameState
         private async void ScheduleSetupCheck()
         {
             var version = ++_checkVersion;
-            await Task.Delay(SettleDelayMilliseconds);
+            await UniTask.Delay(SettleDelayMilliseconds, ignoreTimeScale: true);
             if (version != _checkVersion || SetupCompleted || !AllObjectsSetUp())
                 return;
 

@@ -1,6 +1,5 @@
 // Stand-in for Unity Addressables' AsyncOperationHandle<T>: a handle over a .NET task.
 using System;
-using System.Threading;
 using System.Threading.Tasks;
 
 namespace UnityEngine.ResourceManagement.AsyncOperations
@@ -41,10 +40,9 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         {
             add
             {
+                // As in Addressables, the callback comes on the main thread in a later frame, even when already done.
                 var handle = this;
-                var scheduler = SynchronizationContext.Current != null
-                    ? TaskScheduler.FromCurrentSynchronizationContext() : TaskScheduler.Default;
-                _operation.ContinueWith(_ => value(handle), scheduler);
+                _operation.ContinueWith(_ => UnitySynchronizationContext.Instance.Post(__ => value(handle), null), TaskScheduler.Default);
             }
             remove { }
         }

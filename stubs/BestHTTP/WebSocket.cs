@@ -1,4 +1,5 @@
-// Stand-in for BestHTTP's WebSocket: hands on to System.Net.WebSockets.ClientWebSocket; callbacks come back on the caller's context.
+// Stand-in for BestHTTP's WebSocket: hands on to System.Net.WebSockets.ClientWebSocket; as in BestHTTP, callbacks come
+// back later, on the main thread (the engine's frame loop).
 using System;
 using System.IO;
 using System.Net.WebSockets;
@@ -12,7 +13,6 @@ namespace BestHTTP.WebSocket
     {
         private readonly Uri _uri;
         private ClientWebSocket _client;
-        private SynchronizationContext _context;
         private readonly SemaphoreSlim _sendLock = new SemaphoreSlim(1, 1);
 
         public Action<WebSocket> OnOpen;
@@ -31,7 +31,6 @@ namespace BestHTTP.WebSocket
 
         public void Open()
         {
-            _context = SynchronizationContext.Current;
             _client = new ClientWebSocket();
             foreach (var header in InternalRequest.Headers)
                 _client.Options.SetRequestHeader(header.Key, header.Value);
@@ -102,10 +101,6 @@ namespace BestHTTP.WebSocket
             }
         }
 
-        private void Post(Action action)
-        {
-            if (_context != null) _context.Post(_ => action(), null);
-            else action();
-        }
+        private static void Post(Action action) => UnityEngine.UnitySynchronizationContext.Instance.Post(_ => action(), null);
     }
 }

@@ -1,19 +1,16 @@
 // Stand-in for Ready Player Me's AvatarObjectLoader: a valid .glb URL completes on the next frame with a plain avatar object (an Animator and one skinned "Renderer_Avatar" child); any other URL fails.
 using System;
-using System.Threading;
 using UnityEngine;
 
 namespace ReadyPlayerMe.Core
 {
     public class AvatarObjectLoader
     {
-        private readonly SynchronizationContext _context;
         private bool _cancelled;
 
         public AvatarObjectLoader(bool applyToonMaterial = false)
         {
             ApplyToonMaterial = applyToonMaterial;
-            _context = SynchronizationContext.Current;
         }
 
         public bool ApplyToonMaterial { get; }
@@ -27,9 +24,9 @@ namespace ReadyPlayerMe.Core
         public void LoadAvatarAsync(string url)
         {
             _cancelled = false;
-            // Like the package, the result arrives later, so handlers added right after the call still hear it.
-            if (_context != null) _context.Post(_ => Finish(url), null);
-            else System.Threading.Tasks.Task.Run(() => Finish(url));
+            // Like the package, the result arrives later, on the main thread (the next frame), so handlers added right
+            // after the call still hear it.
+            UnitySynchronizationContext.Instance.Post(_ => Finish(url), null);
         }
 
         public void Cancel() => _cancelled = true;

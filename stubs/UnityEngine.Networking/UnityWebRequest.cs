@@ -127,20 +127,15 @@ namespace UnityEngine.Networking
             _responseHeaders != null && _responseHeaders.TryGetValue(name, out var value) ? value : null;
 
         /// <summary>
-        /// Starts the request on a worker. The operation completes on the SynchronizationContext
-        /// current at the call (the engine loop's main thread), or at once where there is none.
+        /// Starts the request on a worker. As in Unity, the operation completes on the main thread, in a later frame of
+        /// the engine's loop.
         /// </summary>
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
             if (_operation != null) throw new InvalidOperationException("UnityWebRequest has already been sent.");
             _operation = new UnityWebRequestAsyncOperation(this);
             _abort = new CancellationTokenSource();
-            var context = SynchronizationContext.Current;
-            Task.Run(() => RunAsync(_abort.Token)).ContinueWith(_ =>
-            {
-                if (context != null) context.Post(__ => Finish(), null);
-                else Finish();
-            });
+            Task.Run(() => RunAsync(_abort.Token)).ContinueWith(_ => UnitySynchronizationContext.Instance.Post(__ => Finish(), null));
             return _operation;
         }
 

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.Networking.UnityWebRequestAsyncOperation: the AsyncOperation of a web request, completed on
-// the sender's SynchronizationContext (the engine's main thread) once the request has ended.
+// the main thread (in a frame of the engine's loop) once the request has ended.
 namespace UnityEngine.Networking
 {
     public class UnityWebRequestAsyncOperation : AsyncOperation

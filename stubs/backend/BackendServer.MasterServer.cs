@@ -76,7 +76,6 @@ namespace Elrenex.Backend
             }
             _app.MapPost("/rpc", async (HttpContext ctx) => { return Rpc(await BodyAsync(ctx)); });
             _app.MapPost("/", async (HttpContext ctx) => { return Rpc(await BodyAsync(ctx)); });
-            _app.MapGet("/rpc/calls", () => { lock (Store.Lock) return Json(new JsonArray(Store.RpcCalls.Select(c => c.DeepClone()).ToArray())); });
 
             _app.MapGet("/version.json", () => Store.Version == null ? Results.NotFound() : Json(Store.Version.DeepClone()));
         }

@@ -1,6 +1,6 @@
-// Stand-in for BestHTTP's Socket.IO Socket: event subscriptions handed on to the SocketIOClient package.
+// Stand-in for BestHTTP's Socket.IO Socket: event subscriptions handed on to the SocketIOClient package; as in BestHTTP,
+// callbacks come on the main thread (the engine's frame loop).
 using System;
-using System.Threading;
 using BestHTTP.SocketIO3.Events;
 
 namespace BestHTTP.SocketIO3
@@ -8,12 +8,10 @@ namespace BestHTTP.SocketIO3
     public class Socket
     {
         private readonly SocketIOClient.SocketIO _client;
-        private readonly SynchronizationContext _context;
 
-        internal Socket(SocketIOClient.SocketIO client, SynchronizationContext context)
+        internal Socket(SocketIOClient.SocketIO client)
         {
             _client = client;
-            _context = context;
         }
 
         public string Id => _client.Id;
@@ -40,10 +38,6 @@ namespace BestHTTP.SocketIO3
             }
         }
 
-        private void Post(Action action)
-        {
-            if (_context != null) _context.Post(_ => action(), null);
-            else action();
-        }
+        private static void Post(Action action) => UnityEngine.UnitySynchronizationContext.Instance.Post(_ => action(), null);
     }
 }

@@ -1,7 +1,6 @@
 // Stand-in for BestHTTP's Socket.IO SocketManager: one connection handed on to the SocketIOClient package.
 using System;
 using System.Collections.Generic;
-using System.Threading;
 using BestHTTP.SocketIO3.Transports;
 
 namespace BestHTTP.SocketIO3
@@ -23,7 +22,7 @@ namespace BestHTTP.SocketIO3
                     ? SocketIOClient.Transport.TransportProtocol.WebSocket
                     : SocketIOClient.Transport.TransportProtocol.Polling,
             });
-            Socket = new Socket(_client, SynchronizationContext.Current);
+            Socket = new Socket(_client);
         }
 
         public Socket Socket { get; }

@@ -17,7 +17,7 @@ using VContainer;
 namespace Elrenex.Tests.A
 {
     /// <summary>
-    /// The backend stand-in started in-process on a free port with a small data file, EnvExt
+    /// A fresh engine scene, the backend stand-in started in-process on a free port with a small data file, EnvExt
     /// pointed at it, and the program's API objects: ElrenexApi built by the factory
     /// RootLifeTimeScope registers, the service clients registered as ClientRootLifetimeScope does.
     /// </summary>
@@ -56,6 +56,7 @@ namespace Elrenex.Tests.A
         /// <param name="register">More of ClientRootLifetimeScope's registrations a test needs.</param>
         public ApiFixture(Action<IContainerBuilder> register = null)
         {
+            EngineLoop.Reset();
             var dataFile = Path.Combine(_folder, "data.json");
             File.WriteAllText(dataFile, Data);
             Backend = BackendServer.Start(0, dataFile, _folder);
@@ -129,16 +130,37 @@ namespace Elrenex.Tests.A
             return await response.Content.ReadAsStringAsync();
         }
 
-        /// <summary>Runs async test code off any engine SynchronizationContext, as the web requests complete on their worker.</summary>
-        public static Task Run(Func<Task> body) => Task.Run(body).WaitAsync(TimeSpan.FromSeconds(30));
+        /// <summary>Runs async test code as the program runs: on the engine's main thread (this one), where its awaits and
+        /// the web requests' completions come back in frames; frames run until it is done.</summary>
+        public static Task Run(Func<Task> body)
+        {
+            var context = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(UnitySynchronizationContext.Instance);
+            try
+            {
+                var task = body();
+                var end = DateTime.UtcNow.AddSeconds(30);
+                while (!task.IsCompleted && DateTime.UtcNow < end)
+                {
+                    EngineLoop.Tick();
+                    Thread.Sleep(1);
+                }
+                return task.IsCompleted ? task : throw new TimeoutException("the test body did not finish");
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(context);
+            }
+        }
 
+        /// <summary>Waits frame by frame (inside Run) until the condition holds.</summary>
         public static async Task WaitUntil(Func<bool> condition, double seconds = 5)
         {
             var end = DateTime.UtcNow.AddSeconds(seconds);
             while (!condition())
             {
                 if (DateTime.UtcNow > end) throw new TimeoutException("condition not met");
-                await Task.Delay(20);
+                await Task.Yield();
             }
         }
 

@@ -33,8 +33,9 @@ namespace Elrenex.Tests.C
         // J65: the remote version file decides between go-ahead, maintenance and a required update; a file that
         // cannot be read is reported as such.
         [Fact]
-        public async Task VersionFileGatesTheIntro()
+        public Task VersionFileGatesTheIntro() => Elrenex.Tests.A.ApiFixture.Run(async () =>
         {
+            EngineLoop.Reset();
             using var server = new LocalFileServer();
             var current = Application.version;
 
@@ -45,6 +46,6 @@ namespace Elrenex.Tests.C
             Assert.Equal(VersionCheckerStatus.NEED_UPDATE,
                 (await Check(server, "{\"minVersion\":\"999.0.0\",\"maintenanceMode\":false}")).Item1);
             Assert.Equal(VersionCheckerStatus.FAIL_TO_READ, (await Check(server, "not json")).Item1);
-        }
+        });
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using System.Threading.Tasks;
 using Elrenex.Core.GameState;
 using UnityEngine;
 using Xunit;
@@ -11,26 +10,33 @@ namespace Elrenex.Tests.D
     {
         // J35: the world is announced ready once, when every tracked object is set up or failed.
         [Fact]
-        public async Task ComponentSetupIsAnnouncedOnceWhenEveryObjectIsDone()
+        public void ComponentSetupIsAnnouncedOnceWhenEveryObjectIsDone()
         {
+            EngineLoop.Reset();
             var manager = new GameObject("components").AddComponent<ProcessingManagerForComponent>();
             manager.ClearAll();
             var announced = 0;
             Action onDone = () => announced++;
             ProcessingManagerForComponent.OnLoadedAll += onDone;
+            // Frames of a 60th of a second: 90 of them are 1.5 s, past the manager's settle time.
+            void Frames(int count, Func<bool> done = null)
+            {
+                for (var i = 0; i < count && done?.Invoke() != true; i++) EngineLoop.Tick(1f / 60f);
+            }
             try
             {
                 manager.UpdateStatus("1", "tree", WorldObjectStatus.ComponentCreated);
                 manager.UpdateStatus("venue", "env", WorldObjectStatus.DOWNLOADING);
                 manager.UpdateStatus("1", "tree", WorldObjectStatus.Completed);
-                await Task.Delay(1500);
+                Frames(90);
                 Assert.Equal(0, announced);
                 Assert.False(ProcessingManagerForComponent.SetupCompletionTask.IsCompleted);
 
                 manager.UpdateStatus("venue", "env", WorldObjectStatus.DOWNLOAD_FAILED);
-                await ProcessingManagerForComponent.SetupCompletionTask.WaitAsync(TimeSpan.FromSeconds(5));
+                Frames(600, () => ProcessingManagerForComponent.SetupCompletionTask.IsCompleted);
+                Assert.True(ProcessingManagerForComponent.SetupCompletionTask.IsCompleted);
                 manager.UpdateJobStatus("1", "tree", WorldObjectStatus.LOADED);
-                await Task.Delay(1500);
+                Frames(90);
                 Assert.Equal(1, announced);
                 Assert.True(manager.SetupCompleted);
 

@@ -64,7 +64,7 @@ namespace Elrenex.Tests.D
         // J33: an addressable is downloaded and spawned, a scene is downloaded and opened, and a
         // missing key is reported as a failed spawn.
         [Fact]
-        public async Task AddressablesAreSpawnedAndScenesOpened()
+        public Task AddressablesAreSpawnedAndScenesOpened() => ApiFixture.Run(async () =>
         {
             var spawned = new ConcurrentDictionary<int, AddressableSpawnResult>();
             _manager.OnAddressableSpawned += result => spawned[result.GameObjectID] = result;
@@ -78,11 +78,11 @@ namespace Elrenex.Tests.D
             var venue = await opened.Task.WaitAsync(TimeSpan.FromSeconds(5));
             Assert.Equal("Venue", venue.Scene.name);
             Assert.True(venue.Scene.isLoaded);
-            await WaitUntil(() => spawned.ContainsKey(treeId) && spawned.ContainsKey(missingId));
+            await ApiFixture.WaitUntil(() => spawned.ContainsKey(treeId) && spawned.ContainsKey(missingId));
             Assert.True(spawned[treeId].IsSuccessMatch(treeId));
             Assert.StartsWith("Tree", spawned[treeId].GoVisual.name);
             Assert.False(spawned[missingId].IsSuccess);
-        }
+        });
 
         // J34: the aggregate progress never goes back, counts each job's bytes, and ends with an
         // "all done" report at 100 %. The event is static, so only reports of these sizes are ours.
@@ -126,26 +126,19 @@ namespace Elrenex.Tests.D
         // J32: a resource key is turned into its signed URL by the API, its file lands in the save
         // folder under the resource's file name, and is loaded as an audio clip.
         [Fact]
-        public async Task AudioClipByResourceKeyIsDownloadedAndLoaded()
+        public Task AudioClipByResourceKeyIsDownloadedAndLoaded() => ApiFixture.Run(async () =>
         {
             var content = Enumerable.Range(0, 9000).Select(i => (byte)(i % 251)).ToArray();
             File.WriteAllBytes(Path.Combine(_api.Folder, "song.mp3"), content);
             var saveFolder = Path.Combine(_folder, "sounds");
 
-            var load = _manager.DownloadAudioClipsByResourceKey("song-1", saveFolder);
-            for (var frame = 0; frame < 1000 && !load.IsCompleted; frame++)
-            {
-                EngineLoop.Tick();
-                await Task.Delay(10);
-            }
-
-            Assert.Equal("song", (await load).name);
+            Assert.Equal("song", (await _manager.DownloadAudioClipsByResourceKey("song-1", saveFolder)).name);
             Assert.Equal(content, File.ReadAllBytes(Path.Combine(saveFolder, "song.mp3")));
-        }
+        });
 
         // J32: a file by URL lands in the save folder once; a missing file is reported, not returned.
         [Fact]
-        public async Task FileByUrlIsDownloadedOnceAndAFailureIsReported()
+        public Task FileByUrlIsDownloadedOnceAndAFailureIsReported() => ApiFixture.Run(async () =>
         {
             using var server = new LocalFileServer();
             var content = Enumerable.Range(0, 7000).Select(i => (byte)i).ToArray();
@@ -160,7 +153,7 @@ namespace Elrenex.Tests.D
             Assert.Equal(requests + 1, server.Requests.Count);
 
             await Assert.ThrowsAnyAsync<Exception>(() => _manager.DownloadFile(server.BaseUrl + "gone.mp3", cacheFolder));
-        }
+        });
 
         private static void RunFrames(double seconds, Func<bool> done)
         {
@@ -169,13 +162,6 @@ namespace Elrenex.Tests.D
                 EngineLoop.Tick();
                 Thread.Sleep(10);
             }
-        }
-
-        private static async Task WaitUntil(Func<bool> condition)
-        {
-            for (var i = 0; i < 100 && !condition(); i++)
-                await Task.Delay(100);
-            Assert.True(condition());
         }
 
         public void Dispose()

@@ -6,8 +6,7 @@ namespace Elrenex.Shared.Utils
     /// <summary>
     /// Endpoints of every backend service for an environment. The host comes from a setting:
     /// <see cref="BackendUrl"/> when set (by the host program or a test), else the environment
-    /// variable ELRENEX_BACKEND_&lt;ENV&gt; (for example ELRENEX_BACKEND_DEV), else ELRENEX_BACKEND, else
-    /// http://127.0.0.1:5080 (the backend stand-in on this machine).
+    /// variable ELRENEX_BACKEND, else http://127.0.0.1:5080 (the backend stand-in on this machine).
     /// </summary>
     public static class EnvExt
     {
@@ -25,8 +24,6 @@ namespace Elrenex.Shared.Utils
         public static string ResolveHost(Env env)
         {
             if (!string.IsNullOrEmpty(_backendUrl)) return _backendUrl;
-            var perEnv = Environment.GetEnvironmentVariable("ELRENEX_BACKEND_" + env.ToString().ToUpperInvariant());
-            if (!string.IsNullOrEmpty(perEnv)) return perEnv.TrimEnd('/');
             var common = Environment.GetEnvironmentVariable("ELRENEX_BACKEND");
             return string.IsNullOrEmpty(common) ? DefaultBackendUrl : common.TrimEnd('/');
         }

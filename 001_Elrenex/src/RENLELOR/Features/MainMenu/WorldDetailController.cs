@@ -182,12 +182,12 @@ namespace RENLELOR.Features.MainMenu
             SetupConfigForAnimateSwitchContainer();
         }
 
+        private System.Action<WorldDetailController> _onClosed;
+
         /// <summary>
         /// Removes every subscription made in OnEnable, so re-enabling the panel does not add
         /// duplicate handlers. Any fetch still in flight is cancelled here.
         /// </summary>
-        private System.Action<WorldDetailController> _onClosed;
-
         private void OnDisable()
         {
             // The caller's close callback runs once, when this detail window goes away.

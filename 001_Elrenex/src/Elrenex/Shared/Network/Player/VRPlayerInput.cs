@@ -20,7 +20,6 @@ namespace Elrenex.Shared.Network.Player
         private PlayerPoseSnapshot _currentPose;
         private bool _resetAccumulatedInput;
         private bool _isActive;
-        private PlayerVisualize _visual;
         private XrPoseDeviceManager _poseManager;
 
         public Vector2 RenderLookDelta { get; private set; }
@@ -31,7 +30,6 @@ namespace Elrenex.Shared.Network.Player
 
         public void SetReferences(PlayerVisualize playerVisualize)
         {
-            _visual = playerVisualize;
         }
 
         public void SetLocomotionState(bool isFlying, bool isSwimming)

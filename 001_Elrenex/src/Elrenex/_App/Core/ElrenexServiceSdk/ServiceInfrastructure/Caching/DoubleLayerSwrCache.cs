@@ -25,7 +25,6 @@ namespace Elrenex._App.Core.ElrenexServiceSdk.ServiceInfrastructure.Caching
         private readonly int _l1Capacity;
         private readonly TimeSpan _defaultFreshFor;
         private readonly PersistentL2Cache _l2;
-        private readonly bool _exposeL1CountForTests;
         private readonly Func<CancellationToken> _getSessionToken;
         private readonly object _lock = new object();
         private readonly Dictionary<string, LinkedListNode<KeyValuePair<string, Entry>>> _l1 = new Dictionary<string, LinkedListNode<KeyValuePair<string, Entry>>>();
@@ -40,18 +39,7 @@ namespace Elrenex._App.Core.ElrenexServiceSdk.ServiceInfrastructure.Caching
             _l1Capacity = Math.Max(1, l1Capacity);
             _defaultFreshFor = defaultFreshFor;
             _l2 = l2;
-            _exposeL1CountForTests = exposeL1CountForTests;
             _getSessionToken = getSessionToken;
-        }
-
-        /// <summary>Entries in L1, only when the cache was built with exposeL1CountForTests.</summary>
-        public int L1Count
-        {
-            get
-            {
-                if (!_exposeL1CountForTests) return -1;
-                lock (_lock) return _l1.Count;
-            }
         }
 
         private string Scoped(string key) => $"{_userSession}::{key}";
