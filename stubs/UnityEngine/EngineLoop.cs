@@ -146,10 +146,20 @@ namespace UnityEngine
             Tick(dt);
         }
 
-        /// <summary>One frame that advances unscaled time by deltaTime seconds.</summary>
+        /// <summary>One frame that advances unscaled time by deltaTime seconds. As on Unity's main thread, the frame's
+        /// code runs under the engine's SynchronizationContext: its awaits and async void methods come back on frames.</summary>
         public static void Tick(float deltaTime)
         {
+            var context = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(UnitySynchronizationContext.Instance);
+            try { Frame(deltaTime); }
+            finally { SynchronizationContext.SetSynchronizationContext(context); }
+        }
+
+        static void Frame(float deltaTime)
+        {
             Boot();
+            UnitySynchronizationContext.Instance.m_MainThread = Thread.CurrentThread.ManagedThreadId;
             s_LastTick = Time.realtimeSinceStartupAsDouble;
             Time.s_FrameCount++;
             Time.s_UnscaledDeltaTime = deltaTime;

@@ -54,9 +54,10 @@ namespace Elrenex.Tests.U
             var email = UiFixture.Field<TMP_InputField>(login, "_emailInputField");
             email.text = "";
             email.ActivateInputField();
-            ui.Until(() => KeyboardScreen.Instance != null && KeyboardScreen.Instance.gameObject.activeInHierarchy, 10, "keyboard");
+            // Shown for this field, its value keys wired by Setup.
+            ui.Until(() => KeyboardScreen.Instance != null && KeyboardScreen.Instance.gameObject.activeInHierarchy && KeyboardScreen.Instance.InputField == email
+                && KeyboardScreen.Instance.GetComponentsInChildren<StateButton>(true).Single(k => k.name == "a").onPointerDown != null, 10, "keyboard");
             var keyboard = KeyboardScreen.Instance;
-            ui.Frames(2);
 
             object submitted = null;
             keyboard.OnTextSubmitted += (sender, _) => submitted = sender;
