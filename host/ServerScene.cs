@@ -118,6 +118,9 @@ namespace Elrenex.Host
             var events = runner.gameObject.AddComponent<NetworkEvents>();
             SceneBuilder.Set(runner, "_runner", runner.gameObject.AddComponent<NetworkRunner>());
             SceneBuilder.Set(runner, "_networkEvents", events);
+            // The stream object's media player prefab, which it copies beside the visual: the player and the ApplyToMesh
+            // the copy is read for.
+            scene.Asset("MediaPlayer", ByName("MediaPlayer"), ByName("ApplyToMesh"));
             var spawner = WithPrefabs(scene, "Elrenex.Features.Server.Fusion.Spawner.ServerSpawner", SpawnerPrefabs);
             if (spawner != null)
             {
@@ -131,6 +134,10 @@ namespace Elrenex.Host
                     volume.sharedProfile = ScriptableObject.CreateInstance<VolumeProfile>();
                     volume.sharedProfile.Add<Bloom>();
                 }
+                // The stream object's video material, which it puts on the visual's renderers.
+                var stream = ((NetworkObject)spawner.GetType().GetField("streamObjectPrefab", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(spawner))
+                    .GetComponent(ByName("StreamComponentController"));
+                if (stream != null) SceneBuilder.Set(stream, "_currentMatStreamVideo", new Material((Shader)null) { name = "StreamVideo" });
                 // The media managers are network objects of the in-game scene that spawn their videos and streams
                 // through the spawner.
                 foreach (var name in new[] { "Elrenex.Shared.Media.VideosManager", "Elrenex.Shared.Media.StreamsManager" })

@@ -153,8 +153,10 @@ namespace UnityEngine.AddressableAssets
                 return File.ReadAllBytes(path);
             if (type == typeof(GameObject))
             {
-                // Like a prefab asset, it outlives the scenes that use it.
+                // Like a prefab asset, it outlives the scenes that use it; a model draws a (blank) mesh.
                 var prefab = new GameObject(name);
+                prefab.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = name };
+                prefab.AddComponent<MeshRenderer>();
                 Object.DontDestroyOnLoad(prefab);
                 return prefab;
             }

@@ -1,4 +1,4 @@
-// Stand-in for the platform's backend: the GraphQL services (identity, user, tenant, avatar, events, master server),
+// Stand-in for the platform's backend: the GraphQL services (identity, user, tenant, avatar, events, master server, streaming),
 // answered by operation name.
 using System;
 using System.Collections.Generic;
@@ -127,6 +127,30 @@ namespace Elrenex.Backend
                     lock (Store.Lock)
                         return Store.Events.FirstOrDefault(e => (string)e["id"] == id)?.DeepClone()
                                ?? throw new GraphQLError("NOT_FOUND", $"Event {id} not found.");
+                }
+            });
+            // The streaming service: a video started in a room is one of the room's live streams from then on.
+            MapOperations("/api/streaming", new Dictionary<string, Func<HttpContext, JsonObject, JsonNode>>
+            {
+                ["StartVideoStream"] = (ctx, v) =>
+                {
+                    lock (Store.Lock)
+                        Store.LiveStreams.Add(new JsonObject
+                        {
+                            ["roomId"] = (string)v["roomId"], ["videoId"] = (string)v["videoId"],
+                            ["id"] = Guid.NewGuid().ToString("N"), ["name"] = (string)v["name"]
+                        });
+                    return new JsonObject { ["success"] = true, ["message"] = "Started." };
+                },
+                ["ListUserStream"] = (ctx, v) =>
+                {
+                    lock (Store.Lock)
+                        return new JsonObject
+                        {
+                            ["success"] = true,
+                            ["liveStreams"] = new JsonArray(Store.LiveStreams.Where(s => (string)s["roomId"] == (string)v["roomId"])
+                                .Select(s => (JsonNode)new JsonObject { ["id"] = (string)s["id"], ["name"] = (string)s["name"] }).ToArray())
+                        };
                 }
             });
             MapAvatarOperations();

@@ -59,6 +59,8 @@ namespace Elrenex.Backend
         public readonly Dictionary<string, JsonObject> LastJoin = new Dictionary<string, JsonObject>();
         public readonly Dictionary<string, List<string>> SelectedAvatars = new Dictionary<string, List<string>>();
         public readonly List<JsonObject> RpcCalls = new List<JsonObject>();
+        /// <summary>Video streams started in rooms: roomId, videoId, the stream's id and name.</summary>
+        public readonly List<JsonObject> LiveStreams = new List<JsonObject>();
 
         /// <summary>Loads worlds, avatars, events, resources, playlists, version, region and accounts from a JSON file.</summary>
         public void Load(string dataFile)

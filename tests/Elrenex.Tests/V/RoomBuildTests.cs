@@ -16,6 +16,7 @@ using Elrenex.Features.Server.Sync.Environment;
 using Elrenex.Features.Sync.Event;
 using Elrenex.Host;
 using Elrenex.Shared.Datas;
+using Elrenex.Shared.Utils;
 using Fusion;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
@@ -51,6 +52,8 @@ namespace Elrenex.Tests.V
             await using var backend = BackendServer.Start(0, Path.Combine(folder, "data.json"), folder);
             var context = SynchronizationContext.Current;
             SynchronizationContext.SetSynchronizationContext(UnitySynchronizationContext.Instance);
+            // The API's endpoints point at this backend, as the host's settings make them.
+            EnvExt.BackendUrl = backend.BaseUrl;
             LifetimeScope root = null;
             try
             {
@@ -79,6 +82,7 @@ namespace Elrenex.Tests.V
                 // The engine's catalogs are global: later tests must not find this one's models.
                 root?.Container.Resolve<MultiProjectAddressableLoader>().UnloadAllCatalogs();
                 SynchronizationContext.SetSynchronizationContext(context);
+                EnvExt.BackendUrl = null;
             }
         }
 

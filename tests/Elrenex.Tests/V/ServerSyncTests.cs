@@ -6,6 +6,8 @@ using Elrenex.Core.Fusion.Sync.Data;
 using Elrenex.Shared.Datas;
 using Elrenex.Shared.Media;
 using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
@@ -50,25 +52,43 @@ namespace Elrenex.Tests.V
         }
 
         [Fact]
-        public async Task J89_videos_and_streams_added_to_the_scenes_media_managers_are_spawned_under_them_and_registered()
+        public Task J89_a_layout_stream_object_starts_its_video_stream_and_the_rooms_live_stream_registers() => RoomBuildTests.Room(new RoomLayoutData
         {
-            using var server = await ServerSession.Start("wvenue_1");
-            var videos = Object.FindAnyObjectByType<VideosManager>();
-            var streams = Object.FindAnyObjectByType<StreamsManager>();
-            var media = Object.FindAnyObjectByType<MediaResourcesManager>();
+            Environments = new List<EnvironmentData>(),
+            Entities = new List<EntityData> { Screen() }
+        }, runner =>
+        {
+            var errors = new List<string>();
+            Application.LogCallback log = (condition, stack, type) => { if (type == LogType.Error || type == LogType.Exception) errors.Add(condition + "\n" + stack); };
+            Application.logMessageReceived += log;
+            try
+            {
+                // The screen's model loads, its stream component starts the video "v1" streaming to the room; the
+                // room's streams manager then lists the room's live streams and spawns and registers the new one.
+                var media = Object.FindAnyObjectByType<MediaResourcesManager>();
+                var streams = Object.FindAnyObjectByType<StreamsManager>();
+                for (var i = 0; i < 300 && media.GetStreamResources().Count == 0; i++)
+                {
+                    if (i % 20 == 0) streams.UpdateListStream();
+                    EngineLoop.Tick(); Thread.Sleep(10);
+                }
+                var stream = Assert.Single(media.GetStreamResources());
+                Assert.Same(streams.transform, stream.transform.parent);
+                // The video's stream goes by the room's id, the name the component starts it with.
+                Assert.Equal(Object.FindAnyObjectByType<RoomSettingsController>().RoomSettings.RoomID.ToString(), stream.StreamData.streamName.ToString());
+                Assert.True(errors.Count == 0, string.Join("\n---\n", errors));
+            }
+            finally { Application.logMessageReceived -= log; }
+        }, "Screen");
 
-            videos.AddVideoData(new List<Video> { new Video { id = "v1", name = "Intro" } });
-            streams.AddStream(new StreamData { streamId = "s1", streamName = "Live" });
-
-            var video = Assert.Single(media.GetVideoResources());
-            Assert.Equal("v1", video.VideoData.videoId.ToString());
-            Assert.Same(videos.transform, video.transform.parent);
-            Assert.True(media.GetStreamById("s1"));
-            Assert.Same(streams.transform, Assert.Single(media.GetStreamResources()).transform.parent);
-
-            server.Runner.Despawn(video.Object);
-            Assert.Empty(media.GetVideoResources());
-            Assert.True(server.Errors.Count == 0, string.Join("\n---\n", server.Errors));
+        /// <summary>A screen whose stream object shows the video "v1", on.</summary>
+        static EntityData Screen()
+        {
+            var screen = RoomBuildTests.Entity("e1", "Screen", "Screen");
+            screen.Components = screen.Components.Append(JObject.Parse(@"{ ""$type"": ""Elrenex.Core.Component.StreamObject, Elrenex.Core"", ""id"": ""s-e1"",
+                ""isOn"": true, ""sourceType"": ""video"", ""sourceId"": ""v1"",
+                ""inboundMessageHandler"": { ""records"": [] }, ""outboundMessageHandler"": { ""records"": [] } }")).ToArray();
+            return screen;
         }
     }
 }
