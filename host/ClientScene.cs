@@ -33,11 +33,21 @@ namespace Elrenex.Host
             else if (scene.buildIndex == SceneBuilder.SceneIndex("IN_GAME")) ClientInGameScene.Build().Activate();
         }
 
+        /// <summary>The root scope's playlist storage with its timeline storage beside it (found with GetComponent); the
+        /// downloader and music player it makes for each joined world are not scene objects, so they stay unset.</summary>
+        internal static void PlaylistStorage(SceneBuilder scene)
+        {
+            var storage = SceneBuilder.Find("Elrenex._App.Core._Shared.WORLD_PLAYLIST.Scripts.PlaylistDataStorage");
+            scene.DoNotFollow(storage);
+            scene.Beside(storage, "Elrenex._App.Core._Shared.WORLD_PLAYLIST.Scripts.PlaylistTimelineStorage");
+        }
+
         static SceneBuilder BuildScene(HostSettings settings)
         {
             var scene = new SceneBuilder();
             // The venue manager is an object of the in-game scene (a UI prefab that names it finds it there).
             scene.Elsewhere(SceneBuilder.Find("Elrenex._App.Shared.IN_GAME_DATA.Scripts.Environments.EnvironmentManager"));
+            PlaylistStorage(scene);
             var root = scene.Add("Elrenex.Core.Ioc.RootLifeTimeScope");
             if (root != null) NetworkConfig.Apply(root, settings, isServer: false);
             // Components the code expects on one object: the dispatcher reads its socket manager, the notification

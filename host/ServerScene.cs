@@ -87,6 +87,7 @@ namespace Elrenex.Host
             var scene = new SceneBuilder();
             // The server has no UI: the world lookup's screen manager is left unset.
             scene.DoNotFollow(SceneBuilder.Find("Elrenex.Service.Worlds.VrWorldApiHelper"));
+            ClientScene.PlaylistStorage(scene);
             var root = scene.Add("Elrenex.Core.Ioc.RootLifeTimeScope");
             if (root != null) NetworkConfig.Apply(root, settings, isServer: true);
             scene.Add("Elrenex.Core.Ioc.ServerRootLifetimeScope");

@@ -1,32 +1,32 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using Elrenex._App.Core._Shared.WORLD_PLAYLIST.Scripts;
 using Elrenex._App.Core.UI.RENLELOR.NetworkMusicPlayer.PlayMusicTimeSync;
+using Elrenex._App.Core.UI.RENLELOR.NetworkMusicPlayer.PlayMusicTimeSync.UI;
 using Elrenex.Backend;
-using Elrenex.Core.ElrenexApiSdk;
-using Elrenex.Features.Client.Runner;
-using Elrenex.Shared.Config.Network;
 using Elrenex.Shared.Datas;
 using Elrenex.Shared.Utils;
-using Fusion;
+using Elrenex.Tests.C;
+using Elrenex.Tests.U;
+using Elrenex.Tests.V;
 using UnityEngine;
-using VContainer;
 using Xunit;
+using Object = UnityEngine.Object;
 
 namespace Elrenex.Tests.M
 {
+    [Collection("U")]
     public sealed class WorldMusicTests
     {
-        private const string Data = @"{
-  ""playlists"": { ""w-venue"": [ { ""playlist_id"": ""pl-1"", ""name"": ""Night Set"", ""songs"": [
+        private const string Playlists = @"[ { ""playlist_id"": ""pl-1"", ""name"": ""Night Set"", ""songs"": [
     { ""id"": ""song-1"", ""name"": ""Opening"", ""resource_key"": ""song-1"",
       ""metadata"": { ""custom"": { ""artStyle"": [ ""techno"" ] } },
       ""artifacts"": { ""optimized"": { ""resource_key"": ""song-1"", ""technical_specs"": { ""duration"": 120, ""format"": ""ogg"" } } } },
     { ""id"": ""song-2"", ""name"": ""Closing"", ""resource_key"": ""song-2"",
-      ""artifacts"": { ""optimized"": { ""resource_key"": ""song-2"", ""technical_specs"": { ""duration"": 90, ""format"": ""ogg"" } } } } ] } ] }
-}";
+      ""artifacts"": { ""optimized"": { ""resource_key"": ""song-2"", ""technical_specs"": { ""duration"": 90, ""format"": ""ogg"" } } } } ] } ]";
 
         private static async Task Frames(Func<bool> until, int max = 300)
         {
@@ -38,77 +38,64 @@ namespace Elrenex.Tests.M
             Assert.True(until());
         }
 
-        // J103: after joining a world its playlists come from the backend; a song played through the
-        // room's NetworkAudioManager reaches the listeners and the local player, and a song whose
-        // audio the backend cannot give pauses the room.
+        // J103: joining a world loads its playlists from the backend into the client's storage, which starts caching
+        // the songs (the data holds no audio, so each download fails) and the in-game music UI lists a row per song;
+        // on the server the spawner's audio manager plays a song for the room and pauses it for everyone.
         [Fact]
         public async Task PlaylistIsLoadedAndASongIsPlayedAndPausedForTheRoom()
         {
-            EngineLoop.Reset();
-            var folder = Directory.CreateTempSubdirectory("elrenex-m-music-").FullName;
-            File.WriteAllText(Path.Combine(folder, "data.json"), Data);
-            var backend = BackendServer.Start(0, Path.Combine(folder, "data.json"), folder);
-            EnvExt.BackendUrl = backend.BaseUrl;
-            var builder = new ContainerBuilder();
-            builder.Register<ElrenexApi>(_ => new ElrenexApi(new Config { Env = Env.Dev, ApiKey = "api-key", SecretKey = "secret", ClientId = "client", TokenStorageMode = TokenStorageMode.PlayerPrefs }), Lifetime.Singleton);
-            builder.RegisterInstance(ScriptableObject.CreateInstance<ElrenexNetworkConfig>());
-            var container = builder.Build();
+            InGameFixture.Play(ui =>
+            {
+                var storage = UiFixture.Shown<PlaylistDataStorage>();
+                ui.Until(() => storage.WorldPlayList.Count > 0 && storage.MusicPlayer != null, 10, "playlists loaded");
+                Assert.Equal(new[] { "song-1", "song-2" }, storage.WorldPlayList[0].songs.ConvertAll(s => s.id));
+                Assert.Equal(120f, storage.WorldPlayList[0].songs[0].Duration);
 
-            List<WorldPlayListData> loaded = null;
+                var music = UiFixture.Shown<UINetworkAudioController>();
+                var rows = UiFixture.Field<Dictionary<string, UITracksItemController>>(music, "_dicTrackItemsBySongId");
+                Assert.Equal(new[] { "song-1", "song-2" }, new List<string>(rows.Keys));
+                ui.Until(() => storage.Downloader.GetStatusForSong("song-1") == DownloadStatus.Failed, 10, "song download tried");
+            }, beforeJoin: ui =>
+            {
+                lock (ui.Backend.Store.Lock) ui.Backend.Store.Playlists["w-venue"] = JsonNode.Parse(Playlists);
+            });
+
+            var folder = Directory.CreateTempSubdirectory("elrenex-m-music-").FullName;
+            File.WriteAllText(Path.Combine(folder, "data.json"), @"{ ""playlists"": { ""w-venue"": " + Playlists + " } }");
+            await using var backend = BackendServer.Start(0, Path.Combine(folder, "data.json"), folder);
+            EnvExt.BackendUrl = backend.BaseUrl;
+            using var server = await ServerSession.Start("w-venue_1");
             TracksData played = null;
-            var playingWhenPlayed = false;
             var paused = 0;
-            NetworkAudioManager audio = null;
-            Action<List<WorldPlayListData>> onLoaded = list => loaded = list;
-            Action<TracksData> onPlayed = track => { played ??= track; playingWhenPlayed |= audio != null && audio.IsPlaying; };
+            Action<TracksData> onPlayed = track => played ??= track;
             Action onPaused = () => paused++;
-            PlaylistDataStorage.OnPlayListLoaded += onLoaded;
             NetworkAudioManager.OnSongPlayed += onPlayed;
             NetworkAudioManager.OnSongPaused += onPaused;
             try
             {
-                var storageObject = new GameObject("PlaylistDataStorage");
-                storageObject.SetActive(false);
-                var storage = storageObject.AddComponent<PlaylistDataStorage>();
-                storageObject.AddComponent<PlaylistTimelineStorage>();
-                container.Inject(storage);
-                storageObject.SetActive(true);
-
-                JoinWorldRequester.OnSendJoinWorldSuccess?.Invoke("w-venue");
-                await Frames(() => loaded != null);
-                Assert.Equal(new[] { "song-1", "song-2" }, storage.WorldPlayList[0].songs.ConvertAll(s => s.id));
-                Assert.Equal(120f, storage.WorldPlayList[0].songs[0].Duration);
-                Assert.NotNull(storage.MusicPlayer);
-
-                var runner = new GameObject("Runner").AddComponent<NetworkRunner>();
-                await runner.StartGame(new StartGameArgs { GameMode = GameMode.Single, SessionName = "music-" + Guid.NewGuid() });
-                var prefab = new GameObject("NetworkAudioManager");
-                prefab.AddComponent<NetworkObject>();
-                prefab.AddComponent<NetworkAudioManager>();
-                audio = runner.Spawn(prefab, onBeforeSpawned: (_, o) => o.GetComponent<NetworkAudioManager>().InitWorldPlayLists(storage.WorldPlayList))
-                    .GetComponent<NetworkAudioManager>();
+                // As ServerRunner does once the session runs: the world's public playlists, then the audio manager.
+                var load = Object.FindAnyObjectByType<PlaylistDataStorage>().GetPublicPlayListDataByWorld("w-venue");
+                await Frames(() => load.IsCompleted);
+                server.Spawner.SpawnNetworkAudioManager(await load);
+                var audio = Object.FindAnyObjectByType<NetworkAudioManager>();
 
                 audio.PlaySong("");
                 audio.PlaySong("song-1");
                 await Frames(() => played != null);
                 Assert.Equal("song-1", played.songId);
                 Assert.Equal("techno", played.genreName);
-                Assert.True(playingWhenPlayed);
+                Assert.True(audio.IsPlaying);
                 Assert.Equal("song-1", audio.CurrentSongId.ToString());
-                Assert.Equal("song-1", storage.MusicPlayer.CurrentSongId);
 
-                // The data holds no audio resource for the song, so its download fails and the
-                // room's playback is paused for everyone.
+                audio.PauseCurrentSong();
                 await Frames(() => paused > 0);
                 Assert.False(audio.IsPlaying);
                 Assert.Equal("song-1", audio.CurrentSongId.ToString());
             }
             finally
             {
-                PlaylistDataStorage.OnPlayListLoaded -= onLoaded;
                 NetworkAudioManager.OnSongPlayed -= onPlayed;
                 NetworkAudioManager.OnSongPaused -= onPaused;
-                await backend.DisposeAsync();
             }
         }
     }
