@@ -30,10 +30,10 @@ namespace Elrenex.Host
         static readonly (string field, string type)[] NamedPrefabs =
         {
             // The visual: PlayerVisualize with its VRIK and Animator, height calibration, rig sync, hand IK targets with
-            // their physics and synced hands, and name tag.
+            // their physics (the hand's controller, hotspot collector and hand tool beside it) and synced hands, and name tag.
             ("_visualPrefab", "NetworkTransform PlayerVisualize VRIK Animator HeightCalibrator NetworkHeightCalibrator NetworkRig;"
-                + " Left: NetworkHandIK Rigidbody NetworkRigidbody3D BodyProperties XRObject NetworkHand;"
-                + " Right: NetworkHandIK Rigidbody NetworkRigidbody3D BodyProperties XRObject NetworkHand; NameTag: PlayerNameTagController"),
+                + " Left: NetworkHandIK Rigidbody NetworkRigidbody3D BodyProperties XRObject NetworkHandController HotspotCollector HandTool NetworkHand;"
+                + " Right: NetworkHandIK Rigidbody NetworkRigidbody3D BodyProperties XRObject NetworkHandController HotspotCollector HandTool NetworkHand; NameTag: PlayerNameTagController"),
             ("emojiPrefabs", "EmojiSyncController"),
         };
 
@@ -164,9 +164,13 @@ namespace Elrenex.Host
         static (string, Type[])[] Parts(string spec) => spec.Split(';').Select(p => p.Split(':')).Select(p =>
             (p.Length == 1 ? "" : p[0].Trim(), p[^1].Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(ByName).ToArray())).ToArray();
 
-        /// <summary>A physics hand's body settings hold one entry (the defaults), which its forces read.</summary>
+        /// <summary>A physics hand's body settings hold one entry (the defaults), which its forces read; its controller
+        /// reads the input of the hand its part is named after.</summary>
         static void HandSettings(NetworkObject prefab)
         {
+            var hand = ByName("NetworkHandController");
+            foreach (var c in hand == null ? Array.Empty<Component>() : prefab.GetComponentsInChildren(hand, true))
+                SceneBuilder.Set(c, "ControllerType", Enum.Parse(hand.GetField("ControllerType").FieldType, c.name + "Hand"));
             var type = ByName("BodyProperties");
             foreach (var body in type == null ? Array.Empty<Component>() : prefab.GetComponentsInChildren(type, true))
             {
