@@ -3,7 +3,6 @@ using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using Fusion.XR.Shared.Locomotion;
-using UnityEngine.InputSystem.XR;
 using Object = UnityEngine.Object;
 
 namespace Elrenex.Host
@@ -90,9 +89,14 @@ namespace Elrenex.Host
                 SceneBuilder.Find("Elrenex.Features.Client.XR.XrPoseDeviceManager"),
                 SceneBuilder.Find("Elrenex._App.Features.CLIENT.SETUP_XR_RIG.Scripts.HeadSetStatus.OpenXRHeadsetPresenceDetector"),
                 SceneBuilder.Find("DesktopGrabManager"));
-            // The main camera: tagged MainCamera, tracked by its pose driver, faded by the fader the fall reset finds on it.
-            var camera = new GameObject("Main Camera", typeof(Camera), typeof(TrackedPoseDriver)) { tag = "MainCamera" };
-            camera.transform.SetParent(rig.transform, false);
+            // The main camera under the rig's camera offset: tagged MainCamera, tracked by its pose driver (which the
+            // avatar's height clamps through that offset), faded by the fader the fall reset finds on it.
+            var offset = new GameObject("Camera Offset");
+            offset.transform.SetParent(rig.transform, false);
+            var camera = new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" };
+            camera.transform.SetParent(offset.transform, false);
+            var poseDriver = SceneBuilder.Find("Elrenex.Features.Client.XR.AdvancedTrackedPoseDriver");
+            if (poseDriver != null) SceneBuilder.Set(camera.AddComponent(poseDriver), "_cameraXrOffset", offset.transform);
             var fader = SceneBuilder.Find("Elrenex.Features.Client.SceneTransition.AdvancedCameraFader");
             if (fader != null && camera.AddComponent(fader) is Fader fading)
             {
