@@ -1,4 +1,3 @@
-using System.Text.Json.Nodes;
 using Elrenex.Core.Networking.Checker;
 using Elrenex.Tests.U;
 using RENLELOR.Features.Login;
@@ -36,10 +35,6 @@ namespace Elrenex.Tests.C
             checker.StartChecking();
             ui.Until(() => checker.IsConnected, 10, "reconnected");
             Assert.Equal(0f, panel.GetComponentInChildren<CanvasGroup>(true).alpha);
-        }, beforeStart: ui =>
-        {
-            lock (ui.Backend.Store.Lock)
-                ui.Backend.Store.Version = JsonNode.Parse("{\"minVersion\":\"0.1.0\",\"maintenanceMode\":false}");
         });
     }
 }

@@ -31,7 +31,6 @@ namespace Elrenex.Tests.C
         {
             lock (ui.Backend.Store.Lock)
             {
-                ui.Backend.Store.Version = JsonNode.Parse("{\"minVersion\":\"0.1.0\",\"maintenanceMode\":false}");
                 ui.Backend.Store.Resources.Add(new JsonObject { ["key"] = "venue-pack", ["version"] = "3", ["fileName"] = "venue.zip" });
             }
         });

@@ -1,4 +1,3 @@
-using System.Text.Json.Nodes;
 using Elrenex.Features.Client.Runner;
 using Elrenex.Shared.Utils;
 using Elrenex.Shared.VContainer;
@@ -32,10 +31,6 @@ namespace Elrenex.Tests.C
             Assert.NotNull(UiFixture.Shown<LoginScreen>());
             Assert.False(Constant.GetAutoLoginStatus());
             Assert.Equal(string.Empty, Constant.GetDeviceByCodeId());
-        }, beforeStart: ui =>
-        {
-            lock (ui.Backend.Store.Lock)
-                ui.Backend.Store.Version = JsonNode.Parse("{\"minVersion\":\"0.1.0\",\"maintenanceMode\":false}");
         });
     }
 }

@@ -1,4 +1,3 @@
-using System.Text.Json.Nodes;
 using Elrenex.Core.Ioc;
 using Elrenex.Shared.VContainer;
 using Elrenex.Tests.U;
@@ -21,10 +20,6 @@ namespace Elrenex.Tests.S
             Assert.NotNull(UiFixture.Shown<LoginScreen>());
             Assert.NotNull(UiFixture.Shown<LoginWindow>());
             Assert.NotNull(UiFixture.Shown<LoginPanel>());
-        }, beforeStart: ui =>
-        {
-            lock (ui.Backend.Store.Lock)
-                ui.Backend.Store.Version = JsonNode.Parse("{\"minVersion\":\"0.1.0\",\"maintenanceMode\":false}");
         });
     }
 }

@@ -30,6 +30,7 @@ namespace Elrenex.Tests.U
     {
         public const string Data = @"{
   ""region"": ""Europe"", ""country"": ""Local"",
+  ""version"": { ""minVersion"": ""0.1.0"", ""maintenanceMode"": false },
   ""worlds"": [
     { ""world_id"": ""w-venue"", ""owner_id"": ""creator"", ""template_key"": ""venue-pack"", ""template_version"": ""3"",
       ""status"": ""active"", ""publish_status"": ""published"", ""metadata"": { ""name"": ""Neon Venue"" } }
