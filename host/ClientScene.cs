@@ -63,6 +63,11 @@ namespace Elrenex.Host
             // The connectivity probe asks the backend on this machine for the version file.
             var checker = scene.Get(SceneBuilder.Find("Elrenex.Core.Networking.Checker.NetworkConnectivityChecker"));
             if (checker != null) SceneBuilder.Set(checker, "probeUrl", settings.Backend + "/version.json");
+            // A bot build's scene holds the link to the bot's controller; its commander is no scene object but the bot's
+            // own, which registers with it when spawned.
+            var bot = settings.Bot ? SceneBuilder.Find("Elrenex._App.Shared.HANDLE_NETWORK_PLAYER_LOGIC.Scripts.BotServerCommunicator") : null;
+            scene.DoNotFollow(bot);
+            scene.Add(bot);
             scene.Add("Elrenex.Core.Ioc.IntroLifetimeScope");
             scene.Add("Elrenex.Core.Ioc.LoginLifetimeScope");
             scene.Add("TORREBEX.UI.Features.UIController");

@@ -45,10 +45,15 @@ namespace Elrenex.Host
         const string PlayerRig = "NetworkPlayerController KCC EnvironmentProcessor PlayerInputBootstrapper VRPlayerInput DesktopPlayerInput"
             + " PlayerFallReset PlayerInterestController PlayerCommandTriggerReceiver NetPlayerSoundController; Collider: CapsuleCollider";
 
+        /// <summary>The bot's rig: BOTCommander steering its KCC (which steps itself: no NetworkPlayerController overrides its
+        /// input) at its environment processor's speed, and PlayerVisualLoader, which loads the default avatar and hands its
+        /// Animator to the animation controller.</summary>
+        const string BotRig = "BOTCommander KCC EnvironmentProcessor PlayerVisualLoader NetPlayerAnimController";
+
         /// <summary>The spawner's prefabs: field → the components the prefab carries (space-separated; "part: ..." a child's).</summary>
         static readonly (string field, string type)[] SpawnerPrefabs =
         {
-            ("_networkPlayerPrefab", PlayerRig), ("_botPrefab", PlayerRig),
+            ("_networkPlayerPrefab", PlayerRig), ("_botPrefab", BotRig),
             ("_playerDefinerPrefab", "PlayerDefiner"), ("djController", "DJController"), ("emojiController", "EmojiController"),
             ("roomObjectPrefab", "ParentSyncObjectController"), ("roomObjectGrabbablePrefab", "Rigidbody NetworkRigidbody3D ParentSyncGrabbableObjectController"),
             // A child component's object: its event controller and controller beside its network sync, which read them.
@@ -139,6 +144,10 @@ namespace Elrenex.Host
                 var stream = ((NetworkObject)spawner.GetType().GetField("streamObjectPrefab", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(spawner))
                     .GetComponent(ByName("StreamComponentController"));
                 if (stream != null) SceneBuilder.Set(stream, "_currentMatStreamVideo", new Material((Shader)null) { name = "StreamVideo" });
+                // The bot's animator is the loaded avatar's, set when it loads.
+                var botAnim = ((NetworkObject)spawner.GetType().GetField("_botPrefab", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(spawner))
+                    .GetComponent(ByName("NetPlayerAnimController"));
+                if (botAnim != null) SceneBuilder.Set(botAnim, "_playerAnim", null);
                 // The media managers are network objects of the in-game scene that spawn their videos and streams
                 // through the spawner.
                 foreach (var name in new[] { "Elrenex.Shared.Media.VideosManager", "Elrenex.Shared.Media.StreamsManager" })

@@ -1,12 +1,15 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
 using Elrenex._App.Shared.HANDLE_NETWORK_PLAYER_LOGIC.Scripts;
 using Elrenex.Core.Player;
+using Elrenex.Host;
 using Elrenex.Shared.Utils;
+using Elrenex.Tests.V;
 using UnityEngine;
 using WebSocketSharp;
 using WebSocketSharp.Server;
@@ -28,48 +31,59 @@ namespace Elrenex.Tests.M
 
         private static async Task Until(Func<bool> condition)
         {
-            for (var i = 0; i < 250 && !condition(); i++) await Task.Delay(20);
+            for (var i = 0; i < 250 && !condition(); i++)
+            {
+                EngineLoop.Tick(0.02f);
+                await Task.Delay(20);
+            }
             Assert.True(condition());
         }
 
-        // J110: the bot reports STARTING then READY to its controller, acts on BOT_MOVE and
-        // BOT_TELEPORT, and drops a message that is not JSON.
+        // J110: the bot client (`client --bot`) reports STARTING, then READY once the bot the host's server spawned from
+        // its bot prefab registers; BOT_MOVE and BOT_TELEPORT move that bot, and a message that is not JSON is dropped.
         [Fact]
         public async Task BotReportsItsStatusAndFollowsMoveAndTeleport()
         {
-            EngineLoop.Reset();
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             var port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
-            var server = new WebSocketServer(IPAddress.Loopback, port, false);
-            server.AddWebSocketService<ControllerEndpoint>("/");
-            server.Start();
+            var controller = new WebSocketServer(IPAddress.Loopback, port, false);
+            controller.AddWebSocketService<ControllerEndpoint>("/");
+            controller.Start();
             var hostFile = Path.Combine(AppUtils.GetExecutableFolder(), "botServerIp.txt");
             File.WriteAllText(hostFile, $"ws://127.0.0.1:{port}/");
             try
             {
-                var bot = new GameObject("bot").AddComponent<BotServerCommunicator>();
-                await Until(() => ControllerEndpoint.Received.ToArray() is var r && Array.Exists(r, m => m.Contains("STARTING")));
+                using var server = await ServerSession.Start("bot-" + Guid.NewGuid());
+                var (_, avatar) = await server.Join(bot: true);
+                var bot = avatar.GetComponent<BOTCommander>();
+                // The bot client's scene (`client --bot`), in this one process after its bot is spawned: the client's
+                // default avatar would be the server copy's too, whose animation controller throws on an Animator (its
+                // _kccData is never set). Only the communicator wakes: the client's root scope would take the server's.
+                var client = ClientScene.Build(new HostSettings { Bot = true });
+                var communicator = client.Get(typeof(BotServerCommunicator));
+                EngineLoop.ActivateTogether(new List<GameObject> { communicator.gameObject });
+                await Until(() => Array.Exists(ControllerEndpoint.Received.ToArray(), m => m.Contains("STARTING")));
 
-                var commander = new GameObject("commander").AddComponent<BOTCommander>();
-                bot.SetBotCommander(commander);
+                // The stand-in gives the bot client no copy of its bot: that copy's registration (Spawned) is played.
+                BotServerCommunicator.Instance.SetBotCommander(bot);
                 await Until(() => Array.Exists(ControllerEndpoint.Received.ToArray(), m => m.Contains("READY")));
 
+                var start = avatar.transform.position;
                 ControllerEndpoint.Current.Push("not json");
-                ControllerEndpoint.Current.Push("{\"id\":\"BOT_MOVE\",\"args\":{\"position\":{\"x\":1.0,\"y\":0.0,\"z\":2.0},\"speed\":3.5}}");
-                await Until(() => commander.MoveSpeed == 3.5f);
-                Assert.Equal(new Vector3(1f, 0f, 2f), commander.TargetPosition);
+                ControllerEndpoint.Current.Push("{\"id\":\"BOT_MOVE\",\"args\":{\"position\":{\"x\":1.0,\"y\":0.0,\"z\":20.0},\"speed\":3.5}}");
+                await Until(() => Vector3.Distance(avatar.transform.position, new Vector3(1f, 0f, 20f)) < Vector3.Distance(start, new Vector3(1f, 0f, 20f)) - 0.5f);
 
                 ControllerEndpoint.Current.Push("{\"id\":\"BOT_TELEPORT\",\"args\":{\"position\":{\"x\":-4.0,\"y\":1.0,\"z\":0.0}}}");
-                await Until(() => commander.TargetPosition == new Vector3(-4f, 1f, 0f));
-                Assert.Equal(0f, commander.MoveSpeed);
-                UnityEngine.Object.DestroyImmediate(bot.gameObject);
+                // Placed there each tick; the KCC still steps once along the last move's direction.
+                await Until(() => Vector3.Distance(avatar.transform.position, new Vector3(-4f, 1f, 0f)) < 0.1f);
+                Assert.True(server.Errors.Count == 0, string.Join("\n---\n", server.Errors));
             }
             finally
             {
                 File.Delete(hostFile);
-                server.Stop();
+                controller.Stop();
             }
         }
     }

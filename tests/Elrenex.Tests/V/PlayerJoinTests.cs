@@ -23,7 +23,7 @@ namespace Elrenex.Tests.V
             Assert.Empty(Object.FindObjectsOfType<PlayerDefiner>());
             // Each avatar's visual body is spawned for it, and its remote controllers sit under it.
             Assert.NotNull(avatar.GetComponent<NetworkPlayerController>().Visual);
-            Assert.NotNull(botAvatar.GetComponent<NetworkPlayerController>().Visual);
+            Assert.NotNull(botAvatar.GetComponent<Elrenex.Core.Player.BOTCommander>());
             Assert.True(avatar.GetComponentInChildren<DJController>() != null && avatar.GetComponentInChildren<EmojiController>() != null);
 
             await player.Shutdown();

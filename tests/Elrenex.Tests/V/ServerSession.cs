@@ -53,7 +53,7 @@ namespace Elrenex.Tests.V
         }
 
         public NetworkObject Avatar(PlayerRef player) => Object.FindObjectsOfType<NetworkObject>()
-            .SingleOrDefault(o => o.Runner == Runner && o.InputAuthority == player && o.GetComponent<Elrenex.Shared.Network.Player.NetworkPlayerController>() != null);
+            .SingleOrDefault(o => o.Runner == Runner && o.InputAuthority == player && o.GetComponent<Fusion.Addons.KCC.KCC>() != null);
 
         public static Action<Elrenex.Shared.Datas.RoomLayoutData> OnLoaded
         {
