@@ -21,7 +21,7 @@ namespace Elrenex.Tests.V
 
             Assert.True(server.Errors.Count == 0, string.Join("\n---\n", server.Errors));
             Assert.Empty(Object.FindObjectsOfType<PlayerDefiner>());
-            // Each avatar's visual body is spawned for it, and its remote controllers sit under it.
+            // The player's visual body is spawned for it, the bot is the bot prefab's rig, and remote controllers sit under it.
             Assert.NotNull(avatar.GetComponent<NetworkPlayerController>().Visual);
             Assert.NotNull(botAvatar.GetComponent<Elrenex.Core.Player.BOTCommander>());
             Assert.True(avatar.GetComponentInChildren<DJController>() != null && avatar.GetComponentInChildren<EmojiController>() != null);
