@@ -57,5 +57,24 @@ namespace Elrenex.Tests.U
             var model = UiFixture.Field<WorldDetailViewModel>(detail, "_worldDetailViewModel");
             Assert.Equal(System.DateTime.Now.ToString("MMM dd, yyyy", new System.Globalization.CultureInfo("en-US")), model.UploadDate);
         });
+
+        // J47: a world chosen in the Top trending row comes from the interaction service with no update date; its
+        // detail shows "Not specified" for the upload date, then the world's fetched copy with its date.
+        [Fact]
+        public void J47_TrendingWorldWithoutADateShowsItsDetail() => UiFixture.Play(ui =>
+        {
+            ui.Frames(2);
+            ui.SignIn("ann@mail.test", "Ann");
+            ui.Await(UiFixture.Shown<ScreenManager>().Show<MainMenuScreen>());
+            ui.Until(() => UiFixture.Shown<WorldPanel>() != null, 10, "world panel");
+            var rows = UiFixture.Field<EnhancedScroller>(UiFixture.Shown<WorldPanelController>(), "_scrollerCategories");
+            WorldItemViewModel Trending() => (rows.GetCellViewAtDataIndex(0) as WorldCategoriesCellView)?.rowCellViews[0].WorldItemViewModel;
+            ui.Until(() => Trending()?.WorldData?.WorldId == "w-venue", 10, "trending row");
+
+            Trending().OnSelected();
+            WorldDetailViewModel Detail() => UiFixture.Shown<WorldDetailController>() is { } d ? UiFixture.Field<WorldDetailViewModel>(d, "_worldDetailViewModel") : null;
+            ui.Until(() => Detail()?.UploadDate == "Not specified", 10, "detail without a date");
+            ui.Until(() => Detail().UploadDate == System.DateTime.Now.ToString("MMM dd, yyyy", new System.Globalization.CultureInfo("en-US")), 10, "fetched date");
+        });
     }
 }

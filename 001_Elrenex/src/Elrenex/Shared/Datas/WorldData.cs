@@ -23,7 +23,7 @@ namespace Elrenex.Shared.Datas
         [JsonProperty("total_duration")] public int TotalDuration { get; set; }
         [JsonProperty("trending")] public bool Trending { get; set; }
         [JsonProperty("created_at")] public string CreatedAt { get; set; }
-        [JsonProperty("updated_at")] public string UpdatedAt { get; set; }
+        [JsonProperty("updated_at")] public DateTime? UpdatedAt { get; set; }
         [JsonProperty("is_likes")] public bool IsLikes { get; set; }
     }
 }
