@@ -1,13 +1,18 @@
 using System.Collections.Generic;
 using System.Linq;
+using Elrenex.Backend;
+using EnhancedUI.EnhancedScroller;
 using RENLELOR.Features.MainMenu;
 using RENLELOR.Features.MainMenu.Avatars;
+using RENLELOR.Features.MainMenu.Profiles;
+using RENLELOR.Features.Popups;
 using RENLELOR.Features.Screens;
 using TORREBEX.UI;
 using TORREBEX.UI.Components;
 using TORREBEX.UI.Features.MainMenu.Datas;
 using TORREBEX.UI.Management;
 using UnityEngine;
+using UnityEngine.UI;
 using VContainer;
 using Xunit;
 
@@ -33,6 +38,33 @@ namespace Elrenex.Tests.U
             // The Explore and My tabs are one group: choosing My turns Explore off.
             UiFixture.Field<UnityEngine.UI.Toggle>(avatars, "_toggleMyAvatar").isOn = true;
             Assert.False(explore.isOn);
+        });
+
+        // J48: sharing an avatar from its row with a friend shows the success message formatted as the world invite's
+        // (the avatar's invite body carries no name, so it names none).
+        [Fact]
+        public void J48_AvatarSharedFromItsRowShowsTheSuccessMessage() => UiFixture.Play(ui =>
+        {
+            ui.Frames(2);
+            var me = ui.SignIn("ann@mail.test", "Ann");
+            var (bob, _) = ui.OtherUser("bob@mail.test", "Bob");
+            lock (ui.Backend.Store.Lock) ui.Backend.Store.Friendships.Add(BackendStore.Pair(me, bob));
+            var alert = ui.Await(UiFixture.Shown<ScreenManager>().Show<AlertDialogScreen>());
+            var center = ui.Await(UiFixture.Shown<WindowManager>().Show<CenterWindow>(false, new WindowConfig(), alert));
+            var panel = ui.Await(UiFixture.Shown<PanelManager>().Show<AvatarPanel>(center.transform));
+            var rows = UiFixture.Field<EnhancedScroller>(panel.GetComponent<AvatarPanelController>(), "_scrollerCategories");
+            AvatarItemViewModel Row() => (rows.GetCellViewAtDataIndex(0) as AvatarCategoriesCellView)?.rowCellViews[0].AvatarItemViewModel;
+            ui.Until(() => Row()?.AvatarVersionsResponse?.id == "av-1", 10, "avatar row");
+
+            Row().HandlerPointerClickInvite();
+            ui.Until(() => UiFixture.Shown<InviteFriendPopupController>() != null, 10, "invite popup");
+            var friends = UiFixture.Field<EnhancedScroller>(UiFixture.Shown<InviteFriendPopupController>(), "_scrollerListFriends");
+            ui.Until(() => (friends.GetCellViewAtDataIndex(0) as InviteFriendItemCellView)?.colCellViews[0].FriendDataSelect?.UserId == bob, 10, "friend listed");
+            UiFixture.Field<Button>(((InviteFriendItemCellView)friends.GetCellViewAtDataIndex(0)).colCellViews[0], "_btnSelected").onClick.Invoke();
+            ui.Until(() => UiFixture.Shown<ProfileConfirmPopup>()?.OnActionConfirm != null, 10, "confirm popup");
+            UiFixture.Field<Button>(UiFixture.Shown<ProfileConfirmPopup>(), "_btnConfirm").onClick.Invoke();
+            ui.Until(() => UiFixture.Shown<AlertDialogPopup>() != null, 10, "result dialog");
+            Assert.Equal("Your invitation to \"\" has been sent.", UiFixture.Shown<AlertDialogPopup>().Message);
         });
 
         // J72: the avatar preview holds its default model, the one the in-game player loads from Resources, and loads an

@@ -502,7 +502,7 @@ namespace RENLELOR.Features.MainMenu.Profiles
                     await ShowAlertDialogPopupMessage(
                         AlertType.Success,
                         _localizationManager.GetLocalizedText(INVITE_SUCCESS_TITLE),
-                        _localizationManager.GetLocalizedText(INVITE_SUCCESS_MESSAGE));
+                        string.Format(_localizationManager.GetLocalizedText(INVITE_SUCCESS_MESSAGE), _nameObjectInvited));
                 }
                 else
                 {
