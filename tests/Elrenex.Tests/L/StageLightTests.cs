@@ -3,19 +3,26 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using BuilderGroupLightRuntime;
+using Elrenex.Core.Addressable;
+using Elrenex.Core.Ioc;
 using Elrenex.Features.Client.StageLight;
 using Elrenex.GPUInstancing;
+using Elrenex.Shared.Datas;
+using Elrenex.Tests.C;
+using Newtonsoft.Json.Linq;
 using StagelightEntitySystemRefactor;
 using Unity.Collections;
 using Unity.Entities;
 using UnityEngine;
+using VContainer;
 using VolumetricLightBeamEntity;
 using Xunit;
 
 namespace Elrenex.Tests.L
 {
     /// <summary>J120: a stand-alone beam and its effect, bridge, legacy adapter and production profile; J122–J126 and J128: stage-light layout and timeline JSON, the default World's builder, catalog and
-    /// cue systems, shape and performance profiles, downloaded timelines and material effect cues.</summary>
+    /// cue systems, shape and performance profiles, downloaded timelines and material effect cues; J121: the beam pipeline on the venue's
+    /// stage layout; J127: the light debug tools.</summary>
     public class StageLightTests
     {
         const float Frame = 1f / 60f;
@@ -116,6 +123,42 @@ namespace Elrenex.Tests.L
             Assert.True(left.groupWorldXOrderIndex < right[0].groupWorldXOrderIndex);
         }
 
+        // J121: the client's venue builds the stage layout of its environment's STAGE_LIGHT_SYSTEM data (EnvironmentController), and the
+        // Beam systems of the default World take its beams up: each gets its GPU payload and upload slot, and the beams are drawn.
+        [Fact]
+        public void J121_beam_systems_upload_and_draw_the_beams_of_the_venue_stage_layout() => InGameFixture.Play(ui =>
+        {
+            var loader = RootLifeTimeScope.Instance.Container.Resolve<MultiProjectAddressableLoader>();
+            try
+            {
+                File.WriteAllBytes(Path.Combine(ui.Folder, "Stage.unity"), new byte[16]);
+                loader.RegisterCatalogAlias(ui.Folder, "venue");
+                var stageLights = new StageLightSystemRuntimeData();
+                stageLights.SetLayoutJsonPayload(LayoutJson, "venue_layout");
+                InGameFixture.Loaded(new RoomLayoutData
+                {
+                    Entities = new List<EntityData>(),
+                    Environments = new List<EnvironmentData>
+                    {
+                        new EnvironmentData { Id = "env-stage", IsDefault = true, Scene = new ResourceData { key = "Stage", version = "venue" }, Entities = new List<EntityData>(), stageLightSystemRuntimeData = stageLights }
+                    }
+                });
+                ui.Until(() => BeamGpuUploadRuntime.activeEntityCount == 4, 10, "beams uploaded");
+
+                var beams = Em.CreateEntityQuery(ComponentType.ReadOnly<BeamTag>(), ComponentType.ReadOnly<StageLightBeamBinding>()).ToEntityArray(Allocator.Temp).ToArray();
+                Assert.Equal(4, beams.Length);
+                Assert.Equal(4, beams.Select(b => Em.GetComponentData<BeamGpuUploadIndex>(b).value).Distinct().Count(i => i >= 0));
+                Assert.All(beams, b => Assert.True(Em.GetComponentData<BeamGpuPayload>(b).coneData0.w > 0f));
+                int draws = Graphics.DrawCallCount;
+                ui.Frames(1);
+                Assert.True(Graphics.DrawCallCount > draws);
+            }
+            finally
+            {
+                loader.UnloadAllCatalogs();
+            }
+        });
+
         [Fact]
         public void J124_timeline_json_is_parsed_pushed_and_its_active_cues_follow_the_clock()
         {
@@ -208,6 +251,44 @@ namespace Elrenex.Tests.L
             Assert.EndsWith("new_song.json", path);
             Assert.Contains("cues", json);
             Assert.False(string.IsNullOrEmpty(sourceId));
+        }
+
+        // J127: the light debug tools, started as their debug scene holds them (no host scene does): the pure spawner lays its beams
+        // out, the effect test sequence colours the stage layout's group, and the exporters write the beams' GPU payloads and (on
+        // their own, some seconds after play) the catalog snapshot with the lights and the colour the sequence gave their beams.
+        [Fact]
+        public void J127_pure_spawner_test_sequence_and_exporters_of_the_light_debug_scene()
+        {
+            EngineLoop.Reset();
+            string payloads = Path.Combine(Application.persistentDataPath, "VolumetricLightBeamEntitySnapshots", "beam_gpu_payloads.json");
+            string snapshot = Path.Combine(Application.persistentDataPath, "StagelightEntitySystemRefactor", "stage_light_refactor_snapshot.json");
+            foreach (var file in new[] { payloads, snapshot }.Where(File.Exists)) File.Delete(file);
+            var prefabs = new GameObject("Prefabs");
+            prefabs.SetActive(false);
+            var beamPrefab = new GameObject("Beam");
+            beamPrefab.transform.SetParent(prefabs.transform);
+            beamPrefab.AddComponent<VolumeLightBeamAuthoring>();
+
+            var debug = new GameObject("StageLightDebug");
+            debug.SetActive(false);
+            var spawner = debug.AddComponent<VolumetricLightBeamEntityPureSpawner>();
+            (spawner.sourcePrefab, spawner.beamCount, spawner.columns) = (beamPrefab, 6, 3);
+            var sequence = debug.AddComponent<StageLightEffectTestSequenceAuthoring>();
+            sequence.targetLayerId = "lyr_main";
+            sequence.listTargetGroups.Add("grp_truss");
+            sequence.listData.Add(new StageLightEffectTestSequenceAuthoring.DataTest { groupColor = { effect = StageLightEffectTestSequenceAuthoring.GroupColorEffectMode.StaticColor, start = Color.red } });
+            debug.AddComponent<StageLightDebugExport>();
+            var payloadExport = debug.AddComponent<BeamGpuPayloadJsonExporter>();
+            debug.SetActive(true);
+            new GameObject("StageLayout").AddComponent<Authoring>().BuildRuntimeLayout(LayoutJson, "debug_layout");
+            Frames(5 * 60);
+
+            Assert.Equal(6, Em.CreateEntityQuery(ComponentType.ReadOnly<BeamPureSpawnedTag>()).CalculateEntityCount());
+            payloadExport.ExportAllBeamGpuPayloads();
+            Assert.Equal(6 + 4, (int)JObject.Parse(File.ReadAllText(payloads))["payloadCount"]);
+            var lights = JObject.Parse(File.ReadAllText(snapshot)).SelectTokens("layers[*].groups[*].lights[*]").ToArray();
+            Assert.Equal(new[] { "light_left", "light_right" }, lights.Select(l => (string)l["lightId"]));
+            Assert.All(lights.SelectMany(l => l["beams"]), b => Assert.Equal(("Group", 1f, 0f), ((string)b["colorOwner"], (float)b["colorLinear"]["r"], (float)b["colorLinear"]["g"])));
         }
 
         [Fact]
