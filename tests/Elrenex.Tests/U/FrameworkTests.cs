@@ -1,12 +1,18 @@
+using Elrenex.Tests.C;
 using RENLELOR.Features.Loading;
 using RENLELOR.Features.Screens;
 using RENLELOR.Features.MainMenu;
+using RENLELOR.Features.MainMenu.Profiles;
+using RENLELOR.Features.MainMenu.Socials;
 using RENLELOR.Features.Popups;
+using RENLELOR.Handler;
 using TMPro;
 using TORREBEX.UI;
 using TORREBEX.UI.Components;
+using TORREBEX.UI.Features.Common;
 using TORREBEX.UI.Management;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 using AlertType = RENLELOR.Features.Screens.AlertType;
@@ -59,6 +65,38 @@ namespace Elrenex.Tests.U
             Assert.True(loading.gameObject.activeSelf);
             ui.Frames(60 * 2);
             Assert.False(loading.gameObject.activeSelf);
+        });
+
+        // J58: the UI widgets where the client holds them. The music UI's loading bar animates its dots while below full and, on its
+        // test run, fills to full and shows its text again; the profile header's card, hovered through its UIInteractionHandler by two
+        // pointers, grows (UIItemAnimateController) and shrinks back only when the last pointer has left.
+        [Fact]
+        public void J58_LoadingBarFillsAndHoveredCardGrowsAndShrinksBack() => InGameFixture.Play(ui =>
+        {
+            var bar = UiFixture.Shown<LoadingBarGradient>();
+            var dots = UiFixture.Field<TextMeshProUGUI>(bar, "txtLoadingProgress");
+            ui.Until(() => dots.text == "...", 5, "dots");
+            bar.TestLoadingBar();
+            ui.Until(() => UiFixture.Field<Slider>(bar, "slider").value == 1f, 5, "bar full");
+            ui.Until(() => dots.text == "", 5, "dots gone");
+
+            var alert = ui.Await(UiFixture.Shown<ScreenManager>().Show<AlertDialogScreen>());
+            var center = ui.Await(UiFixture.Shown<WindowManager>().Show<CenterWindow>(false, new WindowConfig(), alert));
+            var profile = ui.Await(UiFixture.Shown<PanelManager>().Show<SocialPanel>(center.transform, false, true)).ProfilePanelController;
+            profile.OpenProfile();
+            ProfileHeaderCellView Header() => UiFixture.Field<ProfileHeaderCellView>(profile, "_profileHeaderCellView");
+            ui.Until(() => Header()?.ProfileHeaderViewModel.IsMyProfile == true, 10, "my profile");
+            var card = UiFixture.Field<UIItemAnimateController>(Header(), "_uiItemAnimateController");
+            var hover = card.GetComponent<UIInteractionHandler>();
+            var social = (RectTransform)UiFixture.Field<GameObject>(card, "_containerSocial").transform;
+            hover.OnPointerEnter(new PointerEventData(null) { pointerId = 1 });
+            hover.OnPointerEnter(new PointerEventData(null) { pointerId = 2 });
+            hover.OnPointerExit(new PointerEventData(null) { pointerId = 1 });
+            ui.Frames(30);
+            Assert.Equal(115f, social.sizeDelta.y, 2);
+            hover.OnPointerExit(new PointerEventData(null) { pointerId = 2 });
+            ui.Frames(30);
+            Assert.Equal(71f, social.sizeDelta.y, 2);
         });
 
         // J55: a confirm popup shows its message; confirm calls back with true, cancel with false and hides it.
