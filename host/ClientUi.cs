@@ -101,6 +101,22 @@ namespace Elrenex.Host
                 scene.Fill(panel, 1);
             },
             ["RENLELOR.Features.Notification.NotificationScreen"] = (scene, c) => InBadge(Get<TMPro.TextMeshProUGUI>(c, "_notificationCountText")),
+            // A picture loaded from the network shows in the Image beside its loader.
+            ["Elrenex._App.Core.UI.Loader.NetworkImageLoader"] = (scene, c) => c.gameObject.AddComponent<UnityEngine.UI.Image>(),
+            // A snooze row per notification category beside the all-notifications one.
+            ["RENLELOR.Features.MainMenu.Settings.SettingNotificationSection"] = (scene, c) =>
+            {
+                var rows = (System.Collections.IList)Get<object>(c, "timerToggleManagers");
+                var rowType = rows.GetType().GetGenericArguments()[0];
+                foreach (var value in Enum.GetValues(rowType.GetField("Type").FieldType))
+                {
+                    if (value.ToString() is "ALL_TYPES" or "NONE") continue;
+                    var row = Activator.CreateInstance(rowType);
+                    rowType.GetField("Type").SetValue(row, value);
+                    scene.Fill(row, 2, c);
+                    rows.Add(row);
+                }
+            },
             // The track row is a toggle that highlights the playing song; its progress holds a slider.
             ["RENLELOR.Features.MainMenu.WorldPlayListPanel.UI_WorldPlayListItemCellView"] = (scene, c) =>
             {
@@ -342,6 +358,8 @@ namespace Elrenex.Host
                     foreach (var f in SerializedArrays(c.GetType()))
                         f.SetValue(c, Row(f.FieldType.GetElementType(), rowWidth, i =>
                             MakePrefab(scene, go, f.FieldType.GetElementType(), Enumerable.Empty<Type>(), depth, rowWidth).GetComponent(f.FieldType.GetElementType())));
+                // A cell prefab's identifier, by which the scroller recycles its copies.
+                if (c is EnhancedUI.EnhancedScroller.EnhancedScrollerCellView cell) cell.cellIdentifier = element.Name;
                 scene.Fill(c, 1);
                 if (Parts.TryGetValue(c.GetType().FullName, out var parts)) parts(scene, c);
             }

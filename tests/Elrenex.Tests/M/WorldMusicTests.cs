@@ -40,7 +40,8 @@ namespace Elrenex.Tests.M
 
         // J103: joining a world loads its playlists from the backend into the client's storage, which starts caching
         // the songs (the data holds no audio, so each download fails) and the in-game music UI lists a row per song;
-        // on the server the spawner's audio manager plays a song for the room and pauses it for everyone.
+        // a track selected in it is scrolled to when the list opens again; on the server the spawner's audio manager
+        // plays a song for the room and pauses it for everyone.
         [Fact]
         public async Task PlaylistIsLoadedAndASongIsPlayedAndPausedForTheRoom()
         {
@@ -55,6 +56,19 @@ namespace Elrenex.Tests.M
                 var rows = UiFixture.Field<Dictionary<string, UITracksItemController>>(music, "_dicTrackItemsBySongId");
                 Assert.Equal(new[] { "song-1", "song-2" }, new List<string>(rows.Keys));
                 ui.Until(() => storage.Downloader.GetStatusForSong("song-1") == DownloadStatus.Failed, 10, "song download tried");
+
+                var errors = new List<string>();
+                Application.LogCallback log = (condition, stack, type) => { if (type == LogType.Exception) errors.Add(condition); };
+                Application.logMessageReceived += log;
+                try
+                {
+                    rows["song-2"].GetComponent<UnityEngine.UI.Toggle>().isOn = true;
+                    music.gameObject.SetActive(false);
+                    music.gameObject.SetActive(true);
+                    ui.Frames(5);
+                }
+                finally { Application.logMessageReceived -= log; }
+                Assert.Empty(errors);
             }, beforeJoin: ui =>
             {
                 lock (ui.Backend.Store.Lock) ui.Backend.Store.Playlists["w-venue"] = JsonNode.Parse(Playlists);

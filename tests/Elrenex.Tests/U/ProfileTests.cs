@@ -83,7 +83,8 @@ namespace Elrenex.Tests.U
             lock (ui.Backend.Store.Lock) Assert.Equal("ann.in.space", (string)ui.Backend.Store.Profiles[me]["nick_name"]);
         });
 
-        // J50: the profile of a user who blocked me lists only the blocked header, with their name, and none of their tabs.
+        // J50, J105: the profile of a user who blocked me lists only the blocked header, with their name and their picture
+        // (downloaded into the header's image), and none of their tabs.
         [Fact]
         public void J50_ProfileOfAUserWhoBlockedMeShowsTheBlockedHeader() => UiFixture.Play(ui =>
         {
@@ -91,6 +92,8 @@ namespace Elrenex.Tests.U
             var me = ui.SignIn("ann@mail.test", "Ann");
             var (bob, bobToken) = ui.OtherUser("bob@mail.test", "Bob");
             ui.Post("/profile-api/friends/block/" + me, bobToken, "{}");
+            System.IO.File.WriteAllBytes(System.IO.Path.Combine(ui.Folder, "bob.png"), new byte[16]);
+            lock (ui.Backend.Store.Lock) ui.Backend.Store.Profiles[bob]["thumbnail"] = ui.Backend.BaseUrl + "/files/bob.png";
             var alert = ui.Await(UiFixture.Shown<ScreenManager>().Show<AlertDialogScreen>());
             var center = ui.Await(UiFixture.Shown<WindowManager>().Show<CenterWindow>(false, new WindowConfig(), alert));
             var profile = ui.Await(UiFixture.Shown<PanelManager>().Show<SocialPanel>(center.transform, false, true)).ProfilePanelController;
@@ -99,6 +102,8 @@ namespace Elrenex.Tests.U
             var scroller = UiFixture.Field<EnhancedScroller>(profile, "_scrollerCategories");
             ui.Until(() => scroller.GetCellViewAtDataIndex(0) is ProfileHeaderBlockedCellView, 10, "blocked header");
             Assert.Equal("Bob", UiFixture.Field<TMPro.TextMeshProUGUI>(scroller.GetCellViewAtDataIndex(0), "_nickname").text);
+            var picture = UiFixture.Field<Component>(scroller.GetCellViewAtDataIndex(0), "_networkImageAvatarThumb").GetComponent<Image>();
+            ui.Until(() => picture != null && picture.sprite != null && picture.sprite.texture != null, 10, "picture");
             Assert.IsType<ProfileHeaderBlockedGridData>(Assert.Single(UiFixture.Field<List<ProfileGridData>>(profile, "_categoriesProfileData")));
         });
     }

@@ -17,7 +17,7 @@ namespace Elrenex.Tests.U
     public sealed class WorldTests
     {
         // J47: the world panel loads its five categories through the world panel data controller; a category's "show all"
-        // lists it page by page; a world's detail shows its upload date.
+        // lists it page by page, each row of six a row of worlds; a world's detail shows its upload date.
         [Fact]
         public void J47_WorldPanelLoadsItsCategories() => UiFixture.Play(ui =>
         {
@@ -42,11 +42,13 @@ namespace Elrenex.Tests.U
             UiFixture.Field<Button>(rows.GetCellViewAtDataIndex(1), "_btnShowAll").onClick.Invoke();
             List<WorldGridData> All() => UiFixture.Field<List<WorldGridData>>(worlds, "_worldCategoryListData");
             ui.Until(() => All().Count == 20, 10, "first page");
-            UiFixture.Field<EnhancedScroller>(worlds, "_scrollerCategoryList").NormalizedScrollPosition = 1f;
+            var list = UiFixture.Field<EnhancedScroller>(worlds, "_scrollerCategoryList");
+            list.NormalizedScrollPosition = 1f;
             ui.Until(() => All().Count >= 25, 10, "next page");
             ui.Frames(10);
             Assert.Equal(25, All().Select(w => w.WorldId).Distinct().Count());
             Assert.Equal(25, All().Count);
+            Assert.All(Enumerable.Range(0, 5), row => Assert.IsType<WorldCategoryListCellView>(list.GetCellViewAtDataIndex(row)));
 
             // A world's detail shows when it was uploaded: the backend keeps the time it stored the world.
             WorldGridData Recommended() => Categories().Single(c => c.categoryName == "Recommended For You").worlds.FirstOrDefault(w => w.WorldId == "w-venue");
