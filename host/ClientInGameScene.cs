@@ -22,7 +22,7 @@ namespace Elrenex.Host
         {
             ("HOME", "emojis tools options expressions"), ("TOOLS", "camera back search"),
             ("OPTIONS", "osc face_mirror mirror close back direct_chat name_plates avatar mic_off"),
-            ("EMOJIS", "emoji_1 emoji_2 emoji_3 emoji_4 back"), ("EXPRESSIONS", "expression_1 expression_2 expression_3 expression_4 back"),
+            ("EMOJIS", string.Join(" ", ServerScene.EmojiIds) + " back"), ("EXPRESSIONS", "expression_1 expression_2 expression_3 expression_4 back"),
         };
 
         public static SceneBuilder Build()

@@ -38,7 +38,7 @@ namespace Elrenex.Host
         };
 
         /// <summary>The ids of the emojis the emoji prefab holds (each an object with an Animator that plays "Show").</summary>
-        static readonly string[] EmojiIds = { "smile", "heart", "clap", "laugh" };
+        internal static readonly string[] EmojiIds = { "smile", "heart", "clap", "laugh" };
 
         /// <summary>The player's rig: its KCC with a collider and environment processor, the input bootstrapper with its
         /// VR and desktop inputs, fall reset, area of interest, world-command receiver and sound.</summary>
