@@ -11,7 +11,7 @@ namespace Elrenex.Host
     /// The client's in-game scene (IN_GAME, loaded when a world's session is joined): the in-game scope with the
     /// managers it registers from its hierarchy and the venue's EnvironmentManager, the local objects' manager with
     /// its prefab, the input shortcuts with the room-select popup prefab, the lobby runner, the music UI, and the rig:
-    /// the XR origin with its camera (MainCamera, with the fader), pose manager, headset detector, desktop grab and the
+    /// the XR origin with its camera (MainCamera, with the fader), pose manager, headset detector, desktop grab, mirror viewer and the
     /// radial menu, the XR input with its head and hands, and the local player with its movement, inputs and visual.
     /// The kept client scene's objects are not in it: a reference to one stays unset (the code injects or finds them).
     /// </summary>
@@ -85,10 +85,13 @@ namespace Elrenex.Host
 
         static void Rig(SceneBuilder scene)
         {
-            var rig = scene.Together("XR Rig", typeof(Unity.XR.CoreUtils.XROrigin), SceneBuilder.Find("HardwareComponentReferences"),
-                SceneBuilder.Find("Elrenex.Features.Client.XR.XrPoseDeviceManager"),
+            var poseType = SceneBuilder.Find("Elrenex.Features.Client.XR.XrPoseDeviceManager");
+            var mirrorType = SceneBuilder.Find("Elrenex.Features.Client.XR.PlayerMirrorViewer");
+            var xrInputType = SceneBuilder.Find("Elrenex.Features.Client.XR.Input.XRInput");
+            foreach (var t in new[] { poseType, mirrorType, xrInputType }) scene.DoNotFollow(t);
+            var rig = scene.Together("XR Rig", typeof(Unity.XR.CoreUtils.XROrigin), SceneBuilder.Find("HardwareComponentReferences"), poseType,
                 SceneBuilder.Find("Elrenex._App.Features.CLIENT.SETUP_XR_RIG.Scripts.HeadSetStatus.OpenXRHeadsetPresenceDetector"),
-                SceneBuilder.Find("DesktopGrabManager"));
+                SceneBuilder.Find("DesktopGrabManager"), mirrorType);
             // The main camera under the rig's camera offset: tagged MainCamera, tracked by its pose driver (which the
             // avatar's height clamps through that offset), faded by the fader the fall reset finds on it.
             var offset = new GameObject("Camera Offset");
@@ -102,13 +105,37 @@ namespace Elrenex.Host
             {
                 scene.Fill(fading, 1);
                 // The fade renderer before the eyes carries a (blank) material whose colour the fader changes.
-                if (fading.target != null) fading.target.material = new Material((Shader)null);
+                if (fading.target != null) fading.target.material = new Material((Shader)null) { color = Color.clear };
+            }
+            // The pose manager tracks the camera as the head and a hand under each controller, which it places either side.
+            var pose = rig.GetComponent(poseType);
+            if (pose != null)
+            {
+                SceneBuilder.Set(pose, "_xrOrigin", rig.GetComponent<Unity.XR.CoreUtils.XROrigin>());
+                SceneBuilder.Set(pose, "_head", camera.transform);
+                foreach (var side in new[] { "Left", "Right" })
+                {
+                    var controller = new GameObject(side + " Controller");
+                    controller.transform.SetParent(offset.transform, false);
+                    var hand = new GameObject(side + " Hand");
+                    hand.transform.SetParent(controller.transform, false);
+                    SceneBuilder.Set(pose, "_" + side.ToLowerInvariant() + "Hand", hand.transform);
+                }
+                scene.Fill(pose, 0);
+            }
+            // The mirror viewer shows its mirror (a frame holding the avatar's place) in front of the rig.
+            var mirror = rig.GetComponent(mirrorType);
+            if (mirror != null)
+            {
+                var prefab = scene.Asset("Mirror", ("Frame", Type.EmptyTypes));
+                new GameObject("Avatar").transform.SetParent(prefab.transform.GetChild(0), false);
+                SceneBuilder.Set(mirror, "_mirrorPrefab", prefab);
             }
             rig.GetComponent<Unity.XR.CoreUtils.XROrigin>().Camera = camera.GetComponent<Camera>();
             var hardware = rig.GetComponent(SceneBuilder.Find("HardwareComponentReferences"));
             if (hardware != null) SceneBuilder.Set(hardware, "<MainCameraTransform>k__BackingField", camera.GetComponent<Camera>());
-            // The XR input's head and hands, told apart by their identifiers.
-            var xrInput = scene.Add("Elrenex.Features.Client.XR.Input.XRInput");
+            // The XR input's head and hands (each hand with its controller), told apart by their identifiers.
+            var xrInput = scene.Add(xrInputType);
             var identifier = SceneBuilder.Find("Elrenex._App.Features.CLIENT.SETUP_XR_RIG.Scripts.Devices.XRObjectIdentifier");
             if (xrInput != null && identifier != null)
                 foreach (var part in Enum.GetNames(identifier.GetNestedType("ControllerType")))
@@ -116,7 +143,10 @@ namespace Elrenex.Host
                     var go = new GameObject(part);
                     go.transform.SetParent(xrInput.transform, false);
                     SceneBuilder.Set(go.AddComponent(identifier), "Type", Enum.Parse(identifier.GetNestedType("ControllerType"), part));
+                    if (part == "Head") SceneBuilder.Set(xrInput, "LocalHeadTransform", go.transform);
+                    else SceneBuilder.Set(xrInput, part.Replace("Hand", "Controller"), go.AddComponent(SceneBuilder.Find("Elrenex.Features.Client.XR.Input.LocalController")));
                 }
+            if (xrInput != null) scene.Fill(xrInput, 0);
             // The radial menu: its object under the rig, shown by the shortcuts, with its pages and menu prefab.
             var radial = SceneBuilder.Find("Elrenex.Features.Client.JoyStick.UIRadialMenuController");
             scene.DoNotFollow(radial);
