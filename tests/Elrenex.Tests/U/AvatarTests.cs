@@ -5,14 +5,12 @@ using EnhancedUI.EnhancedScroller;
 using RENLELOR.Features.MainMenu;
 using RENLELOR.Features.MainMenu.Avatars;
 using RENLELOR.Features.MainMenu.Profiles;
-using RENLELOR.Features.Popups;
 using RENLELOR.Features.Screens;
 using TORREBEX.UI;
 using TORREBEX.UI.Components;
 using TORREBEX.UI.Features.MainMenu.Datas;
 using TORREBEX.UI.Management;
 using UnityEngine;
-using UnityEngine.UI;
 using VContainer;
 using Xunit;
 
@@ -58,13 +56,7 @@ namespace Elrenex.Tests.U
 
             Row().HandlerPointerClickInvite();
             ui.Until(() => UiFixture.Shown<InviteFriendPopupController>() != null, 10, "invite popup");
-            var friends = UiFixture.Field<EnhancedScroller>(UiFixture.Shown<InviteFriendPopupController>(), "_scrollerListFriends");
-            ui.Until(() => (friends.GetCellViewAtDataIndex(0) as InviteFriendItemCellView)?.colCellViews[0].FriendDataSelect?.UserId == bob, 10, "friend listed");
-            UiFixture.Field<Button>(((InviteFriendItemCellView)friends.GetCellViewAtDataIndex(0)).colCellViews[0], "_btnSelected").onClick.Invoke();
-            ui.Until(() => UiFixture.Shown<ProfileConfirmPopup>()?.OnActionConfirm != null, 10, "confirm popup");
-            UiFixture.Field<Button>(UiFixture.Shown<ProfileConfirmPopup>(), "_btnConfirm").onClick.Invoke();
-            ui.Until(() => UiFixture.Shown<AlertDialogPopup>() != null, 10, "result dialog");
-            Assert.Equal("Your invitation to \"\" has been sent.", UiFixture.Shown<AlertDialogPopup>().Message);
+            Assert.Equal("Your invitation to \"\" has been sent.", InviteTests.InviteFriend(ui, UiFixture.Shown<InviteFriendPopupController>(), bob).Message);
         });
 
         // J72: the avatar preview holds its default model, the one the in-game player loads from Resources, and loads an

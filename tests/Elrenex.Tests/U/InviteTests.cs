@@ -32,18 +32,8 @@ namespace Elrenex.Tests.U
             var center = ui.Await(UiFixture.Shown<WindowManager>().Show<CenterWindow>(false, new WindowConfig(), alert));
             var popups = UiFixture.Shown<PopupManager>();
 
-            AlertDialogPopup Invite(PopupConfig config)
-            {
-                var popup = ui.Await(popups.Show<InviteFriendPopup>(center.transform, false, config));
-                var scroller = UiFixture.Field<EnhancedScroller>(popup.GetComponent<InviteFriendPopupController>(), "_scrollerListFriends");
-                ui.Until(() => (scroller.GetCellViewAtDataIndex(0) as InviteFriendItemCellView)?.colCellViews[0].FriendDataSelect?.UserId == bob, 10, "friend listed");
-                var friend = ((InviteFriendItemCellView)scroller.GetCellViewAtDataIndex(0)).colCellViews[0];
-                UiFixture.Field<Button>(friend, "_btnSelected").onClick.Invoke();
-                ui.Until(() => UiFixture.Shown<ProfileConfirmPopup>()?.OnActionConfirm != null, 10, "confirm popup");
-                UiFixture.Field<Button>(UiFixture.Shown<ProfileConfirmPopup>(), "_btnConfirm").onClick.Invoke();
-                ui.Until(() => UiFixture.Shown<AlertDialogPopup>() != null, 10, "result dialog");
-                return UiFixture.Shown<AlertDialogPopup>();
-            }
+            AlertDialogPopup Invite(PopupConfig config) =>
+                InviteFriend(ui, ui.Await(popups.Show<InviteFriendPopup>(center.transform, false, config)).GetComponent<InviteFriendPopupController>(), bob);
 
             // As the world row's and the avatar row's invite buttons open it.
             PopupConfig World(string id) => new PopupConfig { Title = "World", Content = new WorldInviteBody { WorldId = id, WorldName = "Neon Venue" } };
@@ -61,5 +51,18 @@ namespace Elrenex.Tests.U
             Assert.Equal(AlertType.Error, refused.Type);
             Assert.Equal("World w-gone not found", refused.Message);
         });
+
+        /// <summary>Chooses the listed friend in the invite popup, confirms, and returns the result dialog.</summary>
+        internal static AlertDialogPopup InviteFriend(UiFixture ui, InviteFriendPopupController popup, string friendId)
+        {
+            var scroller = UiFixture.Field<EnhancedScroller>(popup, "_scrollerListFriends");
+            ui.Until(() => (scroller.GetCellViewAtDataIndex(0) as InviteFriendItemCellView)?.colCellViews[0].FriendDataSelect?.UserId == friendId, 10, "friend listed");
+            var friend = ((InviteFriendItemCellView)scroller.GetCellViewAtDataIndex(0)).colCellViews[0];
+            UiFixture.Field<Button>(friend, "_btnSelected").onClick.Invoke();
+            ui.Until(() => UiFixture.Shown<ProfileConfirmPopup>()?.OnActionConfirm != null, 10, "confirm popup");
+            UiFixture.Field<Button>(UiFixture.Shown<ProfileConfirmPopup>(), "_btnConfirm").onClick.Invoke();
+            ui.Until(() => UiFixture.Shown<AlertDialogPopup>() != null, 10, "result dialog");
+            return UiFixture.Shown<AlertDialogPopup>();
+        }
     }
 }
