@@ -132,8 +132,9 @@ namespace Elrenex.Host
             {
                 SceneBuilder.Set(spawner, "_networkEvents", events);
                 scene.Fill(spawner, 0);
+                NetworkObject Prefab(string field) => (NetworkObject)spawner.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(spawner);
                 // The environment's volume profile holds the Bloom its night setting turns up and down.
-                var environment = (NetworkObject)spawner.GetType().GetField("environmentPrefab", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(spawner);
+                var environment = Prefab("environmentPrefab");
                 var volume = environment.GetComponentInChildren<Volume>(true);
                 if (volume != null)
                 {
@@ -141,12 +142,10 @@ namespace Elrenex.Host
                     volume.sharedProfile.Add<Bloom>();
                 }
                 // The stream object's video material, which it puts on the visual's renderers.
-                var stream = ((NetworkObject)spawner.GetType().GetField("streamObjectPrefab", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(spawner))
-                    .GetComponent(ByName("StreamComponentController"));
+                var stream = Prefab("streamObjectPrefab").GetComponent(ByName("StreamComponentController"));
                 if (stream != null) SceneBuilder.Set(stream, "_currentMatStreamVideo", new Material((Shader)null) { name = "StreamVideo" });
                 // The bot's animator is the loaded avatar's, set when it loads.
-                var botAnim = ((NetworkObject)spawner.GetType().GetField("_botPrefab", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(spawner))
-                    .GetComponent(ByName("NetPlayerAnimController"));
+                var botAnim = Prefab("_botPrefab").GetComponent(ByName("NetPlayerAnimController"));
                 if (botAnim != null) SceneBuilder.Set(botAnim, "_playerAnim", null);
                 // The media managers are network objects of the in-game scene that spawn their videos and streams
                 // through the spawner.
