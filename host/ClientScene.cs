@@ -56,6 +56,16 @@ namespace Elrenex.Host
             scene.Beside(SceneBuilder.Find("Elrenex.Features.Client.Notifications.NotificationScheduler"), "Elrenex.Features.Client.Notifications.NotificationDataManager");
             // The join requester works through the ClientRunner on its own object.
             scene.Beside(SceneBuilder.Find("Elrenex.Features.Client.Runner.ClientRunner"), "Elrenex.Features.Client.Runner.JoinWorldRequester");
+            // It starts each runner from its runner prefab, an asset: the runner with its events, voice recorder and amplifier.
+            var clientRunner = scene.Get(SceneBuilder.Find("Elrenex.Features.Client.Runner.ClientRunner"));
+            if (clientRunner != null)
+            {
+                var runner = scene.Asset("Runner", Type.EmptyTypes);
+                foreach (var t in new[] { typeof(NetworkRunner), typeof(NetworkEvents), typeof(Photon.Voice.Unity.Recorder), typeof(Photon.Voice.Unity.UtilityScripts.MicAmplifier) })
+                    runner.AddComponent(t);
+                UnityEngine.Object.DestroyImmediate(clientRunner.transform.Find("_runnerPrefab").gameObject);
+                SceneBuilder.Set(clientRunner, "_runnerPrefab", runner.GetComponent<NetworkRunner>());
+            }
             scene.Add("Elrenex.Shared.VContainer.ClientRootLifetimeScope");
             // The home portals' fetcher sits under the user-home loader, whose services it takes.
             var home = scene.Get(SceneBuilder.Find("Elrenex._App.Core.Shared.USER_HOME.Scripts.UserHomeLoader"));

@@ -6,10 +6,15 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
 using Elrenex._App.Shared.HANDLE_NETWORK_PLAYER_LOGIC.Scripts;
+using Elrenex.Backend;
 using Elrenex.Core.Player;
+using Elrenex.Features.Client.Runner;
 using Elrenex.Host;
 using Elrenex.Shared.Utils;
+using Elrenex.Tests.U;
 using Elrenex.Tests.V;
+using Fusion;
+using Photon.Voice.Unity;
 using UnityEngine;
 using WebSocketSharp;
 using WebSocketSharp.Server;
@@ -40,9 +45,10 @@ namespace Elrenex.Tests.M
         }
 
         // J110: the bot client (`client --bot`) reports STARTING, then READY once the bot the host's server spawned from
-        // its bot prefab registers; BOT_MOVE and BOT_TELEPORT move that bot, and a message that is not JSON is dropped.
+        // its bot prefab registers; BOT_MOVE and BOT_TELEPORT move that bot, BOT_SPEAK puts the downloaded sound on the
+        // recorder of the bot client's runner, and a message that is not JSON is dropped.
         [Fact]
-        public async Task BotReportsItsStatusAndFollowsMoveAndTeleport()
+        public async Task BotReportsItsStatusAndFollowsMoveTeleportAndSpeak()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -53,6 +59,14 @@ namespace Elrenex.Tests.M
             controller.Start();
             var hostFile = Path.Combine(AppUtils.GetExecutableFolder(), "botServerIp.txt");
             File.WriteAllText(hostFile, $"ws://127.0.0.1:{port}/");
+            // A sound the backend serves, for BOT_SPEAK: a short 8 kHz WAV.
+            var files = Directory.CreateTempSubdirectory("elrenex-bot-").FullName;
+            using (var wav = new BinaryWriter(File.Create(Path.Combine(files, "hello.wav"))))
+            {
+                wav.Write("RIFF"u8); wav.Write(36 + 800); wav.Write("WAVEfmt "u8); wav.Write(16); wav.Write((short)1); wav.Write((short)1);
+                wav.Write(8000); wav.Write(8000); wav.Write((short)1); wav.Write((short)8); wav.Write("data"u8); wav.Write(800); wav.Write(new byte[800]);
+            }
+            await using var backend = BackendServer.Start(0, null, files);
             try
             {
                 using var server = await ServerSession.Start("bot-" + Guid.NewGuid());
@@ -78,6 +92,19 @@ namespace Elrenex.Tests.M
                 ControllerEndpoint.Current.Push("{\"id\":\"BOT_TELEPORT\",\"args\":{\"position\":{\"x\":-4.0,\"y\":1.0,\"z\":0.0}}}");
                 // Placed there each tick; the KCC still steps once along the last move's direction.
                 await Until(() => Vector3.Distance(avatar.transform.position, new Vector3(-4f, 1f, 0f)) < 0.1f);
+
+                // The bot client's runner, made from its scene's runner prefab as ClientRunner makes it, in the bot's session.
+                var runner = UnityEngine.Object.Instantiate(UiFixture.Field<NetworkRunner>(client.Get(typeof(ClientRunner)), "_runnerPrefab"));
+                await runner.StartGame(new StartGameArgs { GameMode = GameMode.Client, SessionName = server.Runner.SessionInfo.Name });
+                // The stand-in spawns only the server's bot: its copy on the bot client's runner, and that copy's registration, are played.
+                var copy = UnityEngine.Object.Instantiate(bot);
+                copy.Runner = runner;
+                BotServerCommunicator.Instance.SetBotCommander(copy);
+                ControllerEndpoint.Current.Push($"{{\"id\":\"BOT_SPEAK\",\"args\":{{\"key\":\"{backend.BaseUrl}/files/hello.wav\"}}}}");
+                var recorder = runner.GetComponent<Recorder>();
+                await Until(() => recorder.AudioClip != null);
+                Assert.Equal(Recorder.InputSourceType.AudioClip, recorder.SourceType);
+                Assert.Equal("hello", recorder.AudioClip.name);
                 Assert.True(server.Errors.Count == 0, string.Join("\n---\n", server.Errors));
             }
             finally
