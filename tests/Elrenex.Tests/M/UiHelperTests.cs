@@ -8,10 +8,7 @@ using Elrenex.Core.Settings;
 using Elrenex.Tests.U;
 using RENLELOR.Features.MainMenu.Notifications;
 using RENLELOR.Features.MainMenu.Settings;
-using RENLELOR.Features.Screens;
-using TORREBEX.UI;
 using TORREBEX.UI.Management;
-using RENLELOR.Features.MainMenu;
 using UnityEngine.UI;
 using Xunit;
 
@@ -39,8 +36,7 @@ namespace Elrenex.Tests.M
         public void SnoozeToggleMutesNotificationsForTheChosenTime() => UiFixture.Play(ui =>
         {
             ui.Frames(2);
-            var alert = ui.Await(UiFixture.Shown<ScreenManager>().Show<AlertDialogScreen>());
-            var center = ui.Await(UiFixture.Shown<WindowManager>().Show<CenterWindow>(false, new WindowConfig(), alert));
+            var center = ui.ShowCenterWindow();
             var panel = ui.Await(UiFixture.Shown<PanelManager>().Show<SettingPanel>(center.transform)).GetComponent<SettingPanelController>();
             var sections = UiFixture.Field<List<SettingSection>>(panel, "_sectionPrefabs");
             var menus = UiFixture.Field<List<SectionMenu>>(panel, "_sectionMenus");

@@ -2,12 +2,8 @@ using System.Collections.Generic;
 using System.Linq;
 using Elrenex.Backend;
 using EnhancedUI.EnhancedScroller;
-using RENLELOR.Features.MainMenu;
 using RENLELOR.Features.MainMenu.Avatars;
 using RENLELOR.Features.MainMenu.Profiles;
-using RENLELOR.Features.Screens;
-using TORREBEX.UI;
-using TORREBEX.UI.Components;
 using TORREBEX.UI.Features.MainMenu.Datas;
 using TORREBEX.UI.Management;
 using UnityEngine;
@@ -24,8 +20,7 @@ namespace Elrenex.Tests.U
         public void J48_AvatarPanelListsExploreAvatars() => UiFixture.Play(ui =>
         {
             ui.Frames(2);
-            var alert = ui.Await(UiFixture.Shown<ScreenManager>().Show<AlertDialogScreen>());
-            var center = ui.Await(UiFixture.Shown<WindowManager>().Show<CenterWindow>(false, new WindowConfig(), alert));
+            var center = ui.ShowCenterWindow();
             var panel = ui.Await(UiFixture.Shown<PanelManager>().Show<AvatarPanel>(center.transform));
             var avatars = panel.GetComponent<AvatarPanelController>();
 
@@ -47,8 +42,7 @@ namespace Elrenex.Tests.U
             var me = ui.SignIn("ann@mail.test", "Ann");
             var (bob, _) = ui.OtherUser("bob@mail.test", "Bob");
             lock (ui.Backend.Store.Lock) ui.Backend.Store.Friendships.Add(BackendStore.Pair(me, bob));
-            var alert = ui.Await(UiFixture.Shown<ScreenManager>().Show<AlertDialogScreen>());
-            var center = ui.Await(UiFixture.Shown<WindowManager>().Show<CenterWindow>(false, new WindowConfig(), alert));
+            var center = ui.ShowCenterWindow();
             var panel = ui.Await(UiFixture.Shown<PanelManager>().Show<AvatarPanel>(center.transform));
             var rows = UiFixture.Field<EnhancedScroller>(panel.GetComponent<AvatarPanelController>(), "_scrollerCategories");
             AvatarItemViewModel Row() => (rows.GetCellViewAtDataIndex(0) as AvatarCategoriesCellView)?.rowCellViews[0].AvatarItemViewModel;

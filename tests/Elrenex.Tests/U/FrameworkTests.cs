@@ -80,8 +80,7 @@ namespace Elrenex.Tests.U
             ui.Until(() => UiFixture.Field<Slider>(bar, "slider").value == 1f, 5, "bar full");
             ui.Until(() => dots.text == "", 5, "dots gone");
 
-            var alert = ui.Await(UiFixture.Shown<ScreenManager>().Show<AlertDialogScreen>());
-            var center = ui.Await(UiFixture.Shown<WindowManager>().Show<CenterWindow>(false, new WindowConfig(), alert));
+            var center = ui.ShowCenterWindow();
             var profile = ui.Await(UiFixture.Shown<PanelManager>().Show<SocialPanel>(center.transform, false, true)).ProfilePanelController;
             profile.OpenProfile();
             ProfileHeaderCellView Header() => UiFixture.Field<ProfileHeaderCellView>(profile, "_profileHeaderCellView");

@@ -2,9 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using RENLELOR.Features.MainMenu;
 using RENLELOR.Features.MainMenu.Panels;
-using RENLELOR.Features.Screens;
-using TORREBEX.UI;
-using TORREBEX.UI.Components;
 using TORREBEX.UI.Features.MainMenu.Datas;
 using TORREBEX.UI.Management;
 using Xunit;
@@ -20,8 +17,7 @@ namespace Elrenex.Tests.U
         public void J46_HomePanelFillsFiveWorldCategories() => UiFixture.Play(ui =>
         {
             ui.Frames(2);
-            var alert = ui.Await(UiFixture.Shown<ScreenManager>().Show<AlertDialogScreen>());
-            var center = ui.Await(UiFixture.Shown<WindowManager>().Show<CenterWindow>(false, new WindowConfig(), alert));
+            var center = ui.ShowCenterWindow();
             var panel = ui.Await(UiFixture.Shown<PanelManager>().Show<HomePanel>(center.transform));
             var home = panel.GetComponentInChildren<HomePanelController>();
 

@@ -1,12 +1,8 @@
-using System.Linq;
 using EnhancedUI.EnhancedScroller;
 using Elrenex.Backend;
 using Elrenex.Shared.Datas;
-using RENLELOR.Features.MainMenu;
 using RENLELOR.Features.MainMenu.Profiles;
 using RENLELOR.Features.Popups;
-using RENLELOR.Features.Screens;
-using TORREBEX.UI;
 using TORREBEX.UI.Components;
 using TORREBEX.UI.Management;
 using UnityEngine.UI;
@@ -28,8 +24,7 @@ namespace Elrenex.Tests.U
             var me = ui.SignIn("ann@mail.test", "Ann");
             var (bob, _) = ui.OtherUser("bob@mail.test", "Bob");
             lock (ui.Backend.Store.Lock) ui.Backend.Store.Friendships.Add(BackendStore.Pair(me, bob));
-            var alert = ui.Await(UiFixture.Shown<ScreenManager>().Show<AlertDialogScreen>());
-            var center = ui.Await(UiFixture.Shown<WindowManager>().Show<CenterWindow>(false, new WindowConfig(), alert));
+            var center = ui.ShowCenterWindow();
             var popups = UiFixture.Shown<PopupManager>();
 
             AlertDialogPopup Invite(PopupConfig config) =>

@@ -1,10 +1,6 @@
 using System.Collections.Generic;
 using Elrenex._App.Core._Shared.WORLD_PLAYLIST.Scripts;
-using RENLELOR.Features.MainMenu;
 using RENLELOR.Features.MainMenu.WorldPlayListPanel;
-using RENLELOR.Features.Screens;
-using TORREBEX.UI;
-using TORREBEX.UI.Components;
 using TORREBEX.UI.Management;
 using Xunit;
 
@@ -18,8 +14,7 @@ namespace Elrenex.Tests.U
         public void J54_PlaylistPanelListsTheWorldsSongs() => UiFixture.Play(ui =>
         {
             ui.Frames(2);
-            var alert = ui.Await(UiFixture.Shown<ScreenManager>().Show<AlertDialogScreen>());
-            var center = ui.Await(UiFixture.Shown<WindowManager>().Show<CenterWindow>(false, new WindowConfig(), alert));
+            var center = ui.ShowCenterWindow();
             var panels = UiFixture.Shown<PanelManager>();
             var panel = ui.Await(panels.Show<WorldPlayListPanel>(center.transform));
             var controller = panel.GetComponent<WorldPlayListPanelController>();

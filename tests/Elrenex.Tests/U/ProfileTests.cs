@@ -1,13 +1,7 @@
 using System.Collections.Generic;
-using System.Linq;
 using EnhancedUI.EnhancedScroller;
-using RENLELOR.Features.MainMenu;
 using RENLELOR.Features.MainMenu.Profiles;
 using RENLELOR.Features.MainMenu.Socials;
-using RENLELOR.Features.Popups;
-using RENLELOR.Features.Screens;
-using TORREBEX.UI;
-using TORREBEX.UI.Components;
 using TORREBEX.UI.Features.MainMenu.Datas;
 using TORREBEX.UI.Management;
 using UnityEngine;
@@ -27,8 +21,7 @@ namespace Elrenex.Tests.U
             ui.Frames(2);
             var me = ui.SignIn("ann@mail.test", "Ann");
             var (bob, _) = ui.OtherUser("bob@mail.test", "Bob");
-            var alert = ui.Await(UiFixture.Shown<ScreenManager>().Show<AlertDialogScreen>());
-            var center = ui.Await(UiFixture.Shown<WindowManager>().Show<CenterWindow>(false, new WindowConfig(), alert));
+            var center = ui.ShowCenterWindow();
             // As the left window's social tab shows it.
             var social = ui.Await(UiFixture.Shown<PanelManager>().Show<SocialPanel>(center.transform, false, true));
             var profile = social.ProfilePanelController;
@@ -58,8 +51,7 @@ namespace Elrenex.Tests.U
         {
             ui.Frames(2);
             var me = ui.SignIn("ann@mail.test", "ann.lee.vr");
-            var alert = ui.Await(UiFixture.Shown<ScreenManager>().Show<AlertDialogScreen>());
-            var center = ui.Await(UiFixture.Shown<WindowManager>().Show<CenterWindow>(false, new WindowConfig(), alert));
+            var center = ui.ShowCenterWindow();
             var profile = ui.Await(UiFixture.Shown<PanelManager>().Show<SocialPanel>(center.transform, false, true)).ProfilePanelController;
             profile.OpenProfile();
             ProfileHeaderCellView Header() => UiFixture.Field<ProfileHeaderCellView>(profile, "_profileHeaderCellView");
@@ -94,8 +86,7 @@ namespace Elrenex.Tests.U
             ui.Post("/profile-api/friends/block/" + me, bobToken, "{}");
             System.IO.File.WriteAllBytes(System.IO.Path.Combine(ui.Folder, "bob.png"), new byte[16]);
             lock (ui.Backend.Store.Lock) ui.Backend.Store.Profiles[bob]["thumbnail"] = ui.Backend.BaseUrl + "/files/bob.png";
-            var alert = ui.Await(UiFixture.Shown<ScreenManager>().Show<AlertDialogScreen>());
-            var center = ui.Await(UiFixture.Shown<WindowManager>().Show<CenterWindow>(false, new WindowConfig(), alert));
+            var center = ui.ShowCenterWindow();
             var profile = ui.Await(UiFixture.Shown<PanelManager>().Show<SocialPanel>(center.transform, false, true)).ProfilePanelController;
 
             profile.SetInitialProfileUserId(bob);

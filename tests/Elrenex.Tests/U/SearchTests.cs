@@ -2,10 +2,7 @@ using System.Collections.Generic;
 using RENLELOR.Features.MainMenu;
 using RENLELOR.Features.MainMenu.Profiles;
 using RENLELOR.Features.MainMenu.Socials;
-using RENLELOR.Features.Screens;
 using TMPro;
-using TORREBEX.UI;
-using TORREBEX.UI.Components;
 using TORREBEX.UI.Features.MainMenu;
 using TORREBEX.UI.Features.MainMenu.Datas;
 using TORREBEX.UI.Management;
@@ -24,8 +21,7 @@ namespace Elrenex.Tests.U
         public void J49_WorldSearchListsMatchesOrShowsNoData() => UiFixture.Play(ui =>
         {
             ui.Frames(2);
-            var alert = ui.Await(UiFixture.Shown<ScreenManager>().Show<AlertDialogScreen>());
-            var center = ui.Await(UiFixture.Shown<WindowManager>().Show<CenterWindow>(false, new WindowConfig(), alert));
+            var center = ui.ShowCenterWindow();
             var panel = ui.Await(UiFixture.Shown<PanelManager>().Show<SearchResultPanel>(center.transform));
             ui.Frames(2);
             var search = panel.GetComponent<SearchResultPanelController>();

@@ -1,12 +1,8 @@
 using System.Collections.Generic;
 using RENLELOR.Features.MainMenu.Settings;
-using RENLELOR.Features.Screens;
-using TORREBEX.UI;
-using TORREBEX.UI.Components;
 using TORREBEX.UI.Management;
 using RENLELOR.Features.MainMenu;
 using RENLELOR.Features.Popups;
-using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
@@ -18,8 +14,7 @@ namespace Elrenex.Tests.U
         static SettingPanel ShowSettings(UiFixture ui, out CenterWindow center)
         {
             ui.Frames(2);
-            var alert = ui.Await(UiFixture.Shown<ScreenManager>().Show<AlertDialogScreen>());
-            center = ui.Await(UiFixture.Shown<WindowManager>().Show<CenterWindow>(false, new WindowConfig(), alert));
+            center = ui.ShowCenterWindow();
             var panel = ui.Await(UiFixture.Shown<PanelManager>().Show<SettingPanel>(center.transform));
             ui.Frames(2);
             return panel;

@@ -15,6 +15,10 @@ using Elrenex.Service.Profile;
 using Elrenex.Shared.DataStorage;
 using Elrenex.Shared.Utils;
 using Elrenex.Shared.VContainer;
+using RENLELOR.Features.MainMenu;
+using RENLELOR.Features.Screens;
+using TORREBEX.UI;
+using TORREBEX.UI.Management;
 using VContainer;
 using UnityEngine;
 using Object = UnityEngine.Object;
@@ -147,6 +151,10 @@ namespace Elrenex.Tests.U
                 Thread.Sleep(2);
             }
         }
+
+        /// <summary>The main menu's centre window, shown over an alert screen, that panels and popups open in.</summary>
+        public CenterWindow ShowCenterWindow() =>
+            Await(Shown<WindowManager>().Show<CenterWindow>(false, new WindowConfig(), Await(Shown<ScreenManager>().Show<AlertDialogScreen>())));
 
         /// <summary>The active object of this type in the scene (the managers' instances, not the prefabs).</summary>
         public static T Shown<T>() where T : Component =>

@@ -2,9 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using RENLELOR.Features.MainMenu;
 using RENLELOR.Features.MainMenu.Panels;
-using RENLELOR.Features.Screens;
-using TORREBEX.UI;
-using TORREBEX.UI.Components;
 using TORREBEX.UI.Features.MainMenu.Datas;
 using TORREBEX.UI.Management;
 using EnhancedUI.EnhancedScroller;
@@ -23,8 +20,7 @@ namespace Elrenex.Tests.U
         {
             ui.Frames(2);
             ui.SignIn("ann@mail.test", "Ann");
-            var alert = ui.Await(UiFixture.Shown<ScreenManager>().Show<AlertDialogScreen>());
-            var center = ui.Await(UiFixture.Shown<WindowManager>().Show<CenterWindow>(false, new WindowConfig(), alert));
+            var center = ui.ShowCenterWindow();
             var panel = ui.Await(UiFixture.Shown<PanelManager>().Show<WorldPanel>(center.transform));
             var worlds = panel.GetComponentInChildren<WorldPanelController>();
 
