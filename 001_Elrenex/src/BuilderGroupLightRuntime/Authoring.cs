@@ -122,6 +122,10 @@ namespace BuilderGroupLightRuntime
             }
 
             ReplaceRuntimeLayoutAsset(null, null);
+            if (builder != null && m_RuntimeMaterial != null && builder.overrideMaterial == m_RuntimeMaterial)
+            {
+                builder.overrideMaterial = null;
+            }
             DestroyUnityObject(m_RuntimeMaterial);
             m_RuntimeMaterial = null;
             LastSpawnItemCount = 0;
