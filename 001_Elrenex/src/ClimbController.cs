@@ -127,8 +127,8 @@ public partial class ClimbController : MonoBehaviour
     {
         Vector3 closestExact = ColliderUtility.GetClosestPoint(climbable, controllerCenter);
         Vector3 dirToPoint   = closestExact - controllerCenter;
-        // When the centre lies on or inside the collider, including non-convex meshes that return
-        // the query point, the normal falls back to the reverse of player forward.
+        // When the centre lies on or inside the collider, the normal falls back to the reverse of
+        // player forward.
         _surfaceNormal = dirToPoint.magnitude > 0.001f ? -dirToPoint.normalized : -controller.transform.forward;
     }
 

@@ -2,15 +2,15 @@ using UnityEngine;
 
 public static class ColliderUtility
 {
-    // Non-convex MeshColliders don't support ClosestPoint; for those the query point is returned unchanged.
+    // Non-convex MeshColliders don't support ClosestPoint; for those the mesh triangles are searched instead.
     public static Vector3 GetClosestPoint(Collider collider, Vector3 worldPoint)
     {
         if (collider == null) return worldPoint;
 
-        // ClosestPoint supports only convex mesh colliders, so for others the query point is
-        // returned as is, giving zero distance.
+        // ClosestPoint supports only convex mesh colliders, so for others the closest point is
+        // found by searching the mesh triangles.
         if (collider is MeshCollider meshCollider && !meshCollider.convex)
-            return worldPoint;
+            return ClosestPointOnMesh(meshCollider, worldPoint);
 
         return collider.ClosestPoint(worldPoint);
     }
