@@ -15,9 +15,9 @@ namespace Elrenex.Core.Downloader
         {
             if (_imgCircularProgress != null)
             {
-                // Adds a tenth of the way between the current fill and the target onto the current
-                // fill. Example: fill 0.2, percent 1 gives 0.2 + 0.28 = 0.48.
-                _imgCircularProgress.fillAmount += UnityEngine.Mathf.Lerp(_imgCircularProgress.fillAmount, percent, 0.1f);
+                // Moves the current fill a tenth of the way toward the target.
+                // Example: fill 0.2, percent 1 gives 0.28.
+                _imgCircularProgress.fillAmount = UnityEngine.Mathf.Lerp(_imgCircularProgress.fillAmount, percent, 0.1f);
                 float percentage = _imgCircularProgress.fillAmount * 100;
                 // The ##.## format prints nothing before the percent sign when the value is 0, and
                 // drops trailing zeros.
