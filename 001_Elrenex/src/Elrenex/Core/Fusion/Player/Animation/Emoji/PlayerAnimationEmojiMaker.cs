@@ -76,7 +76,7 @@ namespace Elrenex.Core.Fusion.Player.Animation.Emoji
 
         private void EnablePlayerIk(bool isEnable)
         {
-            _playerAnimator.SetLayerWeight(_playerAnimator.GetLayerIndex("Emoji"), isEnable ? 1 : 0);
+            _playerAnimator.SetLayerWeight(_playerAnimator.GetLayerIndex("Emoji"), isEnable ? 0 : 1);
 
 
             if (_playerAnimator.TryGetComponent(out VRIK vrik))
