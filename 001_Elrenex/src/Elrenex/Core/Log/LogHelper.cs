@@ -83,7 +83,7 @@ namespace Elrenex.Core.Log
             string jsonLine = JsonConvert.SerializeObject(
                 new LogEntry(level,
                     tag,
-                    message.ToString(),
+                    message?.ToString(),
                     serializedAdditionalContext));
 
             switch (level)
