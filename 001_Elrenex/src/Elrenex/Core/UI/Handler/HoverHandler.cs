@@ -77,7 +77,9 @@ namespace Elrenex.Core.UI.Handler
             m_OnClick.Invoke();
         }
         
+        [System.Serializable]
         public class HoverEvent : UnityEvent{}
+        [System.Serializable]
         public class ClickEvent : UnityEvent{}
     }
 }
