@@ -142,6 +142,8 @@ namespace Elrenex.Features.Client.JoyStick
         /// </summary>
         public void IncreaseRadialButtonCount()
         {
+            if (GetUIJoystrickDataByKey(_currentJoystickMenuType).numberButton >= GetUIJoystrickDataByKey(_currentJoystickMenuType).buttonInforDatas.Count)
+                return;
             GetUIJoystrickDataByKey(_currentJoystickMenuType).numberButton++;
             RegisterDummyRadialMenuButtons(_ultimateRadialMenu);
         }
