@@ -39,6 +39,8 @@ namespace Elrenex.Features.Client.Mirror
         private RenderTexture _renderTexture;
         private Transform _mirrorPlane;
         private Camera _mainCamera;
+        private GameObject _backgroundQuad;
+        private Material _backgroundMaterial;
 
         private void OnDestroy()
         {
@@ -142,8 +144,7 @@ namespace Elrenex.Features.Client.Mirror
             mirrorCamera.clearFlags = CameraClearFlags.SolidColor;
             mirrorCamera.backgroundColor = Color.black;
 
-            // Each call adds a new quad, so switching to texture mode repeatedly stacks quads
-            // under the camera.
+            // Each call replaces the previous quad under the camera.
             CreateBackgroundQuad();
 
             Debug.Log($"Background texture set: {backgroundTexture.name}");
@@ -151,7 +152,9 @@ namespace Elrenex.Features.Client.Mirror
 
         private void CreateBackgroundQuad()
         {
+            DestroyBackgroundQuad();
             GameObject backgroundQuad = GameObject.CreatePrimitive(PrimitiveType.Quad);
+            _backgroundQuad = backgroundQuad;
             backgroundQuad.name = "BackgroundQuad";
             backgroundQuad.transform.SetParent(mirrorCamera.transform);
             // At 50 units ahead and scaled 100 by 100 the quad fills a wide view; it must sit
@@ -180,9 +183,25 @@ namespace Elrenex.Features.Client.Mirror
                 Material backgroundMaterial = new Material(Shader.Find("Universal Render Pipeline/Unlit"));
                 backgroundMaterial.SetTexture("_BaseMap", backgroundTexture);
                 renderer.material = backgroundMaterial;
+                _backgroundMaterial = backgroundMaterial;
             }
 
             Debug.Log("Background quad created with texture");
+        }
+
+        private void DestroyBackgroundQuad()
+        {
+            if (_backgroundQuad != null)
+            {
+                Destroy(_backgroundQuad);
+                _backgroundQuad = null;
+            }
+
+            if (_backgroundMaterial != null)
+            {
+                Destroy(_backgroundMaterial);
+                _backgroundMaterial = null;
+            }
         }
 
         public RenderTexture GetRenderTexture()
@@ -265,6 +284,8 @@ namespace Elrenex.Features.Client.Mirror
 
         private void CleanupResources()
         {
+            DestroyBackgroundQuad();
+
             // External textures belong to the caller and are left alive.
             if (_renderTexture != null && externalRenderTexture == null)
             {
