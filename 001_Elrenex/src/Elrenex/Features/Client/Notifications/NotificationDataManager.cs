@@ -314,8 +314,11 @@ namespace Elrenex.Features.Client.Notifications
 
 			if (result)
 			{
-				// Locally marks the whole service list read, not just notificationIds.
-				ReadAllNotifications(service);
+				// Locally marks only notificationIds read, in every list that holds them.
+				foreach (var notificationId in notificationIds)
+				{
+					ReadNotifications(notificationId);
+				}
 				OnNotificationDataChanged?.Invoke();
 			}
 			else
