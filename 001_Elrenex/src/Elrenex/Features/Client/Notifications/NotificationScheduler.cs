@@ -79,9 +79,9 @@ namespace Elrenex.Features.Client.Notifications
 		            break;
 	            case "avatar.shared":
 	            case "avatar.favorites":
-		            // The message is parsed a second time into the avatar-specific shape, since
-		            // NotificationData lacks the avatar payload.
-		            OnNewAvatarNotificationReceived?.Invoke(JsonConvert.DeserializeObject<NotificationSocketData<AvatarData>>(message));
+		            // The notification's metadata is parsed into the avatar-specific shape, since
+		            // NotificationData holds the avatar payload only as that JSON string.
+		            OnNewAvatarNotificationReceived?.Invoke(JsonConvert.DeserializeObject<NotificationSocketData<AvatarData>>(socketDatas.data.metadata));
 		            break;
             }
 		}
