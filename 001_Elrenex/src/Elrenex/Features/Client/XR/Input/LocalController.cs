@@ -169,9 +169,9 @@ namespace Elrenex.Features.Client.XR.Input
 
         private void ReadAction(bool value, InputAction action)
         {
-            // XOR toggles the bit, so two triggers of the same action before a reset cancel each
-            // other out.
-            _data.Actions ^= value ? action : 0;
+            // OR sets the bit, so repeated triggers of the same action before a reset are kept
+            // as one.
+            _data.Actions |= value ? action : 0;
         }
     }
 }
