@@ -82,16 +82,25 @@ namespace Elrenex.Features.Server.Sync.ChildComponent
             IsLoop = isLoop;
             AnimationSpeed = speed;
             
-            // Wrap mode is only ever set to Loop here, never back, so once a looping clip has
-            // played, later non-looping clips on the same Animation keep looping.
+            // Wrap mode is set to Loop for looping clips and back to the default otherwise.
             if (isLoop)
             {
                 _animation.wrapMode = WrapMode.Loop;
             }
+            else
+            {
+                _animation.wrapMode = WrapMode.Default;
+            }
 
             // Indexing by a name the Animation does not hold returns null, so an unknown clip name
-            // throws here before Play is reached.
-            _animation[CurrentClipName].speed = speed;
+            // is logged and nothing is played.
+            AnimationState animationState = _animation[CurrentClipName];
+            if (animationState == null)
+            {
+                LogHelper.LogError($"[AnimationComponentController] Animation clip '{CurrentClipName}' not found", _visual.gameObject);
+                return;
+            }
+            animationState.speed = speed;
             
             _animation.clip = _animation.GetClip(currentClipName);
             _animation.Play();
@@ -190,7 +199,7 @@ namespace Elrenex.Features.Server.Sync.ChildComponent
         
         /// <summary>
         /// Despite the parameter name this is a clip name; an unmatched name yields a blank entry,
-        /// so an empty clip name is written to the sync and played.
+        /// so an empty clip name is written to the sync and requested for playback.
         /// </summary>
         protected override void OnTriggerPlayByDefaultCommand(string soundName)
         {
@@ -220,9 +229,9 @@ namespace Elrenex.Features.Server.Sync.ChildComponent
         {
             base.OnTriggerStopByDefaultCommand(resourceName);
             
-            // Assumes an Animation was already cached by an earlier play; a stop request for a
+            // Does nothing unless an Animation was cached by an earlier play; a stop request for a
             // clip that is not playing changes neither the sync flag nor playback.
-            if(_animation.IsPlaying(resourceName))
+            if(_animation && _animation.IsPlaying(resourceName))
             {
                 if(TryGetComponent(out AnimationComponentNetworkSync animationComponentNetworkSync))
                 {
