@@ -85,7 +85,7 @@ namespace Elrenex.Features.Server.Sync.ChildComponent
         private void ApplyForSphereCollider(AreaTriggerData areaTriggerData)
         {
             _collider = gameObject.AddComponent<SphereCollider>();
-            ((SphereCollider)_collider).radius = areaTriggerData.ShapeScale + 10;
+            ((SphereCollider)_collider).radius = areaTriggerData.ShapeScale;
         }
 
         private void ApplyForMeshCollider(AreaTriggerData areaTriggerData)
@@ -106,6 +106,14 @@ namespace Elrenex.Features.Server.Sync.ChildComponent
                 !_currentTargetObjects.Contains(parentObjectEventController))
             {
                 _currentTargetObjects.Add(parentObjectEventController);
+            }
+        }
+
+        private void OnTriggerExit(Collider other)
+        {
+            if (other.gameObject.TryGetComponent(out ParentObjectEventController parentObjectEventController))
+            {
+                _currentTargetObjects.Remove(parentObjectEventController);
             }
         }
     }
