@@ -76,10 +76,10 @@ namespace Elrenex.Features.Server.Sync.ChildComponent
             {
                 _volume.isGlobal = false;
 
-                // Adding an override the profile already holds throws in URP, so calling this
-                // block again on reset with the same profile can fail here.
-                _volume.profile.Add<Bloom>(false);
-                _volume.profile.Add<ColorAdjustments>(false);
+                // Adding an override the profile already holds throws in URP, so each one is
+                // added only when the profile does not hold it yet.
+                if (!_volume.profile.Has<Bloom>()) _volume.profile.Add<Bloom>(false);
+                if (!_volume.profile.Has<ColorAdjustments>()) _volume.profile.Add<ColorAdjustments>(false);
 
                 _volume.profile.TryGet(out _bloom);
                 _volume.profile.TryGet(out _colorAdjustments);
