@@ -27,6 +27,8 @@ namespace Elrenex.Features.Server.Sync.ChildComponent
 
         private SplineFollower _splineFollower;
 
+        private int _targetLapCount;
+
         private MovementComponentSyncData _movementData;
 
         public void SetMovementData(MovementComponentSyncData movementData)
@@ -59,8 +61,10 @@ namespace Elrenex.Features.Server.Sync.ChildComponent
 
         private void ResetData()
         {
-            // The old token source is replaced without being cancelled, so a wait already pending
-            // from a previous start can still finish and call follow.
+            // The old token source is cancelled before being replaced, so a wait already pending
+            // from a previous start does not call follow.
+            _ctsFollowPath?.Cancel();
+            _ctsFollowPath?.Dispose();
             _ctsFollowPath      = new CancellationTokenSource();
             _currentLapCount = 0;
         }
@@ -123,9 +127,14 @@ namespace Elrenex.Features.Server.Sync.ChildComponent
 
         private async void StartFollow(MovementComponentSyncData movementData)
         {
+            _splineFollower.onEndReached -= OnEndReached;
+
             if (movementData.timeWait > 0)
             {
-                await UniTask.Delay(TimeSpan.FromSeconds(movementData.timeWait)).AttachExternalCancellation(_ctsFollowPath.Token);
+                if (await UniTask.Delay(TimeSpan.FromSeconds(movementData.timeWait)).AttachExternalCancellation(_ctsFollowPath.Token).SuppressCancellationThrow())
+                {
+                    return;
+                }
             }
 
             if (movementData.isLoopForever)
@@ -135,20 +144,11 @@ namespace Elrenex.Features.Server.Sync.ChildComponent
             else if (movementData.loopCount > 0)
             {
                 _splineFollower.wrapMode = SplineFollower.Wrap.Loop;
-                // This handler is added again on each start and never removed, so repeated starts
-                // make laps count more than once. After loopCount ends, the wrap goes back to
-                // Default and the follower stops at the end.
-                _splineFollower.onEndReached += _ =>
-                {
-                    if (_currentLapCount < movementData.loopCount)
-                    {
-                        _currentLapCount++;
-                    }
-                    else
-                    {
-                        _splineFollower.wrapMode = SplineFollower.Wrap.Default;
-                    }
-                };
+                // The handler is removed before each start and added once, so each lap counts
+                // once. After loopCount ends, the wrap goes back to Default and the follower
+                // stops at the end.
+                _targetLapCount = movementData.loopCount;
+                _splineFollower.onEndReached += OnEndReached;
             }
             else
             {
@@ -157,6 +157,18 @@ namespace Elrenex.Features.Server.Sync.ChildComponent
 
             _splineFollower.follow      = true;
             _splineFollower.followSpeed = movementData.speed;
+        }
+
+        private void OnEndReached(double percent)
+        {
+            if (_currentLapCount < _targetLapCount)
+            {
+                _currentLapCount++;
+            }
+            else
+            {
+                _splineFollower.wrapMode = SplineFollower.Wrap.Default;
+            }
         }
 
         private void MoveFixedPoint(MovementComponentSyncData movementData)
