@@ -132,8 +132,8 @@ namespace Elrenex.Features.Server.Sync.ChildComponent
         }
 
         /// <summary>
-        /// Does nothing when the default and current isOn already match. Even when it acts, it only
-        /// drives the controller and never writes SyncMovementData back.
+        /// Does nothing when the default and current isOn already match. When it acts, it writes the
+        /// default back to SyncMovementData and drives the controller.
         /// </summary>
         protected virtual void OnHandleTriggerComponentResetToDefaultAction()
         {
@@ -141,6 +141,8 @@ namespace Elrenex.Features.Server.Sync.ChildComponent
             {
                 return;
             }
+
+            SyncMovementData = _movementDataDefault;
 
             StartMove(_movementDataDefault);
         }
