@@ -93,17 +93,27 @@ namespace Elrenex.Features.Server.Sync.ChildComponent
         {
             if (_collider == null)
             {
-                // The collider type is always Box here; the networked TypeCollider value does not
-                // choose the shape.
-                var portalType =   PortalType.Box;
+                // The networked TypeCollider value chooses the shape; an unknown value falls back
+                // to Box.
+                var portalType = Enum.TryParse(TypeCollider.ToString(), out PortalType parsedType) ? parsedType : PortalType.Box;
                 switch (portalType)
                 {
                     case PortalType.Box:
-                        _collider = gameObject.AddComponent<BoxCollider>();
+                        var boxCollider = gameObject.AddComponent<BoxCollider>();
+                        boxCollider.center = CenterPosition;
+                        boxCollider.size = BoxBoundSize;
+                        _collider = boxCollider;
                         break;
                     
                     case PortalType.Sphere:
-                        _collider = gameObject.AddComponent<SphereCollider>();
+                        var sphereCollider = gameObject.AddComponent<SphereCollider>();
+                        sphereCollider.center = CenterPosition;
+                        sphereCollider.radius = SphereBoundSize;
+                        _collider = sphereCollider;
+                        break;
+
+                    default:
+                        _collider = gameObject.AddComponent<BoxCollider>();
                         break;
                 }
             }
@@ -135,6 +145,7 @@ namespace Elrenex.Features.Server.Sync.ChildComponent
             var textName = _namePortal.AddComponent<TextMeshPro>();
             _namePortal.GetComponent<RectTransform>().sizeDelta = new Vector2(5, 1);
             textName.fontSize = 4;
+            textName.text = PortalName.ToString();
             textName.alignment = TextAlignmentOptions.Center;
             // This second assignment replaces Center, so the final alignment is Midline.
             textName.alignment = TextAlignmentOptions.Midline;
