@@ -95,11 +95,10 @@ namespace Elrenex.Features.Server.Sync.ChildComponent
             _objectRotate.localEulerAngles = vectorStart;
             // The duration is the angle still to turn, divided by speed in degrees per second. For
             // example, 90 degrees at speed 30 takes 3 s. A speed of zero divides by zero.
-            float duration = Quaternion.Angle(_objectRotate.rotation, Quaternion.Euler(vectorStop)) / _speed;
+            float duration = Quaternion.Angle(_objectRotate.localRotation, Quaternion.Euler(vectorStop)) / _speed;
             _rotateSequence = DOTween.Sequence();
-            // This tween uses world rotation, while vectorStart was set as a local angle. The two
-            // match only when the parent has no rotation.
-            _rotateSequence.Append(_objectRotate.DORotateQuaternion(Quaternion.Euler(vectorStop), duration)
+            // This tween uses local rotation, the same space in which vectorStart was set.
+            _rotateSequence.Append(_objectRotate.DOLocalRotateQuaternion(Quaternion.Euler(vectorStop), duration)
                 .SetEase(Ease.Linear));
         }
 
@@ -144,10 +143,10 @@ namespace Elrenex.Features.Server.Sync.ChildComponent
 
             _objectRotate.localEulerAngles = vectorStart;
             _rotateSequence = DOTween.Sequence();
-            // SetRelative means vectorStop is added to the start angles, so the swing runs from
-            // min to min+max. When min is not zero, the object does not reach max itself. Loops of
-            // -1 with Yoyo repeat forward and back with no end.
-            _rotateSequence.Append(_objectRotate.DORotate(vectorStop, duration, RotateMode.FastBeyond360).SetRelative(true)
+            // SetRelative means the difference from min to max is added to the start angles, so
+            // the swing runs from min to max. Loops of -1 with Yoyo repeat forward and back with
+            // no end.
+            _rotateSequence.Append(_objectRotate.DORotate(vectorStop - vectorStart, duration, RotateMode.FastBeyond360).SetRelative(true)
                 .SetEase(Ease.Linear).SetLoops(-1, LoopType.Yoyo));
         }
         #endregion
