@@ -169,17 +169,17 @@ namespace Elrenex.Features.Server.Sync.ChildComponent
 
         public Vector3 GetRandomPointInsideScaledRotatedCube(Vector3 scale, Vector3 center, Quaternion rotation)
         {
-            float x = Random.value;
-            float y = Random.value;
-            float z = Random.value;
+            float x = Random.Range(-1f, 1f);
+            float y = Random.Range(-1f, 1f);
+            float z = Random.Range(-1f, 1f);
 
-            // Để lấy vị trí tương đối từ 0 đến 1 trong cube đã scale và rotation
+            // Để lấy vị trí tương đối từ -1 đến 1 trong cube đã scale và rotation
             Vector3 localPoint = Vector3.Scale(new Vector3(x, y, z), scale) * 0.5f;
-
-            localPoint += center;
 
             // Rotate the local point based on the given rotation
             localPoint = rotation * localPoint;
+
+            localPoint += center;
 
             return localPoint;
         }
