@@ -143,6 +143,7 @@ namespace Elrenex.Features.Server.Sync.ChildComponent
 
         private void SetMixer()
         {
+            if (_isServer) return;
             _soundsManager.SetMixer(_audioSource, AudioMixerType.BGSound);
         }
         #endregion
@@ -171,9 +172,10 @@ namespace Elrenex.Features.Server.Sync.ChildComponent
             if (string.IsNullOrEmpty(_playingIdDefault)) return;
             
             var sound = GetResourceByName(_playingIdDefault);
-            // Each clip that arrives retries the default sound, so it starts as soon as its own
-            // clip is loaded, if the component is on by default.
-            if (string.Equals(sound.name.ToString(), _playingIdDefault) && _isOnDefault)
+            // The default sound starts as soon as its own clip is loaded, if the component is on
+            // by default and still on.
+            if (string.Equals(sound.name.ToString(), _playingIdDefault) && _isOnDefault && IsOn
+                && string.Equals(sound.resource.key.ToString() + "@" + sound.resource.version.ToString(), resourceId))
             {
                 OnChangePlayingId();
             }
