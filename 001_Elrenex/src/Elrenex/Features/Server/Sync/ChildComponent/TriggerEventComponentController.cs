@@ -78,9 +78,12 @@ namespace Elrenex.Features.Server.Sync.ChildComponent
                     break;
             }
             SetCenterPositionCollier(_centerPosition);
-            // A Rigidbody is added on every setup call, so calling setup again adds a second one
+            // An existing Rigidbody is reused, so calling setup again does not add a second one
             // to the same object. Kinematic is off and gravity is off.
-            _rigidbody = gameObject.AddComponent<Rigidbody>();
+            if (!gameObject.TryGetComponent(out _rigidbody))
+            {
+                _rigidbody = gameObject.AddComponent<Rigidbody>();
+            }
             _rigidbody.isKinematic = false;
             _rigidbody.useGravity = false;
             _collider.isTrigger = true;
@@ -111,7 +114,7 @@ namespace Elrenex.Features.Server.Sync.ChildComponent
         }
 
         /// <summary>
-        /// Only a box gets its size here. A sphere's radius is set only by OnChangeSphereBoundSize.
+        /// A box gets its size and a sphere gets its radius here.
         /// </summary>
         public void SetCenterPositionCollier(Vector3 centerPosition)
         {
@@ -129,6 +132,7 @@ namespace Elrenex.Features.Server.Sync.ChildComponent
                     if (_collider is SphereCollider sphere)
                     {
                         sphere.center = centerPosition;
+                        sphere.radius = _sphereBoundSize;
                     }
                     break;
 
