@@ -233,6 +233,11 @@ namespace Elrenex.GPUInstancing
             // Mesh: rebuild if missing or count changed.
             if (force || _mesh == null || _mesh.vertexCount != maxParticles * 4)
             {
+                if (_mesh != null)
+                {
+                    if (Application.isPlaying) Destroy(_mesh);
+                    else DestroyImmediate(_mesh);
+                }
                 _mesh = GPUParticleMeshBuilder.BuildQuadMesh(maxParticles);
                 _meshFilter.sharedMesh = _mesh;
             }
