@@ -412,7 +412,7 @@ namespace Elrenex.GPUInstancing
             {
                 // Bare hex of 6 or 8 digits gets a "#", e.g. "FF8800" becomes "#FF8800"; other
                 // lengths go through unchanged, so named colours like "red" still parse.
-                if (normalized.Length == 6 || normalized.Length == 8)
+                if ((normalized.Length == 6 || normalized.Length == 8) && !ColorUtility.TryParseHtmlString(normalized, out _))
                     normalized = "#" + normalized;
             }
 
