@@ -193,10 +193,9 @@ namespace Elrenex.GPUInstancing
     {
         public static bool SetIfChanged(this FieldProperties fp, string name, float value)
         {
-            // A missing or non-float entry reads as 0, so setting 0 on a new name is a no-op and
-            // creates no entry.
-            var cur = fp.TryGetValue(name, out var v) && v is float f ? f : 0f;
-            if (Mathf.Approximately(cur, value)) return false;
+            // A missing or non-float entry is always written, so setting 0 on a new name creates
+            // the entry.
+            if (fp.TryGetValue(name, out var v) && v is float cur && Mathf.Approximately(cur, value)) return false;
             fp.SetValue(name, value, FieldProperties.FieldValue.ValueType.Float);
             return true;
         }
@@ -209,19 +208,17 @@ namespace Elrenex.GPUInstancing
 
         public static bool SetIfChanged(this FieldProperties fp, string name, Color value)
         {
-            // A missing entry reads as black, so setting black on a new name creates nothing.
-            var cur = fp.TryGetValue(name, out var v) && v is Color c ? c : Color.black;
-            if (cur == value) return false;
+            // A missing entry is always written, so setting black on a new name creates the entry.
+            if (fp.TryGetValue(name, out var v) && v is Color cur && cur == value) return false;
             fp.SetValue(name, value, FieldProperties.FieldValue.ValueType.Color);
             return true;
         }
 
         public static bool SetIfChanged(this FieldProperties fp, string name, Vector4 value)
         {
-            // A missing entry reads as zero, so setting Vector4.zero on a new name creates
-            // nothing.
-            var cur = fp.TryGetValue(name, out var v) && v is Vector4 vec ? vec : Vector4.zero;
-            if (cur == value) return false;
+            // A missing entry is always written, so setting Vector4.zero on a new name creates
+            // the entry.
+            if (fp.TryGetValue(name, out var v) && v is Vector4 cur && cur == value) return false;
             fp.SetValue(name, value, FieldProperties.FieldValue.ValueType.Vector);
             return true;
         }
