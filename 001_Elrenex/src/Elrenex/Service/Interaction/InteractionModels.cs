@@ -52,10 +52,15 @@ namespace Elrenex.Service.Interaction
         [JsonProperty("total_joined")]  public int TotalJoined      { get; set; }
         /// <summary>
         /// Declared int here, while WorldSocial.TotalPlaytime is long for the same "total_playtime"
-        /// key; a value above Int32.MaxValue fails to deserialize into this type but not into
-        /// WorldSocial.
+        /// key; the value is read as long and values beyond the Int32 range are capped to fit this
+        /// type.
         /// </summary>
-        [JsonProperty("total_playtime")]public int TotalPlaytime    { get; set; }
+        [JsonIgnore]                    public int TotalPlaytime    { get; set; }
+        [JsonProperty("total_playtime")]private long TotalPlaytimeValue
+        {
+            get { return TotalPlaytime; }
+            set { TotalPlaytime = (int)Math.Max(int.MinValue, Math.Min(int.MaxValue, value)); }
+        }
         [JsonProperty("total_invited")] public int TotalInvited     { get; set; }
         [JsonProperty("joined_at")]     public string JoinedAt      { get; set; }
     }
