@@ -28,7 +28,7 @@ namespace Elrenex.Service.Notification
             // The query always carries all three parameters. With the defaults it sends limit=0, a
             // single space for service and an empty cursor, which are not URL-encoded here.
             ApiResponse<NotificationListData> response = JsonConvert.DeserializeObject<ApiResponse<NotificationListData>>(await _elrenexApi.ApiProfileRequest.GetAsync($"{NOTIFICATION_API}?limit={limit}&service={service}&cursor={cursor}")); 
-            if (response != null)
+            if (response?.Data != null)
             {
                 NotificationListData notificationInfos = new NotificationListData()
                 {
@@ -75,8 +75,8 @@ namespace Elrenex.Service.Notification
         public async Task<NotificationListData> GetAllUnreadNotificationsAsync(int limit = 0, string service = " ", string cursor = "")
         {
             ApiResponse<NotificationListData> response = JsonConvert.DeserializeObject<ApiResponse<NotificationListData>>(await _elrenexApi.ApiProfileRequest.GetAsync($"{NOTIFICATION_API}/unread?limit={limit}&service={service}&cursor={cursor}"));
-            // Unlike GetAllNotificationsAsync, this checks Data for null, returns the raw
-            // NotificationData items without conversion, and returns an empty list as is.
+            // Unlike GetAllNotificationsAsync, this returns the raw NotificationData items
+            // without conversion, and returns an empty list as is.
             if (response?.Data != null)
             {
                 foreach (NotificationData item in response.Data.Items)
