@@ -347,9 +347,8 @@ namespace Elrenex.Service.Profile
             var json = JsonConvert.SerializeObject(profileData);
             var rsp= await _elrenexApi.ApiProfileRequest.PutAsync(MYPROFILEAPI,json);
             
-            // Any non-empty response body counts as success here, with no check of the status
-            // code.
-            if(!string.IsNullOrEmpty(rsp))
+            // Only a non-empty response body that reports success counts as success here.
+            if(!string.IsNullOrEmpty(rsp) && JsonConvert.DeserializeObject<ApiResponse<object>>(rsp)?.IsSuccess == true)
             {
                 _cacheManager.RegisterMutation(SelfProfileCacheKey);
                 InvalidateSelfProfileCache();
