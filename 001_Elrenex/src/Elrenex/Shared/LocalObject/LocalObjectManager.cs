@@ -95,6 +95,7 @@ namespace Elrenex.Shared.LocalObject
         public void SetCurrentEnvironmentIndex(int environmentIndex)
         {
             _currentEnvironmentIndex = environmentIndex;
+            CreateStaticEnvironmentParent();
             SetData();
         }
 
