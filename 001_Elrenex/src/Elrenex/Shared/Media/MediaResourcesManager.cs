@@ -180,10 +180,11 @@ namespace Elrenex.Shared.Media
             {
                 return "file://" + path;
             }
-            // This only logs; a null API still leads to a NullReferenceException on the next line.
+            // A null API is logged and no URL is returned.
             if (InGameLifeTimeScope.Instance.InGamePresenter.GetManager<ElrenexApi>() == null)
             {
                 LogHelper.Log("Elrenex Api null");
+                return null;
             }
 
             // Int32.Parse throws on a non-numeric id, so only numeric resource ids can be resolved
