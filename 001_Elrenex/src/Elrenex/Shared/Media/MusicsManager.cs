@@ -20,8 +20,8 @@ namespace Elrenex.Shared.Media
     public class MusicsManager : NetworkBehaviour
     {
         /// <summary>
-        /// Holds at most 10 entries; AddMusicData writes by index, so an 11th sound would go past
-        /// that capacity.
+        /// Holds at most 10 entries; AddMusicData writes by index and stores only the sounds that
+        /// fit that capacity.
         /// </summary>
         [Networked, Capacity(10), UnitySerializeField]
         public NetworkArray<MusicInfoDataDownload> ListMusics => default;
@@ -119,7 +119,7 @@ namespace Elrenex.Shared.Media
         [ContextMenu("OnReceivedMessage")]
         public void AddMusicData(List<Sound> musics)
         {
-            for (int index = 0; index < musics.Count; index++)
+            for (int index = 0; index < musics.Count && index < ListMusics.Length; index++)
             {
                 MusicInfoDataDownload infoMusic = new MusicInfoDataDownload
                 {
