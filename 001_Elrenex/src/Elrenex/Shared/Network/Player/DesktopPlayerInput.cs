@@ -231,7 +231,7 @@ public sealed partial class DesktopPlayerInput : NetworkBehaviour, IPlayerInput,
 
         // The reset is deferred to the next frame so OnInput can send the full accumulation for a
         // tick before it is cleared.
-        if (_resetAccumulatedInput)
+        if (_resetAccumulatedInput && !HardwareComponentReferences.Instance.lockCameraPlayer)
         {
             _resetAccumulatedInput = false;
             _accumulatedInput = default;
@@ -364,7 +364,7 @@ public sealed partial class DesktopPlayerInput : NetworkBehaviour, IPlayerInput,
         mouseDelta *= _mouseSensitivity;
         if (invertMouseLook)
         {
-            mouseDelta = -mouseDelta;
+            mouseDelta.y = -mouseDelta.y;
         }
 
         RenderLookDelta = mouseDelta;
