@@ -46,6 +46,7 @@ namespace Elrenex.Shared.Network.Player
 
         private ProfilePanelController _profileController;
         private int _uiHoverCount;
+        private Coroutine _delayOpenProfileCoroutine;
         
         public void Awake()
         {
@@ -320,14 +321,16 @@ namespace Elrenex.Shared.Network.Player
                     if (result != null)
                     {
                         _profileController = result.GetComponent<ProfilePanelController>();
-                        // This stops every coroutine on this rig, not just an earlier profile
-                        // delay, so a fading teleport still running is cut off too. If that
-                        // happens mid-fade, the screen stays black.
-                        StopAllCoroutines();
+                        // This stops only an earlier profile delay, so a fading teleport still
+                        // running carries on.
+                        if (_delayOpenProfileCoroutine != null)
+                        {
+                            StopCoroutine(_delayOpenProfileCoroutine);
+                        }
                         // The profile id is applied half a second after the social panel returns,
                         // not straight away. _profileController is assigned just above, so the
                         // coroutine always reads the panel found on this call.
-                        StartCoroutine(DelayOpenProfile(0.5f, id));
+                        _delayOpenProfileCoroutine = StartCoroutine(DelayOpenProfile(0.5f, id));
                     }
 
                     // The menu is placed facing the camera even when no social panel was returned.
