@@ -82,11 +82,21 @@ namespace Elrenex.Shared.Network.Player.Ik
         private void SetupPlayerHeight()
         {
             if (!HasInputAuthority) return;
+            if (!_playerAnimator.isHuman)
+            {
+                LogHelper.LogError("Avatar is not humanoid, cant set player Height", gameObject);
+                return;
+            }
 
             var headTransform = _playerAnimator.GetBoneTransform(HumanBodyBones.RightEye);
             // Height is measured from the RightEye bone down to the RightToes bone; the variable
             // names say head and arm but the bones are eye and toes.
             var leftArm = _playerAnimator.GetBoneTransform(HumanBodyBones.RightToes);
+            if (headTransform == null || leftArm == null)
+            {
+                LogHelper.LogError("Eye or toe bone not found, cant set player Height", gameObject);
+                return;
+            }
 
             var headHeight = headTransform.position.y;
             var leftArmHeight = leftArm.position.y;
