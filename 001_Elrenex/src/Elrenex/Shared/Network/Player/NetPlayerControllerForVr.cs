@@ -33,6 +33,7 @@ namespace Elrenex.Shared.Network.Player
         private XrPoseDeviceManager _xrPoseDeviceManager;
 
         private readonly Vector3 _jumpImpulse = Vector3.up * 5.0f;
+        private Vector3 _defaultGravity;
         private Vector3 headPosLast { get; set; }
 
         public override void Spawned()
@@ -40,6 +41,7 @@ namespace Elrenex.Shared.Network.Player
             gameObject.name += $"[{Object.InputAuthority.PlayerId}]";
             
             _vrInput = GetComponent<NetPlayerInputHandleForVR>();
+            _defaultGravity = _environmentProcessor.Gravity;
             // Setup waits until the KCC has spawned.
             _kcc.InvokeOnSpawn(InitializeKcc);
         }
@@ -128,7 +130,7 @@ namespace Elrenex.Shared.Network.Player
                 input = _vrInput.AccumulatedInput;
             }
             
-            // When neither flag is set, gravity keeps whatever value it last had.
+            // When neither flag is set, gravity returns to the value it had at spawn.
             if (input.IsSwimming == true)
             {
                 _environmentProcessor.Gravity = Vector3.up * 10f;
@@ -136,6 +138,10 @@ namespace Elrenex.Shared.Network.Player
             else if (input.IsFlying == true)
             {
                 _environmentProcessor.Gravity = Vector3.zero;
+            }
+            else
+            {
+                _environmentProcessor.Gravity = _defaultGravity;
             }
         }
     }
