@@ -173,7 +173,7 @@ namespace Elrenex.Shared.Network.Player
 
         public override void Despawned(NetworkRunner runner, bool hasState)
         {
-            if (_visualKCC != null && _visualKCC != null)
+            if (hasState && HasStateAuthority && _visualKCC != null)
             {
                 Runner.Despawn(_visualKCC);
             }
@@ -206,7 +206,8 @@ namespace Elrenex.Shared.Network.Player
         public override sealed void FixedUpdateNetwork()
         {
             RefreshVisual();
-            if (_visual == null)
+            // The tick that binds the visual has not initialized it yet, so it has no world anchor.
+            if (_visual == null || !_initVisualKCC)
                 return;
 
             if (_inputBootstrapper != null && _inputBootstrapper.Input != null && _inputBootstrapper.Input != _input)
@@ -859,7 +860,8 @@ namespace Elrenex.Shared.Network.Player
             if (userId != null)
                 RPC_DefineUserID(userId);
 
-            _visual.OnNewAvatarUpdated();
+            if (_visual != null)
+                _visual.OnNewAvatarUpdated();
         }
 
         private void InitializeCameraAndAnchor()
