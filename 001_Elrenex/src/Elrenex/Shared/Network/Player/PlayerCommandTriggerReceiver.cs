@@ -77,7 +77,7 @@ namespace Elrenex.Shared.Network.Player
                 Debug.LogError("[PlayerCommandTriggerReceiver] Không tìm thấy IPlayerInput. Locomotion commands sẽ không hoạt động.", gameObject);
             }
 
-            if (HasInputAuthority || HasStateAuthority)
+            if (HasInputAuthority || (HasStateAuthority && Player == null))
             {
                 Player = this;
             }
@@ -86,18 +86,18 @@ namespace Elrenex.Shared.Network.Player
             // and the current environment state should apply in both cases.
             SetCurrentLocomotion();
             
-            _isSpawnedTask.TrySetResult(true);
+            if (Player != null) _isSpawnedTask.TrySetResult(true);
         }
 
         /// <summary>
         /// Async void so callers can fire and forget before any player exists; the command is
-        /// queued behind the first Spawned() call.
+        /// queued until a Spawned() call has set Player.
         /// </summary>
         public static async void OnLocalPlayerHandleCommand(string command, string message)
         {
             await _isSpawnedTask.Task; 
-            // Player is the last instance that had input or state authority; on a host that may be
-            // a remote player's object, not the local one.
+            // Player is the instance with input authority, or the first one with state authority
+            // while no input-authority instance has spawned.
             Player.OnHandleCommand(command, message);
         }
 
