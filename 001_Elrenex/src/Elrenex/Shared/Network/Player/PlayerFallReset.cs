@@ -77,7 +77,7 @@ namespace Elrenex.Shared.Network.Player
             if (!Object.HasStateAuthority || _kcc == null) return;
 
             // 1. Safety Check: If Grounded OR Standing on Valid Safe Ground -> Update Safe Position
-            if (_kcc.FixedData.IsGrounded)
+            if (_kcc.FixedData.IsGrounded && !_isResetPending)
             {
                 _currentFallTime = 0f; // Reset timers on ground
                 _currentStuckTime = 0f;
