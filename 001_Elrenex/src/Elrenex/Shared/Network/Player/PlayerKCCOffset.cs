@@ -31,7 +31,7 @@ namespace Elrenex.Shared.Network.Player
                 {
                     return;
                 }
-                poseManager.GetComponentInChildren<XRInput>();
+                rigInput = poseManager.GetComponentInChildren<XRInput>().transform;
             }
 
             
