@@ -168,9 +168,9 @@ namespace Elrenex.Shared.Network.Player
 
         public override void Despawned(NetworkRunner runner, bool hasState)
         {
+            _avatarLoader?.Cancel();
             if (HasInputAuthority)
             {
-                _avatarLoader?.Cancel();
                 _clientDataStorage.OnCurrentAvatarChanged -= OnNewAvatarUpdated;
                 profileServiceClient.OnProfileServiceUpdated -= ProfileServiceUpdatedHandler;
             }
@@ -229,7 +229,7 @@ namespace Elrenex.Shared.Network.Player
         {
             loadAvatarEffect.Play();
             // Each call builds a new loader and overwrites the field. Despawn cancels only the
-            // latest one, and only on the input-authority peer.
+            // latest one.
             _avatarLoader = new AvatarObjectLoader(true)
             {
                 AvatarConfig = _avatarConfig
@@ -276,9 +276,9 @@ namespace Elrenex.Shared.Network.Player
                 if (isConfirm)
                 {
                     await _popupManager.Hide<ConfirmPopup>();
-                    // Re-requests the URL already held in the networked property; a failure
-                    // reached this point with that same URL, so confirming retries the same model.
-                    RPC_LoadNewAvatarData(AvatarPrefabURL.ToString());
+                    // Reloads the URL already held in the networked property locally; writing the
+                    // same value again would raise no change, so the load is started directly.
+                    AvatarLoader(AvatarPrefabURL.ToString());
                 }
             };
 
