@@ -62,8 +62,9 @@ namespace Elrenex.Shared.Network.Player.Sound
                 _audioSources[musicInfor.actionId.ToString()].clip = clip;
                 _audioSources[musicInfor.actionId.ToString()].volume = musicInfor.volume;
                 
-                Action(((string)musicInfor.actionType), _audioSources[musicInfor.actionId.ToString()], musicInfor.actionId.ToString());
-                _inGamePresenter.GetManager<SpectrumManager>().SetAudioSource(_audioSources[musicInfor.actionId.ToString()]);
+                AudioSource existingSource = _audioSources[musicInfor.actionId.ToString()];
+                Action(((string)musicInfor.actionType), existingSource, musicInfor.actionId.ToString());
+                _inGamePresenter.GetManager<SpectrumManager>().SetAudioSource(existingSource);
             }
             
         }
