@@ -39,6 +39,7 @@ namespace Elrenex._App.Core.Shared.USER_HOME.Scripts
 
         private InteractionServiceClient _interactionServiceClient;
         private JoinWorldRequester _joinWorldRequester;
+        private readonly Dictionary<PortalTrigger, WorldSocial> _portalWorlds = new Dictionary<PortalTrigger, WorldSocial>();
         private void Start()
         {
             _interactionServiceClient = GetComponentInParent<UserHomeLoader>().InteractionServiceClient;
@@ -119,15 +120,19 @@ namespace Elrenex._App.Core.Shared.USER_HOME.Scripts
                 goPortals[i].SetActive(true);
                 portalTexts[i].SetText(worldData.Name);
 
-                // Each call adds another handler without removing earlier ones, so a portal keeps
-                // every world handler subscribed to it until the trigger is destroyed.
-                portalTriggers[i].onPortalPlayerEnter += () => OnPortalEnter(worldData);
+                // Each trigger gets one handler; later calls only replace the world it joins.
+                var trigger = portalTriggers[i];
+                if (!_portalWorlds.ContainsKey(trigger))
+                {
+                    trigger.onPortalPlayerEnter += () => OnPortalEnter(_portalWorlds[trigger]);
+                }
+                _portalWorlds[trigger] = worldData;
             }
         }
 
         private async void OnPortalEnter(WorldSocial worldSocialData)
         {
-            // The camera is locked before the world lookup and is not unlocked here if the lookup
+            // The camera is locked before the world lookup and is unlocked again if the lookup
             // throws.
             if (HardwareComponentReferences.Instance != null)
             {
@@ -139,9 +144,14 @@ namespace Elrenex._App.Core.Shared.USER_HOME.Scripts
             {
                 worldInfo = await _joinWorldRequester.GetWorldInfoById(worldSocialData.WorldId);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                // A failed lookup drops the join silently and the player stays in the home space.
+                // A failed lookup drops the join and the player stays in the home space.
+                Debug.LogError("[UserHome] Failed to fetch world info: " + ex.Message);
+                if (HardwareComponentReferences.Instance != null)
+                {
+                    HardwareComponentReferences.Instance.lockCameraPlayer = false;
+                }
                 return;
             }
 
