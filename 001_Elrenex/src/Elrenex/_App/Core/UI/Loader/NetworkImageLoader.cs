@@ -151,6 +151,7 @@ public class NetworkImageLoader : ImageLoader
         // Each load gets a fresh token source, so CancelLoading only stops the request that is
         // currently in flight.
         _cancellationTokenSource = new CancellationTokenSource();
+        var ownCts = _cancellationTokenSource;
         var cancellationToken = _cancellationTokenSource.Token;
 
         try
@@ -211,9 +212,12 @@ public class NetworkImageLoader : ImageLoader
         }
         finally
         {
-            // This runs even after cancellation; a newer load that has already started sets the
-            // flag back to true.
-            _isLoading = false;
+            // This runs even after cancellation; only the load that still owns the current token
+            // source clears the flag.
+            if (ReferenceEquals(_cancellationTokenSource, ownCts))
+            {
+                _isLoading = false;
+            }
         }
     }
 
