@@ -192,7 +192,7 @@ namespace Elrenex._App.Core.UI.RENLELOR.NetworkMusicPlayer.PlayMusicTimeSync
             try
             {
                 await UniTask.WaitUntil(() =>
-                    _usersRoomManager != null && _usersRoomManager.Object != null && _usersRoomManager.Object.IsValid,
+                    (_usersRoomManager != null || (_usersRoomManager = FindObjectOfType<UsersRoomManager>()) != null) && _usersRoomManager.Object != null && _usersRoomManager.Object.IsValid,
                     cancellationToken: this.GetCancellationTokenOnDestroy());
                 
                 if (_usersRoomManager.ControlAuthority == Runner.LocalPlayer)
