@@ -1368,9 +1368,9 @@ namespace Elrenex._App.Core.UI.RENLELOR.NetworkMusicPlayer.PlayMusicTimeSync.UI
                 _currentMusicPlayer.OnSongPlayed += OnWorldSongPlayed;
                 _currentMusicPlayer.OnSongStopped += OnWorldSongStopped;
             }
-            // The static failure event is unsubscribed only in OnDisable, but this method runs on
-            // every playlist load, so each load adds another copy of the handler. The handler only
-            // resets UI state, so repeated calls have the same result.
+            // This method runs on every playlist load, so the static failure handler is removed
+            // before it is added again, keeping a single copy subscribed until OnDisable.
+            WorldMusicPlayer.OnSongPlaybackFailed -= OnSongPlaybackFailedHandler;
             WorldMusicPlayer.OnSongPlaybackFailed += OnSongPlaybackFailedHandler;
 
             if (_currentDownloader != null)
