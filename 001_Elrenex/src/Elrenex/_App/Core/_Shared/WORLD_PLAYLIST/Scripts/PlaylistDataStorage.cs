@@ -77,7 +77,7 @@ namespace Elrenex._App.Core._Shared.WORLD_PLAYLIST.Scripts
             ApiResponse<List<WorldPlayListData>> data = JsonConvert.DeserializeObject<ApiResponse<List<WorldPlayListData>>>(response);
             // Replaces the stored playlists, but unlike the world join path it does not rebuild
             // the player or start downloads.
-            _worldPlayList = data.Data;
+            _worldPlayList = data?.Data ?? new List<WorldPlayListData>();
             OnPlayListLoaded?.Invoke(_worldPlayList);
             return _worldPlayList;
         }
@@ -89,7 +89,7 @@ namespace Elrenex._App.Core._Shared.WORLD_PLAYLIST.Scripts
             
         	string response = await _elrenexApi.WorldPlayListRequest.GetAsync($"/vrworlds/{worldId}/playlists"); 
             ApiResponse<List<WorldPlayListData>> data = JsonConvert.DeserializeObject<ApiResponse<List<WorldPlayListData>>>(response);
-            _worldPlayList = data.Data;
+            _worldPlayList = data?.Data ?? new List<WorldPlayListData>();
             
             // Must come after _worldPlayList is assigned, since the new player is handed that
             // list.
