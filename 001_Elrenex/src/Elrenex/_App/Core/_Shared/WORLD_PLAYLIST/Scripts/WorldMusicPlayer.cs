@@ -326,6 +326,7 @@ namespace Elrenex._App.Core._Shared.WORLD_PLAYLIST.Scripts
             audioHandler.streamAudio = true;
             
             var operation = _streamingWebRequest.SendWebRequest();
+            UnityWebRequest request = _streamingWebRequest;
             
             // Wait until the streamed clip becomes available
             while (!operation.isDone)
@@ -357,6 +358,11 @@ namespace Elrenex._App.Core._Shared.WORLD_PLAYLIST.Scripts
                 await Task.Yield();
             }
             
+            if (_currentSongId != song.id || _streamingWebRequest != request)
+            {
+                return;
+            }
+
             // Re-check final state
             if (IsRequestFailed(_streamingWebRequest))
             {
