@@ -299,7 +299,7 @@ namespace Elrenex._App.Core._Shared.WORLD_PLAYLIST.Scripts
                             {
                                 PlaylistId = playlist.playlist_id,
                                 SongId = song.id,
-                                ResourceKey = song.artifacts.optimized.resource_key,
+                                ResourceKey = song.artifacts?.optimized?.resource_key,
                                 SavePath = songPath,
                                 Tcs = new TaskCompletionSource<string>(),
                                 Status = DownloadStatus.Pending
@@ -440,9 +440,9 @@ namespace Elrenex._App.Core._Shared.WORLD_PLAYLIST.Scripts
             _activeWebRequest = UnityWebRequest.Get(url);
             using (var webRequest = _activeWebRequest)
             {
-                // Streams straight to the target path; a failed download can leave a partial file
-                // there, which LoadAudioClipFromLocal later checks.
-                webRequest.downloadHandler = new DownloadHandlerFile(savePath);
+                // Streams straight to the target path; a failed or aborted download removes the
+                // partial file there.
+                webRequest.downloadHandler = new DownloadHandlerFile(savePath) { removeFileOnAbort = true };
                 var operation = webRequest.SendWebRequest();
 
                 float lastReportedProgress = -1f;
@@ -463,6 +463,14 @@ namespace Elrenex._App.Core._Shared.WORLD_PLAYLIST.Scripts
 
                 if (webRequest.result != UnityWebRequest.Result.Success)
                 {
+                    try
+                    {
+                        if (File.Exists(savePath)) File.Delete(savePath);
+                    }
+                    catch (Exception deleteEx)
+                    {
+                        Debug.LogWarning($"[WorldPlayListDownloader] Could not remove partial file {savePath}: {deleteEx.Message}");
+                    }
                     throw new Exception(webRequest.error);
                 }
 
