@@ -91,6 +91,7 @@ namespace Elrenex._App.Features.CLIENT.RENLELOR.MainMenu.Scripts.Panels.SettingP
                 // The option order must match EffectIntensityLevel, since the dropdown index is
                 // cast straight to it and back; Low is 0, Medium 1, High 2.
                 _intensityDropdown.AddOptions(new List<string> { "Low", "Medium", "High" });
+                _intensityDropdown.SetValueWithoutNotify((int)_environmentSettings.Intensity);
                 SetupHapticFeedback(_intensityDropdown.gameObject);
                 _intensityDropdown.onValueChanged.AddListener(value => _environmentSettings.Intensity = (EffectIntensityLevel)value);
             }
