@@ -106,6 +106,7 @@ namespace Elrenex._App.Features.CLIENT.RENLELOR.MainMenu.Scripts.Sheets
                     // Make sure UI is updated
                     dropdown.gameObject.SetActive(true);
                     countdownText.gameObject.SetActive(true);
+                    OnSave?.Invoke(GetState());
                 }
                 else
                 {
