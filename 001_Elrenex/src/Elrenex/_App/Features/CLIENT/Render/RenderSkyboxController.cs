@@ -87,11 +87,19 @@ namespace Elrenex._App.Features.CLIENT.Render
 
         private void OnSkyboxSettingsChanged(SkyboxSettings skyboxSettings)
         {
+            var previousMaterial = _skyboxMaterial;
             _skyboxMaterial = skyboxSettings?.Material;
             if (_skyboxMaterial == null)
             {
                 ClearTimeProperties();
                 LogHelper.LogError("Skybox material is null");
+                return;
+            }
+
+            // The same material keeps its captured base values, since its current values may be faded.
+            if (_skyboxMaterial == previousMaterial && (_timeColorProperties.Count > 0 || _timeIntensityProperties.Count > 0))
+            {
+                RenderSettings.skybox = _skyboxMaterial;
                 return;
             }
 
