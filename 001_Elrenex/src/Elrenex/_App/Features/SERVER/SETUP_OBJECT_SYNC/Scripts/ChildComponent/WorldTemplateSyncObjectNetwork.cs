@@ -28,10 +28,10 @@ namespace Elrenex._App.Features.SERVER.SETUP_OBJECT_SYNC.Scripts.ChildComponent
     public class WorldTemplateSyncObjectNetwork : ChildComponentNetworkBase, ICoroutineRunner
     {
         /// <summary>
-        /// Static, so every instance shares one signal for the life of the app. TrySetResult keeps
+        /// Static, so every instance shares one signal until despawn replaces it. TrySetResult keeps
         /// only the first outcome, and later true or false results are dropped.
         /// </summary>
-        public static TaskCompletionSource<bool> CompletionSignal { get; } = new TaskCompletionSource<bool>(false);
+        public static TaskCompletionSource<bool> CompletionSignal { get; private set; } = new TaskCompletionSource<bool>(false);
 
         [SerializeField] private string directoryPath;
         private GameObject _terrain;
@@ -119,6 +119,7 @@ namespace Elrenex._App.Features.SERVER.SETUP_OBJECT_SYNC.Scripts.ChildComponent
             base.Despawned(runner, hasState);
             // Completes with false only when nothing has completed yet. An earlier true stays.
             CompletionSignal.TrySetResult(false);
+            CompletionSignal = new TaskCompletionSource<bool>(false);
         }
 
         protected virtual void OnHandleTriggerComponentResetToDefaultAction()
