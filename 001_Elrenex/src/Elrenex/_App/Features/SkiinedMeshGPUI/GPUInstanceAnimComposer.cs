@@ -634,7 +634,11 @@ namespace Elrenex._App.Features.SkiinedMeshGPUI
             new_mesh.indexFormat = m.indexFormat;
             new_mesh.normals = CopyArray(m.normals);
             new_mesh.tangents = CopyArray(m.tangents);
-            new_mesh.triangles = CopyArray(m.triangles);
+            new_mesh.subMeshCount = m.subMeshCount;
+            for (int i = 0; i < m.subMeshCount; i++)
+            {
+                new_mesh.SetTriangles(m.GetTriangles(i), i);
+            }
             new_mesh.uv = CopyArray(m.uv);
             new_mesh.uv2 = CopyArray(m.uv2);
             new_mesh.uv3 = CopyArray(m.uv3);
@@ -915,10 +919,10 @@ namespace Elrenex._App.Features.SkiinedMeshGPUI
                     }
                 }
 
-                // The last four characters are always removed, "_LOD" or not, so "Body_LOD1" and
-                // "Body_LOD2" share the key "Body_". Meshes sharing a key share a slot index
-                // across LODs.
-                string mesh_name = s.name.Length >= 4 ? s.name.Substring(0, s.name.Length - 4) : s.name;
+                // The last four characters are removed only when they are the LOD suffix, so
+                // "Body_LOD1" and "Body_LOD2" share the key "Body_". Meshes sharing a key share a
+                // slot index across LODs.
+                string mesh_name = name.EndsWith(LODStr[lod]) && s.name.Length >= 4 ? s.name.Substring(0, s.name.Length - 4) : s.name;
                 if (!names.ContainsKey(mesh_name))
                 {
                     names.Add(mesh_name, names.Count);
