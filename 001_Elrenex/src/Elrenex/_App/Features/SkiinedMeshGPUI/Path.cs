@@ -195,7 +195,7 @@ namespace Elrenex._App.Features.SkiinedMeshGPUI
 
             _completion_time = path_time * 100f;
 
-            AvgWeight = avg_weight;
+            jpn = avg_weight;
             path_id = 0;
             _len = path_length + 0.1f;
             this.loop = loop;
