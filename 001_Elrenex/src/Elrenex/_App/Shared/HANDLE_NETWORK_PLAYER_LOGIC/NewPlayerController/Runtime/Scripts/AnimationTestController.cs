@@ -136,9 +136,9 @@ namespace Elrenex._App.Shared.HANDLE_NETWORK_PLAYER_LOGIC.NewPlayerController.Ru
             // Update camera position theo head bone + offset
             if (fpsCamera != null && headBone != null)
             {
-                // The offset is added in world space, not head space, so the 10 cm is always along
-                // world +Z whichever way the character faces.
-                fpsCamera.transform.position = headBone.position + cameraOffsetFromHead;
+                // The offset is rotated by the character's rotation, so the 10 cm always points the
+                // way the character faces.
+                fpsCamera.transform.position = headBone.position + transform.rotation * cameraOffsetFromHead;
             }
         }
 
