@@ -135,6 +135,11 @@ namespace Elrenex._App.Shared.HANDLE_NETWORK_PLAYER_LOGIC.NewPlayerController.Ru
             }
             else
             {
+                if (input.ActionProfiles == null)
+                {
+                    return;
+                }
+
                 // Forward relative to Player's body without it's head's rotation
                 worldDirection = (visual.transform.rotation * input.ActionProfiles.XRIHeadRotation.action.ReadValue<Quaternion>()) * 
                              new Vector3(input.MoveDirection.x, 0, input.MoveDirection.y);
