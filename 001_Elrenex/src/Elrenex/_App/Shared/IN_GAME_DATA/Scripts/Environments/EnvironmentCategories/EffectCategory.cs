@@ -47,6 +47,11 @@ namespace Elrenex._App.Shared.IN_GAME_DATA.Scripts.Environments.EnvironmentCateg
 
                         if (result.IsSuccessMatch(goId))
                         {
+                            if (_effectSettings is null)
+                            {
+                                Destroy(result.GoVisual);
+                                return;
+                            }
                             // The status goes to Init before the visual is set up and to Done
                             // after, so observers see the load as in progress while it runs.
                             _processingManagerForComponent.UpdateStatus(goId.ToString(), key, WorldObjectStatus.Init_PrefabLoadAsync);
