@@ -94,6 +94,10 @@ namespace Elrenex._App.Shared.IN_GAME_DATA.Scripts.Environments.EnvironmentCateg
         protected override async Task DisableCategoryAsync()
         {
             await Task.WhenAll(_effectCategories.Select(effect => effect.DisableAsync(null)));
+            foreach (var effect in _effectCategories)
+            {
+                Destroy(effect.gameObject);
+            }
             // The list is emptied, so enabling again without a new Setup enables no effects.
             _effectCategories.Clear();
             
@@ -101,6 +105,8 @@ namespace Elrenex._App.Shared.IN_GAME_DATA.Scripts.Environments.EnvironmentCateg
             {
                 _soundsManager.StopAudioSource(AudioMixerType.ENVIRONMENT_LOOP);
                 _soundsManager.ClearData(AudioMixerType.ENVIRONMENT_LOOP);
+                _soundsManager.StopAudioSource(AudioMixerType.ENVIRONMENT);
+                _soundsManager.ClearData(AudioMixerType.ENVIRONMENT);
                 LogHelper.Log($"[{TypeEnvironment}] Weather sound stopped.");
             }
             else
@@ -112,6 +118,10 @@ namespace Elrenex._App.Shared.IN_GAME_DATA.Scripts.Environments.EnvironmentCateg
             _weatherSettingsData = null;
             // Once the settings are nulled, Enable logs a warning, and the named float and string
             // contributions can no longer be read until Setup runs again.
+            if (_soundWeatherObj != null)
+            {
+                Destroy(_soundWeatherObj);
+            }
             _soundWeatherObj = null;
             
             LogHelper.Log($"[{TypeEnvironment}] Weather effects and sound disabled.");
