@@ -390,7 +390,7 @@ namespace  Elrenex._App.Shared.IN_GAME_DATA.Scripts.Environments
             var terrain = GameObject.Find("Terrain");
             // Enabling builds the patch meshes from the heightmap.
             _ = terrain.AddComponent<TerrainClipmapConverter>().EnableAsync();
-            terrain.AddComponent<TeleportationArea>().interactionLayers = LayerMask.NameToLayer("Teleport");
+            terrain.AddComponent<TeleportationArea>().interactionLayers = InteractionLayerMask.GetMask("Teleport");
         }
 
         private async Task SetupPostProcessingCategory(PostProcessingCategory category)
