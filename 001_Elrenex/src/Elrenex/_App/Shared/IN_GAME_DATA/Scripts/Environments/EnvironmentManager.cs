@@ -756,6 +756,7 @@ namespace Elrenex._App.Shared.IN_GAME_DATA.Scripts.Environments
 
         private async void OnSceneDownloaded(SceneInstance scene, string environmentId, string sceneKeyName, int switchGeneration)
         {
+            Environment uninitializedEnvironment = null;
             try
             {
                 // Download callbacks are not assumed to arrive on the main thread, and scene and
@@ -858,6 +859,7 @@ namespace Elrenex._App.Shared.IN_GAME_DATA.Scripts.Environments
                     // The new environment is stored as current before InitializeAsync. A newer
                     // switch that starts during initialization can then find it and shut it down.
                     _currentEnvironment = environmentObject;
+                    uninitializedEnvironment = environmentObject;
 
                     SceneTransitionFlowLogger.Log("EnvironmentSwitch", "EnvironmentInitializeStart", $"generation={switchGeneration} environment={selectedEnvironment.Id}", this);
                     await _currentEnvironment.EnvironmentController.InitializeAsync(this, go.gameObject.transform, null);
@@ -883,6 +885,7 @@ namespace Elrenex._App.Shared.IN_GAME_DATA.Scripts.Environments
                     // layer-filter restore rebuild GPU instancing and lets the embedded timeline
                     // apply after the network state arrives.
                     _currentEnvironmentInitializeCompleted = true;
+                    uninitializedEnvironment = null;
                     _sceneLifecycle.CompleteSwitch();
                     SceneTransitionFlowLogger.Log("EnvironmentSwitch", "SwitchComplete", $"generation={switchGeneration} environment={environmentId} sceneKey={sceneKeyName}", this);
 
@@ -948,6 +951,9 @@ namespace Elrenex._App.Shared.IN_GAME_DATA.Scripts.Environments
                 // Any exception in this flow is reported as a failure of this switch. A stale
                 // generation is still filtered inside OnSceneDownloadFailed.
                 OnSceneDownloadFailed(environmentId, sceneKeyName, switchGeneration);
+                // An environment whose initialization did not finish is never reported as ready.
+                if (uninitializedEnvironment != null && ReferenceEquals(_currentEnvironment, uninitializedEnvironment))
+                    _currentEnvironmentInitializeCompleted = false;
             }
         }
 
