@@ -107,6 +107,7 @@ namespace Elrenex._App.Shared.IN_GAME_DATA.Scripts.Environments
                 return false;
             }
 
+            ClearPendingTimeline();
             // The prepared form is used when given; otherwise the JSON goes straight to the
             // controller, unchecked for emptiness on this path.
             return preparedTimeline == null
