@@ -146,7 +146,8 @@ namespace Elrenex._App.Shared.InteractionSystem
             
             // An identity delta can yield a non-finite axis. In that case a zero angular velocity
             // is returned so NaN never reaches the body.
-            if (float.IsNaN(velocity.x) || float.IsInfinity(velocity.y) || float.IsInfinity(velocity.z))
+            if (float.IsNaN(velocity.x) || float.IsNaN(velocity.y) || float.IsNaN(velocity.z) ||
+                float.IsInfinity(velocity.x) || float.IsInfinity(velocity.y) || float.IsInfinity(velocity.z))
             {
                 return Vector3.zero;
             }
