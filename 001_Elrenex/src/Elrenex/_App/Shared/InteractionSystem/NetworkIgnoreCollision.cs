@@ -40,6 +40,7 @@ namespace Elrenex._App.Shared.InteractionSystem
         {
             foreach (var col in IgnoredColliderLists)
             {
+                if (col == null || col.Colliders == null) continue;
                 HelperExtensions.SetIgnoreCollision(col.Colliders, Colliders, value);
             }
         }
