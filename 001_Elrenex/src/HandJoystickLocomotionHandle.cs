@@ -91,6 +91,11 @@ public partial class HandJoystickLocomotionHandle : MonoBehaviour
         // Guard: Ensure cached refs với defensive checks
         if (!IsInitialized) return;
 
+        if (head == null)
+        {
+            head = Camera.main?.transform;
+        }
+
         // Detect sudden tracking-off per-hand and reset states
         var currLeft = HardwareComponentReferences.Instance.LeftHandTrackingMode;
         var currRight = HardwareComponentReferences.Instance.RightHandTrackingMode;
@@ -162,8 +167,8 @@ public partial class HandJoystickLocomotionHandle : MonoBehaviour
 
         if (head == null)
         {
-            // Camera.main may be null here; head then stays null and the movement and rotation
-            // math that reads head.forward or head.right would throw once a pinch starts.
+            // Camera.main may be null here; head is then looked up again each frame in Update,
+            // and movement and rotation input stay zero until it is found.
             head = Camera.main?.transform;
         }
 
@@ -249,7 +254,7 @@ public partial class HandJoystickLocomotionHandle : MonoBehaviour
             rightMiddleTip = animator.GetBoneTransform(rightMiddleBone)?.GetChild(0);
 
             // Hand states are only created when every tip resolves; on failure they stay null and
-            // later pinch logic dereferencing them would throw.
+            // the Process methods take the missing-tip branch.
             if (leftThumbTip == null || leftMiddleTip == null || rightThumbTip == null || rightIndexTip == null || rightMiddleTip == null)
             {
                 Debug.LogError("[HandJoystickLocomotionHandle] Failed to setup animator bones. Check humanoid rig.");
@@ -322,7 +327,7 @@ public partial class HandJoystickLocomotionHandle : MonoBehaviour
 
         // Missing tips reset the hand and hide its UI every frame instead of leaving a
         // half-started pinch.
-        if (leftThumbTip == null || leftMiddleTip == null)
+        if (leftThumbTip == null || leftMiddleTip == null || leftHandState == null)
         {
             leftHandState?.Reset();
             MoveInput = Vector2.zero;
@@ -438,7 +443,7 @@ public partial class HandJoystickLocomotionHandle : MonoBehaviour
     /// </summary>
     private void UpdateMovementInput(Vector3 currentPinchPos)
     {
-        if (_gestureInputConfig == null)
+        if (_gestureInputConfig == null || head == null)
         {
             MoveInput = Vector2.zero;
             return;
@@ -481,7 +486,7 @@ public partial class HandJoystickLocomotionHandle : MonoBehaviour
             return;
         }
 
-        if (rightThumbTip == null || rightIndexTip == null || rightMiddleTip == null)
+        if (rightThumbTip == null || rightIndexTip == null || rightMiddleTip == null || rightHandState == null)
         {
             rightHandState?.Reset();
             RotateInput = 0f;
@@ -606,7 +611,7 @@ public partial class HandJoystickLocomotionHandle : MonoBehaviour
     /// </summary>
     private void UpdateRotationInput(Vector3 currentPinchPos)
     {
-        if (_gestureInputConfig == null)
+        if (_gestureInputConfig == null || head == null)
         {
             RotateInput = 0f;
             return;
