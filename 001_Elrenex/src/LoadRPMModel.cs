@@ -72,7 +72,11 @@ public class LoadRPMModel : MonoBehaviour
             _currentAvatarUrl = avatarUrl;
             OnModelLoaded(sender, args, onCompleted);
         };
-        _avatarLoader.OnFailed += (sender, e) => OnLoadFailed(sender, e, avatarUrl);
+        _avatarLoader.OnFailed += (sender, e) =>
+        {
+            OnLoadFailed(sender, e, avatarUrl);
+            onCompleted?.Invoke();
+        };
         
         ShowLoading(true);
     }
@@ -91,6 +95,7 @@ public class LoadRPMModel : MonoBehaviour
     private void OnLoadFailed(object sender, FailureEventArgs e, string avatarUrl)
     {
         Debug.LogWarning($"Load avatar failed !!! {avatarUrl}\n {JsonConvert.SerializeObject(e)}");
+        ShowLoading(false);
     }
 
     private void OnModelLoaded(object sender, CompletionEventArgs args, Action onCompleted)
