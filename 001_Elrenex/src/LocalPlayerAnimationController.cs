@@ -387,6 +387,7 @@ public class LocalPlayerAnimationController : CharacterAnimationController
         }
 
         // The field holds only the most recently started emote coroutine.
+        if (_playEmojiCoroutine != null) StopCoroutine(_playEmojiCoroutine);
         _playEmojiCoroutine = StartCoroutine(PlayerEmojiAnimation(emojiAnimClip.length, () =>
         {
             // The base controller is restored before the mask check so the check runs against the
