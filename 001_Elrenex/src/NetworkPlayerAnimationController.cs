@@ -99,9 +99,15 @@ public partial class NetworkPlayerAnimationController : NetworkBehaviour
         // Platform detection runs on the owner's device; other clients read the synced IsOwnerVR.
         if (HasInputAuthority)
         {
-            IsOwnerVR = PlayerPlatformDetector.IsVR(); 
+            RPC_SetOwnerVR(PlayerPlatformDetector.IsVR());
             ApplyAvatarMaskForPlatform();
         }
+    }
+
+    [Rpc(RpcSources.InputAuthority, RpcTargets.StateAuthority)]
+    private void RPC_SetOwnerVR(NetworkBool isVR)
+    {
+        IsOwnerVR = isVR;
     }
 
     // ------------------------------------------------------------------
@@ -152,7 +158,7 @@ public partial class NetworkPlayerAnimationController : NetworkBehaviour
         }
 
         // Server: smooth jump velocity for stability
-        if (Runner.IsServer && _animator != null)
+        if (Runner.IsServer && !Runner.IsPlayer && _animator != null)
         {
             // Eases toward the synced velocity: at a 60 Hz tick the factor is 10/60 ≈ 0.17, so 0
             // moves to about 0.83 toward a target of 5 in one tick.
@@ -337,6 +343,7 @@ public partial class NetworkPlayerAnimationController : NetworkBehaviour
             return;
         }
 
+        if (_playEmojiCoroutine != null) StopCoroutine(_playEmojiCoroutine);
         _playEmojiCoroutine = StartCoroutine(PlayerEmojiAnimation(clip.length, () =>
         {
             // Restore the animator controller and re-check the avatar mask for the current platform.
