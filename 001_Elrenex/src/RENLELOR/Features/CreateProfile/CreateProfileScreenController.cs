@@ -524,8 +524,8 @@ namespace RENLELOR.Features.CreateProfile
         {
             var avatars = await _elrenexApi.AvatarServiceClient.GetFeatureAvatars(1,1);
 
-            // Only the first returned avatar is used. An empty result ends the flow here with no
-            // further step.
+            // Only the first returned avatar is used. An empty result removes the loading popup
+            // and ends the flow.
             if (avatars.Count > 0)
             {
                 var isSelectAvatar = await _elrenexApi.AvatarServiceClient.SelectAvatarAsync(avatars[0]);
@@ -540,6 +540,11 @@ namespace RENLELOR.Features.CreateProfile
                     await _popupManager.Hide<LoadingPopup>();
                     Debug.LogError("[CreateProfile] Get Available Avatar Failed! pls try again!");
                 }
+            }
+            else
+            {
+                await _popupManager.Hide<LoadingPopup>();
+                Debug.LogError("[CreateProfile] No available avatar found!");
             }
         }
 
@@ -561,11 +566,12 @@ namespace RENLELOR.Features.CreateProfile
             if (result.Status.Equals("error"))
             {
                 Debug.LogError("[CreateProfile] Failed to update avatar to profile!");
+                await _popupManager.Hide<LoadingPopup>();
                 return;
             }
 
-            // The loading popup is removed only after the update succeeds. On an "error" status
-            // the method returns before this line.
+            // The loading popup is removed here after the update succeeds. On an "error" status
+            // it is removed before the method returns.
             await _popupManager.Hide<LoadingPopup>();
             
             ShowLoadingScreen();
