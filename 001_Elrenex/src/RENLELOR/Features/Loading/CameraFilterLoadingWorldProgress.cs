@@ -138,8 +138,8 @@ namespace RENLELOR.Features.Loading
                 return;
             }
 
-            // If the camera has been destroyed, the flag stays set and the count stays raised, so
-            // IsLayerFilterActive can stay true.
+            // If the camera has been destroyed, only the UI camera mask is restored, but the flag
+            // and the count are still cleared.
             if (_targetCamera == null)
             {
                 SceneTransitionFlowLogger.Log(
@@ -148,6 +148,13 @@ namespace RENLELOR.Features.Loading
                     $"activeCount={_activeLayerFilterCount}",
                     this);
                 LogHelper.LogWarning("Cannot disable layer filter due to null camera.", this);
+                if (_uiCamera != null)
+                {
+                    _uiCamera.cullingMask = _originalUiCullingMask;
+                }
+                _isLayerFilterEnabled = false;
+                _activeLayerFilterCount = Mathf.Max(0, _activeLayerFilterCount - 1);
+                OnLayerFilterRestored?.Invoke();
                 return;
             }
 
