@@ -200,6 +200,10 @@ namespace RENLELOR.Features.Loading
 				// world data is fetching is not shown.
 				await GetCurrentWorldData(_clientDataStorage.GetWorldIdLoading());
 				SceneTransitionFlowLogger.Log("LoadingUI", "GetCurrentWorldDataDone", $"world={_clientDataStorage.GetWorldIdLoading()}", this);
+				if (this == null || !isActiveAndEnabled)
+				{
+					return;
+				}
 			}
 
 			// Stops a timer left over from a retry or an earlier enable, so only one timeout
