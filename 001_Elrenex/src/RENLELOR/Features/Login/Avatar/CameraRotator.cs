@@ -30,6 +30,7 @@ namespace RENLELOR.Features.Login.Avatar
         
         private Coroutine autoRotationCoroutine;
         private Coroutine resetTimerCoroutine;
+        private EventTrigger.Entry _endDragEntry;
         
         [Inject] private AvatarModelPreviewController _avatarModelPreviewController;
 
@@ -134,8 +135,8 @@ namespace RENLELOR.Features.Login.Avatar
         }
 
         /// <summary>
-        /// A new EndDrag entry is added on each enable, so every disable/enable cycle adds one more
-        /// listener.
+        /// The EndDrag entry is replaced on each enable, so only one listener stays registered
+        /// across disable/enable cycles.
         /// </summary>
         private void OnEnable()
         {
@@ -145,9 +146,10 @@ namespace RENLELOR.Features.Login.Avatar
                 trigger = gameObject.AddComponent<EventTrigger>();
             }
 
-            EventTrigger.Entry entryEndDrag = new EventTrigger.Entry { eventID = EventTriggerType.EndDrag };
-            entryEndDrag.callback.AddListener((data) => { OnEndDrag(); });
-            trigger.triggers.Add(entryEndDrag);
+            trigger.triggers.Remove(_endDragEntry);
+            _endDragEntry = new EventTrigger.Entry { eventID = EventTriggerType.EndDrag };
+            _endDragEntry.callback.AddListener((data) => { OnEndDrag(); });
+            trigger.triggers.Add(_endDragEntry);
         }
 
         /// <summary>
