@@ -34,13 +34,16 @@ namespace RENLELOR.Features.Login.Avatar
         /// </summary>
         private SelectAvatarDefaultItem _currentlySelectedItem;
 
+        private bool _started;
+
         /// <summary>
         /// The render texture is taken from _avatarModelPreview here in Start. The load-complete
-        /// handler is attached only here but detached in OnDisable, so after a disable and
-        /// re-enable the loading overlay is not hidden when a model finishes.
+        /// handler is attached here first, detached in OnDisable and attached again in OnEnable
+        /// after a re-enable.
         /// </summary>
         private void Start()
         {
+            _started = true;
             _avatarPreview.texture = _avatarModelPreview.GetRenderTextureAvatarPreview();
             //add event data fake
             TestGetAvatarDataFake();
@@ -63,6 +66,10 @@ namespace RENLELOR.Features.Login.Avatar
         {
             HideLoginScreen();
             HideKeyboardScreen();
+            if (_started)
+            {
+                _avatarModelPreview.OnActionLoadRpmModelCompleted += OnReceiverLoadRpmModelComplete;
+            }
         }
 
         private void OnClickBackToLoginPanel()
