@@ -249,9 +249,12 @@ namespace RENLELOR.Features.Login
             
             bool isEmailValid = IsEmailValid(email, out string emailError);
             
-            ShowLoadingPanel(false);
             UpdateInputFieldUI(isEmailValid, emailError);
-            if (!isEmailValid) return;
+            if (!isEmailValid)
+            {
+                ShowLoadingPanel(false);
+                return;
+            }
             
             var input = new ForgotPasswordInput
             {
