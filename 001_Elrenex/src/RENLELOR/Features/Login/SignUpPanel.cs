@@ -392,9 +392,13 @@ namespace RENLELOR.Features.Login
                 LogHelper.LogError($"Error creating user: {ex.Message}\nType: {ex.GetType().Name}\nStack Trace: {ex.StackTrace}\nInner Exception: {ex.InnerException?.Message ?? "None"}");
                 ExtractErrorCode(ex);
             }
+            catch (Exception ex)
+            {
+                LogHelper.LogError($"Error creating user: {ex.Message}\nType: {ex.GetType().Name}\nStack Trace: {ex.StackTrace}");
+            }
 
-            // Reached on success, on an empty response and after a GraphQLException. Any other
-            // exception type escapes before this line, leaving the loading popup open.
+            // Reached on success, on an empty response and after any exception, so the loading
+            // popup is always hidden.
             ShowLoadingPanel(false);
         }
 
@@ -574,7 +578,7 @@ namespace RENLELOR.Features.Login
             if (string.IsNullOrEmpty(email))
                 return false;
 
-            return Regex.IsMatch(email, @"^[\w\.\+-]+@([\w-]+\.)+[\w-]{2,4}$");
+            return Regex.IsMatch(email, @"^[\w\.\+-]+@([\w-]+\.)+[\w-]{2,}$");
         }
 
         // PanelSignUp: Kiểm tra password yêu cầu
