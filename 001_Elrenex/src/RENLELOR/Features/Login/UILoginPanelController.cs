@@ -543,7 +543,14 @@ namespace RENLELOR.Features.Login
                     // CheckAvailableAvatarAsync may replace a missing avatar with the first
                     // featured one, and it may return null. CurrentAvatar can therefore be null
                     // here.
-                    _clientDataStorage.CurrentAvatar = await CheckAvailableAvatarAsync(myProfile.Data.AvatarId);
+                    var requestedAvatarId = myProfile.Data.AvatarId;
+                    _clientDataStorage.CurrentAvatar = await CheckAvailableAvatarAsync(requestedAvatarId);
+                    // A featured replacement is saved and joined by UpdateAvatarToProfile.
+                    if (_clientDataStorage.CurrentAvatar != null && _clientDataStorage.CurrentAvatar.id != requestedAvatarId)
+                    {
+                        _clientDataStorage.SetProfile(myProfile.Data);
+                        return;
+                    }
 
                     await _screenManager.Hide<LoginScreen>();
                     _userHomeLoader.JoinUserHome();
