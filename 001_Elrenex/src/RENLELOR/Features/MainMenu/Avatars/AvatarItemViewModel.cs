@@ -104,6 +104,7 @@ namespace RENLELOR.Features.MainMenu.Avatars
             get => _isLikeStatus;
             set
             {
+                _isLikeStatus = value;
                 if (value)
                 {
                     LikeStatusColor = LikeColor;
