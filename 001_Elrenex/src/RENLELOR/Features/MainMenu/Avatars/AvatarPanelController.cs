@@ -162,6 +162,7 @@ namespace RENLELOR.Features.MainMenu.Avatars
             
             _avatarCategoriesData.Clear();
             
+            _scrollerCategories.ReloadData();
             if (isExplore)
             {
                 _avatarCategoriesData = await _avatarPanelDataController.GetExploreCategoriesAvatarsAsync(false, OnCategoryRevalidated);
