@@ -155,13 +155,13 @@ namespace RENLELOR.Features.MainMenu.Avatars
             Vector2 mousePosition = eventData.position;
             Vector2 delta = mousePosition - _lastMousePosition;
 
-            // Vertical drag tilts around world right, horizontal drag orbits around world up; the
-            // sign flip makes dragging left turn the camera right.
+            // Vertical drag tilts around the camera's horizontal axis, horizontal drag orbits around
+            // world up; the sign flip makes dragging left turn the camera right.
             float rotationY = delta.y * _rotationSpeed * Time.deltaTime;
             float rotationX = -delta.x * _rotationSpeed * Time.deltaTime;
 
             _previewCamera.transform.RotateAround(_rotationCenter, Vector3.up, rotationX);
-            _previewCamera.transform.RotateAround(_rotationCenter, Vector3.right, rotationY);
+            _previewCamera.transform.RotateAround(_rotationCenter, -_previewCamera.transform.right, rotationY);
             // Re-aims after both rotations so accumulated tilt does not drift the camera off the
             // center.
             _previewCamera.transform.LookAt(_rotationCenter);
