@@ -98,6 +98,7 @@ namespace RENLELOR.Features.MainMenu
             {
                 leftWindow.ClearAllToggles();
             }
+            ClearAllToggles();
             switch (tab)
             {
                 case MainMenuScreen.MainMenuGlobalTab.Wallet:
