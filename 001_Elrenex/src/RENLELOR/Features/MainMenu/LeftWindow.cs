@@ -648,8 +648,8 @@ namespace RENLELOR.Features.MainMenu
 			// These widths match: 256 * ShrinkWidthRatio (0.265625) = 68, the same ratio used for
 			// the background below.
 			float value = (willShrink ? 68f : 256f);
-			float value2 = (willShrink ? (-940f) : (-1035f));
-			float z = 0f;
+			float value2 = (willShrink ? (-940f) : (-890f));
+			float z = (willShrink ? 0f : (-70f));
 			GameObject menuToShow = (willShrink ? _smallMenu : _normalMenu);
 			GameObject obj = (willShrink ? _normalMenu : _smallMenu);
 			// The outgoing menu is hidden at once. The incoming one only appears when the sequence
