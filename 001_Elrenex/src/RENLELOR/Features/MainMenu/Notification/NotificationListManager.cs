@@ -89,6 +89,7 @@ namespace RENLELOR.Features.MainMenu.Notification
                 {
                     if (scrollerItem != null && scrollerItem.scrollerList != null)
                     {
+                        scrollerItem.LoadingNew = false;
                         scrollerItem.scrollerList.ClearAll();
                     }
                 }
