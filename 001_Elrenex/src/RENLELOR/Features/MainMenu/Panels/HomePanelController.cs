@@ -481,6 +481,13 @@ namespace RENLELOR.Features.MainMenu.Panels
             {
                 _worldCategoryListData[i].Selected = selectedIndex == i;
             }
+
+            if (selectedIndex >= 0 && selectedIndex < _worldCategoryListData.Count)
+            {
+                SelectedWorld = _worldCategoryListData[selectedIndex];
+                WorldSelected?.Invoke(SelectedWorld);
+                _lastSelectedDataIndex = selectedIndex;
+            }
         }
 
         #endregion
