@@ -1408,6 +1408,8 @@ namespace RENLELOR.Features.MainMenu.Panels
                         newClone.Joins = statsForClone.TotalJoined;
                         
                         targetCategory.worlds.Insert(0, newClone);
+                        if (targetCategory.worlds.Count > CellsPerRow)
+                            targetCategory.worlds.RemoveRange(CellsPerRow, targetCategory.worlds.Count - CellsPerRow);
                         updated = true;
                     }
                 }
