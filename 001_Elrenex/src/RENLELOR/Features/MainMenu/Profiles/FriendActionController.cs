@@ -269,9 +269,9 @@ namespace RENLELOR.Features.MainMenu.Profiles
 
         public void ProcessCancelFriendRequest(ProfileHeaderViewModel profileHeaderViewModel)
         {
-            // This overload passes ProfileID where the list overload passes InvitationId.
+            // This overload passes InvitationId, as the list overload does.
             // CancelFriendRequestInternal treats the value as an invitation id.
-            CancelFriendRequestInternal(profileHeaderViewModel.ProfileID, _spritePopupResponse,
+            CancelFriendRequestInternal(profileHeaderViewModel.InvitationId, _spritePopupResponse,
                 onSuccess: () =>
                 {
                     profileHeaderViewModel.FriendType = "StrangerUser";
