@@ -143,7 +143,7 @@ namespace RENLELOR.Features.MainMenu.Profiles
 
             var profileData = await GetProfileData(userIdToUse);
             var userShortData = await GetTypeUser(userIdToUse);
-            currentUserProfile = profileData;
+            currentUserProfile = profileData ?? currentUserProfile;
 
             UpdateViewProfile(profileData, userShortData);
         }
