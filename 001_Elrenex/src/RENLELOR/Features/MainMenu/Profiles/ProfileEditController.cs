@@ -93,6 +93,7 @@ namespace RENLELOR.Features.MainMenu.Profiles
         
         private void Start()
         {
+            _inputFieldNickName.onSelect.RemoveListener(OnNickNameSelected);
             _inputFieldNickName.onSelect.AddListener(OnNickNameSelected);
         }
         
@@ -101,6 +102,8 @@ namespace RENLELOR.Features.MainMenu.Profiles
             // Reloaded each time the panel opens so edits start from the server copy rather than
             // the last local state.
             GetNewestProfileData();
+            _inputFieldNickName.onSelect.RemoveListener(OnNickNameSelected);
+            _inputFieldNickName.onSelect.AddListener(OnNickNameSelected);
         }
         private void OnDisable()
         {
