@@ -245,7 +245,7 @@ namespace RENLELOR.Features.MainMenu.Profiles
         }
 
         /// <summary>
-        /// Not bound; the UI-facing text is Birthday, which this setter never updates.
+        /// Not bound; the UI-facing text is Birthday, which this setter keeps in step.
         /// </summary>
         public string Birthdate
         {
@@ -277,6 +277,7 @@ namespace RENLELOR.Features.MainMenu.Profiles
 
                 if (_birthdate == result) return;
                 _birthdate = result;
+                Birthday = _birthdate;
 
                 if (string.IsNullOrWhiteSpace(_birthdate))
                 {
@@ -302,6 +303,7 @@ namespace RENLELOR.Features.MainMenu.Profiles
             {
                 if (_birthday == value) return;
                 _birthday = value;
+                _profile.Birthday = value;
                 OnPropertyChanged();
             }
         }
@@ -337,7 +339,8 @@ namespace RENLELOR.Features.MainMenu.Profiles
             _nickName = null!;
             NickName = profileData.NickName;
 
-            _gender = null!;
+            // Lower-case text never equals an upper-cased or null value, so the setter always runs.
+            _gender = "unset";
             Gender = profileData.Gender;
 
             // Chosen because FindIndex never returns it, so the setter always runs.
