@@ -761,6 +761,8 @@ namespace RENLELOR.Features.MainMenu.Profiles
 
                 // Stored before binding, so "view detail" opens this world.
                 _currentWorldCardData = worldData;
+                _currentWorldCardNoData.SetActive(false);
+                _currentWorldCardSocial.SetActive(true);
 
                 _currentWorldCard.SetData(worldData);
 
