@@ -192,8 +192,11 @@ namespace RENLELOR.Features.MainMenu.Profiles
         private void OnEnable()
         {
             // The dropdown is the only source of Unfriend, Follow and Block picks from the list.
-            // Each enable adds the handler again.
             _droplist.onValueChanged.AddListener(OnDropdownValueChanged);
+        }
+        private void OnDisable()
+        {
+            _droplist.onValueChanged.RemoveListener(OnDropdownValueChanged);
         }
         /// <summary>
         /// userType must be the exact name of a UserType member. Enum.Parse throws on null, empty
@@ -572,6 +575,7 @@ namespace RENLELOR.Features.MainMenu.Profiles
             // true value gives a red "UnFavorite"; false gives a white "Favorite".
             set
             {
+                _isLikeStatus = value;
                 if (value == true)
                 {
                     LikeStatusColor = LikeColor;
@@ -615,6 +619,7 @@ namespace RENLELOR.Features.MainMenu.Profiles
             // Every set reapplies the colour and notifies: green when public, grey when private.
             set
             {
+                _isStatus = value;
                 if (value == true)
                 {
                     StatusColor = publicStatusColor;
