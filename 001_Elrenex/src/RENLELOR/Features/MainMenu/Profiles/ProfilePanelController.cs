@@ -577,10 +577,14 @@ namespace RENLELOR.Features.MainMenu.Profiles
             await GetUserProfile(_currentProfile.UserId, cancellationToken, forceRefresh: true);
             cancellationToken.ThrowIfCancellationRequested();
 
-            // Replacing the shared source cancels any other LoadData still running. The linked
-            // token also honours the caller's token, so either side can stop this load.
-            _cancellationTokenSource?.Cancel();
-            _cancellationTokenSource = new CancellationTokenSource();
+            // Replacing the shared source cancels any other LoadData still running, unless the
+            // caller's token already comes from it. The linked token also honours the caller's
+            // token, so either side can stop this load.
+            if (_cancellationTokenSource == null || _cancellationTokenSource.Token != cancellationToken)
+            {
+                _cancellationTokenSource?.Cancel();
+                _cancellationTokenSource = new CancellationTokenSource();
+            }
 
             using var linkedCts = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken, _cancellationTokenSource.Token);
             var token = linkedCts.Token;
@@ -612,8 +616,11 @@ namespace RENLELOR.Features.MainMenu.Profiles
             await GetUserProfile(_currentProfile.UserId, cancellationToken);
             cancellationToken.ThrowIfCancellationRequested();
 
-            _cancellationTokenSource?.Cancel();
-            _cancellationTokenSource = new CancellationTokenSource();
+            if (_cancellationTokenSource == null || _cancellationTokenSource.Token != cancellationToken)
+            {
+                _cancellationTokenSource?.Cancel();
+                _cancellationTokenSource = new CancellationTokenSource();
+            }
 
             using var linkedCts = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken, _cancellationTokenSource.Token);
             var token = linkedCts.Token;
@@ -638,8 +645,11 @@ namespace RENLELOR.Features.MainMenu.Profiles
             await GetUserProfile(_currentProfile.UserId, cancellationToken);
             cancellationToken.ThrowIfCancellationRequested();
 
-            _cancellationTokenSource?.Cancel();
-            _cancellationTokenSource = new CancellationTokenSource();
+            if (_cancellationTokenSource == null || _cancellationTokenSource.Token != cancellationToken)
+            {
+                _cancellationTokenSource?.Cancel();
+                _cancellationTokenSource = new CancellationTokenSource();
+            }
 
             using var linkedCts = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken, _cancellationTokenSource.Token);
             var token = linkedCts.Token;
@@ -1095,7 +1105,7 @@ namespace RENLELOR.Features.MainMenu.Profiles
             else
             {
                 cellView.SetData(_currentProfile, false);
-                if (cellView.ProfileHeaderViewModel != null)
+                if (cellView.ProfileHeaderViewModel != null && !string.IsNullOrEmpty(_headerInvitationId))
                 {
                     // For another user's profile, the stored header invitation id is copied onto
                     // the view model after SetData.
@@ -1363,16 +1373,16 @@ namespace RENLELOR.Features.MainMenu.Profiles
         /// </summary>
         private async Task SetFriendSelection(int categoryIndex, int Index, bool isSelected)
         {
-            // The scroller is cleared first, because LoadData rebuilds it for the friend's
-            // profile.
-            ForceClearScroller(_scrollerCategories);
-            
             var friendGridData = _categoriesProfileData[categoryIndex] as ProfileFriendGridData;
             var friendGridDataItem = friendGridData.friends[Index];
             friendGridDataItem.Selected = isSelected;
 
             if (isSelected)
             {
+                // The scroller is cleared first, because LoadData rebuilds it for the friend's
+                // profile.
+                ForceClearScroller(_scrollerCategories);
+
                 var historyEntry = new FriendSelectionHistory.HistoryEntry()
                 {
                     Id = long.Parse(_currentProfile.UserId),
