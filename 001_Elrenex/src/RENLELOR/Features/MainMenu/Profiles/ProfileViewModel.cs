@@ -132,9 +132,9 @@ namespace RENLELOR.Features.MainMenu.Profiles
             {
                 if (_statusIndex == value)
                     return;
-                // The enum name upper-cased is sent as DisplayMode, e.g. Away becomes "AWAY" and
-                // DoNotDisturb becomes "DONOTDISTURB".
-                var status = ((StatusType)value).ToString().ToUpper();
+                // The enum name upper-cased is sent as DisplayMode, e.g. Away becomes "AWAY";
+                // DoNotDisturb is sent as "BUSY".
+                var status = (StatusType)value == StatusType.DoNotDisturb ? "BUSY" : ((StatusType)value).ToString().ToUpper();
                 Debug.Log("StatusIndex: " + ((StatusType)value).ToString().ToUpper());
                 // profileData is set only by SetupData for the local player, so on any other
                 // profile this line dereferences null.
