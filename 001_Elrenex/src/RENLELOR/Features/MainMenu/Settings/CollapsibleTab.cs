@@ -147,7 +147,7 @@ namespace RENLELOR.Features.MainMenu.Settings
 
                     child.gameObject.SetActive(true);
 
-                    Sequence childSequence = DOTween.Sequence();
+                    Sequence childSequence = DOTween.Sequence().SetTarget(child);
                     // Delay grows by 0.05 s per step: the 4th child waits 0.15 s.
                     childSequence.AppendInterval(i * _staggerDelay);
                     childSequence.Join(child.DOScale(_originalScales[index], _animationDuration).SetEase(Ease.OutBack));
@@ -155,7 +155,7 @@ namespace RENLELOR.Features.MainMenu.Settings
                 }
                 else
                 {
-                    Sequence childSequence = DOTween.Sequence();
+                    Sequence childSequence = DOTween.Sequence().SetTarget(child);
                     childSequence.AppendInterval(i * _staggerDelay);
                     childSequence.Join(child.DOScale(Vector3.zero, _animationDuration).SetEase(Ease.InBack));
                     childSequence.Join(childCanvasGroup.DOFade(0f, _animationDuration).SetEase(Ease.InQuad));
