@@ -159,6 +159,12 @@ namespace RENLELOR.Features.MainMenu.Settings
             isMeasuring = false;
             CancelInvoke("SampleHeight");
 
+            if (heightSamples.Count == 0)
+            {
+                OnClickCancel();
+                return;
+            }
+
             // Adds a fixed 0.12 m to the head reading. For example, a stable head height of 1.60
             // becomes a reported 1.72.
             float finalHeight = CalculateStableHeight() + 0.12f;
@@ -168,7 +174,7 @@ namespace RENLELOR.Features.MainMenu.Settings
         
         private float CalculateStableHeight()
         {
-            // Returns 0 with no samples, so the caller receives only the 0.12 offset.
+            // Returns 0 with no samples.
             if (heightSamples.Count == 0) return 0f;
 
             // Sorting samples
@@ -181,24 +187,26 @@ namespace RENLELOR.Features.MainMenu.Settings
             // Maximize the subset with SD < stableThreshold.
             for (int i = 0; i <= sorted.Count - minStableSamples; i++)
             {
-                // Take several values from sorted[i] to sorted[i + minStableSamples]
-                var subset = sorted.GetRange(i, minStableSamples);
-
-                // Calculate the mean and Standard Deviation (SD)
-                float mean = 0f;
-                foreach (var s in subset) mean += s;
-                mean /= minStableSamples;
-
-                float sumSqDiff = 0f;
-                foreach (var s in subset) sumSqDiff += (s - mean) * (s - mean);
-                float sd = Mathf.Sqrt(sumSqDiff / minStableSamples);
-
-                // subset.Count is always minStableSamples, so once a window qualifies, later
-                // windows never replace it.
-                if (sd < stableThreshold && subset.Count > bestCount)
+                for (int count = minStableSamples; i + count <= sorted.Count; count++)
                 {
-                    bestCount = subset.Count;
-                    bestMean = mean;
+                    // Take count values starting at sorted[i]
+                    var subset = sorted.GetRange(i, count);
+
+                    // Calculate the mean and Standard Deviation (SD)
+                    float mean = 0f;
+                    foreach (var s in subset) mean += s;
+                    mean /= count;
+
+                    float sumSqDiff = 0f;
+                    foreach (var s in subset) sumSqDiff += (s - mean) * (s - mean);
+                    float sd = Mathf.Sqrt(sumSqDiff / count);
+
+                    // Keep the largest window that stays stable.
+                    if (sd < stableThreshold && subset.Count > bestCount)
+                    {
+                        bestCount = subset.Count;
+                        bestMean = mean;
+                    }
                 }
             }
 
