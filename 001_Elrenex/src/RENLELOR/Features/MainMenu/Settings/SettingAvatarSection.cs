@@ -113,6 +113,7 @@ namespace RENLELOR.Features.MainMenu.Settings
                 // Option order must match AvatarInteractionPermission, because the index is cast
                 // straight to the enum: index 0 is Nobody, 1 Friends, 2 Everyone.
                 _allowedDropdown.AddOptions(new System.Collections.Generic.List<string> { "Nobody", "Friends", "Everyone" });
+                _allowedDropdown.SetValueWithoutNotify((int)_avatarSettings.Allowed);
                 SetupHapticFeedback(_allowedDropdown.gameObject);
                 _allowedDropdown.onValueChanged.AddListener(value => _avatarSettings.Allowed = (AvatarInteractionPermission)value);
             }
