@@ -38,11 +38,11 @@ namespace StagelightEntitySystemRefactor
             if (!TryReadVersion(json, out var version))
                 return false;
 
-            // The current parser runs first whatever the version says. The legacy v1 reader is
-            // tried only when that fails and the envelope reports version 1.
-            if (!TryParseCurrentLayout(json, out layout))
+            // The legacy v1 reader runs first when the envelope reports version 1. The current
+            // parser is tried for other versions, or when that reader fails.
+            if (version != 1 || !TryParseLegacyLayout(json, out layout))
             {
-                if (!(version == 1 && TryParseLegacyLayout(json, out layout)))
+                if (!TryParseCurrentLayout(json, out layout))
                 {
                     Debug.LogWarning(
                         $"[VLBE/BuilderGroupLight] Failed to parse layout version={version} as current layout.");
