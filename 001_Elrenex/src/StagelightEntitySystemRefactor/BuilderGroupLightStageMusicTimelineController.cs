@@ -73,6 +73,7 @@ namespace StagelightEntitySystemRefactor
         private Coroutine m_LoadRoutine;
         private Coroutine m_PlayRoutine;
         private Coroutine m_HideMessageRoutine;
+        private AudioClip m_DownloadedClip;
         private string m_PendingSelectedMusicName;
         private string m_LoadResourceErrorMessage;
         private int m_SelectedIndex = -1;
@@ -180,6 +181,11 @@ namespace StagelightEntitySystemRefactor
                 stopButton.onClick.RemoveListener(OnStopClicked);
             if (reloadButton != null)
                 reloadButton.onClick.RemoveListener(OnReloadClicked);
+            if (m_DownloadedClip != null)
+            {
+                Destroy(m_DownloadedClip);
+                m_DownloadedClip = null;
+            }
         }
 
         /// <summary>
@@ -1388,6 +1394,8 @@ namespace StagelightEntitySystemRefactor
             {
                 ShowMessage("Timeline is empty: " + entry.ExpectedTimelineFileName, 5f);
                 Debug.LogWarning("[StagelightEntitySystemRefactor/BuilderGroupLightStage] Timeline is empty for music '" + entry.Name + "'. source=" + entry.GetTimelineDebugSource());
+                if (entry.AudioClip == null && clip != m_DownloadedClip)
+                    Destroy(clip);
                 m_PlayRoutine = null;
                 yield break;
             }
@@ -1396,6 +1404,9 @@ namespace StagelightEntitySystemRefactor
             // never leaves cues running without music.
             audioSource.Stop();
             audioSource.clip = clip;
+            if (m_DownloadedClip != null && m_DownloadedClip != clip)
+                Destroy(m_DownloadedClip);
+            m_DownloadedClip = entry.AudioClip != null ? null : clip;
             audioSource.time = 0f;
 
             var parsedTimelineSourceId = entry.TimelineSourceId;
