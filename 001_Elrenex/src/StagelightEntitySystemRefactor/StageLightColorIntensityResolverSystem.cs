@@ -156,8 +156,8 @@ namespace StagelightEntitySystemRefactor
             bool useScopedUpdate = catalogBeams.IsCreated && catalogBeams.Length > 0;
             // A changed cue set or context needs every beam reset, because beams that left a cue's
             // scope must go back to base. The full pass also runs whenever there is no catalog to
-            // scope by.
-            if (activeCueChanged || !useScopedUpdate)
+            // scope by, and whenever direct-light work stacks on the stored results.
+            if (activeCueChanged || !useScopedUpdate || hasDirectLightWork)
             {
                 // Reports the full beam count because the full pass touches every beam. This
                 // overrides the direct-light count computed above.
