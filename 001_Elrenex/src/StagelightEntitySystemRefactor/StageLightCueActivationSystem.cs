@@ -107,7 +107,7 @@ namespace StagelightEntitySystemRefactor
             activeSet.elapsedTimeSec = elapsed;
             activeSet.hasEnabledPlayback = catalogState.hasEnabledPlayback;
             activeSet.shouldResetWhenDisabled = catalogState.shouldResetWhenDisabled;
-            int activeCatalogHash = ComputeActiveCatalogHash(catalogState);
+            int activeCatalogHash = HashCombine(ComputeActiveCatalogHash(catalogState), m_CatalogAppliedClockHash);
 
             // [P4-G2-C1] O(1) early-out: canonical input과 최소 다음 transition이 모두 변하지 않으면
             // active cue 후보 탐색과 traits 재계산을 완전히 생략한다.
