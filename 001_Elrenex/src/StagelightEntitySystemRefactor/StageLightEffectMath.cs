@@ -760,12 +760,13 @@ namespace StagelightEntitySystemRefactor
                 out float3 angleB);
 
             // Component w carries -2 as a marker for absolute world rotation. Otherwise it holds a
-            // non-negative radius, preferring groupMotionRadius when it is positive.
+            // non-negative radius, preferring lightMotionRadius for light motion, then
+            // groupMotionRadius, when positive.
             gpuEffect.motionEffectParams0 = new float4(
                 (byte)effect,
                 math.max(0, domainIndex),
                 math.max(1, domainCount),
-                absoluteWorldRotation ? -2f : math.max(0f, cue.groupMotionRadius > 0f ? cue.groupMotionRadius : cue.motionRadius));
+                absoluteWorldRotation ? -2f : math.max(0f, useLightAngles && cue.lightMotionRadius > 0f ? cue.lightMotionRadius : cue.groupMotionRadius > 0f ? cue.groupMotionRadius : cue.motionRadius));
             gpuEffect.motionEffectParams1 = new float4(angleA, GetEffectiveStartTimeSec(in cue));
             gpuEffect.motionEffectParams2 = new float4(angleB, GetSignedDurationSec(in cue));
         }
