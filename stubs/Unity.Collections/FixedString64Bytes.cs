@@ -58,6 +58,17 @@ namespace Unity.Collections
 
         public void Clear() => utf8LengthInBytes = 0;
 
+        /// <summary>Copies as many whole characters of the source as fit.</summary>
+        public void CopyFromTruncated(string source)
+        {
+            utf8LengthInBytes = 0;
+            if (string.IsNullOrEmpty(source)) return;
+            int chars = source.Length;
+            while (Encoding.UTF8.GetByteCount(source.Substring(0, chars)) > UTF8MaxLengthInBytes)
+                chars -= chars > 1 && char.IsLowSurrogate(source[chars - 1]) ? 2 : 1;
+            this = new FixedString64Bytes(source.Substring(0, chars));
+        }
+
         public bool Equals(FixedString64Bytes other)
         {
             if (utf8LengthInBytes != other.utf8LengthInBytes) return false;

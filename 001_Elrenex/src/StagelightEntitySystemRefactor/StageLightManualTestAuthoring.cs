@@ -184,6 +184,7 @@ namespace StagelightEntitySystemRefactor
                 return true;
             }
 
+            m_HasPushedConfig = false;
             m_ConfigEntity = m_EntityManager.CreateEntity(
                 typeof(StageLightCuePlayback),
                 typeof(StageLightCueSource));
@@ -303,14 +304,16 @@ namespace StagelightEntitySystemRefactor
 
             string clean = value.Trim();
             // Cutting the string to 60 characters keeps it within the 61-byte capacity of
-            // FixedString64Bytes for ASCII text. Multi-byte UTF-8 characters can still exceed that
-            // capacity.
+            // FixedString64Bytes for ASCII text. Multi-byte UTF-8 text that still exceeds that
+            // capacity is truncated when copied.
             if (clean.Length > 60)
             {
                 clean = clean.Substring(0, 60);
             }
 
-            return new FixedString64Bytes(clean);
+            FixedString64Bytes result = default;
+            result.CopyFromTruncated(clean);
+            return result;
         }
 
         /// <summary>
