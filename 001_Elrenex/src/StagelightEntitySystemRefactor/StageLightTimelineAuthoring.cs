@@ -747,6 +747,7 @@ namespace StagelightEntitySystemRefactor
                 this.m_World = world;
                 this.m_EntityManager = world.EntityManager;
                 this.m_Entity = Entity.Null;
+                this.m_HasPushedShapeProfiles = false;
             }
 
             if( this.m_Entity != Entity.Null && this.m_EntityManager.Exists( this.m_Entity ) )
@@ -1199,11 +1200,20 @@ namespace StagelightEntitySystemRefactor
             }
 
             var normalized = value.Trim();
-            // This leaves room in the 64-byte fixed string. The cut is by characters, so
-            // multi-byte UTF-8 text can still exceed the capacity.
+            // This leaves room in the 64-byte fixed string. Multi-byte UTF-8 text is cut further
+            // until its encoded size fits.
             if( normalized.Length > 60 )
             {
                 normalized = normalized.Substring( 0, 60 );
+            }
+            while( System.Text.Encoding.UTF8.GetByteCount( normalized ) > 60 )
+            {
+                var cut = normalized.Length - 1;
+                if( cut > 0 && char.IsLowSurrogate( normalized[cut] ) )
+                {
+                    cut--;
+                }
+                normalized = normalized.Substring( 0, cut );
             }
 
             return new FixedString64Bytes( normalized );
