@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
+using System.Text;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Unity.Collections;
@@ -156,10 +157,21 @@ namespace StagelightEntitySystemRefactor
                     for (int j = 0; j < cue.targets.Count; j++)
                     {
                         StageLightTimelineTargetJson target = cue.targets[j];
-                        // Shader targets in the "targets" list are skipped here, so that they keep
-                        // their own fields untouched.
-                        if (target == null || IsShaderTimelineTarget(target))
+                        // Shader targets in the "targets" list get the shader rules here, and not
+                        // the beam rules, so that they match an identical shaderTargets entry.
+                        if (target == null)
                         {
+                            continue;
+                        }
+
+                        if (IsShaderTimelineTarget(target))
+                        {
+                            if (target.mode == 0)
+                            {
+                                target.mode = -1;
+                            }
+
+                            NormalizeGroupIntensity(target.intensity);
                             continue;
                         }
 
@@ -1609,6 +1621,17 @@ namespace StagelightEntitySystemRefactor
             if (trimmed.Length > 60)
             {
                 trimmed = trimmed.Substring(0, 60);
+            }
+
+            while (Encoding.UTF8.GetByteCount(trimmed) > FixedString64Bytes.UTF8MaxLengthInBytes)
+            {
+                int cut = trimmed.Length - 1;
+                if (cut > 0 && char.IsLowSurrogate(trimmed[cut]))
+                {
+                    cut--;
+                }
+
+                trimmed = trimmed.Substring(0, cut);
             }
 
             return new FixedString64Bytes(trimmed);
