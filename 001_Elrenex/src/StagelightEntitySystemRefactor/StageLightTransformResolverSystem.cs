@@ -146,7 +146,9 @@ namespace StagelightEntitySystemRefactor
             bool hasCatalogBeams = catalogBeams.IsCreated && catalogBeams.Length > 0;
             // Without catalog beams there are no scope ranges to patch, so every beam goes through
             // the full parallel pass.
-            bool needsFullPass = needsResolveRefresh || !hasCatalogBeams;
+            // Direct-light cues layer on the resolved state, so that state is rebuilt from the
+            // base state every frame they are active.
+            bool needsFullPass = needsResolveRefresh || !hasCatalogBeams || hasDirectLightHashCue;
 
             if (needsFullPass)
             {
@@ -534,7 +536,7 @@ namespace StagelightEntitySystemRefactor
                         var updatedGpuEffect = gpuEffect;
                         bool useGpuStageLightEffects = preferGpuStageLightEffects != 0;
 
-                        if (cue.groupMotionEffect != StageLightMotionEffect.None)
+                        if (!suppress && cue.groupMotionEffect != StageLightMotionEffect.None)
                         {
                             if (useGpuStageLightEffects)
                             {
