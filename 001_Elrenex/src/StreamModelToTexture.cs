@@ -71,10 +71,10 @@ public class StreamModelToTexture : MonoBehaviour
         // size * 0.866, so 2.29 gives about 1.98.
         float minDistance = modelSize / (2.0f * Mathf.Tan(0.5f * Mathf.Deg2Rad * 60.0f));
         LogHelper.Log($"[avatar] Minimum distance: {minDistance}");
-        _minnorCamera.transform.LookAt(modelTransform);
         // The camera is pulled back along the arm from the model's pivot, not from the centre of
         // the box.
         _cameraArm.position = modelTransform.position - _cameraArm.forward * minDistance;
+        _minnorCamera.transform.LookAt(modelTransform);
     }
 
     private void SetCameraRenderTexture()
@@ -84,6 +84,11 @@ public class StreamModelToTexture : MonoBehaviour
         int depth = 16;
         RenderTextureFormat format = RenderTextureFormat.ARGB32;
         // Each call makes a new 291x364 texture with a 16-bit depth buffer.
+        if (_renderTexture != null)
+        {
+            _renderTexture.Release();
+            Destroy(_renderTexture);
+        }
         _renderTexture = new RenderTexture(widthTexture, heightTexture, depth, format);
         _renderTexture.Create();
         _minnorCamera.targetTexture = _renderTexture;
