@@ -190,6 +190,7 @@ namespace TORREBEX.UI.Features.Common
         private IEnumerator AnimateDots()
         {
             int dotCount = 0;
+            _loadingText ??= txtLoadingProgress.text;
             // Stops once the slider reaches 1, after which the dot-free text is shown again.
             while (slider.value < 1)
             {
