@@ -222,6 +222,11 @@ namespace TORREBEX.UI.Features.Common
         public void SetEnabled(bool enabled)
         {
             _disableAnimations = !enabled;
+            if (enabled && this.enabled)
+            {
+                // Already enabled, so OnEnable will not rerun on its own; run it to attach the hover handlers.
+                OnEnable();
+            }
             // Disabling the component runs OnDisable, which removes the hover handlers.
             this.enabled = enabled;
             ResetToNormalState();
