@@ -276,7 +276,7 @@ namespace TORREBEX.UI.Features
                  {
                      // Show the MainMenu on the Social tab, then open the player's profile.
                      MainMenuScreen mainMenuScreen = _screenManager.GetScreen<MainMenuScreen>();
-                     if (mainMenuScreen == null)
+                     if (mainMenuScreen == null || mainMenuScreen.CurrentState != UIState.Showing)
                      {
                          var preferredScale = new Vector3(0.0008f, 0.0008f, 0.0008f);
                          var config = new ScreenConfig()
