@@ -118,8 +118,7 @@ namespace TORREBEX.UI.Management
             {
                 panel = pooledPanel as T;
                 Elrenex.Core.Log.LogHelper.Log($"[PanelManager] Retrieved {typeof(T).Name} from pool.");
-                // A pooled panel keeps its old transform parent, because pooling never reparents;
-                // only the window reference is reset.
+                // SetParentWindow also moves the pooled panel from the pool under the window.
                 panel.SetParentWindow(windowParent);
             }
             else
@@ -165,12 +164,11 @@ namespace TORREBEX.UI.Management
         /// </summary>
         public async Task Hide<T>() where T : Panel
         {
-            // Matches subclasses of T, but HideAsync below matches the exact type only, so a
-            // subclass instance found here may not be hidden.
+            // Matches subclasses of T; HideAsync below is given the found panel's concrete type.
             var panel = activePanels.Find(p => p is T);
             if (panel != null)
             {
-                await HideAsync(typeof(T));
+                await HideAsync(panel.GetType());
             }
         }
         
