@@ -104,12 +104,15 @@ namespace TORREBEX.UI.Management
 
             if (popup != null)
             {
-                // After the timed display ends, the popup is destroyed instead of pooled;
-                // Destroy<T> removes the first active T, which may not be this instance when
-                // several exist.
+                // After the timed display ends, this popup instance is destroyed instead of pooled.
                 await popup.ShowWithDuration();
                 
-                await Destroy<T>();
+                if (activePopups.Contains(popup))
+                {
+                    await popup.HideAsync();
+                    activePopups.Remove(popup);
+                    UnityEngine.Object.Destroy(popup.gameObject);
+                }
             }
 
             return popup;
