@@ -33,9 +33,9 @@ namespace UltimateRadialMenuExample.CharacterInventory2D
             {
                 mySpriteRenderer.flipX = Mathf.Sign(input.x) == -1;
             }
-            // There is no deltaTime, so speed is world units per physics step: speed 10 with D
-            // held aims 10 units right each step.
-            Vector3 position = Camera.main.WorldToViewportPoint(myRigidbody.position + (input * speed));
+            // Scaled by fixedDeltaTime, so speed is world units per second: speed 10 with D
+            // held aims 10 units right each second.
+            Vector3 position = Camera.main.WorldToViewportPoint(myRigidbody.position + (input * speed * Time.fixedDeltaTime));
 
             // Viewport margins keep the player inside the camera view.
             position.x = Mathf.Clamp(position.x, 0.05f, 0.95f);
