@@ -226,6 +226,7 @@ public class VisualPlayer : MonoBehaviour
     private void AvatarLoader(string prefabUrl)
     {
         loadAvatarEffect.Play();
+        _avatarLoader?.Cancel();
         // Every load creates a new loader and this field keeps only the latest, so OnDestroy
         // cancels only that one.
         _avatarLoader = new AvatarObjectLoader(true);
