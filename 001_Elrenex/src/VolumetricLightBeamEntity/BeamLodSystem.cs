@@ -34,6 +34,7 @@ namespace VolumetricLightBeamEntity
         private float3 m_LastCameraPos;
         private quaternion m_LastCameraRot;
         private bool m_HasLastCamera;
+        private int m_ScanIndex;
 
         public void OnCreate(ref SystemState state)
         {
@@ -87,7 +88,7 @@ namespace VolumetricLightBeamEntity
             var job = new BeamLodJob
             {
                 cameraPos = cameraPos,
-                frame = frame,
+                frame = m_ScanIndex++,
             };
             state.Dependency = job.ScheduleParallel(m_BeamQuery, state.Dependency);
             }
