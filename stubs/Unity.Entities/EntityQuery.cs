@@ -117,6 +117,7 @@ namespace Unity.Entities
         /// <summary>Change filters are not tracked here: every matching entity counts as changed.</summary>
         public void SetChangedVersionFilter(ComponentType componentType) { }
         public void SetChangedVersionFilter(ComponentType[] componentType) { }
+        public void SetOrderVersionFilter() { }
         public void ResetFilter() { }
         public void AddChangedVersionFilter(ComponentType componentType) { }
 

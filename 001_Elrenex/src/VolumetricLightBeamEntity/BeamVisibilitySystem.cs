@@ -51,6 +51,11 @@ namespace VolumetricLightBeamEntity
         private quaternion m_LastCameraRot;
         private bool m_HasLastCamera;
 
+        // Passes run since the pose or the beams last changed; skipping waits for a full stride cycle.
+        private int m_PassesSinceChange;
+        private EntityQuery m_MovedBeamQuery;
+        private EntityQuery m_AddedBeamQuery;
+
         private static readonly ProfilerMarker s_OnUpdateMarker = new ProfilerMarker("VLBE.BeamVisibility.OnUpdate");
 
         [Preserve]
@@ -74,6 +79,19 @@ namespace VolumetricLightBeamEntity
                     ComponentType.ReadOnly<BeamEffectVisibilityState>()
                 }
             });
+
+            m_MovedBeamQuery = GetEntityQuery(new EntityQueryDesc
+            {
+                All = new[] { ComponentType.ReadOnly<LocalToWorld>(), ComponentType.ReadOnly<BeamCone>() },
+                None = new[] { ComponentType.ReadOnly<BeamEffectVisibilityState>() }
+            });
+            m_MovedBeamQuery.SetChangedVersionFilter(ComponentType.ReadOnly<LocalToWorld>());
+            m_AddedBeamQuery = GetEntityQuery(new EntityQueryDesc
+            {
+                All = new[] { ComponentType.ReadOnly<BeamCone>(), ComponentType.ReadOnly<BeamFadeAndCulling>() },
+                None = new[] { ComponentType.ReadOnly<BeamEffectVisibilityState>() }
+            });
+            m_AddedBeamQuery.SetOrderVersionFilter();
         }
 
         [Preserve]
@@ -115,6 +133,8 @@ namespace VolumetricLightBeamEntity
             var cameraRot = (quaternion)camera.transform.rotation;
             // On the first pass there is no previous pose, so culling always runs and the pose is
             // recorded.
+            bool beamsChanged = !m_MovedBeamQuery.IsEmpty || !m_AddedBeamQuery.IsEmpty;
+            bool poseSettled = false;
             if (m_HasLastCamera)
             {
                 float moveSq = math.lengthsq(cameraPos - m_LastCameraPos);
@@ -125,8 +145,14 @@ namespace VolumetricLightBeamEntity
                 // Both deltas must be under threshold to skip. 0.0025 squared is a 0.05 unit move,
                 // so any move of 0.05 or more, or a turn of 0.25 degrees or more, reruns culling.
                 if (moveSq < CameraMoveThresholdSqr && rotDelta < CameraRotateThresholdDeg)
-                    return;
+                    poseSettled = true;
             }
+
+            if (!poseSettled || beamsChanged)
+                m_PassesSinceChange = 0;
+            else if (m_PassesSinceChange >= VisibilityStride)
+                return;
+            m_PassesSinceChange++;
 
             // The reference pose is stored only when a pass runs, so slow drift below the
             // thresholds still adds up against the last culled pose and eventually triggers a
