@@ -275,6 +275,8 @@ namespace VolumetricLightBeamEntity
             em.AddComponentData(m_ConfigEntity, new BuilderGroupLightTemplateData());
             em.AddComponentObject(m_ConfigEntity, new BuilderGroupLightTemplateRef());
             em.AddBuffer<BuilderGroupLightSpawnItem>(m_ConfigEntity);
+            m_LastLayoutHash = int.MinValue;
+            m_LastTemplateHash = int.MinValue;
             m_HasConfigFlagSnapshot = true;
             m_LastSyncFromSourcePrefab = syncFromSourcePrefab;
             // Snapshotting here keeps the next flags-only pass from rewriting an unchanged
