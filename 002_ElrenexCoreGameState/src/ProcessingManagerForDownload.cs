@@ -72,6 +72,7 @@ namespace Elrenex.Core.GameState
             // Any earlier loop is cancelled before the new token is created, so only one loop
             // reports progress at a time.
             StopAggregateProgressLoop();
+            _isAggregatingProgress = false;
 
             _aggregateProgressCts = new CancellationTokenSource();
             _ = RunAggregateProgressLoopAsync(_aggregateProgressCts.Token);
@@ -108,8 +109,7 @@ namespace Elrenex.Core.GameState
 
         private async Task RunAggregateProgressLoopAsync(CancellationToken token)
         {
-            // This guard keeps a second loop from starting while an earlier one is still unwinding
-            // from cancellation.
+            // This guard keeps a second loop from starting while the current one is running.
             if (_isAggregatingProgress) return;
             _isAggregatingProgress = true;
 
@@ -211,7 +211,8 @@ namespace Elrenex.Core.GameState
             }
             finally
             {
-                _isAggregatingProgress = false;
+                if (_aggregateProgressCts == null || _aggregateProgressCts.Token == token)
+                    _isAggregatingProgress = false;
             }
         }
 
@@ -565,7 +566,8 @@ namespace Elrenex.Core.GameState
 
             if (headRequest.result != UnityWebRequest.Result.Success)
             {
-                return "UnknownFile.mp3"; // fallback nếu không đọc được header
+                var failedName = System.IO.Path.GetFileName(url.Split('?', '#')[0]);
+                return string.IsNullOrEmpty(failedName) ? "UnknownFile.mp3" : failedName; // fallback nếu không đọc được header
             }
 
             var contentDisposition = headRequest.GetResponseHeader("Content-Disposition");
