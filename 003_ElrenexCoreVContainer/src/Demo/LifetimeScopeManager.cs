@@ -30,6 +30,11 @@ namespace Elrenex.Core.VContainer.Demo
         
         public T GetLifetimeScopeByName<T>(string lifeScopeName) where T : Component
         {
+            if (lifeScopeName == null)
+            {
+                return null;
+            }
+
             _lifetimeScopeCache.TryGetValue(lifeScopeName, out var component);
             // Returns null when the name is unknown or the scope is not a T.
             return component as T;
