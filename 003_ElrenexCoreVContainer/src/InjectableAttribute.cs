@@ -21,7 +21,7 @@ namespace Elrenex.Core.VContainer
         /// Uses FullName so it matches the default name a NamedLifetimeScope takes from its own
         /// type.
         /// </summary>
-        public InjectableAttribute(Type scope = null)
+        public InjectableAttribute(Type scope)
         {
             Scope = scope?.FullName;
         }
