@@ -76,5 +76,25 @@ namespace Elrenex.Tests.U
             ui.Until(() => scroller.NumberOfCells == 3, 10, "row deleted");
             lock (ui.Backend.Store.Lock) Assert.DoesNotContain(ui.Backend.Store.Notifications, n => (string)n["senderId"] == bob);
         });
+
+        // J52: marking some notifications read in bulk (as "mark all as read" does with the open list's unread ones)
+        // marks those read and leaves the others unread, in the cached list as on the server.
+        [Fact]
+        public void J52_BulkReadMarksOnlyTheGivenNotifications() => UiFixture.Play(ui =>
+        {
+            ui.Frames(2);
+            var me = ui.SignIn("ann@mail.test", "Ann");
+            foreach (var name in new[] { "Cid", "Dee", "Eve" })
+                ui.Post("/profile-api/friends/invite", ui.OtherUser(name + "@mail.test", name).token, "{\"friendId\":\"" + me + "\"}");
+            var data = ClientRootLifetimeScope.Instance.Container.Resolve<NotificationDataManager>();
+            var loaded = ui.Await(data.LoadNewNotifications());
+            Assert.Equal(3, loaded.Count);
+
+            var read = loaded[0].notificationId;
+            Assert.True(ui.Await(data.UpdateReadBulkNotificationsAsync(new List<string> { read })));
+            Assert.Equal(new[] { read }, data.GetNotificationsByService().Where(n => n.isRead).Select(n => n.notificationId));
+            lock (ui.Backend.Store.Lock)
+                Assert.Equal(2, ui.Backend.Store.Notifications.Count(n => (string)n["receiverId"] == me && (bool?)n["isRead"] != true));
+        });
     }
 }
