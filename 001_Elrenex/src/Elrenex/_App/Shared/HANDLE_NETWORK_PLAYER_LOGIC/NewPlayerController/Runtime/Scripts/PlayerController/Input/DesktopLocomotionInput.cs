@@ -60,7 +60,7 @@ namespace Elrenex._App.Shared.HANDLE_NETWORK_PLAYER_LOGIC.NewPlayerController.Ru
             if (mouse != null)
             {
                 var look = mouse.delta.ReadValue() * _mouseSensitivity;
-                snapshot.LookDelta = _invertMouseLook ? -look : look;
+                snapshot.LookDelta = _invertMouseLook ? new Vector2(look.x, -look.y) : look;
                 snapshot.ZoomScroll = mouse.scroll.ReadValue().y;
                 snapshot.IsAiming = mouse.rightButton.isPressed;
             }
