@@ -33,13 +33,20 @@ namespace Elrenex.Tests.A
         });
 
         // J16: a profile without a nickname is refused; one with it is created, read, updated
-        // (the cached self profile is dropped) and found by search.
+        // (the cached self profile is dropped) and found by search; an update the server refuses
+        // is not announced as saved.
         [Fact]
         public Task J16_ProfileService() => ApiFixture.Run(async () =>
         {
             await using var f = new ApiFixture();
             var me = await f.SignUpAndSignInAsync("ann@mail.test");
             var profiles = f.Resolve<ProfileServiceClient>();
+            ProfileData announced = null;
+            profiles.OnProfileServiceUpdated += saved => announced = saved;
+
+            // No profile exists yet, so the server refuses the update.
+            await profiles.UpdateProfile(new ProfileData { UserId = me, Bio = "too early" });
+            Assert.Null(announced);
 
             var refused = await profiles.CreateNewProfileAsync(new ProfileDataBase { NickName = "", Gender = "FEMALE" });
             Assert.Equal("error", refused.Status);
@@ -51,6 +58,8 @@ namespace Elrenex.Tests.A
             var updated = await profiles.UpdateProfileAsync(new ProfileData { UserId = me, Bio = "hello" });
             Assert.True(updated.IsSuccess);
             Assert.Equal("hello", (await profiles.GetProfile()).Bio);
+            await profiles.UpdateProfile(new ProfileData { UserId = me, Bio = "hello again" });
+            Assert.Equal("hello again", announced?.Bio);
             var search = await profiles.GetListProfileSearchAsync("ann", 10, 0);
             Assert.Equal(me, search.Data.Items.Single().UserId);
         });
