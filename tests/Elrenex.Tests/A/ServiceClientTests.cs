@@ -90,16 +90,17 @@ namespace Elrenex.Tests.A
         });
 
         // J19: a friend request arrives as a notification: listed, counted unread, marked read,
-        // deleted; an unknown id is refused.
+        // deleted; an unknown id is refused; signed out, the server's error gives no list.
         [Fact]
         public Task J19_NotificationService() => ApiFixture.Run(async () =>
         {
             await using var f = new ApiFixture();
+            var notifications = f.Resolve<NotificationServiceClient>();
+            Assert.Null(await notifications.GetAllNotificationsAsync(10, "social"));
             var ann = await f.SignUpAndSignInAsync("ann@mail.test");
             var bob = await f.SignUpAndSignInAsync("bob@mail.test");
             await f.Resolve<FriendServiceClient>().SendInviteFriendRequest(bob, ann);
             await f.SignInAsync("ann@mail.test");
-            var notifications = f.Resolve<NotificationServiceClient>();
 
             var list = await notifications.GetAllNotificationsAsync(10, "social");
             var request = list.Items.Single();
