@@ -24,7 +24,8 @@ namespace Elrenex.Tests.M
 
         // J104: when the home environment is loaded, the client scene's portal fetcher puts the
         // backend's trending worlds on the home portals (a portal without a world stays hidden),
-        // and the player entering a portal asks the master server to join that portal's world.
+        // and the player entering a portal asks the master server to join that portal's world,
+        // once, also after the home was loaded again in the same scene.
         [Fact]
         public void TrendingWorldsGoOnPortalsAndEnteringOneJoinsItsWorld() => UiFixture.Play(ui =>
         {
@@ -33,14 +34,18 @@ namespace Elrenex.Tests.M
             ui.Await(api.FetchTokenRequestAsync("pat@mail.test", "password123"));
             var portals = Enumerable.Range(1, 3).Select(i => new GameObject("Elrenex_BFX_Portal_" + i)).ToArray();
             string joinRequested = null;
-            Action<string> onJoin = id => joinRequested = id;
+            var joins = 0;
+            Action<string> onJoin = id => { joinRequested = id; joins++; };
             JoinWorldRequester.OnSendJoinWorldSuccess += onJoin;
             try
             {
                 // As EnvironmentManager raises it once the home environment's scene is set up.
-                ((Action)typeof(EnvironmentManager).GetField(nameof(EnvironmentManager.OnUserHomeLoadDone), BindingFlags.Static | BindingFlags.NonPublic)
-                    .GetValue(null))();
+                var homeLoadDone = (Action)typeof(EnvironmentManager).GetField(nameof(EnvironmentManager.OnUserHomeLoadDone), BindingFlags.Static | BindingFlags.NonPublic)
+                    .GetValue(null);
+                homeLoadDone();
                 ui.Until(() => portals[0].activeSelf && portals[1].activeSelf, 10, "portals shown");
+                homeLoadDone();
+                ui.Until(() => portals[0].activeSelf && portals[1].activeSelf, 10, "portals shown again");
                 Assert.Equal("Neon Venue", portals[0].GetComponentInChildren<TextMeshPro>().text);
                 Assert.Equal("Quiet Park", portals[1].GetComponentInChildren<TextMeshPro>().text);
                 Assert.False(portals[2].activeSelf);
@@ -50,6 +55,8 @@ namespace Elrenex.Tests.M
                 ui.Until(() => joinRequested != null, 10, "join request");
                 Assert.Equal("w-park", joinRequested);
                 ui.Until(() => { lock (ui.Backend.Store.Lock) return ui.Backend.Store.LastJoin.TryGetValue("u-pat", out var j) && (string)j["worldId"] == "w-park"; }, 10, "master-server join");
+                ui.Frames(30);
+                Assert.Equal(1, joins);
             }
             finally
             {
