@@ -39,7 +39,8 @@ namespace Elrenex.Tests.M
         }
 
         // J103: joining a world loads its playlists from the backend into the client's storage, which starts caching
-        // the songs (the data holds no audio, so each download fails) and the in-game music UI lists a row per song;
+        // the songs (the data holds no audio, so each download fails, also one whose file the backend does not find,
+        // which leaves no file behind) and the in-game music UI lists a row per song;
         // a track selected in it is scrolled to when the list opens again; on the server the spawner's audio manager
         // plays a song for the room and pauses it for everyone.
         [Fact]
@@ -56,6 +57,8 @@ namespace Elrenex.Tests.M
                 var rows = UiFixture.Field<Dictionary<string, UITracksItemController>>(music, "_dicTrackItemsBySongId");
                 Assert.Equal(new[] { "song-1", "song-2" }, new List<string>(rows.Keys));
                 ui.Until(() => storage.Downloader.GetStatusForSong("song-1") == DownloadStatus.Failed, 10, "song download tried");
+                ui.Until(() => storage.Downloader.GetStatusForSong("song-2") == DownloadStatus.Failed, 10, "song file download failed");
+                Assert.False(File.Exists(Path.Combine(storage.SavePath, "pl-1", "song-2.ogg")));
 
                 var errors = new List<string>();
                 Application.LogCallback log = (condition, stack, type) => { if (type == LogType.Exception) errors.Add(condition); };
@@ -71,7 +74,11 @@ namespace Elrenex.Tests.M
                 Assert.Empty(errors);
             }, beforeJoin: ui =>
             {
-                lock (ui.Backend.Store.Lock) ui.Backend.Store.Playlists["w-venue"] = JsonNode.Parse(Playlists);
+                lock (ui.Backend.Store.Lock)
+                {
+                    ui.Backend.Store.Playlists["w-venue"] = JsonNode.Parse(Playlists);
+                    ui.Backend.Store.Resources.Add(new JsonObject { ["key"] = "song-2", ["version"] = "1", ["fileName"] = "song-2.ogg" });
+                }
             });
 
             var folder = Directory.CreateTempSubdirectory("elrenex-m-music-").FullName;
