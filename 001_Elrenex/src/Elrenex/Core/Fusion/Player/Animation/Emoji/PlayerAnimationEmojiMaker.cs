@@ -65,6 +65,7 @@ namespace Elrenex.Core.Fusion.Player.Animation.Emoji
                 return;
             }
 
+            if (_playEmojiCoroutine != null) StopCoroutine(_playEmojiCoroutine);
             _playEmojiCoroutine = StartCoroutine(PlayerEmojiAnimation(emojiAnim.length,
                 () =>
                 {
