@@ -168,7 +168,7 @@ namespace RENLELOR.Features.Login
             }
 
             // Biểu thức chính quy kiểm tra định dạng email cơ bản
-            string emailPattern = @"^[\w\.\+-]+@([\w-]+\.)+[\w-]{2,4}$";
+            string emailPattern = @"^[\w\.\+-]+@([\w-]+\.)+[\w-]{2,}$";
             if (!Regex.IsMatch(email, emailPattern))
             {
                 errorMessage = StringLoginPanelMessage.InvalidEmailFormat;
