@@ -137,6 +137,28 @@ namespace Elrenex.Tests.U
             }
         }, JoinWorldTests.ServeVersionAndWorldPackage);
 
+        // J41: sign-up takes an email whose top-level domain is longer than four letters, creates the account and
+        // shows the success panel.
+        [Fact]
+        public void J41_SignUpTakesALongTopLevelDomain() => UiFixture.Play(ui =>
+        {
+            var login = ShowLogin(ui);
+            UiFixture.Field<Button>(login, "_btnSignUp").onClick.Invoke();
+            ui.Until(() => UiFixture.Shown<SignUpPanel>() != null, 10, "sign-up panel");
+            var panel = UiFixture.Shown<SignUpPanel>();
+            ui.Frames(2);
+
+            UiFixture.Field<TMP_InputField>(panel, "_firstNameInputField").text = "Ann";
+            UiFixture.Field<TMP_InputField>(panel, "_lastNameInputField").text = "Lee";
+            UiFixture.Field<TMP_InputField>(panel, "_emailInputField").text = "ann@mail.online";
+            UiFixture.Field<TMP_InputField>(panel, "_passwordInputField").text = "Password1!";
+            UiFixture.Field<TMP_InputField>(panel, "_confirmPassInputField").text = "Password1!";
+            UiFixture.Field<Toggle>(panel, "_toggleTermsOfUse").isOn = true;
+            UiFixture.Field<Button>(panel, "_btnSignUp").onClick.Invoke();
+            ui.Until(() => UiFixture.Shown<SignUpSuccessPanel>() != null, 10, "signed up");
+            lock (ui.Backend.Store.Lock) Assert.Contains(ui.Backend.Store.Users.Values, u => u.Email == "ann@mail.online");
+        });
+
         // J41: typing an email turns Submit on; forgot password refuses a malformed email with its message key and does
         // not send it; a right email is sent and the success panel shows.
         [Fact]
