@@ -124,5 +124,41 @@ namespace Elrenex.Tests.C
                 ui.Await(server.Shutdown());
             }
         }, ServeVersionAndWorldPackage);
+
+        // J42: a user whose profile names an avatar that no longer exists gets the first featured avatar on sign-in; the
+        // profile is kept and the default world is joined once.
+        [Fact]
+        public void SignInWithAMissingAvatarTakesAFeaturedOneAndJoinsOnce() => UiFixture.Play(ui =>
+        {
+            ui.Frames(2);
+            var (id, _) = ui.OtherUser("bea@mail.test", "bea.lee");
+            lock (ui.Backend.Store.Lock) ui.Backend.Store.Profiles[id]["avatar_id"] = "av-gone";
+            var server = new GameObject("world server").AddComponent<NetworkRunner>();
+            ui.Await(server.StartGame(new StartGameArgs { GameMode = GameMode.Server, SessionName = "w-venue_Europe_1" }));
+            var joins = 0;
+            Action onJoin = () => joins++;
+            Elrenex._App.Core.Shared.USER_HOME.Scripts.UserHomeLoader.OnJoinUserHome += onJoin;
+            try
+            {
+                ui.Await(UiFixture.Shown<UIController>().ShowLoginWithFade());
+                ui.Until(() => UiFixture.Shown<UILoginPanelController>() != null, 10, "login panel");
+                ui.Frames(2);
+                var login = UiFixture.Shown<UILoginPanelController>();
+                UiFixture.Field<TMP_InputField>(login, "_emailInputField").text = "bea@mail.test";
+                UiFixture.Field<TMP_InputField>(login, "_passInputField").text = "password123";
+                UiFixture.Field<Button>(login, "_btnSignIn").onClick.Invoke();
+                var storage = UiFixture.Shown<ClientDataStorage>();
+                ui.Until(() => storage.GetCurrentWorld()?.WorldId == "w-venue", 30, "default world joined");
+                ui.Frames(30);
+                Assert.Equal(1, joins);
+                Assert.Equal("av-1", storage.CurrentAvatar.id);
+                Assert.Equal(id, storage.PlayerProfile?.UserId);
+            }
+            finally
+            {
+                Elrenex._App.Core.Shared.USER_HOME.Scripts.UserHomeLoader.OnJoinUserHome -= onJoin;
+                ui.Await(server.Shutdown());
+            }
+        }, ServeVersionAndWorldPackage);
     }
 }
