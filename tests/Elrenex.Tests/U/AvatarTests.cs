@@ -66,5 +66,19 @@ namespace Elrenex.Tests.U
             ui.Until(() => done, 10, "avatar loaded");
             Assert.Same(UiFixture.Field<GameObject>(UiFixture.Field<LoadRPMModel>(preview, "_loadRpmModel"), "_defaultAvatar"), Resources.Load<GameObject>("RPMDefaultModel"));
         });
+
+        // J72: a model that fails to load still ends the preview's load: the loading cube is taken down and the load's
+        // listeners hear that it ended.
+        [Fact]
+        public void J72_AvatarPreviewEndsAFailedLoad() => UiFixture.Play(ui =>
+        {
+            ui.Frames(2);
+            var preview = Elrenex.Shared.VContainer.ClientRootLifetimeScope.Instance.Container.Resolve<RENLELOR.Features.Avatar.AvatarModelPreviewController>();
+            var done = false;
+            preview.OnActionLoadRpmModelCompleted += () => done = true;
+            preview.LoadModelAvatar("http://127.0.0.1:1/avatars/robot.png");
+            ui.Until(() => done, 10, "failed load ended");
+            Assert.False(UiFixture.Field<GameObject>(UiFixture.Field<LoadRPMModel>(preview, "_loadRpmModel"), "_loadingCube").activeSelf);
+        });
     }
 }
