@@ -3049,6 +3049,8 @@ namespace RENLELOR.Features.MainMenu.Profiles
                             clone.Joins = statsForClone.TotalJoined;
                             // New favorites go at the front so they appear first in the row.
                             favoriteCategory.worlds.Insert(0, clone);
+                            if (favoriteCategory.worlds.Count > CellsPerRow)
+                                favoriteCategory.worlds.RemoveRange(CellsPerRow, favoriteCategory.worlds.Count - CellsPerRow);
                             updated = true;
                         }
                     }
