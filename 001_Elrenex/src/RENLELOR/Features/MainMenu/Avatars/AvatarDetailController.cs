@@ -307,12 +307,12 @@ namespace RENLELOR.Features.MainMenu.Avatars
 
         private void SetupConfigForAnimateSwitchContainer()
         {
-            // Unity-overloaded null makes ?? unreliable for components; GetComponent may return a
-            // destroyed-equal object rather than C# null.
-            _canvasGroupContainerPreview = _uiContainerPreview.GetComponent<CanvasGroup>() ??
-                                           _uiContainerPreview.AddComponent<CanvasGroup>();
-            _canvasGroupContainerInfor = _uiContainerInfor.GetComponent<CanvasGroup>() ??
-                                         _uiContainerInfor.AddComponent<CanvasGroup>();
+            _canvasGroupContainerPreview = _uiContainerPreview.GetComponent<CanvasGroup>();
+            if (_canvasGroupContainerPreview == null)
+                _canvasGroupContainerPreview = _uiContainerPreview.AddComponent<CanvasGroup>();
+            _canvasGroupContainerInfor = _uiContainerInfor.GetComponent<CanvasGroup>();
+            if (_canvasGroupContainerInfor == null)
+                _canvasGroupContainerInfor = _uiContainerInfor.AddComponent<CanvasGroup>();
             _containerPreviewRect = _uiContainerPreview.GetComponent<RectTransform>();
             _containerInforRect = _uiContainerInfor.GetComponent<RectTransform>();
             _containerPreviewPos = _containerPreviewRect.anchoredPosition;
