@@ -863,10 +863,12 @@ namespace RENLELOR.Features.Login
         #region Tabs toggle
         private void SetupConfigForAnimateTabLogin()
         {
-            // The ?? operator works on a Unity null check only when the component is truly absent.
-            // A destroyed component would not fall back to AddComponent.
-            _emailCanvasGroup = _emailTab.GetComponent<CanvasGroup>() ?? _emailTab.AddComponent<CanvasGroup>();
-            _codeCanvasGroup = _codeTab.GetComponent<CanvasGroup>() ?? _codeTab.AddComponent<CanvasGroup>();
+            _emailCanvasGroup = _emailTab.GetComponent<CanvasGroup>();
+            if (_emailCanvasGroup == null)
+                _emailCanvasGroup = _emailTab.AddComponent<CanvasGroup>();
+            _codeCanvasGroup = _codeTab.GetComponent<CanvasGroup>();
+            if (_codeCanvasGroup == null)
+                _codeCanvasGroup = _codeTab.AddComponent<CanvasGroup>();
 
             _emailRect = _emailTab.GetComponent<RectTransform>();
             _codeRect = _codeTab.GetComponent<RectTransform>();
