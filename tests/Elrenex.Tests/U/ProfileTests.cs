@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using EnhancedUI.EnhancedScroller;
 using RENLELOR.Features.MainMenu.Profiles;
 using RENLELOR.Features.MainMenu.Socials;
+using RENLELOR.Features.Popups;
 using TORREBEX.UI.Features.MainMenu.Datas;
 using TORREBEX.UI.Management;
 using UnityEngine;
@@ -42,6 +43,13 @@ namespace Elrenex.Tests.U
             ui.Until(() => Header()?.IsFollow == true, 10, "followed");
             Assert.Equal("Unfollow", Header().FollowState);
             lock (ui.Backend.Store.Lock) Assert.Contains(me + "|" + bob, ui.Backend.Store.Follows);
+
+            // The back button returns to my profile: its rows are listed again and the loading popup goes.
+            UiFixture.Field<Button>(profile, "_btnBackProfile").onClick.Invoke();
+            var scroller = UiFixture.Field<EnhancedScroller>(profile, "_scrollerCategories");
+            ui.Until(() => (scroller.GetCellViewAtDataIndex(0) as ProfileHeaderCellView)?.ProfileHeaderViewModel.ProfileID == me, 10, "my profile again");
+            ui.Until(() => UiFixture.Shown<LoadingPopup>() == null, 10, "loading hidden");
+            Assert.True(UiFixture.Field<List<ProfileGridData>>(profile, "_categoriesProfileData").Count > 1);
         });
 
         // J50: the header's edit button opens the editor on my profile; a nickname under 8 letters is refused on the
