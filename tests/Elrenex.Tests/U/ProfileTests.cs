@@ -69,6 +69,8 @@ namespace Elrenex.Tests.U
             var editor = UiFixture.Field<ProfileEditController>(profile, "_profileEdit");
             var form = UiFixture.Field<ProfileEditViewModel>(editor, "_profileEditViewModel");
             ui.Until(() => form.NickName == "ann.lee.vr", 10, "editor filled");
+            // The bound birthday field shows the stored birthday, day first.
+            Assert.Equal("01-01-2000", form.Birthday);
 
             form.NickName = "ann";
             form.Save();
@@ -77,10 +79,13 @@ namespace Elrenex.Tests.U
             lock (ui.Backend.Store.Lock) Assert.Equal("ann.lee.vr", (string)ui.Backend.Store.Profiles[me]["nick_name"]);
 
             form.NickName = "ann.in.space";
+            form.Birthday = "02-03-2001";
             form.Save();
             ui.Until(() => Header().ProfileHeaderViewModel.ProfileName == "ann.in.space", 10, "header renamed");
             Assert.False(editor.gameObject.activeSelf);
             lock (ui.Backend.Store.Lock) Assert.Equal("ann.in.space", (string)ui.Backend.Store.Profiles[me]["nick_name"]);
+            // A birthday entered in the bound field is saved with the profile.
+            lock (ui.Backend.Store.Lock) Assert.Equal("2001-03-02", (string)ui.Backend.Store.Profiles[me]["birthday"]);
         });
 
         // J50, J105: the profile of a user who blocked me lists only the blocked header, with their name and their picture
