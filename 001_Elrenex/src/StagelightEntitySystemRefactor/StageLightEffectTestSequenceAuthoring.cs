@@ -1648,12 +1648,14 @@ namespace StagelightEntitySystemRefactor
 
             string s = value.Trim();
             // FixedString64Bytes holds at most 61 UTF-8 bytes. Cutting to 60 chars stays within
-            // that for ASCII ids only; multibyte chars can still exceed it. A cut id no longer
-            // matches its hash from ToIdHash, which hashes the full string.
+            // that for ASCII ids only; longer multibyte text is truncated when copied. A cut id no
+            // longer matches its hash from ToIdHash, which hashes the full string.
             if (s.Length > 60)
                 s = s.Substring(0, 60);
 
-            return new FixedString64Bytes(s);
+            FixedString64Bytes result = default;
+            result.CopyFromTruncated(s);
+            return result;
         }
 
         /// <summary>
