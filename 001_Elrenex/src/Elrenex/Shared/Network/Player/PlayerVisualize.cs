@@ -228,6 +228,7 @@ namespace Elrenex.Shared.Network.Player
         private void AvatarLoader(string prefabUrl)
         {
             loadAvatarEffect.Play();
+            _avatarLoader?.Cancel();
             // Each call builds a new loader and overwrites the field. Despawn cancels only the
             // latest one.
             _avatarLoader = new AvatarObjectLoader(true)
