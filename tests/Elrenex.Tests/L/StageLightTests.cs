@@ -193,6 +193,28 @@ namespace Elrenex.Tests.L
             Assert.Equal(0, Single<StageLightActiveCueSet>().activeCueCount);
         }
 
+        // J124: cue B's light intensity follows its 0.2 to 0.8 lerp on light_right frame by frame; it does not stack on the last
+        // frame's result.
+        [Fact]
+        public void J124_a_light_intensity_cue_follows_its_lerp_frame_by_frame()
+        {
+            EngineLoop.Reset();
+            var host = new GameObject("StageLightTimelineRuntime");
+            host.AddComponent<Authoring>().BuildRuntimeLayout(LayoutJson, "venue_layout");
+            var timeline = host.AddComponent<StageLightTimelineAuthoringRuntime>();
+            Frames(2);
+            Assert.True(timeline.StartRuntimeTimeline(TimelineJson, "song_1", null, null));
+
+            var right = Em.CreateEntityQuery(ComponentType.ReadOnly<StageLightBeamBinding>(), ComponentType.ReadOnly<StageLightResolvedBeamState>())
+                .ToEntityArray(Allocator.Temp).ToArray().Where(b => Em.GetComponentData<StageLightBeamBinding>(b).lightId.ToString() == "light_right").ToArray();
+            float Scale() => Em.GetComponentData<StageLightResolvedBeamState>(right[0]).intensityScale;
+            Frames(70);
+            float early = Scale();
+            Frames(10);
+            Assert.InRange(early, 0.2f, 0.8f);
+            Assert.InRange(Scale(), early, 0.8f);
+        }
+
         [Fact]
         public void J125_shape_profiles_and_the_performance_profile_are_pushed()
         {
