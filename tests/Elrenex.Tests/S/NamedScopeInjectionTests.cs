@@ -28,6 +28,12 @@ namespace Elrenex.Tests.S
             [Inject] public Greeter Greeter;
         }
 
+        [Injectable]
+        public class MarkedWithoutScope : MonoBehaviour
+        {
+            [Inject] public Greeter Greeter;
+        }
+
         [Fact]
         public void Injects_marked_siblings_from_the_named_scope()
         {
@@ -50,6 +56,31 @@ namespace Elrenex.Tests.S
 
             Assert.Same(scope.Container.Resolve<Greeter>(), marked.Greeter);
             Assert.Null(unmarked.Greeter);
+            Assert.Equal(1, after);
+        }
+
+        // A mark without a scope names no scope: that component is skipped, and its siblings are still filled.
+        [Fact]
+        public void A_mark_without_a_scope_is_skipped_and_its_siblings_are_injected()
+        {
+            EngineLoop.Reset();
+            var scopes = new GameObject("Scopes");
+            scopes.SetActive(false);
+            var scope = scopes.AddComponent<GreeterScope>();
+            scopes.AddComponent<LifetimeScopeManager>();
+            scopes.SetActive(true);
+
+            var user = new GameObject("User");
+            user.SetActive(false);
+            var withoutScope = user.AddComponent<MarkedWithoutScope>();
+            var marked = user.AddComponent<Marked>();
+            var injector = user.AddComponent<Injector>();
+            var after = 0;
+            injector.AfterInject += () => after++;
+            user.SetActive(true);
+
+            Assert.Null(withoutScope.Greeter);
+            Assert.Same(scope.Container.Resolve<Greeter>(), marked.Greeter);
             Assert.Equal(1, after);
         }
     }
