@@ -96,6 +96,7 @@ namespace RENLELOR.Features.MainMenu.Settings
                 // Index is cast straight to ControllerMode, so this order must match the enum: 0
                 // Default, 1 Right-Handed, 2 Left-Handed.
                 _controllerSettingsDropdown.AddOptions(new System.Collections.Generic.List<string> { "Default", "Right-Handed", "Left-Handed" });
+                _controllerSettingsDropdown.SetValueWithoutNotify((int)_controlSettings.ControllerMode);
                 SetupHapticFeedback(_controllerSettingsDropdown.gameObject);
                 _controllerSettingsDropdown.onValueChanged.AddListener(value => _controlSettings.ControllerMode = (ControllerMode)value);
             }
@@ -106,6 +107,7 @@ namespace RENLELOR.Features.MainMenu.Settings
                 _keyboardDropdown.ClearOptions();
                 // Index maps to KeyboardMode in order: 0 Default, 1 Advance, 2 Numpad.
                 _keyboardDropdown.AddOptions(new System.Collections.Generic.List<string> { "Default", "Advance", "Numpad" });
+                _keyboardDropdown.SetValueWithoutNotify((int)_controlSettings.KeyboardMode);
                 SetupHapticFeedback(_keyboardDropdown.gameObject);
                 _keyboardDropdown.onValueChanged.AddListener(value => _controlSettings.KeyboardMode = (KeyboardMode)value);
             }
