@@ -43,7 +43,9 @@ namespace RENLELOR.Features.MainMenu.Avatars
         private void OnEnable()
         {
             // Inisialisasi EventTrigger untuk EndDrag
-            EventTrigger trigger = gameObject.GetComponent<EventTrigger>() ?? gameObject.AddComponent<EventTrigger>();
+            EventTrigger trigger = gameObject.GetComponent<EventTrigger>();
+            if (trigger == null)
+                trigger = gameObject.AddComponent<EventTrigger>();
             // Adds the EndDrag entry only once, so repeated enables do not stack OnEndDrag
             // callbacks.
             if (trigger.triggers.All(t => t.eventID != EventTriggerType.EndDrag))
