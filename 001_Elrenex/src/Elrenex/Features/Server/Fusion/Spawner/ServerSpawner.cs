@@ -583,7 +583,7 @@ namespace Elrenex.Features.Server.Fusion.Spawner
 
                         // The id is read from the component JSON and can be null if the entry has
                         // no "id" field.
-                        childComponentController.Id = (string)((JToken)componentData).Value<string>("id");
+                        childComponentController.Id = componentData.Value<string>("id");
                         childComponentController.ComponentRawData = componentData;
                     });
 
@@ -592,7 +592,7 @@ namespace Elrenex.Features.Server.Fusion.Spawner
                 // root.
                 if (childComponentObject != null)
                 {
-                    string childComponentId = ((JToken)componentData).Value<string>("id");
+                    string childComponentId = componentData.Value<string>("id");
                     RegisterRoomNetworkObjectForInterest(childComponentObject, childComponentId, type);
                 }
             }

@@ -43,7 +43,7 @@ namespace Elrenex.Features.Server.Sync.ChildComponent
             _splineFollower.spline = _spline;
             _splineFollower.follow = false;
 
-            var loopForever = (bool)_movementData.isLoopForever;
+            var loopForever = _movementData.isLoopForever;
             var loopCount   = _movementData.loopCount;
             // Loop mode here needs both the forever flag and a positive count; StartFollow later
             // sets the wrap mode again.
@@ -75,7 +75,7 @@ namespace Elrenex.Features.Server.Sync.ChildComponent
             
             if (_splineFollower.TryGetComponent(out ShapeSpaceMovementFollower shapeMove))
             {
-                shapeMove.enabled = (bool)movementData.isOn;
+                shapeMove.enabled = movementData.isOn;
             }
             
             if (!movementData.isOn)

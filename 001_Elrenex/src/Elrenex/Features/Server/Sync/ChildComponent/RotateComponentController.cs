@@ -45,8 +45,8 @@ namespace Elrenex.Features.Server.Sync.ChildComponent
                     _isLoop = false;
                     // The first random leg heads for the max angles. Later legs pick new random
                     // targets when each one completes.
-                    var vectorStop = new Vector3((float)XOptions.maxAngle, (float)YOptions.maxAngle,
-                        (float)ZOptions.maxAngle);
+                    var vectorStop = new Vector3(XOptions.maxAngle, YOptions.maxAngle,
+                        ZOptions.maxAngle);
                     StartRotateByRandom(vectorStop);
                 }
                 else if (_isLoop)
@@ -77,8 +77,8 @@ namespace Elrenex.Features.Server.Sync.ChildComponent
             _objectRotate = parent;
             // The object starts at the min angles. The options are assigned after this, and
             // OnChangeStatus reads them.
-            _objectRotate.localEulerAngles = new Vector3((float)rotateSyncDataDefault.xOptions.minAngle,
-                (float)rotateSyncDataDefault.yOptions.minAngle, (float)rotateSyncDataDefault.zOptions.minAngle);
+            _objectRotate.localEulerAngles = new Vector3(rotateSyncDataDefault.xOptions.minAngle,
+                rotateSyncDataDefault.yOptions.minAngle, rotateSyncDataDefault.zOptions.minAngle);
             XOptions = rotateSyncDataDefault.xOptions;
             YOptions = rotateSyncDataDefault.yOptions;
             ZOptions = rotateSyncDataDefault.zOptions;
@@ -87,10 +87,10 @@ namespace Elrenex.Features.Server.Sync.ChildComponent
 
         private void StartRotate()
         {
-            Vector3 vectorStart = new Vector3((float)XOptions.minAngle,
-                (float)YOptions.minAngle, (float)ZOptions.minAngle);
-            Vector3 vectorStop = new Vector3((float)XOptions.maxAngle,
-                (float)YOptions.maxAngle, (float)ZOptions.maxAngle);
+            Vector3 vectorStart = new Vector3(XOptions.minAngle,
+                YOptions.minAngle, ZOptions.minAngle);
+            Vector3 vectorStop = new Vector3(XOptions.maxAngle,
+                YOptions.maxAngle, ZOptions.maxAngle);
 
             _objectRotate.localEulerAngles = vectorStart;
             // The duration is the angle still to turn, divided by speed in degrees per second. For
@@ -133,10 +133,10 @@ namespace Elrenex.Features.Server.Sync.ChildComponent
 
         private void StartRotateByLoop()
         {
-            Vector3 vectorStart = new Vector3((float)XOptions.minAngle,
-                (float)YOptions.minAngle, (float)ZOptions.minAngle);
-            Vector3 vectorStop = new Vector3((float)XOptions.maxAngle,
-                (float)YOptions.maxAngle, (float)ZOptions.maxAngle);
+            Vector3 vectorStart = new Vector3(XOptions.minAngle,
+                YOptions.minAngle, ZOptions.minAngle);
+            Vector3 vectorStop = new Vector3(XOptions.maxAngle,
+                YOptions.maxAngle, ZOptions.maxAngle);
             // This uses Euler distance, not the angle between rotations. For example, going from
             // (0,0,0) to (0,90,0) at speed 45 gives 2 s per half cycle.
             float duration = Vector3.Distance(vectorStart, vectorStop) / _speed;
