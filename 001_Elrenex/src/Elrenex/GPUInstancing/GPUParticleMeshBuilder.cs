@@ -52,7 +52,7 @@ namespace Elrenex.GPUInstancing
                 vertices[v + 3] = Vector3.zero;
 
                 // Store particle index in UV.x (cast to int in shader)
-                float idx = (float)p;
+                float idx = p;
                 // UV floats hold integers exactly up to 16777216, so indices up to 199999
                 // round-trip to int without loss.
                 uvIndex[v] = new Vector2(idx, 0);
@@ -112,7 +112,7 @@ namespace Elrenex.GPUInstancing
                 uint b = (a ^ (a >> 16)) * 0x9e3779b9u;
                 // Keeps the low 24 bits, so the result lies in 0..1 with 16777215 mapping to
                 // exactly 1.
-                return (float)(((b ^ (b >> 16)) * 0x9e3779b9u) & 0xffffff) / 16777215f;
+                return (((b ^ (b >> 16)) * 0x9e3779b9u) & 0xffffff) / 16777215f;
             }
         }
     }
