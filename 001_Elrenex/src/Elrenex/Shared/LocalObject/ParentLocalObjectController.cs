@@ -128,7 +128,7 @@ namespace Elrenex.Shared.LocalObject
             {
                 foreach (var tag in metaComponent.Value<JArray>("tags"))
                 {
-                    tags.Add(((object)tag).ToString());
+                    tags.Add(tag.ToString());
                 }
             }
             

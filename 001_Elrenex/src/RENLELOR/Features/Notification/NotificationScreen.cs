@@ -159,7 +159,7 @@ namespace RENLELOR.Features.Notification
                             .Build();
 
                 var result = await _screenManager.Show<MainMenuScreen>(false, config);
-                _mainMenuScreenShowed = result as MainMenuScreen;
+                _mainMenuScreenShowed = result;
 
                 // Puts the newly shown menu 1 unit in front of the camera.
                 _screenManager.DisplayUIFacingCamera(_mainMenuScreenShowed.gameObject, 1f);

@@ -80,7 +80,7 @@ namespace TORREBEX.UI.Management
             {
                 // This runs before the lookup below, so other panel types in this window are
                 // pooled first; panels of type T stay untouched.
-                await HideOthersAsync(typeof(T), windowParent as Window);
+                await HideOthersAsync(typeof(T), windowParent);
             }
 
             // 1) Check if we already have an existing panel that is Showing

@@ -301,7 +301,7 @@ namespace RENLELOR.Features.MainMenu.Notification
 
             var dataList = isAllDisplay
                 ? _activeScroller.listAllNotificationDatas
-                : (List<NotificationData>)_activeScroller.GetListUnread(); ;
+                : _activeScroller.GetListUnread(); ;
             
             if (dataList == null)
                 return 0;

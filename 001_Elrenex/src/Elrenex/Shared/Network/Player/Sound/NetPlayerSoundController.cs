@@ -76,7 +76,7 @@ namespace Elrenex.Shared.Network.Player.Sound
         {
             try
             {
-                switch (Enum.Parse<ActionType>(((string)actionType).ToUpper()))
+                switch (Enum.Parse<ActionType>(actionType.ToUpper()))
                 {
                     case ActionType.PLAY:
                         // PLAY does not restart a source that is already playing.
