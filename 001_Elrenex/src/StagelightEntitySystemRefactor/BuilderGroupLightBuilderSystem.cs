@@ -90,7 +90,7 @@ namespace StagelightEntitySystemRefactor
                     entityManager.GetComponentData<BuilderGroupLightTemplateData>(configEntity);
 
                 BuilderGroupLightTemplateRef templateRef =
-                    (BuilderGroupLightTemplateRef)entityManager.GetComponentObject<BuilderGroupLightTemplateRef>(configEntity);
+                    entityManager.GetComponentObject<BuilderGroupLightTemplateRef>(configEntity);
 
                 // A config with a missing mesh or material keeps its dirty flags, so it is tried
                 // again every frame until the resources arrive.
@@ -203,7 +203,7 @@ namespace StagelightEntitySystemRefactor
             }
 
             BeamRenderPrototypeState proto =
-                (BeamRenderPrototypeState)em.GetComponentObject<BeamRenderPrototypeState>(protoEntity);
+                em.GetComponentObject<BeamRenderPrototypeState>(protoEntity);
 
             // The sub-mesh index is clamped into the mesh's range, for example 5 with 3 sub-meshes
             // becomes 2. A mesh with no sub-meshes gives 0.
@@ -506,7 +506,7 @@ namespace StagelightEntitySystemRefactor
             });
 
             BeamRenderReference renderReference =
-                (BeamRenderReference)new BeamRenderReference
+                new BeamRenderReference
                 {
                     // Unlike the published prototype, the raw subMeshIndex is copied here without
                     // clamping.
@@ -618,7 +618,7 @@ namespace StagelightEntitySystemRefactor
             if (em.HasComponent<BeamRenderReference>(entity))
             {
                 BeamRenderReference renderReference =
-                    (BeamRenderReference)em.GetComponentObject<BeamRenderReference>(entity);
+                    em.GetComponentObject<BeamRenderReference>(entity);
 
                 if (renderReference != null)
                 {

@@ -826,7 +826,7 @@ namespace StagelightEntitySystemRefactor
                     // with ElapsedTime. For example, with playback start 10, window start 2 and
                     // duration 3, the result is 12 before the cue opens and 15 while it is open.
                     nextTransitions[index] = source.playbackStartTimeSec != 0.0
-                        ? (double)source.playbackStartTimeSec + transition
+                        ? source.playbackStartTimeSec + transition
                         : transition;
                 }
 

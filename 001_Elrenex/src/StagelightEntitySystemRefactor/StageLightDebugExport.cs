@@ -135,8 +135,8 @@ namespace StagelightEntitySystemRefactor
                 {
                     builderId = layer.builderId,
                     layerId = layer.layerId.ToString(),
-                    layerType = (int)layer.layerType,
-                    stableKey = (int)layer.layerStableKey,
+                    layerType = layer.layerType,
+                    stableKey = layer.layerStableKey,
                     groupCount = layer.groupCount,
                     lightCount = layer.lightCount,
                     beamCount = layer.beamCount,
@@ -160,9 +160,9 @@ namespace StagelightEntitySystemRefactor
                     {
                         builderId = group.builderId,
                         layerId = group.layerId.ToString(),
-                        layerType = (int)group.layerType,
+                        layerType = group.layerType,
                         groupId = group.groupId.ToString(),
-                        stableKey = (int)group.groupStableKey,
+                        stableKey = group.groupStableKey,
                         lightCount = group.lightCount,
                         beamCount = group.beamCount,
                         center = ToJson(group.centerPosition),
@@ -181,7 +181,7 @@ namespace StagelightEntitySystemRefactor
                         var lightJson = new LightJson
                         {
                             lightId = light.lightId.ToString(),
-                            stableKey = (int)light.stableKey,
+                            stableKey = light.stableKey,
                             typeLight = light.typeLight.ToString(),
                             shape = light.shape.ToString(),
                             lightIndexInGroup = light.lightIndexInGroup,
@@ -318,7 +318,7 @@ namespace StagelightEntitySystemRefactor
                 beamIndexInGroup = beam.beamIndexInGroup,
                 groupLightIndex = beam.groupLightIndex,
                 groupWorldXOrderIndex = beam.groupWorldXOrderIndex,
-                stableKey = (int)beam.beamStableKey,
+                stableKey = beam.beamStableKey,
                 colorOwner = StageLightEffectOwner.None.ToString(),
                 intensityOwner = StageLightEffectOwner.None.ToString(),
                 shape = beam.shape.ToString(),

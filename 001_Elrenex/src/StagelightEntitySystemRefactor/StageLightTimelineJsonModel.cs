@@ -796,8 +796,8 @@ namespace StagelightEntitySystemRefactor
             float4 lightColorB = ToColor(ResolveColorEnd(lightColorJson), lightColorJson, groupColorB, 1);
             // A negative seed is cast to uint by bit pattern. A seed of 0 or a missing seed is
             // replaced by a fixed nonzero value.
-            uint groupRandomSeed = NormalizeRandomSeed((uint)(groupColorJson?.randomSeed ?? 0));
-            uint lightRandomSeed = NormalizeRandomSeed((uint)(lightColorJson?.randomSeed ?? 0));
+            uint groupRandomSeed = NormalizeRandomSeed(groupColorJson?.randomSeed ?? 0);
+            uint lightRandomSeed = NormalizeRandomSeed(lightColorJson?.randomSeed ?? 0);
             float groupMinIntensity = ResolveGroupMinIntensity(groupIntensityJson, 0.1f);
             float groupMaxIntensity = ResolveGroupMaxIntensity(groupIntensityJson, 1f);
             float lightIntensityStart = ResolveLightIntensityStart(lightIntensityJson, groupMinIntensity);
