@@ -75,7 +75,7 @@ namespace VolumetricLightBeamEntity
                 payload.noiseVelocityAndScale = new float4(noise.noiseVelocityLocal.x, noise.noiseVelocityLocal.y, noise.noiseVelocityLocal.z, noise.noiseScaleLocal);
                 payload.modeAndFlags = new float4((float)variant.colorMode, noiseModeForPayload, photo.intensityInside, photo.intensityOutside);
                 payload.misc = new float4(attenuation.glareFrontal, attenuation.glareBehind, runtime.coneApexOffsetZ, runtime.fadeOutFactor);
-                payload.tiltAndCap = new float4(cone.tiltFactor.x, cone.tiltFactor.y, variant.geomCap ? 1f : 0f, (float)variant.geomSides);
+                payload.tiltAndCap = new float4(cone.tiltFactor.x, cone.tiltFactor.y, variant.geomCap ? 1f : 0f, variant.geomSides);
                 // A zero-length skew vector falls back to +Z instead of producing NaNs in the
                 // payload.
                 var normalizedSkewForward = math.normalizesafe(cone.skewingForward, new float3(0f, 0f, 1f));

@@ -138,7 +138,7 @@ namespace VolumetricLightBeamEntity
                     cookieShadow.cookieStrength,
                     cookieShadow.shadowFactor,
                     visible ? 1f : 0f,
-                    (float)(byte)variant.colorMode);
+                    (byte)variant.colorMode);
             }
         }
     }
