@@ -668,7 +668,7 @@ namespace RENLELOR.Features.MainMenu
 				_bg.rectTransform.DOKill();
 				// Example: an expanded width of 256 shrinks to 68. The height always stays at the
 				// expanded value captured in Awake.
-				float x = (willShrink ? (_bgExpandedSizeDelta.x * 0.265625f) : _bgExpandedSizeDelta.x);
+				float x = (willShrink ? (_bgExpandedSizeDelta.x * ShrinkWidthRatio) : _bgExpandedSizeDelta.x);
 				Vector2 endValue = new Vector2(x, _bgExpandedSizeDelta.y);
 				// Inserted at time 0 with a 1s duration, the background resize spans the whole
 				// resize and move sequence.
@@ -677,7 +677,7 @@ namespace RENLELOR.Features.MainMenu
 			if (_bgMask != null)
 			{
 				_bgMask.rectTransform.DOKill();
-				float x2 = (willShrink ? (_bgMaskExpandedSizeDelta.x * 0.265625f) : _bgMaskExpandedSizeDelta.x);
+				float x2 = (willShrink ? (_bgMaskExpandedSizeDelta.x * ShrinkWidthRatio) : _bgMaskExpandedSizeDelta.x);
 				Vector2 endValue2 = new Vector2(x2, _bgMaskExpandedSizeDelta.y);
 				sequence.Insert(0f, _bgMask.rectTransform.DOSizeDelta(endValue2, 1f).SetEase(Ease.InOutCubic));
 			}
