@@ -2635,9 +2635,7 @@ namespace RENLELOR.Features.MainMenu.Profiles
                         var cellView = _scrollerCategories.GetCellViewAtDataIndex(index) as AvatarCategoriesCellView;
                         if (cellView != null)
                         {
-                            // This 6 must match CellsPerRow, because item indexes are decoded with
-                            // CellsPerRow.
-                            int startIndex = index * 6;
+                            int startIndex = index * CellsPerRow;
                             cellView.SetData(oldData, startIndex, CellViewSelected);
                             cellView.OnShowAllClicked = OnShowAllClicked;
                             foreach (var rowCellView in cellView.rowCellViews)
@@ -2800,7 +2798,7 @@ namespace RENLELOR.Features.MainMenu.Profiles
                     var cellView = _scrollerCategories.GetCellViewAtDataIndex(index) as FriendCategoriesCellView;
                     if (cellView != null)
                     {
-                        int startIndex = index * 6;
+                        int startIndex = index * CellsPerRow;
                         cellView.SetData(oldData, startIndex, CellViewSelected, HandleFriendAction);
                         cellView.OnShowAllClicked = OnShowAllClicked;
                     }
