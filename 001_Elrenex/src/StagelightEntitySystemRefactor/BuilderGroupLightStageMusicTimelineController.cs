@@ -1728,7 +1728,7 @@ namespace StagelightEntitySystemRefactor
             string blobPath;
             try
             {
-                blobPath = Path.ChangeExtension(entry.TimelinePath, ".sltb");
+                blobPath = Path.ChangeExtension(entry.TimelinePath, StageLightTimelineBinaryModel.FileExtension);
             }
             catch
             {
