@@ -251,10 +251,7 @@ public sealed partial class DesktopPlayerInput : NetworkBehaviour, IPlayerInput,
 
         // Clear last tick's look delta so it isn't applied twice.
         _previousInput = _currentInput;
-        // XRInput is copied out, edited and written back because it is handled by value here.
-        var tmp = _currentInput;
-        tmp.LookRotationDelta = Vector2.zero;
-        _currentInput = tmp;
+        _currentInput.LookRotationDelta = Vector2.zero;
 
         // If no input arrived for this tick, _currentInput keeps last tick's values with only the
         // look delta zeroed.
