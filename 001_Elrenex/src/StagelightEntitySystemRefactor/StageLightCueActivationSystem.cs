@@ -12,7 +12,7 @@ using Unity.Jobs;
 namespace StagelightEntitySystemRefactor
 {
     // ============================================================
-    // [P1-G2] Cue Activation System
+    // Cue Activation System
     // ------------------------------------------------------------
     // 기존 StageLightSampleBakeSystem.UpdateActiveCueSet()의 책임을 분리한다.
     // ============================================================
@@ -42,7 +42,7 @@ namespace StagelightEntitySystemRefactor
         private double m_NextIntegrityAuditTime;
 
         // ------------------------------------------------------------
-        // [P4-G2-C1] Active set index/time gate
+        // Active set index/time gate
         // ------------------------------------------------------------
         // 최종 canonical catalog hash를 이전 frame 값과 비교하고,
         // 다음 cue transition 시각 이전이면 active cue 후보를 다시 스캔하지 않는다.
@@ -109,7 +109,7 @@ namespace StagelightEntitySystemRefactor
             activeSet.shouldResetWhenDisabled = catalogState.shouldResetWhenDisabled;
             int activeCatalogHash = HashCombine(ComputeActiveCatalogHash(catalogState), m_CatalogAppliedClockHash);
 
-            // [P4-G2-C1] O(1) early-out: canonical input과 최소 다음 transition이 모두 변하지 않으면
+            // O(1) early-out: canonical input과 최소 다음 transition이 모두 변하지 않으면
             // active cue 후보 탐색과 traits 재계산을 완전히 생략한다.
             if (CanReuseActiveCueSet(activeCatalogHash, activeSet.elapsedTimeSec))
             {
@@ -277,7 +277,7 @@ namespace StagelightEntitySystemRefactor
 
             state.EntityManager.SetComponentData(activeCueEntity, activeSet);
 
-            // [P4-G2-C1] active cue 수/identity 또는 재생 상태가 실제로 바뀔 때만
+            // active cue 수/identity 또는 재생 상태가 실제로 바뀔 때만
             // 전역 light binding 수를 dirty로 보고한다.
             int affectedBindingCanaryCount =
                 activeSet.activeCueCount != previousActiveSet.activeCueCount ||
@@ -387,7 +387,7 @@ namespace StagelightEntitySystemRefactor
             var catalogBuffer = state.EntityManager.GetBuffer<StageLightCueCatalogElement>(catalogEntity, isReadOnly: false);
 
             // ------------------------------------------------------------
-            // [P4-G2-C1.1] Empty-cue fast path
+            // Empty-cue fast path
             // ------------------------------------------------------------
             // cue source entity가 하나도 없으면 hash를 계산하지 않고
             // catalog를 비운 뒤 sentinel 상태로 되돌린다.
@@ -425,7 +425,7 @@ namespace StagelightEntitySystemRefactor
                 clockRevisionHash = BuildClockRevisionHash(ref state, cueEntities);
             }
 
-            // [P4-G2-C1] content와 clock revision이 모두 같을 때만 이전 catalog를 재사용한다.
+            // content와 clock revision이 모두 같을 때만 이전 catalog를 재사용한다.
             if (contentRevisionHash == m_LastContentRevisionHash && clockRevisionHash == m_LastClockRevisionHash)
                 return state.EntityManager.GetComponentData<StageLightCueCatalogState>(catalogEntity);
 
@@ -436,7 +436,7 @@ namespace StagelightEntitySystemRefactor
             // changes, the stored value from the previous catalog state is kept.
             if (contentRevisionHash == m_LastContentRevisionHash)
             {
-                // [P4-G2-C1] content가 같고 clock만 바뀌었으면 이전 source hash를 재사용한다.
+                // content가 같고 clock만 바뀌었으면 이전 source hash를 재사용한다.
                 sourceHash = oldCatalogState.sourceHash;
             }
             else
@@ -468,7 +468,7 @@ namespace StagelightEntitySystemRefactor
             if (sourceEntityCount == 1)
             {
                 // ------------------------------------------------------------
-                // [P4-G3-S1] Direct single-source provider window
+                // Direct single-source provider window
                 // ------------------------------------------------------------
                 // 단일 source는 cue를 catalog buffer로 복사하지 않는다. source buffer 또는
                 // prepared timeline cue 배열과 playback 시작 시각만 기록해 두고 직접 참조한다.
@@ -532,7 +532,7 @@ namespace StagelightEntitySystemRefactor
             catalogBuffer.ResizeUninitialized(0);
 
             // ------------------------------------------------------------
-            // [P4-G2-C1] Cross-source scalar priority gate
+            // Cross-source scalar priority gate
             // ------------------------------------------------------------
             // cross-source HigherPriority가 낮은 source group을 제외한다
             // (EffectTestSequence > ManualTest > TimelineJson).
@@ -645,7 +645,7 @@ namespace StagelightEntitySystemRefactor
                     var source = state.EntityManager.GetComponentData<StageLightCueSource>(entity);
                     sourceHash = HashCombine(source.sourceHash, (byte)source.kind);
 
-                    // [P4-G3] 버퍼가 비어 있으면 prepared timeline registry에 있는 cue 수를
+                    // 버퍼가 비어 있으면 prepared timeline registry에 있는 cue 수를
                     // content revision에 반영한다.
                     if (cueCount == 0 &&
                         Elrenex._App.Core._Shared.STAGE_LIGHT_SYSTEM.StagelightEntitySystemRefactor.Runtime.Timeline
@@ -702,7 +702,7 @@ namespace StagelightEntitySystemRefactor
 
                 var cues = state.EntityManager.GetBuffer<StageLightCueElement>(entity, isReadOnly: false);
                 int cueCount = cues.Length;
-                // [P4-P3B] 버퍼가 비어 있으면 prepared timeline registry의 cue 수로 폴백한다.
+                // 버퍼가 비어 있으면 prepared timeline registry의 cue 수로 폴백한다.
                 if (sourceHash != 0 &&
                     cueCount == 0 &&
                     Elrenex._App.Core._Shared.STAGE_LIGHT_SYSTEM.StagelightEntitySystemRefactor.Runtime.Timeline
@@ -717,7 +717,7 @@ namespace StagelightEntitySystemRefactor
                 // for sources without one.
                 if (sourceHash != 0)
                 {
-                    // [P4-G3] source hash가 있으면 개별 cue 내용 대신 source hash를 content hash로 사용한다.
+                    // source hash가 있으면 개별 cue 내용 대신 source hash를 content hash로 사용한다.
                     cueContentHash = sourceHash;
                 }
                 else
