@@ -521,7 +521,7 @@ namespace VolumetricLightBeamEntity
 
                 if (shouldFullUpload)
                 {
-                    // Phase-1: 全量上传时做 buffer 轮换，减少 in-flight readback 的写后读风险。
+                    // 全量上传时做 buffer 轮换，减少 in-flight readback 的写后读风险。
                     m_Buffers.RotateInstanceDataUploadBuffer();
                     m_Buffers.instanceDataBuffer.SetData(m_CpuMirrorNative, 0, 0, totalCount);
                     m_HasUploadedOnce = true;
