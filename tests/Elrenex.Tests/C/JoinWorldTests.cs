@@ -9,10 +9,8 @@ using Elrenex.Shared.DataStorage;
 using Elrenex.Shared.Utils;
 using Elrenex.Tests.U;
 using Fusion;
-using RENLELOR.Features.Login;
 using RENLELOR.Features.Screens;
 using TMPro;
-using TORREBEX.UI.Features;
 using UnityEngine;
 using UnityEngine.UI;
 using VContainer;
@@ -98,6 +96,14 @@ namespace Elrenex.Tests.C
             Assert.True(timedOut);
         }, ServeVersionAndWorldPackage);
 
+        static void SignInOnTheLoginPanel(UiFixture ui)
+        {
+            var login = ui.ShowLogin();
+            UiFixture.Field<TMP_InputField>(login, "_emailInputField").text = "bea@mail.test";
+            UiFixture.Field<TMP_InputField>(login, "_passInputField").text = "password123";
+            UiFixture.Field<Button>(login, "_btnSignIn").onClick.Invoke();
+        }
+
         // J42: a user with a profile who signs in on the login panel is taken to the default world the host's settings
         // name (--world): its session starts and it becomes the current world.
         [Fact]
@@ -109,13 +115,7 @@ namespace Elrenex.Tests.C
             ui.Await(server.StartGame(new StartGameArgs { GameMode = GameMode.Server, SessionName = "w-venue_Europe_1" }));
             try
             {
-                ui.Await(UiFixture.Shown<UIController>().ShowLoginWithFade());
-                ui.Until(() => UiFixture.Shown<UILoginPanelController>() != null, 10, "login panel");
-                ui.Frames(2);
-                var login = UiFixture.Shown<UILoginPanelController>();
-                UiFixture.Field<TMP_InputField>(login, "_emailInputField").text = "bea@mail.test";
-                UiFixture.Field<TMP_InputField>(login, "_passInputField").text = "password123";
-                UiFixture.Field<Button>(login, "_btnSignIn").onClick.Invoke();
+                SignInOnTheLoginPanel(ui);
                 ui.Until(() => UiFixture.Shown<ClientDataStorage>().GetCurrentWorld()?.WorldId == "w-venue", 30, "default world joined");
                 Assert.Equal("w-venue_Europe_1", UiFixture.Shown<ClientRunner>().GetCurrentSessionName());
             }
@@ -140,13 +140,7 @@ namespace Elrenex.Tests.C
             Elrenex._App.Core.Shared.USER_HOME.Scripts.UserHomeLoader.OnJoinUserHome += onJoin;
             try
             {
-                ui.Await(UiFixture.Shown<UIController>().ShowLoginWithFade());
-                ui.Until(() => UiFixture.Shown<UILoginPanelController>() != null, 10, "login panel");
-                ui.Frames(2);
-                var login = UiFixture.Shown<UILoginPanelController>();
-                UiFixture.Field<TMP_InputField>(login, "_emailInputField").text = "bea@mail.test";
-                UiFixture.Field<TMP_InputField>(login, "_passInputField").text = "password123";
-                UiFixture.Field<Button>(login, "_btnSignIn").onClick.Invoke();
+                SignInOnTheLoginPanel(ui);
                 var storage = UiFixture.Shown<ClientDataStorage>();
                 ui.Until(() => storage.GetCurrentWorld()?.WorldId == "w-venue", 30, "default world joined");
                 ui.Frames(30);

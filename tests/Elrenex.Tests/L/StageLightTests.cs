@@ -42,6 +42,18 @@ namespace Elrenex.Tests.L
 
         static EntityManager Em => World.DefaultGameObjectInjectionWorld.EntityManager;
 
+        // The runtime layout, then the timeline for song_1 started on it.
+        static StageLightTimelineAuthoringRuntime StartTimeline()
+        {
+            EngineLoop.Reset();
+            var host = new GameObject("StageLightTimelineRuntime");
+            host.AddComponent<Authoring>().BuildRuntimeLayout(LayoutJson, "venue_layout");
+            var timeline = host.AddComponent<StageLightTimelineAuthoringRuntime>();
+            Frames(2);
+            Assert.True(timeline.StartRuntimeTimeline(TimelineJson, "song_1", null, null));
+            return timeline;
+        }
+
         static void Frames(int n)
         {
             for (int i = 0; i < n; i++) EngineLoop.Tick(Frame);
@@ -170,12 +182,7 @@ namespace Elrenex.Tests.L
             Assert.Equal(StageLightTimelineJsonModel.Fnv1a("light_right"), cues[1].targetLightIdHash);
             Assert.False(StageLightTimelineJsonModel.TryParse("{\"cues\":[{\"startTime\":", cues, shaderCues, out _));
 
-            EngineLoop.Reset();
-            var host = new GameObject("StageLightTimelineRuntime");
-            host.AddComponent<Authoring>().BuildRuntimeLayout(LayoutJson, "venue_layout");
-            var timeline = host.AddComponent<StageLightTimelineAuthoringRuntime>();
-            Frames(2);
-            Assert.True(timeline.StartRuntimeTimeline(TimelineJson, "song_1", null, null));
+            var timeline = StartTimeline();
             Assert.Equal(2, timeline.LastCueCount);
 
             Frames(10);
@@ -198,12 +205,7 @@ namespace Elrenex.Tests.L
         [Fact]
         public void J124_a_light_intensity_cue_follows_its_lerp_frame_by_frame()
         {
-            EngineLoop.Reset();
-            var host = new GameObject("StageLightTimelineRuntime");
-            host.AddComponent<Authoring>().BuildRuntimeLayout(LayoutJson, "venue_layout");
-            var timeline = host.AddComponent<StageLightTimelineAuthoringRuntime>();
-            Frames(2);
-            Assert.True(timeline.StartRuntimeTimeline(TimelineJson, "song_1", null, null));
+            StartTimeline();
 
             var right = Em.CreateEntityQuery(ComponentType.ReadOnly<StageLightBeamBinding>(), ComponentType.ReadOnly<StageLightResolvedBeamState>())
                 .ToEntityArray(Allocator.Temp).ToArray().Where(b => Em.GetComponentData<StageLightBeamBinding>(b).lightId.ToString() == "light_right").ToArray();

@@ -34,8 +34,7 @@ namespace Elrenex.Tests.S
             [Inject] public Greeter Greeter;
         }
 
-        [Fact]
-        public void Injects_marked_siblings_from_the_named_scope()
+        private static GreeterScope StartGreeterScope()
         {
             EngineLoop.Reset();
             var scopes = new GameObject("Scopes");
@@ -43,6 +42,13 @@ namespace Elrenex.Tests.S
             var scope = scopes.AddComponent<GreeterScope>();
             scopes.AddComponent<LifetimeScopeManager>();
             scopes.SetActive(true);
+            return scope;
+        }
+
+        [Fact]
+        public void Injects_marked_siblings_from_the_named_scope()
+        {
+            var scope = StartGreeterScope();
             Assert.Same(scope, LifetimeScopeManager.Instance.GetLifetimeScopeByName<GreeterScope>(typeof(GreeterScope).FullName));
 
             var user = new GameObject("User");
@@ -63,12 +69,7 @@ namespace Elrenex.Tests.S
         [Fact]
         public void A_mark_without_a_scope_is_skipped_and_its_siblings_are_injected()
         {
-            EngineLoop.Reset();
-            var scopes = new GameObject("Scopes");
-            scopes.SetActive(false);
-            var scope = scopes.AddComponent<GreeterScope>();
-            scopes.AddComponent<LifetimeScopeManager>();
-            scopes.SetActive(true);
+            var scope = StartGreeterScope();
 
             var user = new GameObject("User");
             user.SetActive(false);

@@ -1,12 +1,7 @@
-using System;
-using System.IO;
 using System.Linq;
 using Elrenex._App.Features.CLIENT.TORREBEX_KEYBOARD.Scripts;
 using Elrenex.Core.Localization.Runtime;
-using Elrenex.Shared.Utils;
-using RENLELOR.Features.Login;
 using TMPro;
-using TORREBEX.UI.Features;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -17,15 +12,6 @@ namespace Elrenex.Tests.U
     [Collection("U")]
     public sealed class KeyboardAndLanguageTests
     {
-        static UILoginPanelController ShowLogin(UiFixture ui)
-        {
-            ui.Frames(2);
-            ui.Await(UiFixture.Shown<UIController>().ShowLoginWithFade());
-            ui.Until(() => UiFixture.Shown<UILoginPanelController>() != null, 10, "login panel");
-            ui.Frames(2);
-            return UiFixture.Shown<UILoginPanelController>();
-        }
-
         static void Press(GameObject keyboard, string name) =>
             keyboard.GetComponentsInChildren<StateButton>(true).First(k => k.name == name).OnPointerDown(new PointerEventData(EventSystem.current));
 
@@ -34,7 +20,7 @@ namespace Elrenex.Tests.U
         [Fact]
         public void J56_KeyboardTypesIntoTheSelectedField() => UiFixture.Play(ui =>
         {
-            var login = ShowLogin(ui);
+            var login = ui.ShowLogin();
             var email = UiFixture.Field<TMP_InputField>(login, "_emailInputField");
             email.text = "";
             email.ActivateInputField();
@@ -61,7 +47,7 @@ namespace Elrenex.Tests.U
         [Fact]
         public void J57_LanguageToggleReplacesTheTexts() => UiFixture.Play(ui =>
         {
-            var login = ShowLogin(ui);
+            var login = ui.ShowLogin();
             // As a panel keys its field's placeholder.
             var placeholder = UiFixture.Field<TMP_InputField>(login, "_emailInputField").placeholder;
             var label = placeholder.GetComponent<LocalizedTextMeshPro>();

@@ -8,10 +8,8 @@ using Elrenex.Tests.C;
 using Fusion;
 using RENLELOR.Features.CreateProfile;
 using RENLELOR.Features.Login;
-using RENLELOR.Features.MainMenu.Profiles;
 using RENLELOR.Features.Screens;
 using TMPro;
-using TORREBEX.UI.Features;
 using UnityEngine;
 using UnityEngine.UI;
 using VContainer;
@@ -22,22 +20,13 @@ namespace Elrenex.Tests.U
     [Collection("U")]
     public sealed class LoginTests
     {
-        static UILoginPanelController ShowLogin(UiFixture ui)
-        {
-            ui.Frames(2);
-            ui.Await(UiFixture.Shown<UIController>().ShowLoginWithFade());
-            ui.Until(() => UiFixture.Shown<UILoginPanelController>() != null, 10, "login panel");
-            ui.Frames(2);
-            return UiFixture.Shown<UILoginPanelController>();
-        }
-
         // J41 and J42: the login screen opens its window and panel; the show-password toggle shows and masks the password; a too-short email or password is refused on the
         // form without a request; a right email and password signs in, stores the token, and a user without a
         // profile is sent to the create-profile screen.
         [Fact]
         public void J41_SignInChecksTheFormThenSignsIn() => UiFixture.Play(ui =>
         {
-            var login = ShowLogin(ui);
+            var login = ui.ShowLogin();
             var email = UiFixture.Field<TMP_InputField>(login, "_emailInputField");
             var pass = UiFixture.Field<TMP_InputField>(login, "_passInputField");
             var message = UiFixture.Field<TextMeshProUGUI>(login, "_tmpMessageSignIn");
@@ -71,7 +60,7 @@ namespace Elrenex.Tests.U
         [Fact]
         public void J12_CodeTabSignsInWhenAnotherDeviceApproves() => UiFixture.Play(ui =>
         {
-            var login = ShowLogin(ui);
+            var login = ui.ShowLogin();
             var slots = UiFixture.Field<TextMeshProUGUI[]>(login, "_codeTexts");
             UiFixture.Field<Toggle>(login, "_codeTabToggle").isOn = true;
             ui.Until(() => slots.All(s => char.IsDigit(s.text, 0)), 10, "code shown");
@@ -90,7 +79,7 @@ namespace Elrenex.Tests.U
         [Fact]
         public void J43_CreateProfileFormChecksTheAgeThenCreatesTheProfile() => UiFixture.Play(ui =>
         {
-            var login = ShowLogin(ui);
+            var login = ui.ShowLogin();
             var api = RootLifeTimeScope.Instance.Container.Resolve<ElrenexApi>();
             ui.Await(api.IdPublicApiClient.CreateUser(new CreateUser
                 { email = "kid@mail.test", firstName = "Kid", lastName = "Lee", gender = "OTHER", password = "password123" }));
@@ -142,7 +131,7 @@ namespace Elrenex.Tests.U
         [Fact]
         public void J41_SignUpTakesALongTopLevelDomain() => UiFixture.Play(ui =>
         {
-            var login = ShowLogin(ui);
+            var login = ui.ShowLogin();
             UiFixture.Field<Button>(login, "_btnSignUp").onClick.Invoke();
             ui.Until(() => UiFixture.Shown<SignUpPanel>() != null, 10, "sign-up panel");
             var panel = UiFixture.Shown<SignUpPanel>();
@@ -164,7 +153,7 @@ namespace Elrenex.Tests.U
         [Fact]
         public void J41_ForgotPasswordChecksTheEmail() => UiFixture.Play(ui =>
         {
-            var login = ShowLogin(ui);
+            var login = ui.ShowLogin();
             UiFixture.Field<Button>(login, "_btnForgotPass").onClick.Invoke();
             ui.Until(() => UiFixture.Shown<ForgotPasswordPanel>() != null, 10, "forgot-password panel");
             var panel = UiFixture.Shown<ForgotPasswordPanel>();

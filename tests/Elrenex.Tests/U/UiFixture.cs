@@ -15,9 +15,11 @@ using Elrenex.Service.Profile;
 using Elrenex.Shared.DataStorage;
 using Elrenex.Shared.Utils;
 using Elrenex.Shared.VContainer;
+using RENLELOR.Features.Login;
 using RENLELOR.Features.MainMenu;
 using RENLELOR.Features.Screens;
 using TORREBEX.UI;
+using TORREBEX.UI.Features;
 using TORREBEX.UI.Management;
 using VContainer;
 using UnityEngine;
@@ -155,6 +157,16 @@ namespace Elrenex.Tests.U
         /// <summary>The main menu's centre window, shown over an alert screen, that panels and popups open in.</summary>
         public CenterWindow ShowCenterWindow() =>
             Await(Shown<WindowManager>().Show<CenterWindow>(false, new WindowConfig(), Await(Shown<ScreenManager>().Show<AlertDialogScreen>())));
+
+        /// <summary>Opens the login screen and returns its panel once shown.</summary>
+        public UILoginPanelController ShowLogin()
+        {
+            Frames(2);
+            Await(Shown<UIController>().ShowLoginWithFade());
+            Until(() => Shown<UILoginPanelController>() != null, 10, "login panel");
+            Frames(2);
+            return Shown<UILoginPanelController>();
+        }
 
         /// <summary>The active object of this type in the scene (the managers' instances, not the prefabs).</summary>
         public static T Shown<T>() where T : Component =>
