@@ -61,12 +61,12 @@ namespace Elrenex.Tests.V
                 throw new TimeoutException(method);
             }
 
-            // Each client's copy of the object asks the server to add its user.
+            // Each client's copy of the object asks the server to add its user; the server gets the sender, as Fusion passes it.
             NetworkRunner Join(string userId)
             {
                 var client = new GameObject(userId).AddComponent<NetworkRunner>();
                 Frames(client.StartGame(new StartGameArgs { GameMode = GameMode.Client, SessionName = "wvenue_1" }));
-                room.RPC_AddPlayer(client.LocalPlayer, new UserInWorldInfo { UserId = userId, DisplayName = userId + "-name" });
+                room.RPC_AddPlayer(new UserInWorldInfo { UserId = userId, DisplayName = userId + "-name" }, new RpcInfo { Source = client.LocalPlayer });
                 return client;
             }
 

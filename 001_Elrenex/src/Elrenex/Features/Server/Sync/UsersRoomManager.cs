@@ -45,7 +45,7 @@ namespace Elrenex.Features.Server.Sync
                  };
                  Debug.LogWarning(
                      $">>>>>>>>>>>>>> [WORLD_MANAGER] New user with Id = {newUser.UserId} DisplayName = {profileData.NickName}");
-                 RPC_AddPlayer(Runner.LocalPlayer, newUser);
+                 RPC_AddPlayer(newUser);
                  return;
              }
 
@@ -102,12 +102,12 @@ namespace Elrenex.Features.Server.Sync
         }
 
          [Rpc(RpcSources.All, RpcTargets.StateAuthority)]
-         public async void RPC_AddPlayer(PlayerRef player, UserInWorldInfo newUser)
+         public async void RPC_AddPlayer(UserInWorldInfo newUser, RpcInfo info = default)
         {
             CancelShutDownRequest();
             LogHelper.LogWarning($"[WORLD_MANAGER] Added player {newUser.UserId} | Name: {newUser.DisplayName}");
             newUser.ConnectedTicks = DateTime.Now.Ticks;
-            _dicPlayerByUserId.TryAdd(player, newUser);
+            _dicPlayerByUserId.TryAdd(info.Source, newUser);
             UpdateControlAuthority();
 
             await SendJsonRpcToMasterServer("join_world",
