@@ -44,10 +44,8 @@ namespace Elrenex.Features.Server.Sync.ChildComponent
 
         protected abstract void OnIsOnChanged();
         protected virtual void OnStatusChanged() {
-            // The local controller is updated on every peer, but the OnIsOnChanged hook runs only
-            // on the state authority.
+            // The local controller and the OnIsOnChanged hook are both updated on every peer.
             if (ChildComponentController) ChildComponentController.Status = IsOn;
-            if (!HasStateAuthority) return;
             OnIsOnChanged();
          }
         

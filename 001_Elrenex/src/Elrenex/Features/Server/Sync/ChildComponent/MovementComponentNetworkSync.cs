@@ -26,10 +26,12 @@ namespace Elrenex.Features.Server.Sync.ChildComponent
 
         /// <summary>
         /// SyncMovementData is a struct. It must be copied, edited and assigned back, because
-        /// changing the property's value in place would be lost.
+        /// changing the property's value in place would be lost. Only the state authority, which
+        /// set the path up, moves the object.
         /// </summary>
         protected override void OnIsOnChanged()
         {
+            if (!HasStateAuthority) return;
             var data = SyncMovementData;
             data.isOn = IsOn;
             SyncMovementData = data;
