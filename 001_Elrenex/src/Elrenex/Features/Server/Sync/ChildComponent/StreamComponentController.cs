@@ -147,16 +147,16 @@ namespace Elrenex.Features.Server.Sync.ChildComponent
         }
         
         /// <summary>
-        /// The first branch follows the isOn argument. The second follows the stored _isOn, which
-        /// may differ from the argument, so viewers can get play and then stop in one call, or play
-        /// twice.
+        /// The stored _isOn takes the isOn argument first, so both branches follow the same flag:
+        /// the first starts the stream or resets the materials, the second plays or stops a
+        /// viewer's media once.
         /// </summary>
         public void OnIsOnChanged(bool isOn)
         {
+            _isOn = isOn;
             // Start stream by param isOn
             if (isOn)
             {
-                OnPlayVideoStream();
                 if (_hasStateAuthority)
                 {
                     StartStreamVideoByApi(_sourceId);
