@@ -283,7 +283,7 @@ namespace Elrenex.Features.Server.Sync
                     {
                         var folderPath = CatalogPath;
 
-                        _processingManager.DownloadAddressable<Material>("cat1", resourceId, (material, id) =>
+                        _processingManager.DownloadAddressable<Material>(folderPath, resourceId, (material, id) =>
                         {
                             _processingManagerForComponent.UpdateStatus(id, resourceId, WorldObjectStatus.PROCESSING);
                             AddMaterialSkybox(resourceId, material);
