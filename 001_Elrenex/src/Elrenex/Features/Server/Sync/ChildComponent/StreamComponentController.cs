@@ -114,8 +114,9 @@ namespace Elrenex.Features.Server.Sync.ChildComponent
                 _currentMediaPlayer = Instantiate(_mediaPlayerAvPro, visual.parent);
             if(_currentMediaPlayer != null)
                 _applyToMeshAvPro = _currentMediaPlayer.GetComponent<ApplyToMesh>();
-            // Subscribes on every call, including each reset, while the player is reused. Repeated
-            // resets can add the same handler more than once.
+            // Subscribes on every call, including each reset, while the player is reused; the
+            // handler is taken off first, so repeated resets keep it subscribed once.
+            _currentMediaPlayer.OnActionShowErrorLoadFail -= OnShowErrorLoadFalse;
             _currentMediaPlayer.OnActionShowErrorLoadFail += OnShowErrorLoadFalse;
         }
 
