@@ -10,6 +10,7 @@ using Elrenex.Backend;
 using Elrenex.Core.Player;
 using Elrenex.Features.Client.Runner;
 using Elrenex.Host;
+using Elrenex.Shared.Network.Player.Animation;
 using Elrenex.Shared.Utils;
 using Elrenex.Tests.U;
 using Elrenex.Tests.V;
@@ -73,8 +74,9 @@ namespace Elrenex.Tests.M
                 var (_, avatar) = await server.Join(bot: true);
                 var bot = avatar.GetComponent<BOTCommander>();
                 // The bot client's scene (`client --bot`), in this one process after its bot is spawned: the client's
-                // default avatar would be the server copy's too, whose animation controller throws on an Animator (its
-                // _kccData is never set). Only the communicator wakes: the client's root scope would take the server's.
+                // default avatar would be the server copy's too, whose animation controller throws on an Animator (the
+                // host's bot prefab has no IK maker for it). Only the communicator wakes: the client's root scope would
+                // take the server's.
                 var client = ClientScene.Build(new HostSettings { Bot = true });
                 var communicator = client.Get(typeof(BotServerCommunicator));
                 EngineLoop.ActivateTogether(new List<GameObject> { communicator.gameObject });
@@ -112,6 +114,19 @@ namespace Elrenex.Tests.M
                 File.Delete(hostFile);
                 controller.Stop();
             }
+        }
+
+        // J110: with the host's default avatar (an Animator) in Resources, the bot the server spawns from its bot prefab
+        // gets that Animator from its visual loader; moving, the bot's animation controller sets its speed parameter.
+        [Fact]
+        public async Task MovingBotSetsItsAvatarsSpeed()
+        {
+            using var server = await ServerSession.Start("bot-" + Guid.NewGuid());
+            ClientScene.Build(new HostSettings());
+            var (_, avatar) = await server.Join(bot: true);
+            avatar.GetComponent<BOTCommander>().RPC_MoveToPosition(avatar.transform.position + Vector3.forward * 20f, 3f);
+            for (var i = 0; i < 10; i++) EngineLoop.Tick(1f / 60);
+            Assert.True(avatar.GetComponent<NetPlayerAnimController>()._playerAnim.GetFloat("Speed") > 1f);
         }
     }
 }

@@ -92,6 +92,7 @@ namespace Elrenex.Shared.Network.Player.Animation
         #region Private Function
         private void PlaySpeedAnim()
         {
+            _kccData = _characterKCC.Data;
             PlaySpeedAnimationByPlatform();
         }
 
