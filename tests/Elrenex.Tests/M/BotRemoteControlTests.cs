@@ -95,6 +95,10 @@ namespace Elrenex.Tests.M
                 // Placed there each tick; the KCC still steps once along the last move's direction.
                 await Until(() => Vector3.Distance(avatar.transform.position, new Vector3(-4f, 1f, 0f)) < 0.1f);
 
+                // A speed written as a whole number moves the bot too.
+                ControllerEndpoint.Current.Push("{\"id\":\"BOT_MOVE\",\"args\":{\"position\":{\"x\":-4.0,\"y\":1.0,\"z\":20.0},\"speed\":3}}");
+                await Until(() => Vector3.Distance(avatar.transform.position, new Vector3(-4f, 1f, 20f)) < 19.5f);
+
                 // The bot client's runner, made from its scene's runner prefab as ClientRunner makes it, in the bot's session.
                 var runner = UnityEngine.Object.Instantiate(UiFixture.Field<NetworkRunner>(client.Get(typeof(ClientRunner)), "_runnerPrefab"));
                 await runner.StartGame(new StartGameArgs { GameMode = GameMode.Client, SessionName = server.Runner.SessionInfo.Name });

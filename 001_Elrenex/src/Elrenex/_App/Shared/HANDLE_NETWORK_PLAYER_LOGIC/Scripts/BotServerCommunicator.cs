@@ -125,10 +125,10 @@ namespace Elrenex._App.Shared.HANDLE_NETWORK_PLAYER_LOGIC.Scripts
             }
             if (remoteMessage.Id == "BOT_MOVE")
             {
-                // Position must be a JSON object and speed a JSON float; other shapes throw a cast
+                // Position must be a JSON object and speed a JSON number; other shapes throw a cast
                 // exception.
                 var targetPos = ((Newtonsoft.Json.Linq.JObject)remoteMessage.Args["position"]).ToObject<Vector3>();
-                var speed = (float)(double)remoteMessage.Args["speed"];
+                var speed = Convert.ToSingle(remoteMessage.Args["speed"]);
                 m_BotController.RPC_MoveToPosition(targetPos, speed);
             }
             else if (remoteMessage.Id == "BOT_TELEPORT")
