@@ -1,8 +1,10 @@
+using System.Collections.Generic;
 using Elrenex.Features.Client.Runner;
 using Elrenex.Shared.Utils;
 using Elrenex.Shared.VContainer;
 using Elrenex.Tests.U;
 using RENLELOR.Features.Login;
+using UnityEngine;
 using Xunit;
 
 namespace Elrenex.Tests.C
@@ -32,5 +34,34 @@ namespace Elrenex.Tests.C
             Assert.False(Constant.GetAutoLoginStatus());
             Assert.Equal(string.Empty, Constant.GetDeviceByCodeId());
         });
+
+        // J62: going back to the user home without the reconnect flag logs the signed-in user out, and starts no world
+        // join beside the logout.
+        [Fact]
+        public void BackToUserHomeWithoutReconnectLogsOutWithoutAJoin()
+        {
+            var logs = new List<string>();
+            Application.LogCallback log = (condition, _, _) => logs.Add(condition);
+            Application.logMessageReceived += log;
+            try
+            {
+                UiFixture.Play(ui =>
+                {
+                    ui.Until(() => UiFixture.Shown<UILoginPanelController>() != null, 30, "login panel");
+                    ui.SignIn("ann@mail.test", "Ann");
+                    var oldScope = ClientRootLifetimeScope.Instance;
+
+                    UiFixture.Shown<ClientRunner>().BackToUserHome();
+                    ui.Until(() => ClientRootLifetimeScope.Instance != oldScope && UiFixture.Shown<UILoginPanelController>() != null, 30, "login panel again");
+                    ui.Frames(30);
+
+                    Assert.DoesNotContain(logs, l => l.Contains("[JoinWorldSession]") || l.Contains("Join World Failed"));
+                });
+            }
+            finally
+            {
+                Application.logMessageReceived -= log;
+            }
+        }
     }
 }

@@ -657,12 +657,12 @@ namespace Elrenex.Features.Client.Runner
         public void BackToUserHome(bool isReconnect = false)
         {
             LogHelper.Log($"{nameof(BackToUserHome)}");
-            JoinWorldSession();
-            // JoinWorldSession runs on every call, even one that ends in logout. With isReconnect
-            // set, the counter lets the calls at counts 0 through 3 return (four retries). The
-            // fifth call, or any call without isReconnect, logs out and resets the counter.
+            // With isReconnect set, the counter lets the calls at counts 0 through 3 join the world
+            // session and return (four retries). The fifth call, or any call without isReconnect,
+            // logs out and resets the counter, with no join started beside the logout.
             if (_reconnectCounter <= 3 && isReconnect)
             {
+                JoinWorldSession();
                 _reconnectCounter++;
                 return;
             }
