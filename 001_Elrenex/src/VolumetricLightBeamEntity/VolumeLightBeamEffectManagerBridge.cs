@@ -60,9 +60,9 @@ namespace VolumetricLightBeamEntity
         /// </summary>
         public void SetColorAll(Color linearColor)
         {
-            // The input is converted with .linear again, so a color that is already linear is
-            // converted twice; pass a gamma-space color to get the expected result.
-            Color c = linearColor.linear;
+            // The input is already linear and is queued as is, since the command sets the linear
+            // flat color.
+            Color c = linearColor;
             var cmd = new BeamPropertyCommand
             {
                 type = BeamPropertyCommandType.SetColor,

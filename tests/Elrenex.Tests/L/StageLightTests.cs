@@ -92,6 +92,26 @@ namespace Elrenex.Tests.L
             Assert.False(Em.HasComponent<BeamTag>(entity));
         }
 
+        // J120: the bridge's colour is already linear and reaches the beam's flat linear colour unchanged.
+        [Fact]
+        public void J120_bridge_colour_reaches_the_beam_as_given()
+        {
+            EngineLoop.Reset();
+            var rig = new GameObject("BeamRig");
+            var bridge = rig.AddComponent<VolumeLightBeamEffectManagerBridge>();
+            var beamObject = new GameObject("Beam");
+            beamObject.transform.SetParent(rig.transform);
+            var beam = beamObject.AddComponent<VolumeLightBeamAuthoring>();
+            beam.material = new Material(Shader.Find("Elrenex/VolumetricLightBeamEntity/URP"));
+            beamObject.AddComponent<VolumeLightBeamLegacySDAdapter>();
+            Frames(1);
+
+            bridge.SetColorAll(new Color(0.25f, 0.5f, 0.75f, 1f));
+            Frames(1);
+            Assert.True(beam.TryGetRuntimeEntity(out Entity entity));
+            Assert.Equal(new Unity.Mathematics.float4(0.25f, 0.5f, 0.75f, 1f), Em.GetComponentData<BeamPhotometry>(entity).colorFlatLinear);
+        }
+
         [Fact]
         public void J122_layout_json_gives_one_spawn_item_per_light_and_malformed_json_is_rejected()
         {
