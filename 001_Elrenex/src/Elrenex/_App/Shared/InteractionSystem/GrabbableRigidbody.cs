@@ -86,11 +86,7 @@ namespace Elrenex._App.Shared.InteractionSystem
 
         protected override Vector3 GetBodyAngularVelocity() => _body.angularVelocity;
 
-        /// <summary>
-        /// The incoming value is scaled by 10 before being stored, so a value of (0.1, 0, 0)
-        /// becomes a velocity of 1 m/s on x. GetBodyVelocity returns the unscaled body velocity.
-        /// </summary>
-        protected override void SetBodyLinearVelocity(Vector3 value) => _body.velocity = value * 10.0f;
+        protected override void SetBodyLinearVelocity(Vector3 value) => _body.velocity = value;
 
         protected override void SetBodyAngularVelocity(Vector3 value) => _body.angularVelocity = value;
 
