@@ -110,10 +110,10 @@ namespace Elrenex._App.Shared.InteractionSystem
             foreach (var interactable in _interactables)
             {
                 interactable.StartInteraction(tool, hotspot);
-
-                // Set layer to prevent collision with held object.
-                physicsCollider.gameObject.layer = LayerMask.NameToLayer("Grabble");
             }
+
+            // Set layer to prevent collision with held object.
+            physicsCollider.gameObject.layer = LayerMask.NameToLayer("Grabble");
 
             if (DoIgnoreCollisionOnGrabbed)
             {
@@ -132,10 +132,10 @@ namespace Elrenex._App.Shared.InteractionSystem
             foreach (IInteractable interactable in _interactables)
             {
                 interactable.StopInteraction(tool, hotspot);
-
-                // Set layer to default to allow collision with all objects.
-                physicsCollider.gameObject.layer = LayerMask.NameToLayer("Default");
             }
+
+            // Set layer to default to allow collision with all objects.
+            physicsCollider.gameObject.layer = LayerMask.NameToLayer("Default");
 
             if (DoIgnoreCollisionOnGrabbed && tool != null)
             {
