@@ -11,14 +11,17 @@ namespace Elrenex.GPUInstancing.Scripts
     {
         public InstancingData instancingData;
 
+        private const int MaxInstancesPerDraw = 1023;
+
         private List<Matrix4x4[]> allBatches = new();
         private List<Mesh> meshes = new();
         private List<Material> materials = new();
         private List<int> subMeshIndices = new();
 
         /// <summary>
-        /// One matrix array per group; the four lists stay index-aligned, so entry i of each
-        /// belongs to the same group.
+        /// One matrix array per batch of at most 1023 instances, the most one DrawMeshInstanced
+        /// call takes, so a larger group gives several batches; the four lists stay index-aligned,
+        /// so entry i of each belongs to the same batch.
         /// </summary>
         void Start()
         {
@@ -26,17 +29,20 @@ namespace Elrenex.GPUInstancing.Scripts
             foreach (var group in instancingData.instanceGroups)
             {
                 int count = group.instances.Count;
-                Matrix4x4[] matrices = new Matrix4x4[count];
-                for (int i = 0; i < count; i++)
+                for (int start = 0; start < count; start += MaxInstancesPerDraw)
                 {
-                    var inst = group.instances[i];
-                    matrices[i] = inst.localToWorldMatrix;
-                }
+                    Matrix4x4[] matrices = new Matrix4x4[Mathf.Min(MaxInstancesPerDraw, count - start)];
+                    for (int i = 0; i < matrices.Length; i++)
+                    {
+                        var inst = group.instances[start + i];
+                        matrices[i] = inst.localToWorldMatrix;
+                    }
 
-                allBatches.Add(matrices);
-                meshes.Add(group.mesh);
-                materials.Add(group.material);
-                subMeshIndices.Add(group.subMeshIndex);
+                    allBatches.Add(matrices);
+                    meshes.Add(group.mesh);
+                    materials.Add(group.material);
+                    subMeshIndices.Add(group.subMeshIndex);
+                }
             }
         }
 
