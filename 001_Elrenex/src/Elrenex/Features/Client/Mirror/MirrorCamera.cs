@@ -230,6 +230,8 @@ namespace Elrenex.Features.Client.Mirror
         public void SetBackgroundColor(Color color)
         {
             backgroundColor = color;
+            backgroundType = BackgroundType.Color;
+            DestroyBackgroundQuad();
             if (mirrorCamera != null)
             {
                 mirrorCamera.backgroundColor = color;
@@ -239,8 +241,8 @@ namespace Elrenex.Features.Client.Mirror
         public void SetBackgroundTexture(Texture texture)
         {
             backgroundTexture = texture;
-            // Switching to texture mode here means a later SetBackgroundColor changes only the
-            // fallback and edge colour.
+            // Switching to texture mode here lasts until a later SetBackgroundColor switches back
+            // to colour.
             backgroundType = BackgroundType.Texture;
             SetupBackground();
         }
