@@ -33,6 +33,23 @@ namespace Elrenex.Tests.U
             Assert.False(explore.isOn);
         });
 
+        // J48: copying a selected avatar (as the panel does to list it in another category) leaves its row selected.
+        [Fact]
+        public void J48_CopyOfASelectedAvatarLeavesItsRowSelected() => UiFixture.Play(ui =>
+        {
+            ui.Frames(2);
+            var center = ui.ShowCenterWindow();
+            var panel = ui.Await(UiFixture.Shown<PanelManager>().Show<AvatarPanel>(center.transform));
+            var rows = UiFixture.Field<EnhancedScroller>(panel.GetComponent<AvatarPanelController>(), "_scrollerCategories");
+            AvatarItemViewModel Row() => (rows.GetCellViewAtDataIndex(0) as AvatarCategoriesCellView)?.rowCellViews[0].AvatarItemViewModel;
+            ui.Until(() => Row()?.AvatarVersionsResponse?.id == "av-1", 10, "avatar row");
+
+            var avatar = (AvatarGridData)Row().AvatarVersionsResponse;
+            avatar.Selected = true;
+            avatar.Clone();
+            Assert.True(Row().IsSelected);
+        });
+
         // J48: sharing an avatar from its row with a friend shows the success message formatted as the world invite's
         // (the avatar's invite body carries no name, so it names none).
         [Fact]

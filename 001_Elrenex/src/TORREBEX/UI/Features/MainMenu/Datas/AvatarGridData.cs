@@ -99,8 +99,10 @@ namespace TORREBEX.UI.Features.MainMenu.Datas
             // This is a shallow copy, so lists such as versions and tags stay shared with the
             // original.
             var clone = (AvatarGridData)MemberwiseClone();
-            clone.Selected = false;
+            // The copied listener is cleared first, so resetting the copy's selection does not
+            // reach the original's listener.
             clone.selectedChanged = null;
+            clone.Selected = false;
 
             return clone;
         }
