@@ -117,5 +117,15 @@ namespace Elrenex.Tests.U
             Assert.False(answer);
             ui.Until(() => !popup.gameObject.activeSelf, 5, "popup hidden");
         });
+
+        // J55: an alert popup whose config gives no title shows its type's default title.
+        [Fact]
+        public void J55_AlertPopupWithoutATitleShowsItsTypesTitle() => UiFixture.Play(ui =>
+        {
+            ui.Frames(2);
+            var popups = UiFixture.Shown<PopupManager>();
+            var alert = ui.Await(popups.Show<AlertDialogPopup>(popups.transform, config: new AlertDialogConfig { Type = RENLELOR.Features.Popups.AlertType.Error, Message = "Try again" }));
+            Assert.Equal("Error", alert.Title);
+        });
     }
 }

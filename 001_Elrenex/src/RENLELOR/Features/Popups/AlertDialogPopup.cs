@@ -80,8 +80,9 @@ namespace RENLELOR.Features.Popups
             // their earlier values.
             if (config is AlertDialogConfig alertConfig)
             {
-                Type = alertConfig.Type;
+                // Title is set before Type, so a config without a title gets the type's default.
                 Title = alertConfig.Title;
+                Type = alertConfig.Type;
                 Message = alertConfig.Message;
             }
         }
