@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using EnhancedUI.EnhancedScroller;
+using RENLELOR.Features.MainMenu;
 using RENLELOR.Features.MainMenu.Profiles;
 using RENLELOR.Features.MainMenu.Socials;
 using RENLELOR.Features.Popups;
@@ -7,6 +8,7 @@ using TORREBEX.UI.Features.MainMenu.Datas;
 using TORREBEX.UI.Management;
 using UnityEngine;
 using UnityEngine.UI;
+using VContainer;
 using Xunit;
 
 namespace Elrenex.Tests.U
@@ -109,6 +111,17 @@ namespace Elrenex.Tests.U
             var picture = UiFixture.Field<Component>(scroller.GetCellViewAtDataIndex(0), "_networkImageAvatarThumb").GetComponent<Image>();
             ui.Until(() => picture != null && picture.sprite != null && picture.sprite.texture != null, 10, "picture");
             Assert.IsType<ProfileHeaderBlockedGridData>(Assert.Single(UiFixture.Field<List<ProfileGridData>>(profile, "_categoriesProfileData")));
+        });
+
+        // J50: after choosing one friend and then another, going back returns to the first.
+        [Fact]
+        public void J50_BackAfterTwoChosenFriendsReturnsToTheFirst() => UiFixture.Play(ui =>
+        {
+            ui.Frames(2);
+            var history = Elrenex.Shared.VContainer.ClientRootLifetimeScope.Instance.Container.Resolve<FriendSelectionHistory>();
+            history.SelectFriend(1, 0, FriendSelectionHistory.PanelState.Categories, "");
+            history.SelectFriend(2, 0, FriendSelectionHistory.PanelState.Categories, "");
+            Assert.Equal(1, history.Back().Id);
         });
     }
 }

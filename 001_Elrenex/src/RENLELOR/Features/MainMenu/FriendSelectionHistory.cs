@@ -46,8 +46,9 @@ namespace RENLELOR.Features.MainMenu
                 return;
             }
 
-            currentEntry = new HistoryEntry(id, toggleIndex, state, caterogiesTypeIndex);
+            // The entry being left is pushed, as StoreHistory does, so Back returns to it.
             history.Push(currentEntry);
+            currentEntry = new HistoryEntry(id, toggleIndex, state, caterogiesTypeIndex);
         }
 
         /// <summary>
