@@ -34,7 +34,9 @@ namespace Elrenex.Core.Download
 
         public HttpFileDownloadClient()
         {
-            _client = new HttpClient();
+            // Each attempt carries its download's own timeout, since the client's Timeout cannot
+            // change once it has sent a request.
+            _client = new HttpClient { Timeout = System.Threading.Timeout.InfiniteTimeSpan };
         }
 
         public Operation MakeDownload(string sourceUrl, string destinationPath, Options options = null)
@@ -45,7 +47,6 @@ namespace Elrenex.Core.Download
             // Resume state is kept next to the target file and removed once every segment has
             // finished.
             string metadataPath = destinationPath + ".dlmeta";
-            _client.Timeout = options.Timeout;
             Operation operation = new Operation(options, async (cancellationToken) =>
              {
                  Metadata metadata = await PrepareMetadataAsync(sourceUrl, destinationPath, options, metadataPath);
@@ -208,7 +209,7 @@ namespace Elrenex.Core.Download
 
                 // The request already carries the Range header and the caller's configuration; each
                 // retry sends a copy of it.
-                using var response = await SendWithRetriesAsync(requestMessage, options.MaxTryAgainOnFailover);
+                using var response = await SendWithRetriesAsync(requestMessage, options.MaxTryAgainOnFailover, options.Timeout);
 
                 // Each segment opens its own stream with FileShare.ReadWrite so parallel segments
                 // can write into the same file at once.
@@ -300,7 +301,7 @@ namespace Elrenex.Core.Download
                 request.Headers.Range = new System.Net.Http.Headers.RangeHeaderValue(0, 0);
 
                 // ResponseHeadersRead avoids reading the body, since only headers are needed here.
-                using var response = await SendWithRetriesAsync(request, options.MaxTryAgainOnFailover, HttpCompletionOption.ResponseHeadersRead);
+                using var response = await SendWithRetriesAsync(request, options.MaxTryAgainOnFailover, options.Timeout, HttpCompletionOption.ResponseHeadersRead);
 
                 if (response.StatusCode is not System.Net.HttpStatusCode.PartialContent)
                     return -1;
@@ -322,7 +323,7 @@ namespace Elrenex.Core.Download
             {
                 options.RequestConfiguration?.Invoke(request);
 
-                using var response = await SendWithRetriesAsync(request, options.MaxTryAgainOnFailover, HttpCompletionOption.ResponseHeadersRead);
+                using var response = await SendWithRetriesAsync(request, options.MaxTryAgainOnFailover, options.Timeout, HttpCompletionOption.ResponseHeadersRead);
 
                 return (response.Content.Headers.ContentLength.HasValue)
                     ? response.Content.Headers.ContentLength.Value
@@ -339,7 +340,7 @@ namespace Elrenex.Core.Download
         /// caught and propagates as it is. With maxRetries of 0 or less, no request is sent and the
         /// final exception is thrown at once.
         /// </summary>
-        private async Task<HttpResponseMessage> SendWithRetriesAsync(HttpRequestMessage request, int maxRetries, HttpCompletionOption completionOption = HttpCompletionOption.ResponseContentRead)
+        private async Task<HttpResponseMessage> SendWithRetriesAsync(HttpRequestMessage request, int maxRetries, TimeSpan timeout, HttpCompletionOption completionOption = HttpCompletionOption.ResponseContentRead)
         {
             int attempt = 0;
             while (attempt < maxRetries)
@@ -350,7 +351,8 @@ namespace Elrenex.Core.Download
                     using var attemptRequest = new HttpRequestMessage(request.Method, request.RequestUri);
                     foreach (var header in request.Headers)
                         attemptRequest.Headers.TryAddWithoutValidation(header.Key, header.Value);
-                    var response = await _client.SendAsync(attemptRequest, completionOption);
+                    using var timeoutSource = new CancellationTokenSource(timeout);
+                    var response = await _client.SendAsync(attemptRequest, completionOption, timeoutSource.Token);
                     response.EnsureSuccessStatusCode();
                     return response;
                 }

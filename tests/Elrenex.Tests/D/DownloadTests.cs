@@ -79,6 +79,24 @@ namespace Elrenex.Tests.D
             Assert.False(File.Exists(target + ".dlmeta"));
         }
 
+        // J30: one client retries a request the server failed once, and serves a second download.
+        [Fact]
+        public async Task OneClientRetriesAServerErrorAndDownloadsAgain()
+        {
+            using var server = new LocalFileServer();
+            var content = Content(5_000);
+            var url = server.Add("twice.bin", content);
+            var failOnce = 1;
+            server.FailRange = _ => Interlocked.Exchange(ref failOnce, 0) == 1;
+            var client = new HttpFileDownloadClient();
+
+            await client.DownloadAsync(new FileDownloadRequest(url, Path.Combine(_folder, "one.bin")));
+            await client.DownloadAsync(new FileDownloadRequest(url, Path.Combine(_folder, "two.bin")));
+
+            Assert.Equal(content, File.ReadAllBytes(Path.Combine(_folder, "one.bin")));
+            Assert.Equal(content, File.ReadAllBytes(Path.Combine(_folder, "two.bin")));
+        }
+
         private static int CompletedSegments(string metadataPath)
         {
             try { return JsonConvert.DeserializeObject<Metadata>(File.ReadAllText(metadataPath))?.CompletedSegments.Count ?? 0; }
