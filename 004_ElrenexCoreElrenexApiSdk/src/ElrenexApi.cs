@@ -522,8 +522,10 @@ namespace Elrenex.Core.ElrenexApiSdk
                     Debug.Log("[FetchTokenRequestAsync] Token stored successfully.");
 
                     // Return the token
+                    AuthRequest.SetToken(tokenResp.id_token);
                     ApiRequest.SetToken(tokenResp.id_token);
                     ApiProfileRequest.SetToken(tokenResp.id_token);
+                    WorldPlayListRequest.SetToken(tokenResp.id_token);
                     return (tokenResp.id_token, null);
                 }
                 catch (Exception ex)

@@ -97,5 +97,19 @@ namespace Elrenex.Tests.A
             await f.Api.LogoutFromCurrentSession();
             Assert.Null(await f.Api.TokenStorage.LoadAsync());
         });
+
+        // J14: after the expired token is refreshed, the auth requests (logout) carry the new one.
+        [Fact]
+        public Task J14_RefreshedTokenReachesTheAuthRequests() => ApiFixture.Run(async () =>
+        {
+            await using var f = new ApiFixture();
+            f.Backend.TokenLifetime = TimeSpan.FromSeconds(-1);
+            await f.SignUpAndSignInAsync("ann@mail.test");
+            f.Backend.TokenLifetime = TimeSpan.FromHours(1);
+
+            await f.Api.FetchRefreshTokenAsync((await f.Api.TokenStorage.LoadAsync()).RefreshToken);
+
+            Assert.Contains("\"success\":true", await f.Api.AuthRequest.GetAsync("/logout"));
+        });
     }
 }
