@@ -61,17 +61,25 @@ namespace Elrenex.Tests.L
 
         static T Single<T>() where T : unmanaged, IComponentData => Em.CreateEntityQuery(ComponentType.ReadOnly<T>()).GetSingleton<T>();
 
-        [Fact]
-        public void J120_beam_authoring_gives_a_beam_entity_that_its_effect_bridge_adapter_and_production_profile_reach()
+        // A beam with its legacy adapter, under a rig that holds the effect bridge, on a fresh engine loop.
+        static VolumeLightBeamAuthoring BeamUnderBridge(out VolumeLightBeamEffectManagerBridge bridge)
         {
             EngineLoop.Reset();
             var rig = new GameObject("BeamRig");
-            var bridge = rig.AddComponent<VolumeLightBeamEffectManagerBridge>();
+            bridge = rig.AddComponent<VolumeLightBeamEffectManagerBridge>();
             var beamObject = new GameObject("Beam");
             beamObject.transform.SetParent(rig.transform);
             var beam = beamObject.AddComponent<VolumeLightBeamAuthoring>();
             beam.material = new Material(Shader.Find("Elrenex/VolumetricLightBeamEntity/URP"));
             beamObject.AddComponent<VolumeLightBeamLegacySDAdapter>();
+            return beam;
+        }
+
+        [Fact]
+        public void J120_beam_authoring_gives_a_beam_entity_that_its_effect_bridge_adapter_and_production_profile_reach()
+        {
+            var beam = BeamUnderBridge(out var bridge);
+            var beamObject = beam.gameObject;
             beamObject.AddComponent<VolumeLightBeamEffectAuthoring>();
 
             Assert.True(beam.TryGetRuntimeEntity(out Entity entity));
@@ -96,14 +104,7 @@ namespace Elrenex.Tests.L
         [Fact]
         public void J120_bridge_colour_reaches_the_beam_as_given()
         {
-            EngineLoop.Reset();
-            var rig = new GameObject("BeamRig");
-            var bridge = rig.AddComponent<VolumeLightBeamEffectManagerBridge>();
-            var beamObject = new GameObject("Beam");
-            beamObject.transform.SetParent(rig.transform);
-            var beam = beamObject.AddComponent<VolumeLightBeamAuthoring>();
-            beam.material = new Material(Shader.Find("Elrenex/VolumetricLightBeamEntity/URP"));
-            beamObject.AddComponent<VolumeLightBeamLegacySDAdapter>();
+            var beam = BeamUnderBridge(out var bridge);
             Frames(1);
 
             bridge.SetColorAll(new Color(0.25f, 0.5f, 0.75f, 1f));
