@@ -25,6 +25,8 @@ namespace Elrenex.Tests.V
             var bloom = environment.GetComponentInChildren<Volume>(true).profile.TryGet<Bloom>(out var b) ? b : null;
             var sun = environment.GetComponentInChildren<Light>(true);
             var visual = environment.transform.Find("_visualEnviroment").gameObject;
+            // The hour the authority starts at (8) is applied at spawn, before any message.
+            Assert.True(Quaternion.Angle(Quaternion.Euler(8 * 15f - 90f, 0, 0), sun.transform.rotation) < 0.01f);
 
             environments.OnReceivedMessage(new EnvironmentEventMessageData { environmentId = "day", changeByRPC = true, currentTime = 20 });
             for (var i = 0; i < 3; i++) EngineLoop.Tick();

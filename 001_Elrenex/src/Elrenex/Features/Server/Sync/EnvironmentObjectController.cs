@@ -252,6 +252,7 @@ namespace Elrenex.Features.Server.Sync
             
             OnEnvironmentStatusChanged();
             OnEnvironmentIdChanged();
+            OnCurrentTimeChanged();
             OnLightIntensityChanged();
         }
 
