@@ -191,12 +191,17 @@ namespace Elrenex.Features.Server.Sync.ChildComponent
         }
         
         /// <summary>
-        /// One list per renderer, mesh renderers first and then skinned ones. It grows on every
-        /// setup call because it is never cleared.
+        /// One list per renderer, mesh renderers first and then skinned ones. It is saved once for
+        /// each visual, since on a reset the renderers already hold the stripped or stream materials.
         /// </summary>
         public List<List<Material>> _materialsDefault = new();
+        private Transform _materialsDefaultVisual;
         private void GetMaterialsDefault()
         {
+            if (_materialsDefaultVisual == _visual)
+                return;
+            _materialsDefaultVisual = _visual;
+            _materialsDefault.Clear();
             if (_arrMeshRenderers.Length > 0)
             {
                 foreach (var meshRender in _arrMeshRenderers)
@@ -276,9 +281,8 @@ namespace Elrenex.Features.Server.Sync.ChildComponent
         }
         
         /// <summary>
-        /// For each mesh renderer, assigns one copy of matStream for every material slot counted
-        /// across all saved lists. With two lists of 2 and 3 slots, the renderer ends with 5 slots.
-        /// Skinned renderers are not touched.
+        /// For each mesh renderer, then each skinned one, assigns one copy of matStream for every
+        /// material slot in that renderer's saved list.
         /// </summary>
         private void SetMaterialStream(Material matStream)
         {
@@ -286,15 +290,16 @@ namespace Elrenex.Features.Server.Sync.ChildComponent
             {
                 List<Material> lstMat = new();
 
-                foreach (List<Material> listMats in _materialsDefault)
+                foreach (Material mat in _materialsDefault[j])
                 {
-                    foreach (Material mat in listMats)
-                    {
-                        lstMat.Add(matStream);
-                    }
-                    _arrMeshRenderers[j].materials = lstMat.ToArray();
+                    lstMat.Add(matStream);
                 }
+                _arrMeshRenderers[j].materials = lstMat.ToArray();
                 
+            }
+            for (var j = 0; j < _arrSkinnedMeshRenderers.Length; j++)
+            {
+                _arrSkinnedMeshRenderers[j].materials = _materialsDefault[_arrMeshRenderers.Length + j].Select(_ => matStream).ToArray();
             }
         }
         
@@ -305,18 +310,18 @@ namespace Elrenex.Features.Server.Sync.ChildComponent
         }
 
         /// <summary>
-        /// Every saved list is assigned in turn, so each mesh renderer ends with the last list's
-        /// materials.
+        /// Each renderer gets its own saved list back, mesh renderers first and then skinned ones.
         /// </summary>
         private void ResetMaterials()
         {
             RemoveAllBaseMaterial();
-            foreach (MeshRenderer meshRenderer in _arrMeshRenderers)
+            for (var i = 0; i < _arrMeshRenderers.Length; i++)
             {
-                foreach (List<Material> mats in _materialsDefault)
-                {
-                    meshRenderer.materials = mats.ToArray();
-                }
+                _arrMeshRenderers[i].materials = _materialsDefault[i].ToArray();
+            }
+            for (var i = 0; i < _arrSkinnedMeshRenderers.Length; i++)
+            {
+                _arrSkinnedMeshRenderers[i].materials = _materialsDefault[_arrMeshRenderers.Length + i].ToArray();
             }
         }
         
