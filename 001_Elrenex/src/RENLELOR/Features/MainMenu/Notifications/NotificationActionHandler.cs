@@ -190,7 +190,10 @@ namespace RENLELOR.Features.MainMenu.Notifications
             }
             catch (Exception ex)
             {
-                
+                // As on a failed session join, the main menu comes back in place of the loading
+                // screen, and the error is shown.
+                _popupHelper.ShowMainMenu();
+                await _popupHelper.ShowErrorAsync(WORLD_JOIN_TITLE_ERR, WORLD_JOIN_MESSAGE_ERR);
             }
         }
 
@@ -376,7 +379,7 @@ namespace RENLELOR.Features.MainMenu.Notifications
 
                 // Select avatar
                 var _switchResult =
-                    await _elrenexApi.AvatarServiceClient.SelectAvatarByIDAsync(avatarInviteData.notificationId);
+                    await _elrenexApi.AvatarServiceClient.SelectAvatarByIDAsync(avatarInviteData.entityId);
                 if (_switchResult)
                 {
                     _listManager.LoadData(20, false);
