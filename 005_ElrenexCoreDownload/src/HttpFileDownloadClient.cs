@@ -56,6 +56,18 @@ namespace Elrenex.Core.Download
                  Debug.Log("Download completed");
              });
 
+            // The client runs one download at a time, so the previous operation stops receiving
+            // its events before the new one subscribes.
+            if (_operation != null)
+            {
+                DownloadStarted -= _operation.NotifyDownloadStarted;
+                SegmentDownloadProgressChanged -= _operation.NotifySegmentDownloadProgressChanged;
+                DownloadProgressChanged -= _operation.NotifyDownloadProgressChanged;
+                DownloadCompleted -= _operation.NotifyDownloadCompleted;
+                MetaDataDetermined -= _operation.NotifyMetaDataDetermined;
+            }
+            _operation = operation;
+
             DownloadStarted += operation.NotifyDownloadStarted;
             SegmentDownloadProgressChanged += operation.NotifySegmentDownloadProgressChanged;
             DownloadProgressChanged += operation.NotifyDownloadProgressChanged;

@@ -79,7 +79,8 @@ namespace Elrenex.Tests.D
             Assert.False(File.Exists(target + ".dlmeta"));
         }
 
-        // J30: one client retries a request the server failed once, and serves a second download.
+        // J30: one client retries a request the server failed once, and serves a second download
+        // whose events reach only its own operation.
         [Fact]
         public async Task OneClientRetriesAServerErrorAndDownloadsAgain()
         {
@@ -90,9 +91,15 @@ namespace Elrenex.Tests.D
             server.FailRange = _ => Interlocked.Exchange(ref failOnce, 0) == 1;
             var client = new HttpFileDownloadClient();
 
-            await client.DownloadAsync(new FileDownloadRequest(url, Path.Combine(_folder, "one.bin")));
+            var first = client.MakeDownload(url, Path.Combine(_folder, "one.bin"));
+            var firstEvents = 0;
+            first.DownloadProgressChanged += _ => Interlocked.Increment(ref firstEvents);
+            await first.StartAsync();
+            await first.Task;
+            var eventsOfFirst = firstEvents;
             await client.DownloadAsync(new FileDownloadRequest(url, Path.Combine(_folder, "two.bin")));
 
+            Assert.Equal(eventsOfFirst, firstEvents);
             Assert.Equal(content, File.ReadAllBytes(Path.Combine(_folder, "one.bin")));
             Assert.Equal(content, File.ReadAllBytes(Path.Combine(_folder, "two.bin")));
         }
