@@ -135,8 +135,9 @@ namespace Elrenex.Core.Download
 
                 await using FileStream fileStream = new FileStream(destinationPath, FileMode.OpenOrCreate, FileAccess.Write, FileShare.ReadWrite);
                 // Sizing the file up front lets each segment open it with FileMode.Open and write
-                // at its own offset without extending it.
-                fileStream.SetLength(metadata.TotalSize);
+                // at its own offset without extending it. An unknown size (-1) empties the file,
+                // and the single segment extends it.
+                fileStream.SetLength(Math.Max(metadata.TotalSize, 0));
 
                 // Integer division leaves the remainder to the last segment: 1000 bytes over 3
                 // segments gives chunks of 333, and the last segment covers bytes 666 to 999,
@@ -216,7 +217,8 @@ namespace Elrenex.Core.Download
             var requestMessage = new HttpRequestMessage(HttpMethod.Get, url);
             try
             {
-                requestMessage.Headers.Range = new RangeHeaderValue(start, end);
+                // An unknown total size leaves the end negative; the range is then left open.
+                requestMessage.Headers.Range = new RangeHeaderValue(start, end < 0 ? null : end);
                 options.RequestConfiguration?.Invoke(requestMessage);
 
                 // The request already carries the Range header and the caller's configuration; each

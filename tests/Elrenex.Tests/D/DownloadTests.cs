@@ -104,6 +104,21 @@ namespace Elrenex.Tests.D
             Assert.Equal(content, File.ReadAllBytes(Path.Combine(_folder, "two.bin")));
         }
 
+        // J30: a server that ignores ranges and sends no length still yields the whole file, also
+        // over a longer file left from before.
+        [Fact]
+        public async Task DownloadWithoutRangesOrLengthGetsTheWholeFile()
+        {
+            using var server = new LocalFileServer { Chunked = true };
+            var content = Content(5_000);
+            var target = Path.Combine(_folder, "chunked.bin");
+            File.WriteAllBytes(target, Content(8_000));
+
+            await new HttpFileDownloadClient().DownloadAsync(new FileDownloadRequest(server.Add("chunked.bin", content), target));
+
+            Assert.Equal(content, File.ReadAllBytes(target));
+        }
+
         private static int CompletedSegments(string metadataPath)
         {
             try { return JsonConvert.DeserializeObject<Metadata>(File.ReadAllText(metadataPath))?.CompletedSegments.Count ?? 0; }

@@ -11,7 +11,8 @@ namespace Elrenex.Tests.D
 {
     /// <summary>
     /// Serves in-memory files on 127.0.0.1 with byte ranges, logs every request's Range header,
-    /// and answers 500 where FailRange says so.
+    /// and answers 500 where FailRange says so. With Chunked set it ignores Range and answers
+    /// chunked, with no Content-Length.
     /// </summary>
     public sealed class LocalFileServer : IDisposable
     {
@@ -22,6 +23,7 @@ namespace Elrenex.Tests.D
         public ConcurrentQueue<string> Requests { get; } = new ConcurrentQueue<string>();
         public Func<long, bool> FailRange { get; set; } = _ => false;
         public Func<long, int> DelayRangeMilliseconds { get; set; } = _ => 0;
+        public bool Chunked { get; set; }
 
         public LocalFileServer()
         {
@@ -71,7 +73,7 @@ namespace Elrenex.Tests.D
                 }
 
                 long start = 0, end = content.Length - 1;
-                if (range != null)
+                if (range != null && !Chunked)
                 {
                     var bounds = range.Substring("bytes=".Length).Split('-').Select(long.Parse).ToArray();
                     (start, end) = (bounds[0], Math.Min(bounds[1], content.Length - 1));
@@ -85,7 +87,10 @@ namespace Elrenex.Tests.D
                     response.Headers["Content-Range"] = $"bytes {start}-{end}/{content.Length}";
                 }
 
-                response.ContentLength64 = end - start + 1;
+                if (Chunked)
+                    response.SendChunked = true;
+                else
+                    response.ContentLength64 = end - start + 1;
                 if (context.Request.HttpMethod != "HEAD")
                     response.OutputStream.Write(content, (int)start, (int)(end - start + 1));
             }
