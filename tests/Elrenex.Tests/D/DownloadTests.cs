@@ -79,7 +79,8 @@ namespace Elrenex.Tests.D
             Assert.False(File.Exists(target + ".dlmeta"));
         }
 
-        // J30: one client retries a request the server failed once, and serves a second download.
+        // J30: one client retries a request the server failed once, and serves a second download
+        // whose events reach only its own operation.
         [Fact]
         public async Task OneClientRetriesAServerErrorAndDownloadsAgain()
         {
@@ -90,11 +91,32 @@ namespace Elrenex.Tests.D
             server.FailRange = _ => Interlocked.Exchange(ref failOnce, 0) == 1;
             var client = new HttpFileDownloadClient();
 
-            await client.DownloadAsync(new FileDownloadRequest(url, Path.Combine(_folder, "one.bin")));
+            var first = client.MakeDownload(url, Path.Combine(_folder, "one.bin"));
+            var firstEvents = 0;
+            first.DownloadProgressChanged += _ => Interlocked.Increment(ref firstEvents);
+            await first.StartAsync();
+            await first.Task;
+            var eventsOfFirst = firstEvents;
             await client.DownloadAsync(new FileDownloadRequest(url, Path.Combine(_folder, "two.bin")));
 
+            Assert.Equal(eventsOfFirst, firstEvents);
             Assert.Equal(content, File.ReadAllBytes(Path.Combine(_folder, "one.bin")));
             Assert.Equal(content, File.ReadAllBytes(Path.Combine(_folder, "two.bin")));
+        }
+
+        // J30: a server that ignores ranges and sends no length still yields the whole file, also
+        // over a longer file left from before.
+        [Fact]
+        public async Task DownloadWithoutRangesOrLengthGetsTheWholeFile()
+        {
+            using var server = new LocalFileServer { Chunked = true };
+            var content = Content(5_000);
+            var target = Path.Combine(_folder, "chunked.bin");
+            File.WriteAllBytes(target, Content(8_000));
+
+            await new HttpFileDownloadClient().DownloadAsync(new FileDownloadRequest(server.Add("chunked.bin", content), target));
+
+            Assert.Equal(content, File.ReadAllBytes(target));
         }
 
         private static int CompletedSegments(string metadataPath)
