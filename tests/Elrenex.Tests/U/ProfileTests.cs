@@ -1,6 +1,8 @@
 using System.Collections.Generic;
+using System.Linq;
 using EnhancedUI.EnhancedScroller;
 using RENLELOR.Features.MainMenu;
+using RENLELOR.Features.MainMenu.Avatars;
 using RENLELOR.Features.MainMenu.Profiles;
 using RENLELOR.Features.MainMenu.Socials;
 using RENLELOR.Features.Popups;
@@ -52,6 +54,44 @@ namespace Elrenex.Tests.U
             ui.Until(() => (scroller.GetCellViewAtDataIndex(0) as ProfileHeaderCellView)?.ProfileHeaderViewModel.ProfileID == me, 10, "my profile again");
             ui.Until(() => UiFixture.Shown<LoadingPopup>() == null, 10, "loading hidden");
             Assert.True(UiFixture.Field<List<ProfileGridData>>(profile, "_categoriesProfileData").Count > 1);
+        });
+
+        // J50: on another user's profile, the favourite avatars row and its "show all" list that user's avatars, not mine,
+        // and so does the list's other category, chosen in its dropdown.
+        [Fact]
+        public void J50_AnotherUsersAvatarsAndTheirShowAllAreTheirs() => UiFixture.Play(ui =>
+        {
+            ui.Frames(2);
+            var me = ui.SignIn("ann@mail.test", "Ann");
+            var (bob, _) = ui.OtherUser("bob@mail.test", "Bob");
+            lock (ui.Backend.Store.Lock)
+            {
+                var cat = ui.Backend.Store.FindAvatar("av-1").DeepClone().AsObject();
+                cat["id"] = "av-2";
+                ui.Backend.Store.Avatars.Add(cat);
+                ui.Backend.Store.SelectedAvatars[me] = new List<string> { "av-1" };
+                ui.Backend.Store.SelectedAvatars[bob] = new List<string> { "av-2" };
+                ui.Backend.Store.Likes[me + "|avatar|av-1"] = System.DateTime.UtcNow;
+                ui.Backend.Store.Likes[bob + "|avatar|av-2"] = System.DateTime.UtcNow;
+            }
+            var center = ui.ShowCenterWindow();
+            var profile = ui.Await(UiFixture.Shown<PanelManager>().Show<SocialPanel>(center.transform, false, true)).ProfilePanelController;
+            profile.SetInitialProfileUserId(bob);
+            var rows = UiFixture.Field<EnhancedScroller>(profile, "_scrollerCategories");
+            AvatarCategoriesCellView Favourites() => Enumerable.Range(0, rows.NumberOfCells).Select(rows.GetCellViewAtDataIndex)
+                .OfType<AvatarCategoriesCellView>().FirstOrDefault(c => c.name == "[AvatarTab] Favorite Avatars");
+            ui.Until(() => Favourites()?.rowCellViews[0].AvatarItemViewModel?.AvatarVersionsResponse != null, 10, "bob's favourites");
+            Assert.Equal("av-2", Favourites().rowCellViews[0].AvatarItemViewModel.AvatarVersionsResponse.id);
+
+            UiFixture.Field<Button>(Favourites(), "_btnShowAll").onClick.Invoke();
+            var list = UiFixture.Field<List<AvatarGridData>>(profile, "_categoryListAvatarProfileData");
+            ui.Until(() => list.Count > 0, 10, "favourites list");
+            Assert.Equal("av-2", Assert.Single(list).id);
+
+            UiFixture.Field<TMPro.TMP_Dropdown>(profile, "_dropdownCategoryList").value = 1;
+            Assert.Equal("Recently Avatars", UiFixture.Field<string>(profile, "_currentFullCategory"));
+            ui.Until(() => list.Count > 0, 10, "recent list");
+            Assert.Equal("av-2", Assert.Single(list).id);
         });
 
         // J50: the header's edit button opens the editor on my profile; a nickname under 8 letters is refused on the

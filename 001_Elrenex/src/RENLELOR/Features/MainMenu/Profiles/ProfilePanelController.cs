@@ -2002,7 +2002,9 @@ namespace RENLELOR.Features.MainMenu.Profiles
                     case DataType.Avatar:
                         _categoryListAvatarProfileData.Clear();
 
-                        datasAvatars = await _avatarPanelDataController.GetAvatarTemplatesForCategoryAsync(categoryItem, page, 20);
+                        datasAvatars = _isMyProfile
+                            ? await _avatarPanelDataController.GetAvatarTemplatesForCategoryAsync(categoryItem, page, 20)
+                            : await _avatarPanelDataController.GetAvatarTemplatesForCategoryByUserIdAsync(_currentProfile.UserId, categoryItem, page, 20);
 
                         cancellationToken.ThrowIfCancellationRequested();
                         if (datasAvatars != null && datasAvatars.Count > 0)
@@ -2083,7 +2085,9 @@ namespace RENLELOR.Features.MainMenu.Profiles
 
             try
             {
-                var datas = await _avatarPanelDataController.GetAvatarTemplatesForCategoryAsync(_currentFullCategory, _currentPage, 20);
+                var datas = _isMyProfile
+                    ? await _avatarPanelDataController.GetAvatarTemplatesForCategoryAsync(_currentFullCategory, _currentPage, 20)
+                    : await _avatarPanelDataController.GetAvatarTemplatesForCategoryByUserIdAsync(_currentProfile.UserId, _currentFullCategory, _currentPage, 20);
                 token.ThrowIfCancellationRequested();
 
                 if (datas != null && datas.Count > 0)
@@ -2163,7 +2167,9 @@ namespace RENLELOR.Features.MainMenu.Profiles
 
                         break;
                     case DataType.Avatar:
-                        datasAvatars = await _avatarPanelDataController.GetAvatarTemplatesForCategoryAsync(_currentFullCategory, _currentPage, 20);
+                        datasAvatars = _isMyProfile
+                            ? await _avatarPanelDataController.GetAvatarTemplatesForCategoryAsync(_currentFullCategory, _currentPage, 20)
+                            : await _avatarPanelDataController.GetAvatarTemplatesForCategoryByUserIdAsync(_currentProfile.UserId, _currentFullCategory, _currentPage, 20);
 
                         cancellationToken.ThrowIfCancellationRequested();
                         if (datasAvatars != null && datasAvatars.Count > 0)

@@ -488,6 +488,45 @@ namespace TORREBEX.UI.Features.MainMenu.Datas
             return new List<Elrenex.Service.Avatar.Types.AvatarVersionsResponse>();
         }
 
+        /// <summary>
+        /// Lists another user's avatars for the two categories their profile shows; any other
+        /// category is empty. Their liked list is paged by cursor, so page N walks the earlier
+        /// pages first, as the own liked list does.
+        /// </summary>
+        public async Task<List<Elrenex.Service.Avatar.Types.AvatarVersionsResponse>> GetAvatarTemplatesForCategoryByUserIdAsync(string userId, string categoryName, int apiPage = 1, int pageSize = 24)
+        {
+            var ct = _cts.Token;
+            try
+            {
+                var result = new List<Elrenex.Service.Avatar.Types.AvatarVersionsResponse>();
+                switch (categoryName)
+                {
+                    case "Recently Avatars":
+                        result = (await _elrenexApi.AvatarServiceClient.GetRecentAvatarsByUserAsync(userId, new Elrenex.Service.Avatar.Types.Pager { page = apiPage, size = pageSize }, ct: ct))?.data ?? result;
+                        break;
+                    case "Favorite Avatars":
+                        var liked = (await _interactionServiceClient.GetUserLikedAvatarsEntitiesAsync(userId, "avatar", pageSize))?.Data;
+                        for (var page = 1; page < apiPage && liked != null; page++)
+                            liked = liked.HasMore && !string.IsNullOrEmpty(liked.NextCursor) ? (await _interactionServiceClient.GetUserLikedAvatarsEntitiesAsync(userId, "avatar", pageSize, liked.NextCursor))?.Data : null;
+                        var details = await Task.WhenAll((liked?.Data ?? new List<LikedAvatarEntityItem>()).Where(static item => !string.IsNullOrEmpty(item.AvatarId))
+                            .Select(item => _elrenexApi.AvatarServiceClient.GetAvatarDetailAsync(item.AvatarId, ct)));
+                        result = details.Where(static avatar => avatar != null).ToList();
+                        break;
+                }
+
+                if (result.Any())
+                    await _interactionServiceClient.RequestAvatarStatsUpdate(result.Select(x => x.id).ToList());
+
+                return result;
+            }
+            catch (Exception ex)
+            {
+                Debug.LogError($"[AvatarPanel] Error loading {userId}'s avatars for category '{categoryName}': {ex}");
+            }
+
+            return new List<Elrenex.Service.Avatar.Types.AvatarVersionsResponse>();
+        }
+
         public List<AvatarGridData> ConvertToAvatarGridDataList(List<Elrenex.Service.Avatar.Types.SearchAvatarResponse> avatarDataList)
         {
             if (avatarDataList == null)
