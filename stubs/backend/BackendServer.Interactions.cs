@@ -112,14 +112,10 @@ namespace Elrenex.Backend
             });
             _app.MapGet(i + "/avatars/likes", (HttpContext ctx) =>
             {
+                // The user's liked avatars: another user's when userId is given, else the caller's own.
                 var me = UserOf(ctx);
-                lock (Store.Lock) return Paged(LikedIds(me, "avatar").Select(Store.FindAvatar).Where(a => a != null).Select(a => AvatarStats(a, me)), ctx);
-            });
-            _app.MapGet(i + "/avatar/likes", (HttpContext ctx) =>
-            {
                 string user = ctx.Request.Query["userId"];
-                var me = UserOf(ctx);
-                lock (Store.Lock) return Paged(LikedIds(user, "avatar").Select(Store.FindAvatar).Where(a => a != null).Select(a => AvatarStats(a, me)), ctx);
+                lock (Store.Lock) return Paged(LikedIds(string.IsNullOrEmpty(user) ? me : user, "avatar").Select(Store.FindAvatar).Where(a => a != null).Select(a => AvatarStats(a, me)), ctx);
             });
             IResult AvatarFeed(HttpContext ctx, Func<IEnumerable<JsonObject>, string, IEnumerable<JsonObject>> order)
             {

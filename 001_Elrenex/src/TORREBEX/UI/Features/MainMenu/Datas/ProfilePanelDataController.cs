@@ -185,7 +185,7 @@ namespace TORREBEX.UI.Features.MainMenu.Datas
                 if (targetUserId != null)
                 {
                     var response =
-                        await _interactionServiceClient.GetUserLikedAvatarsEntitiesAsync(targetUserId, "avatar", 6);
+                        await _interactionServiceClient.GetUserLikedAvatarsEntitiesAsync(targetUserId, "avatars", 6);
                     
                     if (response?.Data?.Data == null || !response.Data.Data.Any())
                         return new ProfileAvatarGridData("Favorite Avatars", new List<AvatarGridData>());
