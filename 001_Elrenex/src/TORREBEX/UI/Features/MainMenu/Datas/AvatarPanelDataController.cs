@@ -502,14 +502,21 @@ namespace TORREBEX.UI.Features.MainMenu.Datas
                 switch (categoryName)
                 {
                     case "Recently Avatars":
-                        result = (await _elrenexApi.AvatarServiceClient.GetRecentAvatarsByUserAsync(userId, new Elrenex.Service.Avatar.Types.Pager { page = apiPage, size = pageSize }, ct: ct))?.data ?? result;
+                        var pager = new Elrenex.Service.Avatar.Types.Pager { page = apiPage, size = pageSize };
+                        result = (await _elrenexApi.AvatarServiceClient.GetRecentAvatarsByUserAsync(userId, pager, ct: ct))?.data ?? result;
                         break;
                     case "Favorite Avatars":
                         var liked = (await _interactionServiceClient.GetUserLikedAvatarsEntitiesAsync(userId, "avatars", pageSize))?.Data;
                         for (var page = 1; page < apiPage && liked != null; page++)
-                            liked = liked.HasMore && !string.IsNullOrEmpty(liked.NextCursor) ? (await _interactionServiceClient.GetUserLikedAvatarsEntitiesAsync(userId, "avatars", pageSize, liked.NextCursor))?.Data : null;
-                        var details = await Task.WhenAll((liked?.Data ?? new List<LikedAvatarEntityItem>()).Where(static item => !string.IsNullOrEmpty(item.AvatarId))
-                            .Select(item => _elrenexApi.AvatarServiceClient.GetAvatarDetailAsync(item.AvatarId, ct)));
+                        {
+                            liked = liked.HasMore && !string.IsNullOrEmpty(liked.NextCursor)
+                                ? (await _interactionServiceClient.GetUserLikedAvatarsEntitiesAsync(userId, "avatars", pageSize, liked.NextCursor))?.Data
+                                : null;
+                        }
+                        var likedIds = (liked?.Data ?? new List<LikedAvatarEntityItem>())
+                            .Where(static item => !string.IsNullOrEmpty(item.AvatarId))
+                            .Select(static item => item.AvatarId);
+                        var details = await Task.WhenAll(likedIds.Select(id => _elrenexApi.AvatarServiceClient.GetAvatarDetailAsync(id, ct)));
                         result = details.Where(static avatar => avatar != null).ToList();
                         break;
                 }
