@@ -2002,9 +2002,7 @@ namespace RENLELOR.Features.MainMenu.Profiles
                     case DataType.Avatar:
                         _categoryListAvatarProfileData.Clear();
 
-                        datasAvatars = _isMyProfile
-                            ? await _avatarPanelDataController.GetAvatarTemplatesForCategoryAsync(categoryItem, page, 20)
-                            : await _avatarPanelDataController.GetAvatarTemplatesForCategoryByUserIdAsync(_currentProfile.UserId, categoryItem, page, 20);
+                        datasAvatars = await GetAvatarsForCategoryAsync(categoryItem, page);
 
                         cancellationToken.ThrowIfCancellationRequested();
                         if (datasAvatars != null && datasAvatars.Count > 0)
@@ -2063,6 +2061,14 @@ namespace RENLELOR.Features.MainMenu.Profiles
         }
 
         /// <summary>
+        /// One page of 20 avatars of a category: my own lists on my profile, the shown user's
+        /// otherwise.
+        /// </summary>
+        private Task<List<AvatarVersionsResponse>> GetAvatarsForCategoryAsync(string categoryItem, int page) => _isMyProfile
+            ? _avatarPanelDataController.GetAvatarTemplatesForCategoryAsync(categoryItem, page, 20)
+            : _avatarPanelDataController.GetAvatarTemplatesForCategoryByUserIdAsync(_currentProfile.UserId, categoryItem, page, 20);
+
+        /// <summary>
         /// Reloads the full avatar list from its first page and keeps the current category. Used
         /// after an avatar is used, so its changed state shows.
         /// </summary>
@@ -2085,9 +2091,7 @@ namespace RENLELOR.Features.MainMenu.Profiles
 
             try
             {
-                var datas = _isMyProfile
-                    ? await _avatarPanelDataController.GetAvatarTemplatesForCategoryAsync(_currentFullCategory, _currentPage, 20)
-                    : await _avatarPanelDataController.GetAvatarTemplatesForCategoryByUserIdAsync(_currentProfile.UserId, _currentFullCategory, _currentPage, 20);
+                var datas = await GetAvatarsForCategoryAsync(_currentFullCategory, _currentPage);
                 token.ThrowIfCancellationRequested();
 
                 if (datas != null && datas.Count > 0)
@@ -2167,9 +2171,7 @@ namespace RENLELOR.Features.MainMenu.Profiles
 
                         break;
                     case DataType.Avatar:
-                        datasAvatars = _isMyProfile
-                            ? await _avatarPanelDataController.GetAvatarTemplatesForCategoryAsync(_currentFullCategory, _currentPage, 20)
-                            : await _avatarPanelDataController.GetAvatarTemplatesForCategoryByUserIdAsync(_currentProfile.UserId, _currentFullCategory, _currentPage, 20);
+                        datasAvatars = await GetAvatarsForCategoryAsync(_currentFullCategory, _currentPage);
 
                         cancellationToken.ThrowIfCancellationRequested();
                         if (datasAvatars != null && datasAvatars.Count > 0)
